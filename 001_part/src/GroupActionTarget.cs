@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum GroupActionTarget
+{
+	StartingState,
+	FirstState,
+	LastState,
+	Disabled,
+	None
+}

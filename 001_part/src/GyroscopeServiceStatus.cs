@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum GyroscopeServiceStatus
+{
+	DISABLED,
+	STOPPED,
+	RUNNING,
+	FAILED
+}

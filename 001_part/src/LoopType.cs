@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum LoopType
+{
+	None,
+	Loop,
+	PingPong
+}

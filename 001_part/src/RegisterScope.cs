@@ -1,0 +1,11 @@
+using System;
+ 
+[Serializable]
+public enum RegisterScope
+{
+	APP,
+	PACKAGE,
+	CHAPTER,
+	CONTENT,
+	PAGE
+}

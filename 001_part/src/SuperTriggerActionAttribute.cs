@@ -1,0 +1,39 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Marks a method as an action that can be triggered from a script, with a display name and
+/// description.
+/// </summary>
+[AttributeUsage(AttributeTargets.Method)]
+public class SuperTriggerActionAttribute : Attribute
+{
+    /// <summary>
+    /// The parameters hold display labels for the method's arguments; if none are given, the array
+    /// is empty, not null.
+    /// </summary>
+    public SuperTriggerActionAttribute(string name, string description, params string[] parameters)
+    {
+        this.name = name;
+        this.description = description;
+        this.parameters = parameters;
+    }
+
+    public string name
+    {
+        get;
+        private set;
+    }
+
+    public string description
+    {
+        get;
+        private set;
+    }
+
+    public string[] parameters
+    {
+        get;
+        private set;
+    }
+}

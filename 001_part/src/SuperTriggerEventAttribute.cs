@@ -1,0 +1,27 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Marks an event that can be triggered from a script, with a display name and description.
+/// </summary>
+[AttributeUsage(AttributeTargets.Event)]
+public class SuperTriggerEventAttribute : Attribute
+{
+	public SuperTriggerEventAttribute(string name, string description)
+    {
+        this.name = name;
+        this.description = description;
+    }
+
+    public string name
+    {
+        get;
+        private set;
+    }
+
+    public string description
+    {
+        get;
+        private set;
+    }
+}

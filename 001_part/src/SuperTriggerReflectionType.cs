@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Super trigger reflection type.
+/// </summary>
+public enum SuperTriggerReflectionType
+{
+	EVENT,
+	METHOD,
+	PROPERTY
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum VirtualObjectManagerDecay
+{
+	NONE,
+	LINER,
+	QUADRATIC
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+ 
+[System.Serializable]
+public enum VirtualObjectManagerStatus
+{
+	DISABLED,
+	INITIALIZING,
+	RUNNING,
+	STOPPED,
+	FAILED
+}
