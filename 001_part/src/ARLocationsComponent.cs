@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using TouchScript.Gestures;
-using UEvent = UniEvent.UEvent;
 using System;
 using System.Linq;
 using System.Collections.Generic;

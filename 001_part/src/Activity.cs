@@ -1,5 +1,4 @@
 using System;
-using CybeRa.RIViewer.Base;
 using UnityEngine;
 using System.Xml;
 

@@ -61,7 +61,7 @@ public class ActivityController
 					if (!ex.Status.IsCommitted) { activity.AllExercisesCommitted = false; }
 					// NONE means no answer at all; ANSWEREDNONE still adds weightUnanswer to the
 					// score.
-					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.NONE) { activity.AllExercisesAnswered = false; }
+					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.UNANSWERED) { activity.AllExercisesAnswered = false; }
 
 					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT) { currentScore += ex.Attribute.weightRight; }
 					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.ANSWEREDWRONG) { currentScore += ex.Attribute.weightWrong; }

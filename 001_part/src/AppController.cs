@@ -12,10 +12,6 @@ using UnityEngine.SceneManagement;
 
 using TouchScript.Utils;
 
-using PI.Mediastore.SystemStorage;
-using PI.Mediastore.Datastore.Media;
-using PI.Security.Cryptography.File;
-
 public class AppController : MonoBehaviour
 {
     #region SDK related
@@ -1665,7 +1661,7 @@ public class AppController : MonoBehaviour
     {
         // Built packages read from the bundled path and downloaded ones from persistent storage.
         // Other modes keep the previous base path.
-        if (pkgNode.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.Built)
+        if (pkgNode.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.BuiltIn)
         {
             m_sBundleBasePath = m_sBuiltInBundleBasePath;
         }

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using TouchScript;
 using Object = UnityEngine.Object;
-using NodeCanvas.Framework;
-using NodeCanvas.Variables;
 using System.Collections.Generic;
 
 public class AudioComponent : BaseComponent {
@@ -161,7 +159,7 @@ public class AudioComponent : BaseComponent {
         AudioManager.instance.Play(guid, volume, audioClip, audioGroup);
         state = State.PLAY;
         UpdateTextures();
-        TriggerAccessEvent(AccessUtil.AccessEvent.PLAY);
+        TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
         RaiseEvent(evAudioStarted);
         RaiseEvent(audioStartedInvoker);
     }
@@ -335,7 +333,7 @@ public class AudioComponent : BaseComponent {
                     // The end events are raised before ResetAudio, so handlers still see the PLAY
                     // state. ResetAudio then raises its own reset events, so listeners get both
                     // "Audio Ended" and "Audio Reseted" for one natural end.
-                    TriggerAccessEvent(AccessUtil.AccessEvent.COMPLETE);
+                    TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
                     RaiseEvent(evAudioEnded);
                     RaiseEvent(audioEndedInvoker);
                     ResetAudio();

@@ -165,6 +165,8 @@ public abstract class BaseComponent : ActionReceiver
     /// </summary>
     public string _dateInstantiated = string.Format(CultureInfo.InvariantCulture, "{0:dd/MM/yyyy HH:mm:ss}", DateTime.MinValue);
 
+    public abstract string name { get; }
+
     public enum ComponentAcessDescription
     {
         UNVISITED = 0,

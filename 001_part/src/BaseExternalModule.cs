@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using RIBookEnumerators;
 
 /// <summary>
 /// Base for plug-in modules; when no ExternalModuleComponent sits above it, it runs standalone with

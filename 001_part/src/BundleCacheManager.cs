@@ -264,7 +264,7 @@ public class BundleCacheManager : MonoBehaviour {
 				string sCurricularItem = string.Empty;
 				// Every page is built with no horizontal page and no external scene, so
 				// LoadPageCoroutine stops after the vertical page for these.
-				Page page = new Page(index, lesson, hasS, ss, hasHP, sExternalScene, null);
+				Page page = new Page(index, lesson, hasHPage: hasHP, externalSceneName: sExternalScene, tags: null);
 				
 				XmlNodeList summaryNodes = vpageNode.SelectNodes("Summary");
 				foreach(XmlNode summaryNode in summaryNodes) {
@@ -333,8 +333,8 @@ public class BundleCacheManager : MonoBehaviour {
 			if(!CloudDBController.instance.LoadLesson(page.Path + "_Thumb.unity3d")) {
 				stopWatch.Stop();
 
-				UnifyDebugger.LogError("Error while loading scree shot -> "+page.Prefix);
-				UnifyDebugger.LogAssert("Error while loading scree shot -> "+page.Prefix);
+				UnifyDebugger.LogError("Error while loading scree shot -> "+page.Path);
+				UnifyDebugger.LogAssert("Error while loading scree shot -> "+page.Path);
 				yield break;
 			}
 			stopWatch.Stop();
@@ -361,7 +361,7 @@ public class BundleCacheManager : MonoBehaviour {
 			stopWatch.Stop();
 			// The loaded asset must be a Texture. Otherwise the cast throws and the page gets no
 			// screenshot and no event.
-			page.ScreenShot = (Texture)pageLoaded;
+			Texture screenShot = (Texture)pageLoaded;
 			
 			stopWatch.Reset();
 			stopWatch.Start();

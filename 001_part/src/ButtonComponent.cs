@@ -214,7 +214,7 @@ public class ButtonComponent : BaseComponent
 			}
 			// Reaching the last state raises the custom trigger access every time it is set, even
 			// if it was already current.
-			if(value == _numberOfStates - 1) TriggerAccessEvent(TriggerAccess.CUSTOM);
+			if(value == _numberOfStates - 1) TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 			_currentState = value;
 			UpdateTexture(); 
 			HideMeshes();
@@ -301,7 +301,7 @@ public class ButtonComponent : BaseComponent
 		{
 			if(!pressed)
 			{
-				TriggerAccessEvent(TriggerAccess.CUSTOM);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				RaiseEvent(evButtonPressed);
 				RaiseEvent(buttonPressedInvoker);
 				pressed = true;

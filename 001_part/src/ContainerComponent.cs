@@ -322,7 +322,7 @@ public class ContainerComponent : BaseComponent
 	{
         base.Start();
 
-		TriggerAccessEvent(AccessType.Open);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
         
         MetaGesture mg = imageView.gameObject.AddComponent<MetaGesture>();
         mg.TouchPointBegan += delegate(object sender, MetaGestureEventArgs args) {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// This using is for referencing the DownloadManager class (to get the status of the downloaded packages).
-using DorletroApp;
-
 public class DownloadComponent : BaseComponent
 {
 	// PROPERTIES
@@ -322,7 +319,7 @@ public class DownloadComponent : BaseComponent
 		if (node != null)
 		{
 			HierarchyNode packageNode = HierarchyManager.instance.nodeTree.GetParentPackage(node);
-			if (packageNode != null && packageNode.data.packageBuildMode == PackageBuildMode.built_in)
+			if (packageNode != null && packageNode.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.BuiltIn)
 			{
 				UnifyDebugger.Message("Built-In package found, opening location");
 				AppController.instance.OpenLocation(openLocation);
@@ -444,7 +441,7 @@ public class DownloadComponent : BaseComponent
 		HierarchyNode pkgNode = HierarchyManager.instance.nodeTree.GetNodeByURI(AppController.currentAppPrefix + "/" + packagePrefix);
 		// Built-in packages return before the initial state is applied and before the touch
 		// handler is attached, so OnTouch is never wired for them here.
-		if (pkgNode != null && pkgNode.data.packageBuildMode == PackageBuildMode.built_in)
+		if (pkgNode != null && pkgNode.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.BuiltIn)
 		{
 			UnifyDebugger.Log("Built-in package '" + packagePrefix + "'");
 			packageIsBuiltIn = true;

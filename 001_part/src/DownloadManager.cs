@@ -397,7 +397,7 @@ public class DownloadManager : MonoBehaviour {
 
     if (!downloadedRemoteMaster) {
       if (showConnectionFailurePopup) {
-        dialogBox.ShowAlertDialogWithSingleButton(TextManager.GetText("Failed to download"), TextManager.GetText("Could not connect to the internet"), TextManager.GetText("OK"));
+        dialogBox.ShowAlertDialogWithSingleButton(TextManager.GetText("Failed to download"), TextManager.GetText("Could not connect to the internet"), TextManager.GetText("OK"), null);
       }
 
       // Call dode that receive the callback for failing to connect

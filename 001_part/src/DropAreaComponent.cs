@@ -5,14 +5,11 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TouchScript;
-using TouchScript.Layers;
 using TouchScript.Hit;
 using TouchScript.Gestures;
 using TouchScript.Gestures.Simple;
 using TouchScript.Gestures.Transform;
-using TouchScript.Pointers;
 using TouchScript.Utils;
-using TouchScript.Utils.Attributes;
 using TouchScript.InputSources;
 
 /// <summary>
@@ -388,7 +385,7 @@ public class DropAreaComponent : BaseComponent
 		// snappedDragList.
 		snappedDragList.Add( drag );
 
-		TriggerAccessEvent(StateClickEvent.ON_COMPLETE);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 		
 		RaiseEvent(evAreaCompleted);
 		RaiseEvent(areaCompletedInvoker);
@@ -414,7 +411,7 @@ public class DropAreaComponent : BaseComponent
 			
 			if (areAllDropAreaCompleted)
 			{
-				TriggerAccessEvent(StateClickEvent.ON_RIGHT);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
 				RaiseEvent(evAreaFullyCompleted);
 				RaiseEvent(areaFullyCompletedInvoker);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using pdollarunity;
 using System.Xml;
 using System.Linq;
 //

@@ -1,4 +1,3 @@
-using ICSharpCode.SharpZipLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using ScormSerializer;
 
 /// <summary>
 /// Dial gauge whose pointer turns from minAngle to maxAngle as the value goes from 0 to maxValue,
@@ -289,7 +288,7 @@ public class GaugeComponent : BaseComponent
 	{
 		base.Start();
 		
-		TriggerAccessEvent(SuperTrigger.AccessType.NONE);
+		TriggerAccessEvent((int)ComponentAcessDescription.UNVISITED);
 		
 		// Captured after base.Start and before syncing from the label, so ResetValue returns to
 		// the serialized value.

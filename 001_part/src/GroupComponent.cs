@@ -208,7 +208,7 @@ public class GroupComponent : BaseComponent
 	protected override void Start ()
     {
     	base.Start();
-    	this.TriggerAccessEvent(AccessEventTypeEnum.ACCESS);
+    	this.TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
     }
 	
 	#endregion

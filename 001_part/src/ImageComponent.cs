@@ -666,7 +666,7 @@ public class ImageComponent : BaseComponent
 
     void OnImageTouch(object sender, System.EventArgs e)
     {
-        TriggerAccessEvent(TABEvent.InfoType.IMAGE_TOUCH);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
         RaiseEvent(evImageTouched);
         RaiseEvent(imageTouchedInvoker);
     }

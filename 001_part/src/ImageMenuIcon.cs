@@ -1,5 +1,4 @@
 using UnityEngine;
-using LocalDB;
 using UnityEngine.UI;
 
 /// <summary>

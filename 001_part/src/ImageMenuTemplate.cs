@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using LocalDB;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -382,12 +382,12 @@ public class LeafletComponent : BaseComponent{
 					opened = true;
 					// Each transition is reported three ways: an access trigger, the named event
 					// for the trigger system, and the C# event for direct subscribers.
-					TriggerAccessEvent(AccessType.CUSTOM1);
+					TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 					RaiseEvent(evLeafletOpened);
 					RaiseEvent(leafletOpenedInvoker);
 				} else {
 					opened = false;
-					TriggerAccessEvent(AccessType.CUSTOM2);
+					TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 					RaiseEvent(evLeafletClosed);
 					RaiseEvent(leafletClosedInvoker);
 				}

@@ -1,4 +1,3 @@
-using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 
 public class LoaderManager : MonoBehaviour

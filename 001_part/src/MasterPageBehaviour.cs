@@ -8,6 +8,7 @@ using System.Linq;
 public class MasterPageBehaviour : MonoBehaviour {
 
   public string masterPagePath;
+  public Camera mainCamera;
 
   void Start() {
     UpdateActive(AppController.CurrentLocation);

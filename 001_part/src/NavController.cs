@@ -659,7 +659,7 @@ public class NavController : MonoBehaviour
                     // different chapter than the one loaded, the previous chapter's lesson cache
                     // and loaded flag are dropped first, so the new chapter starts from a clean
                     // cache.
-                    if(AppController.CurrentPage.Type == Page.PageType.CHAPTER && currentPageToCheck.Type == Page.PageType.SUMMARY)
+                    if(AppController.CurrentPage.Type == Page.PageType.COVER && currentPageToCheck.Type == Page.PageType.SUMMARY)
                     {
                         if((currentPageToCheck.Lesson.Chapter != currentChapterLoaded))
                         {
@@ -672,7 +672,7 @@ public class NavController : MonoBehaviour
                             if(MasterData.ShowSummaryPage) {
                                 SummaryIndex index = currentPageToCheck.PageTransform.GetComponent<SummaryIndex>() as SummaryIndex;
                                 if(index) {
-                                    index.StartLoading();
+                                    index.StartLoading(true);
                                 }
                                 else {
                                     UnifyDebugger.LogError("Missing Summary Index",currentPageToCheck.PageTransform);
@@ -1057,7 +1057,7 @@ public class NavController : MonoBehaviour
     IEnumerator LoadPage(Page page, bool zigzag)
     {
         
-        if(page.Type == Page.PageType.CHAPTER)
+        if(page.Type == Page.PageType.COVER)
         {
             yield break;
         }
@@ -1224,7 +1224,7 @@ public class NavController : MonoBehaviour
                         lastPageOpened.Hide();
                     }
                 }
-                if(page.Type != Page.PageType.CHAPTER)
+                if(page.Type != Page.PageType.COVER)
                 {
                     currentChapterLoaded = AppController.CurrentChapter.data.chapter;
                     currentChapterLoaded.isChapterLoaded = true;

@@ -289,7 +289,7 @@ public class ObjectStripComponent : BaseComponent
     [SuperTriggerAction(nextObjectActionName, nextObjectActionDesc)]
     public void NextObject()
     {
-        TriggerAccessEvent(TriggerAccessType.ON_USE);
+        TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 
         // Next(false) reports false when there is no further item. With loop on, the strip then
         // jumps back to index 0; otherwise it stays where it is.
@@ -489,7 +489,7 @@ public class ObjectStripComponent : BaseComponent
 			// also Count-1, so only "Reached Last Object" and ON_FINALIZED are raised.
 			if(currentIndex == stripScrollContainer.Count-1)
 			{
-				TriggerAccessEvent(TriggerAccessType.ON_FINALIZED);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				RaiseEvent(evReachedLastObject);
 				RaiseEvent(reachedLastObjectInvoker);
 				print(evReachedLastObject);
@@ -522,7 +522,7 @@ public class ObjectStripComponent : BaseComponent
 
         // The wrapper's scroll direction must match the strip's orientation. UpdateScrolls keeps
         // this in step when orientation changes later.
-        wrapper.GetComponent<SolnonexScrollable>().type = (orientation == Orientation.HORIZONTAL) ? SolnonexScrollable.Type.HORIZONTAL : SolnonexScrollable.Type.VERTICAL;
+        wrapper.GetComponent<SolnonexScrollable>().type = (orientation == Orientation.HORIZONTAL) ? SolnonexScrollable.Type.ONLY_HORIZONTAL : SolnonexScrollable.Type.ONLY_VERTICAL;
         wrapper.GetComponent<SolnonexScrollable>().useMaskWindow = true;
         (wrapper.GetComponent<Collider>() as BoxCollider).size = new Vector3(spaceObjs, spaceObjs, 0);
 
@@ -562,7 +562,7 @@ public class ObjectStripComponent : BaseComponent
 
         // Grouped strips clip markers against the first group's MaskWindow; otherwise the strip's
         // own mask is used.
-        marker.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
+        marker.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
         
         if(isGrouped)
             marker.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
@@ -779,7 +779,7 @@ public class ObjectStripComponent : BaseComponent
 	{
 		foreach(BaseComponent comp in listObjects)
         {
-            comp.transform.parent.GetComponent<SolnonexScrollable>().type = (orientation == Orientation.HORIZONTAL) ? SolnonexScrollable.Type.HORIZONTAL : SolnonexScrollable.Type.VERTICAL;
+            comp.transform.parent.GetComponent<SolnonexScrollable>().type = (orientation == Orientation.HORIZONTAL) ? SolnonexScrollable.Type.ONLY_HORIZONTAL : SolnonexScrollable.Type.ONLY_VERTICAL;
             comp.transform.parent.GetComponent<SolnonexScrollable>().useMaskWindow = true;
 
         }
@@ -796,8 +796,8 @@ public class ObjectStripComponent : BaseComponent
 		UpdateMask();
 		UpdateScrolls();
 
-		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
-		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
+		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
 
 		if(isGrouped)
         {
@@ -827,7 +827,7 @@ public class ObjectStripComponent : BaseComponent
 
 		foreach(var marker in listMarkers)
 		{
-			marker.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
+			marker.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
 			
 			if(isGrouped)
 				marker.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
@@ -859,8 +859,8 @@ public class ObjectStripComponent : BaseComponent
     {
         base.OnInstantiate();
 
-		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
-		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK_GROUP : Image3D.EfxType.MASK);
+		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
 
 		if(isGrouped)
         {

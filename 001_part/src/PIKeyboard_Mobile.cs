@@ -33,7 +33,7 @@ public class PIKeyboard_Mobile: PIKeyboard
     public override void OpenKeyboard(string initialText, bool hideInput, KeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
     {
 		TouchScreenKeyboard.hideInput = hideInput;
-        keyboard = TouchScreenKeyboard.Open(initialText, keyboardType, autocorrection, multiline, secure, alert, textPlaceholder);
+        keyboard = TouchScreenKeyboard.Open(initialText, (TouchScreenKeyboardType)keyboardType, autocorrection, multiline, secure, alert, textPlaceholder);
     }
 
 	/// <summary>

@@ -7,8 +7,6 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
-using PririRia.Localization;
-
 /// <summary>
 /// Plays video through MovieTexture reached by reflection, so the code compiles where that type is
 /// missing.

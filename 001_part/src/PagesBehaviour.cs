@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 
 using Object = UnityEngine.Object;
-using ICSharpCode.SharpZipLib.Zip;
 
 
 

@@ -20,7 +20,7 @@ public class PaintSizeProperties {
 		for (int glToolIndex = 0 ; glToolIndex < _nGlTools ; glToolIndex++) {
 			// If CUSTOM_ELLIPSE is reached, the shift is skipped, so the loop stops adding entries
 			// for the remaining iterations.
-			if(_currentTool != (int)GL_TOOLS.CUSTOM_ELLIPSE) {
+			if(_currentTool != (int)GL_TOOLS.NONE) {
 				// Every tool starts at the same default size of 13.
 				toolSize.Add ((GL_TOOLS)_currentTool, 13);
 				_currentTool <<= (1);

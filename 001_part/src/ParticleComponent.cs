@@ -49,7 +49,7 @@ public class ParticleComponent : BaseComponent
         }
 
 		// Only the play path sends an access event; stopping sends none.
-		TriggerAccessEvent((int)AccessComponentDictionary.PARTICLE_START_CALL);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
         // Raised twice on purpose: first by name for the trigger system, then through the delegate
         // for direct subscribers.

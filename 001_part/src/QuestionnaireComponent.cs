@@ -86,7 +86,7 @@ public class QuestionnaireComponent : BaseComponent
         [SuperTriggerActionAttribute(editAnswerActionName, editAnswerActionDesc)]
         public void EditAnswer()
         {
-                TriggerAccessEvent((int)AccessComponentDictionary.QUESTIONNAIRE_EDIT_ANSWER);
+                TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
                 // Ends another active questionnaire's edit before this one takes over the
                 // keyboard.
                 if(activeQuestionnaire != null)
@@ -106,7 +106,7 @@ public class QuestionnaireComponent : BaseComponent
         [SuperTriggerActionAttribute(sendAnswerActionName, sendAnswerActionDesc)]
         public void SendAnswer()
         {
-                TriggerAccessEvent((int)AccessComponentDictionary.QUESTIONNAIRE_ANSWER);
+                TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
                 // Both flags are cleared, so Update will not call SendAnswer again once the
                 // keyboard closes.
                 prevActive = questActive =false;

@@ -132,7 +132,7 @@ class EvalLangFunction : LangFunction
         }
 
         // Spaces were removed by the evaluator, so NCalc receives compact text such as "2*(3+1)".
-        var expression = new NCalc.Expression(expressionString, NCalc.EvaluateOptions.IgnoreCase);
+        var expression = new NCalc.Expression(expressionString, NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
 
         object result = string.Empty;
 

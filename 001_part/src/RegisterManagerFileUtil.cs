@@ -5,7 +5,6 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ScormSerializer;
 using TouchScript.Gestures;
 using Path = System.IO.Path;
 

@@ -318,7 +318,7 @@ public class RollComponent : BaseComponent {
 	protected override void Start() {
 		base.Start();
 		
-		TriggerAccessEvent(AccessType.LOAD);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 	}
 
 	/// <summary>

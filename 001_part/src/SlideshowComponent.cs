@@ -1013,7 +1013,7 @@ public class SlideshowComponent : BaseComponent
         markerData.width = 16;
         markerData.height = 16;
         marker.Init(markerOffTexture, markerData);
-        marker.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
+        marker.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
         if (isGrouped)
             marker.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
         marker.transform.parent = containerMarker.transform;
@@ -1418,11 +1418,11 @@ public class SlideshowComponent : BaseComponent
         UpdateMask();
         
         UpdateScrolls();
-        arrowLeft.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        arrowRight.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        imageBackground.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        thumbnailBackground.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        imageDescription.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
+        arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        imageBackground.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        thumbnailBackground.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        imageDescription.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
 
         if (isGrouped)
         {
@@ -1440,7 +1440,7 @@ public class SlideshowComponent : BaseComponent
 
         foreach (Image3D mark in listMarkers)
         {
-            mark.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
+            mark.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
             if (isGrouped)
                 mark.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
         }
@@ -1457,11 +1457,11 @@ public class SlideshowComponent : BaseComponent
     {
         base.OnInstantiate();
 
-        arrowLeft.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        arrowRight.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        imageBackground.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        thumbnailBackground.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
-        imageDescription.SetEffects(isGrouped ? (Image3D.EfxType.COLOR | Image3D.EfxType.MASK) : Image3D.EfxType.COLOR);
+        arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        imageBackground.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        thumbnailBackground.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
+        imageDescription.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.FADE);
 
         if (isGrouped)
         {

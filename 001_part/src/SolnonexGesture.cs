@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TouchScript;
 using TouchScript.Events;
 using TouchScript.Gestures;
-using SOLNONEX;
 using TouchScript.Gestures.Simple;
 
 /// <summary>

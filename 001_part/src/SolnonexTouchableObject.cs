@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TouchScript;
 using TouchScript.Gestures;
-using SOLNONEX;
 using TouchScript.Gestures.Simple;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VELLEVAN.SuperTrigger;
 
 public class SpriteAnimationComponent : BaseComponent
 {
@@ -254,7 +253,7 @@ public class SpriteAnimationComponent : BaseComponent
 	{
 		get { return mainImage.effectType==Image3D.EfxType.ALPHA; }
 		// Leaves a masked image unchanged, so the mask effect is never replaced by this toggle.
-		set { if(mainImage.effectType!=Image3D.EfxType.MASK) mainImage.SetEffects((value)? Image3D.EfxType.ALPHA:Image3D.EfxType.NONE); }
+		set { if(mainImage.effectType!=Image3D.EfxType.MASK) mainImage.SetEffects((value)? Image3D.EfxType.ALPHA:Image3D.EfxType.NO); }
 	}
 	
 	[SuperTriggerProperty(activeFramePropertyName, activeFramePropertyDesc)]
@@ -272,7 +271,7 @@ public class SpriteAnimationComponent : BaseComponent
 		// The guard prevents a repeated play from raising a second access event or changing the
 		// direction mid-playback.
 		if (isPlaying == false) {
-			TriggerAccessEvent(Step.type.ANIMATION_PLAYED);
+			TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 			inc = 1;
 			isPlaying = true;
 		}
@@ -284,7 +283,7 @@ public class SpriteAnimationComponent : BaseComponent
     	// The guard ensures the finished events are raised only once per playback.
     	if (isPlaying == true) {
 			isPlaying = false;
-            TriggerAccessEvent(Step.type.ANIMATION_FINISHED);
+            TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 			RaiseEvent(evAnimationFinished);
 			RaiseEvent(animationFinishedInvoker);
 		}
@@ -434,7 +433,7 @@ public class SpriteAnimationComponent : BaseComponent
 			else if (animationIndex == spriteNumber)
 			{
 				// we are now at the end of the animation
-                TriggerAccessEvent(Step.type.ANIMATION_FINISHED);
+                TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
 					StopAnimation();
@@ -459,7 +458,7 @@ public class SpriteAnimationComponent : BaseComponent
 			else if (animationIndex == -1)
 			{
 				// we are now at the beginning of the animation
-                TriggerAccessEvent(Step.type.ANIMATION_FINISHED);
+                TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
 					StopAnimation();

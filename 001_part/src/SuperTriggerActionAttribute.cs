@@ -12,7 +12,7 @@ public class SuperTriggerActionAttribute : Attribute
     /// The parameters hold display labels for the method's arguments; if none are given, the array
     /// is empty, not null.
     /// </summary>
-    public SuperTriggerActionAttribute(string name, string description, params string[] parameters)
+    public SuperTriggerActionAttribute(string name = null, string description = null, params string[] parameters)
     {
         this.name = name;
         this.description = description;
@@ -22,13 +22,13 @@ public class SuperTriggerActionAttribute : Attribute
     public string name
     {
         get;
-        private set;
+        set;
     }
 
     public string description
     {
         get;
-        private set;
+        set;
     }
 
     public string[] parameters

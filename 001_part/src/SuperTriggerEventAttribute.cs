@@ -7,7 +7,7 @@ using UnityEngine;
 [AttributeUsage(AttributeTargets.Event)]
 public class SuperTriggerEventAttribute : Attribute
 {
-	public SuperTriggerEventAttribute(string name, string description)
+	public SuperTriggerEventAttribute(string name = null, string description = null)
     {
         this.name = name;
         this.description = description;
@@ -16,12 +16,12 @@ public class SuperTriggerEventAttribute : Attribute
     public string name
     {
         get;
-        private set;
+        set;
     }
 
     public string description
     {
         get;
-        private set;
+        set;
     }
 }

@@ -7,7 +7,7 @@ using System;
 [AttributeUsage(AttributeTargets.Property)]
 public class SuperTriggerPropertyAttribute : Attribute
 {
-    public SuperTriggerPropertyAttribute(string name, string description)
+    public SuperTriggerPropertyAttribute(string name = null, string description = null)
     {
         this.name = name;
         this.description = description;
@@ -16,12 +16,12 @@ public class SuperTriggerPropertyAttribute : Attribute
     public string name
     {
         get;
-        private set;
+        set;
     }
 
     public string description
     {
         get;
-        private set;
+        set;
     }
 }

@@ -150,7 +150,7 @@ public class SystemActions : BaseComponent
                 _actionsList.Add(prefix + "Forward Chapter", ForwardHistory_Chapter);
 
                 //Hierarchy clear actions
-                HierarchyNode[] notebooks = HierarchyManager.instance.nodeTree.GetChildNodes();
+                HierarchyNode[] notebooks = HierarchyManager.instance.nodeTree.GetChildNodes(null);
 
                 foreach (HierarchyNode notebook in notebooks)
                 {
@@ -346,7 +346,7 @@ public class SystemActions : BaseComponent
         Dictionary<string, int> listDownloads = new Dictionary<string, int>();
         Dictionary<string, bool> itemsRegistered = new Dictionary<string, bool>();
 
-        List<Notebook> notebooks = MasterData.GetNotebooks(MasterData.m_sCurrentBook);
+        Notebook[] notebooks = MasterData.GetNotebooks(MasterData.m_sCurrentBook);
         foreach (Notebook nb in notebooks)
         {
             string key = DownloadManager.DownloadStatePPKey + nb.Prefix;

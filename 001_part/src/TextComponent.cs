@@ -645,7 +645,7 @@ public class TextComponent : BaseComponent
             // ALPHA.
             if (mainImage.effectType != Image3D.EfxType.MASK)
             {
-                mainImage.SetEffects(value == false ? Image3D.EfxType.NONE : Image3D.EfxType.ALPHA);
+                mainImage.SetEffects(value == false ? Image3D.EfxType.NO : Image3D.EfxType.ALPHA);
             }
         }
     }
@@ -1118,7 +1118,7 @@ public class TextComponent : BaseComponent
 
         // Every step counts as a click for access tracking, including the zero step made by
         // ReadFromPlayerPrefs.
-        TriggerAccessEvent(AccessBehaviourGroupState.Type.CLICK);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
         //trigger event (label value changed)
         RaiseEvent(evValueChanged);

@@ -6,7 +6,7 @@ using System.Linq;
 using TouchScript.Gestures;
 using TouchScript.Events;
 
-using ThreeDViewObjectManagerEvent = ThreeDViewObjectManager.SimpleEvent;
+using ThreeDViewObjectManagerEvent = ThreeDViewObjectManager.SimpleAction;
 using ThreeDViewObjectManagerAction = ThreeDViewObjectManager.SimpleAction;
 using System;
 
@@ -837,7 +837,7 @@ public class ThreeDViewComponent : BaseComponent
     {
         base.Start();
 
-        TriggerAccessEvent(ADVContentAccessType.VIEW_3D);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
         // save w/e we can
         startContainerPosition = container3D.transform.localPosition;

@@ -3360,7 +3360,7 @@ public class ThreeSixtyViewComponent : BaseComponent
         }
         base.Start();
 
-        TriggerAccessEvent(AccessEventEnum.MADE_CONTACT);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
         state = State.STOP;
         lastState = State.STOP;

@@ -576,7 +576,7 @@ public class UIAudioComponent : BaseComponent
         // Audio in any group other than GENERIC or BGS is paused on disable even without Auto
         // Pause. Generic and background sounds keep playing unless Auto Pause is set. An audio
         // with no group is only paused through Auto Pause.
-        if (audioGroup != null && audioGroup.groupType != AudioManager.SoundType.GENERIC && 
+        if (audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && 
             audioGroup.groupType != AudioManager.SoundType.BGS)
         {
             Pause();
@@ -604,7 +604,7 @@ public class UIAudioComponent : BaseComponent
         {
             // For grouped audio the loop flag is replaced by the group type, so any authored Loop
             // value is overridden here. Audio without a group keeps its authored value.
-            loop = (audioGroup.groupType == AudioManager.SoundType.GENERIC || audioGroup.groupType == AudioManager.SoundType.BGS);
+            loop = (audioGroup.groupType == AudioManager.SoundType.BGM || audioGroup.groupType == AudioManager.SoundType.BGS);
         }
 
         //Set the audioSource to be UI audio

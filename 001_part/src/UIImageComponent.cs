@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using LocalDB;
 using UnityEngine;
 using UnityEngine.UI;
 

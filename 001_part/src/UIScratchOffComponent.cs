@@ -2,7 +2,6 @@
 
 using System;
 using System.Xml.Serialization;
-using LocalDB;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

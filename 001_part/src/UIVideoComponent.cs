@@ -852,7 +852,7 @@ public class UIVideoComponent : BaseComponent
             {
                 if(AppController.CurrentPackage != null)
                 {
-                    if(AppController.CurrentPackage.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.None)
+                    if(AppController.CurrentPackage.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.BuiltIn)
                     {
                         storageMode = VideoInlineComponent.StorageMode.BuiltIn;
                     }
@@ -920,7 +920,7 @@ public class UIVideoComponent : BaseComponent
 		// Complete is triggered again here even if the threshold already triggered it.
 		playPercentage = 1f;
 
-		TriggerAccessEvent( PackageManager.AccessStatusData.AccessType.Complete );
+		TriggerAccessEvent( (int)ComponentAcessDescription.COMPLETED );
 
         RaiseEvent(evVideoEnded);
         RaiseEvent(videoEndedInvoker);
@@ -1093,7 +1093,7 @@ public class UIVideoComponent : BaseComponent
 				// the registered-complete event fire at most once per component lifetime, even
 				// across loops or replays.
 				if (!completedYet) {
-					TriggerAccessEvent (PackageManager.AccessStatusData.AccessType.Complete);
+					TriggerAccessEvent ((int)ComponentAcessDescription.COMPLETED);
 					completedYet = true;
 
                     RaiseEvent(evVideoRegisteredComplete);
@@ -1273,7 +1273,7 @@ public class UIVideoComponent : BaseComponent
 
         UpdatePlayer();
 		FadeInControlBar();
-		TriggerAccessEvent( PackageManager.AccessStatusData.AccessType.Start );
+		TriggerAccessEvent( (int)ComponentAcessDescription.INCOMPLETE );
 
         RaiseEvent(evVideoStarted);
         RaiseEvent(videoStartedInvoker);

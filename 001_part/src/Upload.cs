@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using System;
 using System.Collections.Generic;
-using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
 
 [System.Serializable]

@@ -450,7 +450,7 @@ public class VRObjectComponent : BaseComponent
 
 		// Arrow presses, the touch gesture and frame changes are all wired here, so none of them
 		// respond before Start has run.
-		TriggerAccessEvent(ActionMode.Always);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 		var arrowR = this.arrowRight.GetComponent<SolnonexButtonBase>();
 		arrowR.Activate += new EventHandler<EventArgs>(OnArrowRightPress);
 		var arrowL = this.arrowLeft.GetComponent<SolnonexButtonBase>();
@@ -640,8 +640,8 @@ public class VRObjectComponent : BaseComponent
 		this.spriteAnimation.Reset();
 		UpdateCollider();
 		// Grouped components use the unlit effect and are masked by the first group's MaskWindow.
-		this.arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.DEFAULT_UNLIT : Image3D.EfxType.DEFAULT);
-		this.arrowRight.SetEffects(isGrouped ? Image3D.EfxType.DEFAULT_UNLIT : Image3D.EfxType.DEFAULT);
+		this.arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
+		this.arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
 		if (isGrouped)
 		{
 			this.arrowLeft.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
@@ -671,8 +671,8 @@ public class VRObjectComponent : BaseComponent
 		this.spriteAnimation.OnInstantiate();
 		// Restricts the sprite animation as soon as its own instantiation has run.
 		this.spriteAnimation.isRestrict = true;
-		this.arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.DEFAULT_UNLIT : Image3D.EfxType.DEFAULT);
-		this.arrowRight.SetEffects(isGrouped ? Image3D.EfxType.DEFAULT_UNLIT : Image3D.EfxType.DEFAULT);
+		this.arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
+		this.arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
 		if (isGrouped)
 		{
 			this.arrowLeft.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());

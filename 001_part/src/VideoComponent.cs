@@ -100,7 +100,7 @@ public class VideoComponent : BaseComponent
 	/// <summary>
 	/// { "name": "Video Started", "desc": "Description for the <b>Video Started</b> event." }
 	/// </summary>
-	[SuperTriggerEvent(name=videoStartedEventName, desc= videoStartedEventDesc)]
+	[SuperTriggerEvent(name=videoStartedEventName, description= videoStartedEventDesc)]
 	public event EventHandler<System.EventArgs> videoStartedEvent
 	{
 		add
@@ -116,7 +116,7 @@ public class VideoComponent : BaseComponent
 	/// <summary>
 	/// { "name": "Video Finished", "desc": "Description for the <b>Video Finished</b> event." }
 	/// </summary>
-	[SuperTriggerEvent(name=videoFinishedEventName, desc= videoFinishedEventDesc)]
+	[SuperTriggerEvent(name=videoFinishedEventName, description= videoFinishedEventDesc)]
 	public event EventHandler<System.EventArgs> videoFinishedEvent
 	{
 		add
@@ -138,7 +138,7 @@ public class VideoComponent : BaseComponent
 	/// <summary>
 	/// { "name": "Video Path", "desc": "Description for the <b>Video Path</b> property." }
 	/// </summary>
-	[SuperTriggerProperty(name=videoPathPropertyName, desc=videoPathPropertyDesc)]
+	[SuperTriggerProperty(name=videoPathPropertyName, description=videoPathPropertyDesc)]
 	public string videoPath
 	{
 		get
@@ -154,7 +154,7 @@ public class VideoComponent : BaseComponent
 	/// <summary>
 	/// { "name": "Background Image", "desc": "Description for the <b>Background Image</b> property." }
 	/// </summary>
-	[SuperTriggerProperty(name=BgImagePropertyName, desc=BgImagePropertyDesc)]
+	[SuperTriggerProperty(name=BgImagePropertyName, description=BgImagePropertyDesc)]
 	public Image3D BgImage
 	{
 		get
@@ -169,7 +169,7 @@ public class VideoComponent : BaseComponent
 	/// <summary>
 	/// { "name": "Button Image", "desc": "Description for the <b>Button Image</b> property." }
 	/// </summary>
-	[SuperTriggerProperty(name=ButtonImagePropertyName, desc=ButtonImagePropertyDesc)]
+	[SuperTriggerProperty(name=ButtonImagePropertyName, description=ButtonImagePropertyDesc)]
 	public Image3D ButtonImage
     {
 		get
@@ -209,7 +209,7 @@ public class VideoComponent : BaseComponent
 	/// { "name": "Play Video", "desc": "Description for the <b>Play Video</b> action.", "params": [
 	/// ] }
 	/// </summary>
-	[SuperTriggerAction(name=playVideoActionName, desc=playVideoActionDesc)]
+	[SuperTriggerAction(name=playVideoActionName, description=playVideoActionDesc)]
 	public void PlayVideo()
 	{
 		// Availability is checked on every play, so a file downloaded after Start is picked up
@@ -276,7 +276,7 @@ public class VideoComponent : BaseComponent
 			    return;
 			}
 
-            TriggerAccessEvent((int)eCompEvent.PLAYED);
+            TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 			//	Generic event
 			this.RaiseEvent(evVideoStarted);
 			//	Specific event
@@ -303,7 +303,7 @@ public class VideoComponent : BaseComponent
 			// VIEWED and the finished events are raised as soon as this call returns.
 			IDEFileUtil.PlayFullScreenMovie(path);
 			//	Completed
-			TriggerAccessEvent((int)eCompEvent.VIEWED);
+			TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 			//	Generic event
 			this.RaiseEvent(evVideoFinished);
 			//	Specific event

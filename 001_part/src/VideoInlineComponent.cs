@@ -3,11 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
-using DirectableDreams;
 using TouchScript.Gestures.Simple;
-using UnityEngine.Networking;
-using DorleTro;
-using PathologicalGames;
 
 
 
@@ -829,7 +825,7 @@ public class VideoInlineComponent : BaseComponent
 		{
 			if (AppController.CurrentPackage != null)
 			{
-				if (AppController.CurrentPackage.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.ExportAsZip)
+				if (AppController.CurrentPackage.data.packageBuildMode == HierarchyNodeData.PackageBuildMode.BuiltIn)
 				{
 					storageMode = StorageMode.BuiltIn;
 				}

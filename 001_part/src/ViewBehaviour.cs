@@ -89,7 +89,7 @@ public class ViewBehaviour : BaseBehaviour
     }
     const string viewActivatedEventName = "View Activated";
     const string viewActivatedEventDesc = "The selected view has been activated.";
-    public static readonly string evViewActivated = viewActivatedEventName;
+    public const string evViewActivated = viewActivatedEventName;
     
     [SuperTriggerEvent(evViewDeactivated, viewDeactivatedEventDesc)]
     public event System.EventHandler<System.EventArgs> viewDeactivatedEvent
@@ -99,7 +99,7 @@ public class ViewBehaviour : BaseBehaviour
     }
     const string viewDeactivatedEventName = "View Deactivated";
     const string viewDeactivatedEventDesc = "The selected view has been deactivated.";    
-    public static readonly string evViewDeactivated = viewDeactivatedEventName;
+    public const string evViewDeactivated = viewDeactivatedEventName;
 
     private System.EventHandler<System.EventArgs> viewActivatedInvoker;
     private System.EventHandler<System.EventArgs> viewDeactivatedInvoker;

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
-using UnifyAutomation;
 
 /// <summary>
 /// Description for the <b>VuforiaComponent</b> component.

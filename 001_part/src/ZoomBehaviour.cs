@@ -149,7 +149,7 @@ public class ZoomBehaviour : BaseBehaviour
     // ]
     // [ Events
     // zoomInStarted
-    public static readonly string evZoomInStarted                                           = "Zoom In Started";
+    public const string evZoomInStarted                                           = "Zoom In Started";
     
     [SuperTriggerEvent(evZoomInStarted, zoomInStartedEventDesc)]
     public event System.EventHandler<System.EventArgs> zoomInStartedEvent
@@ -162,7 +162,7 @@ public class ZoomBehaviour : BaseBehaviour
     const string zoomInStartedEventDesc =                                                   "The zoom in animation has begun.";
 
     // zoomInFinished
-    public static readonly string evZoomInCompleted                                         = zoomInCompletedEventName;
+    public const string evZoomInCompleted                                         = zoomInCompletedEventName;
     
     [SuperTriggerEvent(evZoomInCompleted, zoomInCompletedEventDesc)]
     public event System.EventHandler<System.EventArgs> zoomInCompletedEvent
@@ -174,7 +174,7 @@ public class ZoomBehaviour : BaseBehaviour
     const string zoomInCompletedEventDesc                                                     = "The zoom in animation has completed.";
 
     // zoomOutStarted
-    public static readonly string evZoomOutStarted                                            = zoomOutStartedEventName;
+    public const string evZoomOutStarted                                            = zoomOutStartedEventName;
     
     [SuperTriggerEvent(evZoomOutStarted, zoomOutStartedEventDesc)]
     public event System.EventHandler<System.EventArgs> zoomOutStartedEvent
@@ -186,7 +186,7 @@ public class ZoomBehaviour : BaseBehaviour
     const string zoomOutStartedEventDesc                                                      = "The zoom out animation has begun.";
 
     // zoomOutFinished
-    public static readonly string evZoomOutCompleted                                          = zoomOutCompletedEventName;
+    public const string evZoomOutCompleted                                          = zoomOutCompletedEventName;
     
     [SuperTriggerEvent(evZoomOutCompleted, zoomOutCompletedEventDesc)]
     public event System.EventHandler<System.EventArgs> zoomOutCompletedEvent
@@ -198,7 +198,7 @@ public class ZoomBehaviour : BaseBehaviour
     const string zoomOutCompletedEventDesc                                                    = "The zoom out animation has completed.";
 
     // reseted
-    public static readonly string evZoomReseted                                               = zoomResetedEventName;
+    public const string evZoomReseted                                               = zoomResetedEventName;
     
     [SuperTriggerEvent(evZoomReseted, zoomResetedEventDesc)]
     public event System.EventHandler<System.EventArgs> zoomResetedEvent

@@ -257,7 +257,7 @@ public class AnalyticsSender : MonoBehaviour
 
 			// In immediate mode every hit is flushed right away; otherwise the plugin flushes on
 			// its dispatch period.
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -358,7 +358,7 @@ public class AnalyticsSender : MonoBehaviour
 			
 			googleAnalytics.LogEvent(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -445,7 +445,7 @@ public class AnalyticsSender : MonoBehaviour
 			
 			googleAnalytics.LogException(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -541,7 +541,7 @@ public class AnalyticsSender : MonoBehaviour
 			
 			googleAnalytics.LogTiming(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -643,7 +643,7 @@ public class AnalyticsSender : MonoBehaviour
 			
 			googleAnalytics.LogSocial(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -752,7 +752,7 @@ public class AnalyticsSender : MonoBehaviour
 
 			googleAnalytics.LogTransaction(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}
@@ -870,7 +870,7 @@ public class AnalyticsSender : MonoBehaviour
 			
 			googleAnalytics.LogItem(hitBuilder);
 
-			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediate)
+			if(MasterData.AnalyticsDispathFrequency == AnalyticsManager.DispathFrequency.Immediately)
 			{
 				googleAnalytics.DispatchHits();
 			}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using TouchScript.Gestures;
-using TouchScript.Examples.CameraControl;
 using UnityEngine.UI;
 
 // RIBook External Modules can inherit from the BaseExternalModule class, and they will be instantiated entirely from RI Book

@@ -296,7 +296,7 @@ public class DataSetLoader : MonoBehaviour
 		
 		switch((VuforiaComponent.CenterMode)currentVuforiaComponent.centerMode)
 		{
-		case VuforiaComponent.CenterMode.FIRST_TARGET:
+		case VuforiaComponent.CenterMode.TARGET:
 			vuforiaBehaviour.SetWorldCenterMode(VuforiaAbstractBehaviour.WorldCenterMode.FIRST_TARGET);
 			break;
 		case VuforiaComponent.CenterMode.CAMERA:
@@ -360,11 +360,11 @@ public class DataSetLoader : MonoBehaviour
 		case VuforiaComponent.CameraDeviceMode.DEFAULT:
 			currentCameraDeviceMode = CameraDevice.CameraDeviceMode.MODE_DEFAULT;
 			break;
-		case VuforiaComponent.CameraDeviceMode.MODE_50FPS:
+		case VuforiaComponent.CameraDeviceMode.QUALITY:
 			// The 50 FPS option maps to the quality-optimised video mode.
 			currentCameraDeviceMode = CameraDevice.CameraDeviceMode.MODE_OPTIMIZE_QUALITY;
 			break;
-		case VuforiaComponent.CameraDeviceMode.MODE_OPTIMIZE_SPEED:
+		case VuforiaComponent.CameraDeviceMode.SPEED:
 			currentCameraDeviceMode = CameraDevice.CameraDeviceMode.MODE_OPTIMIZE_SPEED;
 			break;
 		default:
@@ -606,7 +606,7 @@ public class DataSetLoader : MonoBehaviour
 			{
 				GameObject instance = null;
 				
-				if(data.objectType == VuforiaComponent.ObjectType.Object3D)
+				if(data.objectType == VuforiaComponent.ObjectType.PREFAB)
 				{
 					if(data.objectToInstantiate != null)
 					{
@@ -632,7 +632,7 @@ public class DataSetLoader : MonoBehaviour
 						//parent the instance to the var
 						instance.transform.parent = data.sceneObject.transform;
 
-						ChangeLayerRecursively(data.sceneObject, LayerManager.FromFakeToReal(LayerManager.FakeLayer._1));
+						ChangeLayerRecursively(data.sceneObject, LayerManager.FromFakeToReal(1));
 						
 						//scale the OBJ
 						instance.transform.localScale = Vector3.one * data.scale;
@@ -644,7 +644,7 @@ public class DataSetLoader : MonoBehaviour
 						UnifyDebugger.Log("<color=yellow>Warning: No augmentation object specified for: " + trackableBehaviour.TrackableName + "</color>");
 					}				 
 				}
-				else if(data.objectType == VuforiaComponent.ObjectType.Video)
+				else if(data.objectType == VuforiaComponent.ObjectType.VIDEO)
 				{
 					//set Video
 					if(data.sceneObject != null)
@@ -653,7 +653,7 @@ public class DataSetLoader : MonoBehaviour
 						data.sceneObject.transform.parent = trackableBehaviour.gameObject.transform;
 						instance.transform.parent = data.sceneObject.transform;
 						
-						ChangeLayerRecursively(data.sceneObject, LayerManager.FromFakeToReal(LayerManager.FakeLayer._1));
+						ChangeLayerRecursively(data.sceneObject, LayerManager.FromFakeToReal(1));
 						
 						UIVideoComponent videoComponent = instance.GetComponent<UIVideoComponent>();
 						Vector2 videoSize = videoComponent.videoSize;
@@ -900,7 +900,7 @@ public class DataSetLoader : MonoBehaviour
 			{
 				GameObject instance = data.myTransform.gameObject;
 				
-				if(data.objectType == VuforiaComponent.ObjectType.Object3D)
+				if(data.objectType == VuforiaComponent.ObjectType.PREFAB)
 				{
 					//scale the OBJ
 					if(data.objectToInstantiate != null)
@@ -909,7 +909,7 @@ public class DataSetLoader : MonoBehaviour
 						AdjustVuforiaObject(data.sceneObject.transform, instance.transform, data);
 					}
 				}
-				else if(data.objectType == VuforiaComponent.ObjectType.Video)
+				else if(data.objectType == VuforiaComponent.ObjectType.VIDEO)
 				{
 					//set Video
 					if(data.sceneObject != null)

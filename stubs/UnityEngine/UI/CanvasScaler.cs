@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.UI's CanvasScaler (engine stand-in; see README).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    // Plain: keeps its settings; the canvas is not scaled.
+    [RequireComponent(typeof(Canvas))]
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize = 0,
+            ScaleWithScreenSize = 1,
+            ConstantPhysicalSize = 2
+        }
+
+        public enum ScreenMatchMode
+        {
+            MatchWidthOrHeight = 0,
+            Expand = 1,
+            Shrink = 2
+        }
+
+        [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
+        [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
+        [SerializeField] private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
+        [SerializeField] private float m_MatchWidthOrHeight;
+
+        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
+        public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
+        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
+        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
+    }
+}
