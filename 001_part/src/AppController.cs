@@ -444,16 +444,15 @@ public class AppController : MonoBehaviour
                     // holds for the other BuildInfo keys.
                     string appPrefix = line.Replace("App:", "");
                     currentAppPrefix = appPrefix;
-
-                    // CurrentApp is looked up before its app XML is parsed below, so it relies on
-                    // nodes from any earlier load. It can stay null on a fresh tree.
-                    CurrentApp = hierarchyManager.nodeTree.GetChildNodes(null).Where(n => n.data.prefix == currentAppPrefix).FirstOrDefault();
+                    MasterData.m_sCurrentBook = MasterData.GetBookByPrefix(appPrefix);
 
                     string appXmlPath = m_sBundleBasePath + appPrefix + ".xml";
 
                     UnifyDebugger.Log("Opening APP(" + appXmlPath + ") for parsing");
 
                     yield return StartCoroutine(GetAndParseAppXml(appXmlPath));
+
+                    CurrentApp = hierarchyManager.nodeTree.GetChildNodes(null).Where(n => n.data.prefix == currentAppPrefix).FirstOrDefault();
                 }
                 #endregion
 

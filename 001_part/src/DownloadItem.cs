@@ -112,8 +112,6 @@ public class DownloadItem : EqualityComparer<DownloadItem>
 		
 		if (obj.type == ItemType.Video)
 		{
-			// Convert.ToInt32 throws OverflowException if the CRC value does not fit in an int,
-			// for example any value above int.MaxValue. The hash then fails instead of wrapping.
 			hash = Convert.ToInt32(HashUtil.CalculateCRC32(obj.videoHash));
 		}
 		else

@@ -13,7 +13,7 @@ public static class HashUtil
 		return Encryption.MD5Sum(input);
 	}
 
-	public static uint CalculateCRC32(string input)
+	public static int CalculateCRC32(string input)
 	{
 		if (crcTable == null)
 		{
@@ -35,6 +35,6 @@ public static class HashUtil
 		{
 			crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
 		}
-		return crc ^ 0xFFFFFFFFu;
+		return unchecked((int)(crc ^ 0xFFFFFFFFu));
 	}
 }

@@ -1480,6 +1480,41 @@ public static class MasterData
 			);
 			
 			m_sBooks.Add(newBook);
+
+			List<Notebook> notebooks = new List<Notebook>();
+			foreach (XmlNode nbNode in bookNode.SelectNodes("./Notebook"))
+			{
+				string nbPrefix = nbNode.Attributes["prefix"].Value;
+				XmlAttribute nameAttr = nbNode.Attributes["name"];
+				XmlAttribute versionAttr = nbNode.Attributes["version"];
+				int nbVersion = 0;
+				if (versionAttr != null)
+				{
+					int.TryParse(versionAttr.Value, out nbVersion);
+				}
+				Notebook nb = new Notebook(nameAttr != null ? nameAttr.Value : nbPrefix, nbPrefix, newBook, nbVersion);
+
+				XmlAttribute statusAttr = nbNode.Attributes["status"];
+				switch (statusAttr != null ? statusAttr.Value : "Built-in")
+				{
+					case "Available":
+						nb.m_BuildState = Notebook.NotebookBuildState.Download;
+						break;
+					case "Unavailable":
+						nb.m_BuildState = Notebook.NotebookBuildState.Unavailable;
+						break;
+					case "Hidden":
+						nb.m_BuildState = Notebook.NotebookBuildState.Hidden;
+						break;
+				}
+				XmlAttribute inAppIDAttr = nbNode.Attributes["inAppID"];
+				if (inAppIDAttr != null)
+				{
+					nb.m_inAppID = inAppIDAttr.Value;
+				}
+				notebooks.Add(nb);
+			}
+			m_sNotebooks[bookPrefix] = notebooks;
 		}
 		
 		isXMLParsed = true;

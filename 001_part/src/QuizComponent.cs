@@ -1859,7 +1859,7 @@ public class QuizComponent : BaseComponent
                     answerTimestamp = System.DateTime.Now;
                 }
 
-                XmlNode stateNode = quizNode.SelectSingleNode("./State");
+                XmlNode stateNode = quizNode.Attributes.GetNamedItem("state");
                 if (stateNode != null)
                 {
                     if (string.Equals(stateNode.Value, QuizState.CORRECT.ToString()))

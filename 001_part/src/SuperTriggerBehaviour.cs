@@ -249,7 +249,7 @@ public class SuperTriggerBehaviour : BaseBehaviour {
 
 			try {
 				eventInfo = triggerEvent.eventSource.TryGetType().GetEvent(
-					triggerEvent.eventSource.key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					triggerEvent.eventSource.key, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 			}
 			catch(Exception e) {
 				UnifyDebugger.LogError("Error while generating Event: " + e.Message + "\n" + e.StackTrace, this.gameObject);
@@ -300,7 +300,7 @@ public class SuperTriggerBehaviour : BaseBehaviour {
 					// Re-resolved because the source now points to this type and a different key.
 					try {
 						eventInfo = triggerEvent.eventSource.TryGetType().GetEvent(
-                            triggerEvent.eventSource.key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                            triggerEvent.eventSource.key, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 					}
 					catch(Exception e) {
 						UnifyDebugger.LogError("Error while generating Event: " + e.Message + "\n" + e.StackTrace, this.gameObject);

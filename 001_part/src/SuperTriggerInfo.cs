@@ -127,7 +127,7 @@ public class SuperTriggerActionTree {
             MethodInfo mInfo = null;
 
             if (actionSource.reflectionType == SuperTriggerReflectionType.PROPERTY) {
-                PropertyInfo propInfo = actionSource.TryGetType().GetProperty(actionSource.key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                PropertyInfo propInfo = actionSource.TryGetType().GetProperty(actionSource.key, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 if (propInfo != null) {
                     // A property is read through its getter, so it must have exactly zero
                     // configured parameters.
@@ -135,7 +135,7 @@ public class SuperTriggerActionTree {
                 }
             }
             else if (actionSource.reflectionType == SuperTriggerReflectionType.METHOD) {
-                mInfo = actionSource.TryGetType().GetMethod(actionSource.key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                mInfo = actionSource.TryGetType().GetMethod(actionSource.key, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             }
 
             if (mInfo == null) {

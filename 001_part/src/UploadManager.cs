@@ -10,6 +10,10 @@ public class UploadManager : MonoBehaviour {
   public static event UploadEvents onRequestUploadEvent;
   public static event UploadEvents onRequestDelegateSetupEvent;
 
+  static UploadManager() {
+    onRequestUploadEvent += FileUploader.RequestUpload;
+  }
+
   /// <summary>
   /// Does nothing when no listener has subscribed.
   /// </summary>

@@ -301,9 +301,39 @@ public class FileUploader : MonoBehaviour
 	// Upload file dialog or file from URL by default.
 	public static void CreateUploader (int id, ReturnWhenDone done, ReturnWhenDone progress, UploadCallParameters param)
 	{
-		// Creating a MonoBehaviour with new gives it no GameObject.
-		FileUploader fu = new FileUploader ();
+		FileUploader fu = new GameObject ("FileUploader").AddComponent<FileUploader> ();
 		fu.init (id, done, progress, param);
+	}
+
+	private static int lastUploadId = 0;
+
+	/// <summary>
+	/// Handles UploadManager's upload requests: one uploader for each request, reporting back to
+	/// the component that asked.
+	/// </summary>
+	public static void RequestUpload (UploadComponent component)
+	{
+		int uploadId = ++lastUploadId;
+		component.fileIdentifier = uploadId.ToString ();
+
+		UploadCallParameters param = new UploadCallParameters ();
+		param.uploadServerURL = MasterData.UploadServerURL;
+		param.uploadBucket = MasterData.UploadBucket;
+		param.filename = component.useSystemFileName ? string.Empty : component.uploadedFileName;
+		param.folderName = component.folderNameToUpload;
+		param.date = component.uploadedFileExpirationDate;
+		param.fileTypeToUpload = (int)component.fileTypeToUpload;
+		param.transferProtocol = (int)component.transferProtocol;
+		param.allowOverride = component.allowOverride;
+
+		CreateUploader (uploadId, (response) => {
+			OnFinishReturnJson r = JsonConvert.DeserializeObject<OnFinishReturnJson> (response);
+			component.UploadedFinishided (r.sucessRet, r.fileToken, r.statusUploadMsg, r.nameFile);
+		}, (response) => {
+			OnProgressReturnJson p = JsonConvert.DeserializeObject<OnProgressReturnJson> (response);
+			float fraction = p.totalBytesExpectedToSend > 0 ? (float)p.totalBytesSent / p.totalBytesExpectedToSend : 0f;
+			component.UploadProgressCallback (p.totalBytesSent, p.totalBytesExpectedToSend - p.totalBytesSent, fraction);
+		}, param);
 	}
 
 	/// <summary>

@@ -49,7 +49,7 @@ namespace UnityEngine
         }
 
         /// <summary>True when a bundle is registered for this path or URL.</summary>
-        public static bool IsRegistered(string pathOrUrl)
+        internal static bool IsRegistered(string pathOrUrl)
         {
             return Find(pathOrUrl) != null;
         }

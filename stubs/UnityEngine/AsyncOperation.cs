@@ -3,34 +3,23 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// An operation a coroutine can wait for (the frame loop polls isDone). The stand-in's loads are
-    /// from memory or disk and finish at once, so these are created already done unless a caller
-    /// (e.g. a scene load) completes them later through <see cref="SetDone"/>.
+    /// An operation a coroutine can wait for (the frame loop polls isDone). The stand-in's operations
+    /// work from memory or disk and are finished when they are handed out.
     /// </summary>
     public class AsyncOperation : YieldInstruction
     {
-        private bool m_IsDone;
-        private float m_Progress;
-
-        internal AsyncOperation(bool done = true)
+        internal AsyncOperation()
         {
-            if (done) SetDone();
         }
 
         public bool isDone
         {
-            get { return m_IsDone; }
+            get { return true; }
         }
 
         public float progress
         {
-            get { return m_Progress; }
-        }
-
-        internal void SetDone()
-        {
-            m_IsDone = true;
-            m_Progress = 1f;
+            get { return 1f; }
         }
     }
 

@@ -178,6 +178,8 @@ namespace UnityEngine
             s_QuitRequested = false;
             s_QuitSent = false;
             BuildingPrefab = false;
+            Input.Reset();
+            Screen.Reset();
         }
 
         // ==== Internal API for other engine types =================================================

@@ -146,7 +146,7 @@ namespace UnityEngine
             m_Textures[propertyName] = value;
         }
 
-        public Texture GetTexture(string propertyName)
+        private Texture GetTexture(string propertyName)
         {
             Texture t;
             return m_Textures.TryGetValue(propertyName, out t) ? t : null;

@@ -31,11 +31,6 @@ namespace UnityEngine
             get { return m_Bytes; }
         }
 
-        public override string ToString()
-        {
-            return m_Text;
-        }
-
         /// <summary>UTF-8 with or without a byte order mark (and UTF-16 when it has one).</summary>
         internal static string DecodeText(byte[] data)
         {

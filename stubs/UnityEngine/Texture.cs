@@ -299,16 +299,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Quality 75, as Unity's default.</summary>
         public byte[] EncodeToJPG()
         {
-            return EncodeToJPG(75);
-        }
-
-        public byte[] EncodeToJPG(int quality)
-        {
             if (m_Width == 0 || m_Height == 0) return null;
-            if (quality < 1) quality = 1;
-            if (quality > 100) quality = 100;
+            const int quality = 75;
             using (MemoryStream ms = new MemoryStream())
             {
                 new StbImageWriteSharp.ImageWriter().WriteJpg(TopDownBytes(3), m_Width, m_Height,

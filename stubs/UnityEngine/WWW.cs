@@ -28,9 +28,7 @@ namespace UnityEngine
         private volatile bool m_IsDone;
         private byte[] m_Bytes = new byte[0];
         private string m_Error;
-        private Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
         private float m_Progress;
-        private float m_UploadProgress;
         private CancellationTokenSource m_Cancel;
         private AssetBundle m_AssetBundle;
         private bool m_AssetBundleOpened;
@@ -44,11 +42,6 @@ namespace UnityEngine
         {
             m_Url = url;
             Start(postData, headers);
-        }
-
-        public string url
-        {
-            get { return m_Url; }
         }
 
         public bool isDone
@@ -116,7 +109,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Decodes a WAV (PCM 8/16/24/32-bit or 32-bit float); other formats give an empty clip.</summary>
+        /// <summary>Decodes a WAV (PCM 8/16/24/32-bit or 32-bit float), named after the URL's file name; other formats give a silent one-sample clip.</summary>
         public AudioClip GetAudioClip(bool threeD)
         {
             return AudioClip.FromFileBytes(bytes, FileNameOf(m_Url));
@@ -218,14 +211,6 @@ namespace UnityEngine
 
                     using (HttpResponseMessage response = await s_Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token).ConfigureAwait(false))
                     {
-                        m_UploadProgress = 1f;
-                        Dictionary<string, string> rh = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                        rh["STATUS"] = "HTTP/" + response.Version.ToString(2) + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                        foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers)
-                            rh[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                        foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers)
-                            rh[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-
                         long? length = response.Content.Headers.ContentLength;
                         byte[] data;
                         using (Stream stream = await response.Content.ReadAsStreamAsync(token).ConfigureAwait(false))
@@ -242,7 +227,6 @@ namespace UnityEngine
                             data = ms.ToArray();
                         }
 
-                        m_ResponseHeaders = rh;
                         int code = (int)response.StatusCode;
                         string err = code >= 200 && code < 300 ? null : code + " " + response.ReasonPhrase;
                         Finish(data, err);
@@ -268,7 +252,6 @@ namespace UnityEngine
             m_Bytes = data ?? new byte[0];
             m_Error = error;
             m_Progress = 1f;
-            m_UploadProgress = 1f;
             m_IsDone = true;
         }
 

@@ -7,22 +7,15 @@ namespace UnityEngine
     public struct WebCamDevice
     {
         private readonly string m_Name;
-        private readonly bool m_IsFrontFacing;
 
-        public WebCamDevice(string name, bool isFrontFacing)
+        public WebCamDevice(string name)
         {
             m_Name = name;
-            m_IsFrontFacing = isFrontFacing;
         }
 
         public string name
         {
             get { return m_Name; }
-        }
-
-        public bool isFrontFacing
-        {
-            get { return m_IsFrontFacing; }
         }
     }
 
