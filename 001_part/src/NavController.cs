@@ -1051,7 +1051,7 @@ public class NavController : MonoBehaviour
                 InstantiateChapter(chapterToLoad);
             }
         }
-        bundleCache.LoadChapters(loadedChapters);
+        bundleCache.LoadChapters(new List<Chapter>(loadedChapters));
     }
     
     IEnumerator LoadPage(Page page, bool zigzag)
@@ -1125,11 +1125,11 @@ public class NavController : MonoBehaviour
 
         if(MasterData.ScreenshotsEnabled)
         {
-            bundleCache.LoadScreenShots(loadedPages);
+            bundleCache.LoadScreenShots(new List<Page>(loadedPages));
         }
         else
         {
-            bundleCache.LoadPages(loadedPages);
+            bundleCache.LoadPages(new List<Page>(loadedPages));
         }
         
         yield break;
