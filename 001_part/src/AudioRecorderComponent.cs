@@ -572,7 +572,7 @@ public class AudioRecorderComponent : BaseComponent
 	[SuperTriggerAction(stopAudioActionName, stopAudioActionDesc)]
 	public void StopAudio()
 	{
-		this.audioComponent.Reset();
+		this.audioComponent.ResetAudio();
 	}
 
 	[SuperTriggerAction(togglePlayStopActionName, togglePlayStopActionDesc)]

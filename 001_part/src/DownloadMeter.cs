@@ -18,8 +18,7 @@ public class DownloadMeter : MonoBehaviour
     public float smoothFillPeriod = 1.5f;
 
     /// <summary>
-    /// Shown value on the 0..100 scale; the tween starts from currentValue * 100, which is 100
-    /// times larger than this value.
+    /// Shown value on the 0..100 scale; the tween starts from it.
     /// </summary>
     private float currentValue = 0f;
     private bool _downloadFailed = false;
@@ -69,7 +68,7 @@ public class DownloadMeter : MonoBehaviour
         animationFinished = false;
 
         Hashtable targetIdleValues = iTween.Hash(
-            "from", this.currentValue * 100f,
+            "from", this.currentValue,
             "to", targetPercentage,
             "time", this.smoothFillPeriod,
             "onupdate", "SmoothUpdate",

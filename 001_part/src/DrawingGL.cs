@@ -336,8 +336,8 @@ public class DrawingGL : MonoBehaviour
                     case GL_TOOLS.ERASER:
                         mainTextureToUse = brushTexture;
                         materialToUse = eraserMaterial;
-                        // Mathf.Log(4, 2) is 2, so this reads toolAlpha[2], the SPRAY entry.
-                        alphaMultiplierToUse = toolAlpha[(int)Mathf.Log(4f, 2f)];
+                        // The eraser's own slot: log2 of its flag, as SetColor indexes toolAlpha.
+                        alphaMultiplierToUse = toolAlpha[(int)Mathf.Log((int)GL_TOOLS.ERASER, 2)];
                         colorToUse = eraserColor;
                         if (enableTransparency)
                         {

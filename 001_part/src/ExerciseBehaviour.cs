@@ -1207,13 +1207,16 @@ public class ExerciseBehaviour : BaseBehaviour
         ac = actController.FindActivityIn(attributes.activity);
         if (ac.AllExercisesCommitted)
         {
-            ac.timeStampAllCommited = DateTime.UtcNow;
             //            allCommitedEvent
             this.RaiseActivityAllCommitedEvent();
             // The activity lock is set after CommitActivity, because CommitActivity refuses to run
             // on a locked activity.
             if (ac.autoComplete)
                 this.CommitActivity();
+            // CommitActivity saved the activity itself: read it again so the save below keeps it.
+            actController = ActivityController.Load(true);
+            ac = actController.FindActivityIn(attributes.activity);
+            ac.timeStampAllCommited = DateTime.UtcNow;
             ac.isLocked = ac.lockAfterAllExercisesCommitted;
         }
         ActivityController.Save(actController, true, true);

@@ -1007,6 +1007,7 @@ public class ImageComponent : BaseComponent
     void iTweenComplete()
     {
         RaiseEvent(evZoomExited);
+        RaiseEvent(zoomExitedInvoker);
     }
 
     public void CloneImage(ImageComponent original)

@@ -515,8 +515,8 @@ public class PaintController : MonoBehaviour {
 				firstToolSet = true;
 			}
 
-			// Skips the resize for tool value 8, whose size has no entry in GetToolSizes.
-			if (lastSizeNumber >= 0 && toolNumber != 8) {
+			// Skips the resize for the bucket, whose size has no entry in GetToolSizes.
+			if (lastSizeNumber >= 0 && toolNumber != (int)GL_TOOLS.BUCKET) {
 				float size = sizeBoxInterface.sizeProperties[lastSizeNumber].GetToolSizes()[drawingGL.actualGlTool] / mainCam.orthographicSize;
 				drawingGL.SetToolSize(size);
 			}

@@ -95,6 +95,9 @@ public class ProgressBehaviour : BaseBehaviour
 		if( !stateChanged )
 			return;
 
+		if( progressChangedEventHandler != null )
+			progressChangedEventHandler( this, EventArgs.Empty );
+
 		ProgressGroup[] allActiveGroups = GetActiveGroups();
 
 		// With no groups loaded the loop never runs, so starting from false keeps the completion

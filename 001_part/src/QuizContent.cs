@@ -216,9 +216,8 @@ public class QuizContent
 
     public static QuizContent SelectRandom(List<QuizContent> quizes)
     {
-        // A list with a single question is treated like an empty one and yields a new blank
-        // QuizContent.
-        if (quizes.Count < 2)
+        // An empty list yields a new blank QuizContent.
+        if (quizes.Count < 1)
         {
             UnifyDebugger.Message("no quizes to select random");
             return new QuizContent();

@@ -472,12 +472,13 @@ public class TraceComponent : BaseComponent {
         }
         else if (amountCompleted >= minCompleteRate)
         {
-            // CompleteTrace raises Right itself, so with autoComplete on the Right event fires
-            // twice on this release.
+            // CompleteTrace raises Right itself; otherwise it is raised here, once either way.
             if (autoComplete) CompleteTrace();
-
-            RaiseEvent(evCompletedTraceRight);
-            RaiseEvent(completedTraceRightInvoker);
+            else
+            {
+                RaiseEvent(evCompletedTraceRight);
+                RaiseEvent(completedTraceRightInvoker);
+            }
         }
     }
     #endregion

@@ -21,15 +21,12 @@ public class UIAlertDialog : UIBaseDialog {
 			newButton.transform.localScale = Vector3.one;
 			newButton.GetComponentInChildren<Text> ().text = option;
 
-			// With a null action, the buttons show but do nothing and the dialog stays open.
-			if (action != null) {
-				newButton.onClick.AddListener (() => {
-				    // The label text is read on click, so the callback gets the option string. Any
-				    // click closes the whole dialog.
-				    action(newButton.GetComponentInChildren<Text>().text);
-					GameObject.Destroy(this.gameObject);
-				});
-			}
+			newButton.onClick.AddListener (() => {
+			    // The label text is read on click, so the callback (if any) gets the option string.
+			    // Any click closes the whole dialog.
+			    if (action != null) action(newButton.GetComponentInChildren<Text>().text);
+				GameObject.Destroy(this.gameObject);
+			});
 		}
 		buttonBase.gameObject.SetActive (false);
 	}

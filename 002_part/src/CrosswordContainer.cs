@@ -535,9 +535,11 @@ public class CrosswordContainer : MonoBehaviour {
 					break;
 				} 
 				if (lastSelected != null) {
-					lastSelected.Select();
 					hintText.text = lastSelected.hint;
-				} 
+					lastSelected.Select();
+				} else {
+					checkGameEnded ();
+				}
 			} 
 		} 
 	}
@@ -579,9 +581,11 @@ public class CrosswordContainer : MonoBehaviour {
 					break;
 				} 
 				if (lastSelected != null) {
-					lastSelected.Select();
 					hintText.text = lastSelected.hint;
-				} 
+					lastSelected.Select();
+				} else {
+					checkGameEnded ();
+				}
 			} 
 		} 
 	}
@@ -634,6 +638,9 @@ public class CrosswordContainer : MonoBehaviour {
 			}
 			myController.GameOverLost();
 			KeyboardPanel.SetActive (false);
+		}
+		if (ended && wrong == 0) {
+			myController.GameOverWon();
 		}
 
 		return ended;

@@ -41,12 +41,12 @@ public class DefaultTrackableEventHandler : MonoBehaviour, ITrackableEventHandle
 		if (found && !wasFound)
 		{
 			if (onDetectTrackable != null) onDetectTrackable(trackableBehaviour);
-			if (onFindTarget != null) onFindTarget(trackableBehaviour.TrackableName);
+			if (onFindTarget != null) onFindTarget(trackableBehaviour.TrackableName + VuforiaComponent.FindTrackEventName);
 		}
 		else if (!found && wasFound)
 		{
 			if (onLoseTrackable != null) onLoseTrackable(trackableBehaviour);
-			if (onLoseTarget != null) onLoseTarget(trackableBehaviour.TrackableName);
+			if (onLoseTarget != null) onLoseTarget(trackableBehaviour.TrackableName + VuforiaComponent.FindTrackEventName);
 		}
 	}
 }

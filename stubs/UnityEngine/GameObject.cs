@@ -217,6 +217,7 @@ namespace UnityEngine
             }
 
             Component c = (Component)ObjectCloner.CreateInstance(componentType);
+            ObjectCloner.InitSerializedFields(c);
             c.EnsureRegistered();
             AttachComponent(c);
             EngineHost.UpdateComponentState(c);

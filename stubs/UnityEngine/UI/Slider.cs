@@ -1,8 +1,13 @@
 // Stand-in for UnityEngine.UI's Slider (engine stand-in; see README).
+using System;
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
-    // value is kept within minValue..maxValue. SetDirection with includeRectLayouts flips the
-    // RectTransform layout (swapping width and height when the axis changes) as Unity does.
+    // value is kept within minValue..maxValue; a change fires onValueChanged (a page's slider has
+    // its component's OnValueChanged wired there). Dragging is not simulated. SetDirection with
+    // includeRectLayouts flips the RectTransform layout (swapping width and height when the axis
+    // changes) as Unity does.
     public class Slider : Selectable
     {
         public enum Direction
@@ -12,6 +17,13 @@ namespace UnityEngine.UI
             BottomToTop = 2,
             TopToBottom = 3
         }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        public SliderEvent onValueChanged = new SliderEvent();
 
         [SerializeField] private RectTransform m_HandleRect;
         [SerializeField] private Direction m_Direction = Direction.LeftToRight;
@@ -70,7 +82,11 @@ namespace UnityEngine.UI
 
         private void Set(float input)
         {
-            m_Value = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_Value == newValue)
+                return;
+            m_Value = newValue;
+            onValueChanged.Invoke(newValue);
         }
 
         private static int AxisOf(Direction d)
