@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// C10: slideshows placed on a page as a bundle holds them (the 3D one with its image and thumbnail
+/// scroll containers, arrows, swipe receiver and markers; the UI one with its thumbnail buttons,
+/// markers and side buttons) and driven by touch, clicks and their timer.
+/// Screen 400x400, ortho size 200: screen point (x, y) is world point (x - 200, y - 200).
+/// </summary>
+public class SlideshowTests : EngineTest
+{
+    private readonly List<string> exceptions = new List<string>();
+
+    public SlideshowTests()
+    {
+        Application.logMessageReceived += OnLog;
+        Screen.SetSize(400, 400);
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        Camera camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 200;
+        cam.transform.position = new Vector3(0, 0, -500);
+    }
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        base.Dispose();
+    }
+
+    private void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception) exceptions.Add(condition);
+    }
+
+    [Fact]
+    public void ArrowsAndSwipesChangeTheShownImageAndWrapWhenLooping()
+    {
+        SlideshowComponent show = BuildSlideshow(3);
+        List<string> log = new List<string>();
+        show.changedToNextEvent += (s, e) => log.Add("next");
+        show.changedToPreviousEvent += (s, e) => log.Add("previous");
+        Assert.Equal(1, show.selectedItem);
+        Assert.True(show.listImages[0].gameObject.activeSelf);
+
+        Tap(RightArrow);
+        Assert.Equal(2, show.selectedItem);
+        Assert.True(show.listImages[1].gameObject.activeSelf);
+        Assert.False(show.listImages[0].gameObject.activeSelf);
+        Assert.Same(show.markerOnTexture, show.listMarkers[1].texture);
+        Assert.Same(show.markerOffTexture, show.listMarkers[0].texture);
+
+        Swipe(new Vector2(260, 200), new Vector2(140, 200)); // to the left: next
+        Assert.Equal(3, show.selectedItem);
+        Tap(RightArrow); // past the last one it loops to the first
+        Assert.Equal(1, show.selectedItem);
+        Tap(LeftArrow); // and before the first one to the last
+        Assert.Equal(3, show.selectedItem);
+        Assert.True(show.listImages[2].gameObject.activeSelf);
+        Assert.Equal(new[] { "next", "next", "next", "previous" }, log);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void WithoutLoopTheSlideshowStopsAtItsLastImage()
+    {
+        SlideshowComponent show = BuildSlideshow(2);
+        show.loop = false;
+        int next = 0;
+        show.changedToNextEvent += (s, e) => next++;
+
+        Tap(RightArrow);
+        Tap(RightArrow);
+        Assert.Equal(2, show.selectedItem);
+        Assert.Equal(1, next);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void UISlideshowStepsByItsButtonsStopsAtTheEndsAndWrapsWhenSliding()
+    {
+        Sprite[] art = { Art(), Art(), Art() };
+        GameObject root = Inactive("UI Slideshow");
+        root.AddComponent<RectTransform>();
+        root.AddComponent<BoxCollider>();
+        UISlideShowComponent show = root.AddComponent<UISlideShowComponent>();
+        show.mainImage = Child<Image>(root.transform, "Main");
+        show.selectedMarker = Art();
+        show.regularMarker = Art();
+        for (int i = 0; i < art.Length; i++)
+        {
+            Button thumb = Child<Button>(root.transform, "Thumb " + i);
+            thumb.gameObject.AddComponent<Image>().sprite = art[i];
+            show.images.Add(thumb);
+            show.markers.Add(Child<Image>(show.mainImage.transform, "Marker " + i));
+        }
+        show.prevButton = Child<Button>(root.transform, "Previous");
+        show.nextButton = Child<Button>(root.transform, "Next");
+        // The prefab's persistent listeners.
+        show.prevButton.onClick.AddListener(show.SelectPrev);
+        show.nextButton.onClick.AddListener(show.SelectNext);
+        root.SetActive(true);
+        Frames(1);
+        Assert.Same(art[0], show.mainImage.sprite);
+
+        Click(show.nextButton);
+        Click(show.nextButton);
+        Click(show.nextButton); // stops at the last one
+        Assert.Same(art[2], show.mainImage.sprite);
+        Assert.Same(show.selectedMarker, show.markers[2].sprite);
+        Assert.Same(show.regularMarker, show.markers[1].sprite);
+        Click(show.images[0]);
+        Click(show.prevButton); // stops at the first one
+        Assert.Same(art[0], show.mainImage.sprite);
+
+        Click(show.images[2]);
+        show.autoSlide = true;
+        show.timeToSlide = 0.5f;
+        Frames(31); // sliding on from the last one wraps to the first
+        Assert.Same(art[0], show.mainImage.sprite);
+        Assert.Same(show.selectedMarker, show.markers[0].sprite);
+        Assert.Same(show.regularMarker, show.markers[2].sprite);
+        Assert.Empty(exceptions);
+    }
+
+    // ---- page set-up -------------------------------------------------------------------------
+
+    private static readonly Vector2 LeftArrow = new Vector2(40, 200);
+    private static readonly Vector2 RightArrow = new Vector2(360, 200);
+
+    /// <summary>
+    /// The slideshow prefab with count items as the editor leaves them: image 200x100 at the
+    /// centre, arrows at x = -160 / +160, thumbnails (100 wide strip) below, markers above.
+    /// </summary>
+    private static SlideshowComponent BuildSlideshow(int count)
+    {
+        GameObject root = Inactive("Slideshow");
+        SlideshowComponent show = root.AddComponent<SlideshowComponent>();
+        show.imageBackground = Quad(root.transform, "Image Background", false);
+        show.thumbnailBackground = Quad(root.transform, "Thumbnail Background", false);
+        show.imageDescription = Quad(root.transform, "Description", false);
+        show.arrowLeft = Arrow(root.transform, "Left", -160);
+        show.arrowRight = Arrow(root.transform, "Right", 160);
+
+        show.containerImage = Child(root.transform, "Image Container");
+        GameObject images = Child(show.containerImage.transform, "Images");
+        images.AddComponent<MaskWindow>();
+        images.AddComponent<BoxCollider>().size = new Vector3(200, 100, 1);
+        images.AddComponent<TouchScript.Gestures.Simple.SimpleFlickGesture>();
+        images.AddComponent<SolnonexScrollableContainer>();
+
+        show.containerThumbnail = Child(root.transform, "Thumbnail Container");
+        show.containerThumbnail.transform.localPosition = new Vector3(0, -150, 0);
+        GameObject thumbs = Child(show.containerThumbnail.transform, "Thumbnails");
+        thumbs.AddComponent<MaskWindow>();
+        thumbs.AddComponent<SolnonexScrollableContainer>();
+
+        show.containerMarker = Child(root.transform, "Marker Container");
+        show.containerMarker.transform.localPosition = new Vector3(0, 150, 0);
+
+        show.markerOnTexture = new Texture2D(2, 2);
+        show.markerOffTexture = new Texture2D(2, 2);
+        show.imageBackgroundSize = new Vector2(200, 100);
+        show.thumbnailBackgroundSize = new Vector2(300, 100);
+        for (int i = 0; i < count; i++)
+        {
+            ImageComponent image = Image(images.transform, "Image " + i);
+            image.touchableSelf = false;
+            image.isRestrict = true;
+            Image3D thumb = Quad(thumbs.transform, "Thumb " + i, true);
+            thumb.Init(new Texture2D(10, 10), new UserData(10, 10, false));
+            SolnonexScrollable scroll = thumb.gameObject.AddComponent<SolnonexScrollable>();
+            scroll.threshold = 10;
+            scroll.type = SolnonexScrollable.Type.ONLY_HORIZONTAL;
+            thumb.gameObject.AddComponent<SolnonexButtonBase>().Activation = SolnonexButtonBase.ButtonActivation.OnTouchBeginAndThenEndWithoutSlide;
+            Quad(show.containerMarker.transform, "Marker " + i, false);
+            show.listDescriptions.Add(null);
+        }
+        show.swipeOrientation = SlideshowComponent.SwipeOrientation.HORIZONTAL;
+        root.SetActive(true);
+        Frames(2);
+        return show;
+    }
+
+    private static Image3D Arrow(Transform parent, string name, float x)
+    {
+        Image3D arrow = Quad(parent, name, true);
+        arrow.transform.localPosition = new Vector3(x, 0, -10);
+        arrow.originalSize = new Vector2(40, 40);
+        arrow.gameObject.AddComponent<SolnonexButtonBase>().Activation = SolnonexButtonBase.ButtonActivation.OnTouchBeginAndThenEnd;
+        return arrow;
+    }
+
+    private static ImageComponent Image(Transform parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        ImageComponent image = go.AddComponent<ImageComponent>();
+        image.mainImage = Quad(go.transform, "Main", true);
+        image.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
+        image.creditBG = Quad(go.transform, "Credit BG", false);
+        image.labelBG = Quad(go.transform, "Label BG", false);
+        image.fullscreenBG = Quad(go.transform, "Fullscreen BG", false);
+        image.creditMesh = Mesh(go.transform, "Credit");
+        image.labelMesh = Mesh(go.transform, "Label");
+        image.SetTexture(new Texture2D(20, 10), new UserData(20, 10, false));
+        return image;
+    }
+
+    private static GameObject Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static T Child<T>(Transform parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    private static Image3D Quad(Transform parent, string name, bool collider)
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<MeshRenderer>();
+        if (collider) go.AddComponent<BoxCollider>();
+        return go.AddComponent<Image3D>();
+    }
+
+    private static TextMesh Mesh(Transform parent, string name)
+    {
+        GameObject go = Child(parent, name);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<TextMesh>();
+    }
+
+    private static GameObject Inactive(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    private static Sprite Art()
+    {
+        return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+    }
+
+    // ---- input -------------------------------------------------------------------------------
+
+    private static void Tap(Vector2 at)
+    {
+        Input.BeginTouch(0, at);
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    private static void Swipe(Vector2 from, Vector2 to)
+    {
+        Input.BeginTouch(0, from);
+        Frames(1);
+        for (int i = 1; i <= 3; i++)
+        {
+            Input.MoveTouch(0, Vector2.Lerp(from, to, i / 3f));
+            Frames(1);
+        }
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    private static void Click(Button button)
+    {
+        ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+    }
+}
