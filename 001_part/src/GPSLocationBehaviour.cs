@@ -422,9 +422,8 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 		float a = 0f;
 		float b = 0f;
 		float cprod = 0f;
-		// The points are sorted by their distance to the GPS fix. At most
-		// maxNumberOfReferencesPerProcess of them count, so with 5 points there are at most C(5,3)
-		// = 10 triples.
+		// The points are sorted by their distance to the GPS fix, and only the
+		// maxNumberOfReferencesPerProcess nearest count, so there are at most C(5,3) = 10 triples.
 		var orderedReferencePoints = referencePoints.OrderBy(x => GPSServiceController.CalculateRelativePosition(gpsPosition, new DoubleVector3(x.latitude, x.longitude, 0)).distance).ToArray();
 		int maxNumberOfReferences = maxNumberOfReferencesPerProcess <= orderedReferencePoints.Length ? maxNumberOfReferencesPerProcess : orderedReferencePoints.Length;
 		for (int i = 0; i < maxNumberOfReferences; i++)
@@ -433,8 +432,8 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 			{
 				for (int k = j + 1; k < maxNumberOfReferences; k++)
 				{
-					currentPlaceRelation = referencePoints[j].scenePosition - referencePoints[i].scenePosition;
-					currentPlaceRelation2 = referencePoints[k].scenePosition - referencePoints[i].scenePosition;
+					currentPlaceRelation = orderedReferencePoints[j].scenePosition - orderedReferencePoints[i].scenePosition;
+					currentPlaceRelation2 = orderedReferencePoints[k].scenePosition - orderedReferencePoints[i].scenePosition;
 					// The Vector2 values are widened to Vector3 with z = 0, so this magnitude
 					// equals |x1*y2 - y1*x2|, which is twice the area of the triangle the three
 					// points form on the map. For (10,0) and (0,10) it is 100.
@@ -445,30 +444,30 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 					// collinearity is tested here, not collinearity in coordinates.
 					if (cprod <= 0.005f) continue;
 
-					firstRelation.Set(referencePoints[j].latitude - referencePoints[i].latitude, referencePoints[j].longitude - referencePoints[i].longitude, 0);
-					secondRelation.Set(referencePoints[k].latitude - referencePoints[i].latitude, referencePoints[k].longitude - referencePoints[i].longitude, 0);
+					firstRelation.Set(orderedReferencePoints[j].latitude - orderedReferencePoints[i].latitude, orderedReferencePoints[j].longitude - orderedReferencePoints[i].longitude, 0);
+					secondRelation.Set(orderedReferencePoints[k].latitude - orderedReferencePoints[i].latitude, orderedReferencePoints[k].longitude - orderedReferencePoints[i].longitude, 0);
 
 					// Solves gps - P_i = a*(P_j - P_i) + b*(P_k - P_i) in latitude/longitude for
 					// b, then for a. For example, with P_i = (0,0), P_j = (1,0), P_k = (0,1) and
 					// gps = (0.3,0.6), the result is b = 0.6 and a = 0.3. Both values divide by
 					// firstRelation.x, the latitude difference between j and i.
-					b = (float)((gpsPosition.y - referencePoints[i].longitude - firstRelation.y * (gpsPosition.x - referencePoints[i].latitude) / firstRelation.x)
+					b = (float)((gpsPosition.y - orderedReferencePoints[i].longitude - firstRelation.y * (gpsPosition.x - orderedReferencePoints[i].latitude) / firstRelation.x)
 						/ (secondRelation.y - firstRelation.y * secondRelation.x / firstRelation.x));
-					a = (float)((gpsPosition.x - referencePoints[i].latitude - secondRelation.x * b) / firstRelation.x);
+					a = (float)((gpsPosition.x - orderedReferencePoints[i].latitude - secondRelation.x * b) / firstRelation.x);
 
 					// The same a and b are applied to the map vectors, which maps the GPS fix into
 					// map space through the affine frame of this triple. In the example above,
 					// with map vectors (10,0) and (0,10), the candidate is scenePosition_i +
 					// (3,6).
-					currentPos = referencePoints[i].scenePosition + a * currentPlaceRelation + b * currentPlaceRelation2;
+					currentPos = orderedReferencePoints[i].scenePosition + a * currentPlaceRelation + b * currentPlaceRelation2;
 
 					tempPossiblePositions.Add(currentPos);
 
 					// Map units per metre for this triple: the map distance from point i to the
 					// candidate, divided by the real distance in metres from point i to the fix. A
 					// candidate 50 units away from a point 100 m off gives 0.5.
-					distanceRatio.Add((float)(referencePoints[i].scenePosition - currentPos).magnitude
-					/ GPSServiceController.CalculateRelativePosition(gpsPosition, new DoubleVector3(referencePoints[i].latitude, referencePoints[i].longitude, 0)).distance);
+					distanceRatio.Add((float)(orderedReferencePoints[i].scenePosition - currentPos).magnitude
+					/ GPSServiceController.CalculateRelativePosition(gpsPosition, new DoubleVector3(orderedReferencePoints[i].latitude, orderedReferencePoints[i].longitude, 0)).distance);
 				}
 			}
 		}

@@ -247,9 +247,9 @@ public class PIMediaPlayer_Desktop : PIMediaPlayer
             first = true;
         }
 
-        // Both flags are needed; the movie's own flag turns false at its end, which this check
-        // also stops.
-        if (isPlaying && movie.isPlaying)
+        // The movie's own flag turns false at its end; the end check below needs that, so only
+        // this player's flag is tested here.
+        if (isPlaying)
         {
             // Discard the first frames because are poor quality
             if (updateTexture && targetGameObject != null)
@@ -269,8 +269,7 @@ public class PIMediaPlayer_Desktop : PIMediaPlayer
             }
 
             elapsedTime += Time.deltaTime;
-            // This also needs movie.isPlaying false, which the enclosing check rules out, so it
-            // cannot be reached while that check stands.
+            // The end is reported once the time has run out and the movie has stopped by itself.
             if (elapsedTime >= movie.duration && !movie.isPlaying)
             {
                 if (loop)

@@ -999,6 +999,7 @@ public class QuizComponent : BaseComponent
         // and looks up the group by groupId.
         myGroup = QuizGroupsManager.instance.GetQuizGroup(guid);
         UnifyDebugger.Log("QuizComponent.Start(): (myGroup == null) ? " + (myGroup == null));
+        groupId = (myGroup == null) ? "default" : myGroup.id;
         LoadXML();
 
         // Quizzes without a group are stored under the group name "default".

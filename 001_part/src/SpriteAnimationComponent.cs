@@ -436,9 +436,7 @@ public class SpriteAnimationComponent : BaseComponent
                 TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
-					StopAnimation();
-					RaiseEvent(evAnimationFinished); // send the animationCompleteEvent to whoever is listening
-					RaiseEvent(animationFinishedInvoker);
+					StopAnimation(); // raises the animationCompleteEvent for whoever is listening
 				}
 			}
 			else
@@ -461,9 +459,7 @@ public class SpriteAnimationComponent : BaseComponent
                 TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
-					StopAnimation();
-					RaiseEvent(evAnimationFinished); // send the animationCompleteEvent to whoever is listening
-					RaiseEvent(animationFinishedInvoker);
+					StopAnimation(); // raises the animationCompleteEvent for whoever is listening
 				}
 			}
 			else

@@ -978,11 +978,11 @@ public class ThreeSixtyViewComponent : BaseComponent
 								// flips over the pole.
 								if (actualAngle - direction.x * 0.1f * speed > 85)
 								{
-									direction = new Vector3(Mathf.Max(85 - actualAngle, 0.0f), 0, 0);
+									direction = new Vector3(-Mathf.Max(85 - actualAngle, 0.0f) / (0.1f * speed), 0, 0);
 								}
 								if (actualAngle - direction.x * 0.1f * speed < -85)
 								{
-                                    direction = new Vector3(Mathf.Min((-85 - actualAngle), 0.0f), 0, 0);
+                                    direction = new Vector3(-Mathf.Min((-85 - actualAngle), 0.0f) / (0.1f * speed), 0, 0);
 								}
 
                                 CardboardManager.CardboardMainInstance.transform.Rotate(-direction * 0.1f * speed, Space.Self);
@@ -992,11 +992,11 @@ public class ThreeSixtyViewComponent : BaseComponent
                                 float actualAngle = camera3D.transform.localRotation.eulerAngles.x > 180 ? camera3D.transform.localRotation.eulerAngles.x - 360 : camera3D.transform.localRotation.eulerAngles.x;
 								if (actualAngle - direction.x * 0.1f * speed > 85)
 								{
-									direction = new Vector3(Mathf.Max(85 - actualAngle, 0.0f), 0, 0);
+									direction = new Vector3(-Mathf.Max(85 - actualAngle, 0.0f) / (0.1f * speed), 0, 0);
 								}
 								if (actualAngle - direction.x * 0.1f * speed < -85)
 								{
-                                    direction = new Vector3(Mathf.Min((-85 - actualAngle), 0.0f), 0, 0);
+                                    direction = new Vector3(-Mathf.Min((-85 - actualAngle), 0.0f) / (0.1f * speed), 0, 0);
 								}
                                 camera3D.transform.Rotate(-direction * 0.1f * speed, Space.Self);
 							}

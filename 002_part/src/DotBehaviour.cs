@@ -142,7 +142,7 @@ public class DotBehaviour : MonoBehaviour
                 
                 // I will enable the collider if the lenghtElements are equal to me or 
                 // we are on linking mode and i belong to the sequence .
-                if (module.GetLinksNumber == indice && module.Sequential || module.isLinking && module.indiceStackInput.Peek() + 1 == indice)
+                if (module.GetLinksNumber == indice && module.Sequential || module.indiceStackInput.Count > 0 && module.indiceStackInput.Peek() + 1 == indice)
                 {
 
                     myCollider.enabled = true;

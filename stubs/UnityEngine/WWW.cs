@@ -32,6 +32,7 @@ namespace UnityEngine
         private CancellationTokenSource m_Cancel;
         private AssetBundle m_AssetBundle;
         private bool m_AssetBundleOpened;
+        private MovieTexture m_Movie;
         private bool m_Disposed;
 
         public WWW(string url) : this(url, null, null)
@@ -106,6 +107,18 @@ namespace UnityEngine
                         Debug.LogError("WWW.assetBundle: no bundle is registered for '" + m_Url + "'");
                 }
                 return m_AssetBundle;
+            }
+        }
+
+        /// <summary>A MovieTexture for the file read (the same object on every call), or null before
+        /// isDone; nothing is decoded (see MovieTexture).</summary>
+        public MovieTexture movie
+        {
+            get
+            {
+                if (!m_IsDone) return null;
+                if (m_Movie == null) m_Movie = MovieTexture.FromFile(FileNameOf(m_Url));
+                return m_Movie;
             }
         }
 

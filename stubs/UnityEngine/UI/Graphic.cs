@@ -17,9 +17,12 @@ namespace UnityEngine.UI
             set { m_Color = value; }
         }
 
+        private static Material s_DefaultMaterial;
+
+        // With no material of its own a Graphic uses the shared default UI material, as in Unity.
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : (s_DefaultMaterial ?? (s_DefaultMaterial = new Material(Shader.Find("UI/Default")))); }
             set { m_Material = value; }
         }
 

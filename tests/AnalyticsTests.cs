@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J12: AnalyticsManager page views and AnalyticsBehaviour hits reach AnalyticsSender's tracker
+/// (the GoogleAnalyticsV4 stand-in), from the program's start on the sample book.
+/// </summary>
+public class AnalyticsTests : EngineTest
+{
+    private const string FirstPage = "DEMO/PKG1/CH1/L1/1";
+
+    [Fact]
+    public void OpeningAPageSendsItsPageViewAtOnceWhenDispatchIsImmediate()
+    {
+        GoogleAnalyticsV4 tracker = StartApp("Immediately");
+
+        GoogleAnalyticsV4.Hit view = Assert.Single(tracker.hits.FindAll(h => h.hitType == "screenview"));
+        Assert.Equal(FirstPage, view.parameters["cd"]);
+        Assert.Equal(FirstPage, view.parameters["cd1"]);
+        Assert.Equal("PKG1", view.parameters["cd3"]);
+        Assert.Equal("PAGE_VIEW", view.parameters["cd9"]);
+        Assert.Equal("UA-1", view.parameters["tid"]);
+        Assert.True(view.inSession);
+        Assert.True(view.dispatched);
+    }
+
+    [Fact]
+    public void AButtonPressHitWaitsForTheDispatchPeriodUntilTheAppPauses()
+    {
+        GoogleAnalyticsV4 tracker = StartApp("Often");
+        ButtonComponent button = Object.FindObjectOfType<ButtonComponent>();
+        GameObject go = new GameObject("Analytics");
+        go.SetActive(false);
+        go.transform.SetParent(button.transform, false);
+        AnalyticsBehaviour analytics = go.AddComponent<AnalyticsBehaviour>();
+        analytics.unifyDataSource[0].actionReceiver = button;
+        analytics.unifyDataSource[0].eventKey = "buttonPressedEvent";
+        analytics.triggerSource = (int)AnalyticsBehaviour.TriggerSource.EVENT;
+        analytics.dataSource = (int)AnalyticsBehaviour.DataSource.LITERAL;
+        analytics.analyticsType = (int)AnalyticsBehaviour.AnalyticsType.EVENT;
+        analytics.category = "Lesson";
+        analytics.action = "Next pressed";
+        go.SetActive(true);
+
+        button.DoTouch();
+
+        GoogleAnalyticsV4.Hit press = tracker.hits[tracker.hits.Count - 1];
+        Assert.Equal("event", press.hitType);
+        Assert.Equal("Lesson", press.parameters["ec"]);
+        Assert.Equal("Next pressed", press.parameters["ea"]);
+        Assert.Equal(FirstPage, press.parameters["cd1"]);
+        Assert.Single(tracker.hits.FindAll(h => h.hitType == "screenview"));
+        Assert.True(tracker.hits.TrueForAll(h => !h.dispatched));
+
+        EngineHost.Pause(true);
+        Assert.True(tracker.hits.TrueForAll(h => h.dispatched));
+    }
+
+    /// <summary>
+    /// Starts the sample book with analytics on (property UA-1, the given dispatch frequency) and
+    /// the analytics objects on the AppController's object, and steps until the first page is open.
+    /// </summary>
+    private GoogleAnalyticsV4 StartApp(string frequency)
+    {
+        string content = Path.Combine(folder, "content");
+        foreach (string file in Directory.GetFiles(global::Start.DefaultContentFolder, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(content, Path.GetRelativePath(global::Start.DefaultContentFolder, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        string masterPath = Path.Combine(content, "StreamingAssets", "Bundles", "Master.xml");
+        File.WriteAllText(masterPath, File.ReadAllText(masterPath).Replace("</Settings>",
+            "<SendAnalyticsData>True</SendAnalyticsData><AnalyticsPropertyID>UA-1</AnalyticsPropertyID>" +
+            "<AnalyticsDevPropertyID>UA-1</AnalyticsDevPropertyID><AnalyticsDispathFrequency>" + frequency +
+            "</AnalyticsDispathFrequency></Settings>"));
+
+        global::Start.Build(content, Path.Combine(folder, "Persistent"));
+        Frames(1);
+        GameObject app = AppController.instance.gameObject;
+        app.AddComponent<AnalyticsManager>();
+        GoogleAnalyticsV4 tracker = app.AddComponent<GoogleAnalyticsV4>();
+        app.AddComponent<AnalyticsSender>().googleAnalytics = tracker;
+        Assert.True(global::Start.RunUntilOpen(FirstPage, 600));
+        return tracker;
+    }
+}
