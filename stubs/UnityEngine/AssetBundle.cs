@@ -54,6 +54,12 @@ namespace UnityEngine
             return Find(pathOrUrl) != null;
         }
 
+        /// <summary>Registered under exactly this path or URL (no file-name match).</summary>
+        internal static bool IsRegisteredAt(string pathOrUrl)
+        {
+            return !string.IsNullOrEmpty(pathOrUrl) && s_Registry.ContainsKey(NormalizeKey(pathOrUrl));
+        }
+
         /// <summary>A new bundle object for the path or URL, or null when none is registered.</summary>
         internal static AssetBundle Open(string pathOrUrl)
         {

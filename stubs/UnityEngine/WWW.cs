@@ -146,7 +146,9 @@ namespace UnityEngine
             }
 
             string scheme = SchemeOf(m_Url);
-            if (AssetBundle.IsRegistered(m_Url))
+            bool remote = scheme == "http" || scheme == "https";
+            // A server is asked unless the host registered a bundle at exactly this URL.
+            if (remote ? AssetBundle.IsRegisteredAt(m_Url) : AssetBundle.IsRegistered(m_Url))
             {
                 byte[] data = BundleSignature;
                 if (scheme == "file" || scheme == string.Empty)
