@@ -1,0 +1,359 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>C11: containers placed on a page as a bundle places them, driven by touch and triggers.</summary>
+public class ContainerTests : EngineTest
+{
+    private readonly List<string> log = new List<string>();
+
+    public ContainerTests()
+    {
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        Camera camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
+        cam.transform.position = new Vector3(0, 0, -5000);
+        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
+        Application.logMessageReceived += OnLog;
+    }
+
+    public override void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        base.Dispose();
+    }
+
+    private void OnLog(string condition, string stackTrace, LogType type)
+    {
+        log.Add(condition);
+    }
+
+    [Fact]
+    public void HidingOrLockingAGroupHidesOrLocksWhatItHolds()
+    {
+        GameObject go = Inactive("Group");
+        GroupComponent group = go.AddComponent<GroupComponent>();
+        GameObject wrapper = new GameObject("Wrapper");
+        wrapper.transform.SetParent(go.transform, false);
+        VideoComponent video = NewVideo(wrapper.transform);
+        List<int> access = new List<int>();
+        group.onAccessComponentEvent += a => access.Add(a);
+        go.SetActive(true);
+        int started = 0;
+        video.videoStartedEvent += (s, e) => started++;
+        Frames(1);
+        Assert.Contains(3, access);
+
+        group.FireAction("Hide Component");
+        Assert.False(video.bgImage.GetComponent<Renderer>().enabled);
+        Tap(Vector2.zero);
+        Assert.Equal(0, started);                          // hidden content takes no touch
+
+        group.FireAction("Show Component");
+        Assert.True(video.bgImage.GetComponent<Renderer>().enabled);
+        Tap(Vector2.zero);
+        Assert.Equal(1, started);
+
+        group.FireAction("Disable Component Touch");
+        Assert.True(video.bgImage.GetComponent<Renderer>().enabled);
+        Tap(Vector2.zero);
+        Assert.Equal(1, started);
+    }
+
+    [Fact]
+    public void ContainerHandsTouchesAsWindowPointsToItsModuleAndListsItsActionsAndEvents()
+    {
+        GameObject go = Inactive("Container");
+        ContainerComponent container = go.AddComponent<ContainerComponent>();
+        container.imageView = NewImage("ImageView", go.transform);
+        container.imageView.gameObject.AddComponent<BoxCollider>();
+        GameObject rig = new GameObject("Rig");
+        rig.transform.SetParent(go.transform, false);
+        rig.transform.localPosition = new Vector3(10000, 0, 0);
+        container.camera3D = new GameObject("Camera3D").AddComponent<Camera>();
+        container.camera3D.transform.SetParent(rig.transform, false);
+        container.camera3D.transform.localPosition = new Vector3(0, 0, -500);
+        container.container3D = new GameObject("Container3D");
+        container.container3D.transform.SetParent(rig.transform, false);
+        new GameObject("Module").AddComponent<TemplateContainerObject>().transform.SetParent(container.container3D.transform, false);
+        int started = 0;
+        container.eventsList["Just Started"] += (s, e) => started++;
+        go.SetActive(true);
+        Frames(1);
+        Assert.Equal(1, started);
+
+        Tap(new Vector2(-128, 128));                        // a quarter in from the left, a quarter down
+        Assert.Contains("Touch began on point (x, y) = (0.2500, 0.7500)", log);
+        Assert.Contains("Touch ended on point (x, y) = (0.2500, 0.7500)", log);
+
+        container.FireAction("My Action 2");
+        Assert.Contains("Firing action \"My Action 2\"", log);
+    }
+
+    [Fact]
+    public void ExternalModuleRunsInsideItsHostThroughTheHostsActionsAndEvents()
+    {
+        GameObject go = Inactive("ExternalModule");
+        ExternalModuleComponent host = go.AddComponent<ExternalModuleComponent>();
+        GameObject module = new GameObject("Module");
+        module.transform.SetParent(go.transform, false);
+        host.theObject = module;
+        host.objectManager = module.AddComponent<TemplateExternalModule>();
+        int started = 0;
+        host.eventsList["Just Started"] += (s, e) => started++;
+        go.SetActive(true);
+        Frames(1);
+        Assert.Equal(1, started);
+
+        host.windowSize = new Vector2(640, 480);
+        Assert.Equal(new Vector2(640, 480), host.objectManager.rectSize);
+        host.FireAction("My Action N");
+        Assert.Contains("Firing action \"My Action N\"", log);
+    }
+
+    [Fact]
+    public void TappingALeafletSlidesItOpenAndClosed()
+    {
+        GameObject go = Inactive("Leaflet");
+        go.AddComponent<MaskWindow>();
+        LeafletComponent leaflet = go.AddComponent<LeafletComponent>();
+        leaflet.mainImage = NewImage("Panel", go.transform);
+        leaflet.mainImage.currentSize = new Vector2(300, 200);
+        leaflet.mainImage.gameObject.AddComponent<BoxCollider>();
+        leaflet.mainImage.gameObject.AddComponent<SolnonexScrollable>();
+        leaflet.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
+        leaflet.body = new GameObject("Body");
+        leaflet.body.transform.SetParent(leaflet.mainImage.transform, false);
+        leaflet.body.AddComponent<BoxCollider>();
+        leaflet.iconImage = NewImage("Icon", go.transform);
+        leaflet.iconImage.gameObject.AddComponent<BoxCollider>();
+        leaflet.iconImage.gameObject.AddComponent<SolnonexScrollable>();
+        leaflet.iconImage.gameObject.AddComponent<SolnonexButtonBase>();
+        SetField(leaflet, "_offset", 40f);
+        SetField(leaflet, "_oneTouch", true);
+        List<string> events = new List<string>();
+        leaflet.leafletOpenedEvent += (s, e) => events.Add("opened");
+        leaflet.leafletClosedEvent += (s, e) => events.Add("closed");
+        go.SetActive(true);
+        Frames(1);
+        float parked = leaflet.mainImage.transform.position.x;
+        Assert.Equal(Screen.width / 2f - 40 + 150, parked, 1);     // off the right edge, 40 showing
+
+        Tap(new Vector2(Screen.width / 2f - 20, 0));
+        Frames(30);
+        Assert.Equal(new[] { "opened" }, events);
+        Assert.True(leaflet.isOpened);
+        Assert.Equal(parked - 259, leaflet.mainImage.transform.position.x, 1);   // slid in by its width less the strip
+
+        Tap(new Vector2(Screen.width / 2f - 100, 0));
+        Frames(30);
+        Assert.Equal(new[] { "opened", "closed" }, events);
+        Assert.Equal(parked, leaflet.mainImage.transform.position.x, 1);
+
+        leaflet.FireAction("Open Leaflet");
+        Frames(30);
+        Assert.Equal(new[] { "opened", "closed", "opened" }, events);
+    }
+
+    [Fact]
+    public void ObjectStripArrowMovesToTheNextItemAndLoopsBackAfterTheLast()
+    {
+        GameObject go = Inactive("ObjectStrip");
+        go.AddComponent<MaskWindow>();
+        ObjectStripComponent strip = go.AddComponent<ObjectStripComponent>();
+        strip.containerObject = new GameObject("Objects");
+        strip.containerObject.transform.SetParent(go.transform, false);
+        strip.containerObject.AddComponent<SolnonexScrollableContainer>();
+        strip.containerMarker = new GameObject("Markers");
+        strip.containerMarker.transform.SetParent(go.transform, false);
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject wrapper = new GameObject("Item" + i);
+            wrapper.transform.SetParent(strip.containerObject.transform, false);
+            wrapper.AddComponent<BoxCollider>();
+            wrapper.AddComponent<SolnonexScrollable>();
+            NewSprite(wrapper.transform, new Vector2(280, 280));
+            NewImage("Marker" + i, strip.containerMarker.transform);
+        }
+        strip.arrowLeft = NewImage("ArrowLeft", go.transform);
+        strip.arrowRight = NewImage("ArrowRight", go.transform);
+        foreach (Image3D arrow in new[] { strip.arrowLeft, strip.arrowRight })
+        {
+            arrow.currentSize = new Vector2(40, 40);
+            arrow.gameObject.AddComponent<BoxCollider>();
+            arrow.gameObject.AddComponent<SolnonexButtonBase>();
+        }
+        SetField(strip, "_size", 1);                   // one item in view at a time
+        Texture on = new Texture2D(2, 2), off = new Texture2D(2, 2);
+        SetField(strip, "_markersTexture", new Texture[] { on, off });
+        List<string> events = new List<string>();
+        List<int> access = new List<int>();
+        strip.Event += (s, e) => events.Add("next");
+        strip.changedToPreviousEvent += (s, e) => events.Add("previous");
+        strip.reachedFirstObjectEvent += (s, e) => events.Add("first");
+        strip.reachedLastObjectEvent += (s, e) => events.Add("last");
+        strip.onAccessComponentEvent += a => access.Add(a);
+        go.SetActive(true);
+        Frames(1);
+        Assert.Equal(250f, strip.arrowRight.transform.position.x, 1);   // half a slot and half the arrow spacing out
+
+        TapAt(strip.arrowRight.transform.position);
+        Frames(30);
+        Assert.Equal(new[] { "next" }, events);
+        Assert.Equal(-300f, strip.containerObject.transform.localPosition.x, 1);
+        Assert.Same(on, strip.listMarkers[1].texture);
+        Assert.Same(off, strip.listMarkers[0].texture);
+
+        TapAt(strip.arrowRight.transform.position);
+        Frames(30);
+        Assert.Equal(new[] { "next", "next", "last" }, events);
+        Assert.Contains(3, access);
+
+        strip.FireAction("Next Object");                // looping: back to the first, not a step back
+        Frames(30);
+        Assert.Equal(new[] { "next", "next", "last", "first" }, events);
+        Assert.Equal(0f, strip.containerObject.transform.localPosition.x, 1);
+    }
+
+    [Fact]
+    public void RollMoveNextStepsTheContentOneRollWidthUntilItsEnd()
+    {
+        GameObject go = Inactive("Roll");
+        RollComponent roll = go.AddComponent<RollComponent>();
+        roll.pan = RollComponent.Pan.X_AXIS;
+        GameObject wrapper = new GameObject("Wrapper");
+        wrapper.transform.SetParent(go.transform, false);
+        wrapper.AddComponent<BoxCollider>();
+        wrapper.AddComponent<SolnonexScrollable>();
+        SpriteAnimationComponent content = NewSprite(wrapper.transform, new Vector2(900, 300));
+        roll.baseObject = content;
+        go.SetActive(true);
+        Frames(1);
+        Assert.Equal(300f, wrapper.transform.localPosition.x);    // the content's left edge at the roll's left edge
+
+        roll.FireAction("Move Next");
+        Assert.Equal(0f, wrapper.transform.localPosition.x);
+        roll.FireAction("Move Next");
+        Assert.Equal(-300f, wrapper.transform.localPosition.x);   // its right edge at the roll's right edge
+        roll.FireAction("Move Next");
+        Assert.Equal(-300f, wrapper.transform.localPosition.x);
+        roll.FireAction("Move Previous");
+        Assert.Equal(0f, wrapper.transform.localPosition.x);
+    }
+
+    [Fact]
+    public void PinchingInsideAScrollZoomsItsContentWithinItsLimits()
+    {
+        GameObject go = Inactive("Scroll");
+        go.AddComponent<BoxCollider>();
+        ScrollComponent scroll = go.AddComponent<ScrollComponent>();
+        scroll.mainRect = UiChild("MainRect", go.transform);
+        scroll.mainRect.sizeDelta = new Vector2(300, 300);
+        scroll.scrollRect = scroll.mainRect.gameObject.AddComponent<ScrollRect>();
+        scroll.viewport = UiChild("Viewport", scroll.mainRect);
+        scroll.viewport.gameObject.AddComponent<Image>();
+        scroll.scrollRect.horizontalScrollbar = UiChild("HorizontalBar", scroll.mainRect).gameObject.AddComponent<Scrollbar>();
+        scroll.scrollRect.verticalScrollbar = UiChild("VerticalBar", scroll.mainRect).gameObject.AddComponent<Scrollbar>();
+        RectTransform content = UiChild("Content", scroll.viewport);
+        content.gameObject.AddComponent<Image>();
+        SetField(scroll, "content", content);
+        scroll.baseObject = NewSprite(content, new Vector2(600, 600));
+        go.SetActive(true);
+        Frames(1);
+
+        Input.BeginTouch(0, new Vector2(462, 384));
+        Input.BeginTouch(1, new Vector2(562, 384));
+        Frames(1);
+        Input.MoveTouch(0, new Vector2(442, 384));          // fingers spread by 40 pixels
+        Input.MoveTouch(1, new Vector2(582, 384));
+        Frames(1);
+        Assert.Equal(3f, content.localScale.x, 3);           // 40 * 0.05 added to a scale of 1
+        Assert.Equal(2f / 7f, scroll.zoom, 3);               // on the 1..8 range
+        Assert.False(scroll.scrollRect.enabled);             // no panning while pinching
+        Input.EndTouch(0);
+        Input.EndTouch(1);
+        Frames(2);
+        Assert.True(scroll.scrollRect.enabled);
+
+        scroll.FireAction("Set Zoom to Max");
+        Assert.Equal(8f, content.localScale.x, 3);
+    }
+
+    // ---- page setup ----
+
+    private static GameObject Inactive(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    /// <summary>A full-screen video button (background, button image, collider), tapped to play.</summary>
+    private static VideoComponent NewVideo(Transform parent)
+    {
+        GameObject go = new GameObject("Video");
+        go.transform.SetParent(parent, false);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<SolnonexButtonBase>();
+        VideoComponent video = go.AddComponent<VideoComponent>();
+        video.bgImage = NewImage("Background", go.transform);
+        video.bgImage.currentSize = new Vector2(200, 150);
+        video.buttonImage = NewImage("Button", go.transform);
+        video.videoPath = "clips/intro.mp4";
+        return video;
+    }
+
+    private static SpriteAnimationComponent NewSprite(Transform parent, Vector2 size)
+    {
+        GameObject go = new GameObject("Content");
+        go.transform.SetParent(parent, false);
+        SpriteAnimationComponent sprite = go.AddComponent<SpriteAnimationComponent>();
+        sprite.mainImage = NewImage("Image", go.transform);
+        sprite.mainImage.currentSize = size;
+        return sprite;
+    }
+
+    private static Image3D NewImage(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<Image3D>();
+    }
+
+    private static RectTransform UiChild(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return (RectTransform)go.transform;
+    }
+
+    /// <summary>A finger down and up at a point of the page (world units from the screen centre).</summary>
+    private static void Tap(Vector2 world)
+    {
+        Input.BeginTouch(0, new Vector2(Screen.width / 2f + world.x, Screen.height / 2f + world.y));
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    private static void TapAt(Vector3 world)
+    {
+        Tap(new Vector2(world.x, world.y));
+    }
+
+    private static void SetField(object target, string name, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+}

@@ -1,0 +1,489 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>C14: 3D view, 360/VR view, VR objects, sprite animation, animation and particles on a page.</summary>
+public class ThreeDTests : EngineTest
+{
+    private readonly Camera camera;
+
+    public ThreeDTests()
+    {
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
+        cam.transform.position = new Vector3(0, 0, -5000);
+        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
+    }
+
+    [Fact]
+    public void DraggingAcrossThe3DViewTurnsTheModelAndAutoRotationResumesLater()
+    {
+        List<int> access = new List<int>();
+        ThreeDViewComponent view = New3DView(false, access);
+        Frames(3);
+        Assert.Contains(3, access);
+        float before = view.container3D.transform.localEulerAngles.y;
+        Frames(2);
+        Assert.Equal(Mathf.Repeat(before + 1f, 360f), view.container3D.transform.localEulerAngles.y, 2);   // 0.5 degrees a frame
+
+        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Input.BeginTouch(0, p);
+        Frames(1);
+        p.x += 30;
+        Input.MoveTouch(0, p);                           // past the pan threshold: the drag begins
+        Frames(1);
+        float atDrag = view.container3D.transform.localEulerAngles.y;
+        for (int i = 0; i < 5; i++)
+        {
+            p.x += 10;
+            Input.MoveTouch(0, p);
+            Frames(1);
+        }
+        Assert.Equal(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);  // 50 px at 0.1 degree each
+        Input.EndTouch(0);
+        Frames(60);
+        Assert.Equal(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);  // waits 2 s
+        Frames(70);
+        Assert.NotEqual(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);
+    }
+
+    [Fact]
+    public void WithGyroscopeAndCompassTheModelTurnsAgainstTheDevice()
+    {
+        SystemInfo.SetSensorSupport(true, false, true);
+        ThreeDViewComponent view = New3DView(true, null);
+        view.tryToUseCompassCorrection = true;
+        view.manualRotation = ThreeDViewComponent.Direction.BOTH;
+        Frames(1);
+
+        // Held upright facing north-east-ish (30 degrees) and tilted 20 degrees up.
+        Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 30f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
+        Input.SetCompass(30f, 30f, 5f, Vector3.forward);
+        Frames(2);
+        Assert.InRange(Quaternion.Angle(view.container3D.transform.localRotation, Quaternion.Inverse(Quaternion.Euler(-20f, 30f, 0f))), 0f, 0.5f);
+
+        view.manualRotation = ThreeDViewComponent.Direction.HORIZONTAL;
+        Input.SetCompass(90f, 90f, 5f, Vector3.right);
+        Frames(1);
+        Assert.InRange(Quaternion.Angle(view.container3D.transform.localRotation, Quaternion.Inverse(Quaternion.Euler(-20f, 90f, 0f))), 0f, 0.5f);
+    }
+
+    [Fact]
+    public void Dragging360ViewTurnsTheViewStopsTiltingAt85DegreesAndTapsReachHotspots()
+    {
+        GameObject hotspot;
+        ThreeSixtyViewComponent view = New360View(out hotspot);
+        int activated = 0;
+        hotspot.GetComponent<SolnonexButtonBase>().Activate += (s, e) => activated++;
+        List<int> access = new List<int>();
+        view.onAccessComponentEvent += a => access.Add(a);
+        Frames(1);
+        Assert.Contains(3, access);
+
+        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Input.BeginTouch(0, p);
+        Frames(1);
+        p.x += 30;
+        Input.MoveTouch(0, p);
+        Frames(1);
+        for (int i = 0; i < 5; i++)
+        {
+            p.x += 10;
+            Input.MoveTouch(0, p);
+            Frames(1);
+        }
+        Assert.Equal(355f, view.cameraNeck.localEulerAngles.y, 2);    // 50 px at 0.1 degree each
+        for (int i = 0; i < 40; i++)                                 // 3 degrees a step, far past the limit
+        {
+            p.y += 30;
+            Input.MoveTouch(0, p);
+            Frames(1);
+        }
+        Assert.Equal(85f, view.camera3D.transform.localEulerAngles.x, 1);
+        Input.EndTouch(0);
+        Frames(1);
+
+        view.camera3D.transform.localEulerAngles = Vector3.zero;     // look straight at the hotspot
+        view.StopRotation();
+        Input.BeginTouch(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+        Assert.Equal(1, activated);
+    }
+
+    [Fact]
+    public void InVrModeThePointerAimsAtWhatTheViewFacesAndTouchesIt()
+    {
+        GameObject hotspot;
+        ThreeSixtyViewComponent view = New360View(out hotspot);
+        view.vrCanvasPrefab = EngineHost.BuildPrefab(() =>
+        {
+            GameObject canvas = new GameObject("VRCanvas", typeof(RectTransform), typeof(Canvas));
+            GameObject button = new GameObject("Exit", typeof(RectTransform));
+            button.transform.SetParent(canvas.transform, false);
+            button.AddComponent<UnityEngine.UI.Image>();
+            button.AddComponent<UnityEngine.UI.Button>().image = button.GetComponent<UnityEngine.UI.Image>();
+            new GameObject("Text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
+            return canvas;
+        }).GetComponent<RectTransform>();
+        view.vrModePointerPrefab = EngineHost.BuildPrefab(() =>
+        {
+            GameObject pointer = new GameObject("Pointer");
+            VRModePointer p = pointer.AddComponent<VRModePointer>();
+            p.animator = pointer.AddComponent<Animator>();
+            p.aimBackgroundImage = new GameObject("Background", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            p.aimBackgroundImage.transform.SetParent(pointer.transform, false);
+            p.aimProgressImage = new GameObject("Progress", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            p.aimProgressImage.transform.SetParent(pointer.transform, false);
+            return pointer;
+        }).GetComponent<VRModePointer>();
+        GameObject target = Child("Target", hotspot.transform.parent);     // a video button in the panorama
+        target.SetActive(false);
+        target.transform.localPosition = new Vector3(0, 0, 300);
+        target.layer = LayerManager.FromFakeToReal(0);
+        target.AddComponent<BoxCollider>();
+        target.AddComponent<SolnonexButtonBase>();
+        VideoComponent video = target.AddComponent<VideoComponent>();
+        video.bgImage = NewImage("Background", target.transform);
+        video.bgImage.currentSize = new Vector2(100, 100);
+        video.buttonImage = NewImage("Button", target.transform);
+        video.videoPath = "clips/intro.mp4";
+        target.SetActive(true);
+        UnityEngine.Object.Destroy(hotspot);
+        List<string> events = new List<string>();
+        view.onAimEnterTargetEvent += (s, e) => events.Add("enter");
+        view.onAimTouchTargetInvokerEvent += (s, e) => events.Add("touch");
+        video.videoStartedEvent += (s, e) => events.Add("video");
+        Frames(1);
+        view.StopRotation();
+        view.camera3D.transform.localEulerAngles = Vector3.zero;
+
+        // The app keeps its scene camera (AppController caches it on its first frames).
+        typeof(AppController).GetField("sceneMainCamera", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, camera);
+        view.SetVRMode(true);
+        Frames(30);
+        VRModePointer pointer = view.camera3D.GetComponentInChildren<VRModePointer>();
+        Assert.NotNull(pointer);
+        Assert.False(camera.enabled);                              // the stereo rig draws now
+        Assert.Equal(new[] { "enter" }, events);
+        Assert.True((bool)((Dictionary<string, object>)Field(pointer.animator, "parameters"))["targetLocked"]);
+
+        pointer.TriggerObjectsTouch();                                  // the pointer's loading animation has run out
+        Assert.Equal(new[] { "enter", "video", "touch" }, events);
+
+        view.exitVRModeButton.onClick.Invoke();
+        Frames(2);
+        Assert.Null(view.camera3D.GetComponentInChildren<VRModePointer>());
+        Assert.True(camera.enabled);
+        Assert.False(view.uiButtonCanvas.gameObject.activeSelf);
+        Assert.NotNull(view.camera3D.targetTexture);                    // back to drawing into the page picture
+    }
+
+    [Fact]
+    public void With360GyroscopeTheCardboardRigSitsOnTheViewsNeckAndLooksWhereTheDeviceLooks()
+    {
+        SystemInfo.SetSensorSupport(true, false, true);
+        ThreeSixtyViewComponent view = null;
+        EngineHost.RegisterScene("RuntimeScene", () =>
+        {
+            GameObject manager = new GameObject("CardboardManager");
+            manager.AddComponent<CardboardManager>().cardboardMainPrefab = EngineHost.BuildPrefab(() =>
+            {
+                GameObject main = new GameObject("CardboardMain");
+                main.AddComponent<Cardboard>();
+                GameObject head = Child("Head", main.transform);
+                head.AddComponent<CardboardHead>();
+                GameObject eyes = Child("CbCamera", head.transform);
+                eyes.AddComponent<Camera>();
+                Child("Main Camera Left", eyes.transform).AddComponent<Camera>().gameObject.AddComponent<CardboardEye>();
+                Child("Main Camera Right", eyes.transform).AddComponent<Camera>().gameObject.AddComponent<CardboardEye>();
+                return main;
+            });
+            GameObject hotspot;
+            view = New360View(out hotspot, true);
+        });
+        UnityEngine.SceneManagement.SceneManager.LoadScene("RuntimeScene");
+        Frames(1);
+        Assert.Same(view.cameraNeck, CardboardManager.CardboardMainInstance.transform.parent);
+        Assert.Same(CardboardManager.cardboardCamera, view.camera3D);
+        Assert.Equal(10000f, view.camera3D.farClipPlane);
+
+        Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 30f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
+        Frames(1);
+        Assert.InRange(Quaternion.Angle(view.camera3D.transform.rotation, Quaternion.Euler(-20f, 30f, 0f)), 0f, 0.5f);
+    }
+
+    [Fact]
+    public void SpriteAnimationStepsThroughItsSheetOverFramesAndFinishesOnce()
+    {
+        GameObject go = new GameObject("SpriteAnimation");
+        go.SetActive(false);
+        SpriteAnimationComponent anim = go.AddComponent<SpriteAnimationComponent>();
+        anim.mainImage = NewImage("Image", go.transform);
+        anim.sheetArray = new Texture[] { new Texture2D(512, 512) };    // 2 x 2 sprites of 256
+        anim.sheetSize = new Vector2[] { new Vector2(512, 512) };
+        anim.spriteNumber = 4;
+        anim.duration = 1f;
+        go.SetActive(true);
+        List<int> frames = new List<int>();
+        List<int> access = new List<int>();
+        int finished = 0;
+        anim.changedFrameEvent += (s, e) => frames.Add(anim.activeFrame);
+        anim.animationFinishedEvent += (s, e) => finished++;
+        anim.onAccessComponentEvent += a => access.Add(a);
+        Frames(1);
+
+        anim.FireAction("Play Animation");
+        Frames(20);
+        Assert.Equal(new[] { 2 }, frames);
+        Assert.Equal(new Vector2(0.5f, 0.5f), anim.mainImage.tiling);
+        Assert.Equal(new Vector2(0.5f, 0.5f), anim.mainImage.offset);   // top right
+        Frames(70);
+        Assert.Equal(new[] { 2, 3, 4 }, frames.GetRange(0, 3));
+        Assert.Equal(new Vector2(0.5f, 0f), anim.mainImage.offset);     // bottom right
+        Assert.Equal(1, finished);
+        Assert.False(anim.isPlaying);
+        Assert.Equal(new[] { 1, 2, 3 }, access.GetRange(0, 3));   // visited, playing, completed
+    }
+
+    [Fact]
+    public void SwipingAVrObjectTurnsItFrameByFrameAndItsArrowsJumpBetweenKeyFrames()
+    {
+        GameObject go = new GameObject("VRObject");
+        go.SetActive(false);
+        go.AddComponent<BoxCollider>();
+        VRObjectComponent vr = go.AddComponent<VRObjectComponent>();
+        GameObject sprite = new GameObject("Sprite");
+        sprite.transform.SetParent(go.transform, false);
+        vr.spriteAnimation = sprite.AddComponent<SpriteAnimationComponent>();
+        vr.spriteAnimation.mainImage = NewImage("Image", sprite.transform);
+        vr.spriteAnimation.sheetArray = new Texture[] { new Texture2D(1024, 512) };   // 4 x 2 views of 256
+        vr.spriteAnimation.sheetSize = new Vector2[] { new Vector2(1024, 512) };
+        vr.spriteAnimation.spriteNumber = 8;
+        vr.spriteAnimation.loop = true;
+        vr.spriteAnimation.viewSize = 1f;
+        vr.arrowLeft = Arrow("Left", go.transform);
+        vr.arrowRight = Arrow("Right", go.transform);
+        vr.keyFrameList = new List<int> { 2, 6 };
+        go.SetActive(true);
+        List<string> events = new List<string>();
+        vr.eventsList["Reached Key Frame #1"] += (s, e) => events.Add("key 1");
+        vr.eventsList["Reached Key Frame #2"] += (s, e) => events.Add("key 2");
+        vr.changedFrameEvent += (s, e) => events.Add("frame " + vr.spriteAnimation.activeFrame);
+        Frames(1);
+
+        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f + 60);
+        Input.BeginTouch(0, p);
+        Frames(1);
+        for (int i = 0; i < 32; i++)                   // at speed 1 every 16th move turns one view
+        {
+            p.x += 5;
+            Input.MoveTouch(0, p);
+            Frames(1);
+        }
+        Input.EndTouch(0);
+        Frames(1);
+        Assert.Equal(new[] { "frame 2", "key 1", "frame 3" }, events);
+
+        events.Clear();
+        TapAt(vr.arrowRight.transform.position);
+        Assert.Equal(new[] { "frame 6", "key 2" }, events);
+        Assert.Equal(new Vector2(0.25f, 0f), vr.spriteAnimation.mainImage.offset);   // second row, second view
+        TapAt(vr.arrowRight.transform.position);         // looping: back round to the first key frame
+        TapAt(vr.arrowLeft.transform.position);
+        Assert.Equal(new[] { "frame 6", "key 2", "frame 2", "key 1", "frame 6", "key 2" }, events);
+    }
+
+    [Fact]
+    public void TouchingAnAnimatedModelRaisesItsEventAndClipActionsDriveTheAnimator()
+    {
+        GameObject go = new GameObject("Animation");
+        go.SetActive(false);
+        AnimationComponent anim = go.AddComponent<AnimationComponent>();
+        anim.container3D = new GameObject("Container");
+        anim.container3D.transform.SetParent(go.transform, false);
+        GameObject model = new GameObject("Model");
+        model.transform.SetParent(anim.container3D.transform, false);
+        model.transform.localScale = new Vector3(100, 100, 100);
+        model.AddComponent<BoxCollider>();
+        Animator animator = model.AddComponent<Animator>();
+        anim.theObject = model;
+        anim.speed = 2f;
+        go.SetActive(true);
+        int touched = 0;
+        anim.touchedEvent += (s, e) => touched++;
+        Frames(1);
+        Assert.Equal(2f, animator.speed);
+
+        Input.BeginTouch(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+        Assert.Equal(1, touched);
+
+        anim.FireAction("Play Clip #3");
+        Assert.Equal(3, ((Dictionary<string, object>)Field(animator, "parameters"))["clip"]);
+    }
+
+    [Fact]
+    public void ParticleActionsPlayAndStopTheObjectsSystemsWithTheirChildren()
+    {
+        GameObject go = new GameObject("Particle");
+        go.SetActive(false);
+        ParticleComponent particle = go.AddComponent<ParticleComponent>();
+        particle.container3D = new GameObject("Container");
+        particle.container3D.transform.SetParent(go.transform, false);
+        GameObject fire = new GameObject("Fire");
+        fire.transform.SetParent(particle.container3D.transform, false);
+        ParticleSystem flames = fire.AddComponent<ParticleSystem>();
+        GameObject sparks = new GameObject("Sparks");
+        sparks.transform.SetParent(fire.transform, false);
+        ParticleSystem sparkSystem = sparks.AddComponent<ParticleSystem>();
+        particle.theObject = fire;
+        go.SetActive(true);
+        List<int> access = new List<int>();
+        int played = 0, stopped = 0;
+        particle.onAccessComponentEvent += a => access.Add(a);
+        particle.particlePlayedEvent += (s, e) => played++;
+        particle.particleStoppedEvent += (s, e) => stopped++;
+        Frames(1);
+
+        particle.FireAction("Play Particle Animation");
+        Assert.True((bool)Field(flames, "playing"));
+        Assert.True((bool)Field(sparkSystem, "playing"));
+        Assert.Equal(1, played);
+        Assert.Contains(3, access);
+
+        particle.FireAction("Stop Particle Animation");
+        Assert.False((bool)Field(flames, "playing"));
+        Assert.False((bool)Field(sparkSystem, "playing"));
+        Assert.Equal(1, stopped);
+    }
+
+    // ---- page setup ----
+
+    public override void Dispose()
+    {
+        SystemInfo.SetSensorSupport(false, false, false);
+        typeof(AppController).GetField("sceneMainCamera", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        base.Dispose();
+    }
+
+    /// <summary>The gyroscope attitude (right-handed device frame) of a phone whose back camera
+    /// looks along the given Unity rotation.</summary>
+    private static Quaternion PhoneAttitude(Quaternion look)
+    {
+        Quaternion q = Quaternion.Euler(-90f, 0f, 0f) * look;
+        return new Quaternion(q.x, q.y, -q.z, -q.w);
+    }
+
+    /// <summary>The 3D view prefab: the picture it renders to, and far off the page its camera,
+    /// light, model container with the model and the model's touch map.</summary>
+    private static ThreeDViewComponent New3DView(bool gyroscope, List<int> access)
+    {
+        GameObject go = new GameObject("3DView");
+        go.SetActive(false);
+        ThreeDViewComponent view = go.AddComponent<ThreeDViewComponent>();
+        view.imageView = NewImage("ImageView", go.transform);
+        view.imageView.gameObject.AddComponent<BoxCollider>();
+        view.container3D = new GameObject("Container3D");
+        view.container3D.transform.SetParent(go.transform, false);
+        view.container3D.transform.localPosition = new Vector3(10000, 0, 0);
+        GameObject model = new GameObject("Model");
+        model.transform.SetParent(view.container3D.transform, false);
+        model.AddComponent<MeshRenderer>();
+        view.threeDObject = model;
+        GameObject touchMap = new GameObject("TouchMap");
+        touchMap.transform.SetParent(view.container3D.transform, false);
+        TouchMapComponent map = touchMap.AddComponent<TouchMapComponent>();
+        map.mainImage = NewImage("Image_mainImage", touchMap.transform);
+        map.mainImage.gameObject.AddComponent<BoxCollider>();
+        view.cameraContainer = new GameObject("CameraContainer");
+        view.cameraContainer.transform.SetParent(go.transform, false);
+        view.cameraContainer.transform.localPosition = new Vector3(10000, 0, 0);
+        view.camera3D = new GameObject("Camera3D").AddComponent<Camera>();
+        view.camera3D.transform.SetParent(view.cameraContainer.transform, false);
+        view.camera3D.transform.localPosition = new Vector3(0, 0, -500);
+        view.directionalLight = new GameObject("Light").AddComponent<Light>();
+        view.directionalLight.transform.SetParent(go.transform, false);
+        view.enableGyroscope = gyroscope;
+        if (access != null) view.onAccessComponentEvent += a => access.Add(a);
+        go.SetActive(true);
+        return view;
+    }
+
+    /// <summary>The 360 view prefab: its picture on the page and, far off it, the camera on its
+    /// neck, the cube, touch maps, geometry and groups; plus a hotspot button in the panorama.</summary>
+    private static ThreeSixtyViewComponent New360View(out GameObject hotspot, bool gyroscope = false)
+    {
+        GameObject go = new GameObject("View360");
+        go.SetActive(false);
+        ThreeSixtyViewComponent view = go.AddComponent<ThreeSixtyViewComponent>();
+        view.imageView = NewImage("ImageView", go.transform);
+        view.imageView.gameObject.AddComponent<BoxCollider>();
+        GameObject rig = Child("Rig", go.transform);
+        rig.transform.localPosition = new Vector3(20000, 0, 0);
+        view.cameraNeck = Child("Neck", rig.transform).transform;
+        view.camera3D = Child("Camera3D", view.cameraNeck).AddComponent<Camera>();
+        view.touchMaps = Child("TouchMaps", rig.transform);
+        view.cubeVR = Child("Cube", rig.transform);
+        foreach (string face in new[] { "Front", "Back", "Left", "Right", "Top", "Bottom" })
+            Child(face, view.cubeVR.transform).AddComponent<MeshRenderer>();
+        view.geometryContainer = Child("Geometry", rig.transform);
+        view.groupsCube = new[] { Child("Group", Child("Groups", rig.transform).transform).AddComponent<GroupComponent>() };
+        view.cardboardEventHandlerBase = go.AddComponent<CardboardEventHandlerBase>();
+        hotspot = Child("Hotspot", rig.transform);
+        hotspot.transform.localPosition = new Vector3(0, 0, 300);
+        hotspot.transform.localScale = new Vector3(100, 100, 1);
+        hotspot.layer = LayerManager.FromFakeToReal(0);
+        hotspot.AddComponent<BoxCollider>();
+        hotspot.AddComponent<SolnonexButtonBase>();
+        view.useGyro = gyroscope;
+        go.SetActive(true);
+        return view;
+    }
+
+    private static GameObject Child(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    private static Image3D Arrow(string name, Transform parent)
+    {
+        Image3D arrow = NewImage(name, parent);
+        arrow.currentSize = new Vector2(40, 40);
+        arrow.gameObject.AddComponent<BoxCollider>();
+        arrow.gameObject.AddComponent<SolnonexButtonBase>();
+        return arrow;
+    }
+
+    private static void TapAt(Vector3 world)
+    {
+        Input.BeginTouch(0, new Vector2(Screen.width / 2f + world.x, Screen.height / 2f + world.y));
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    private static Image3D NewImage(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<Image3D>();
+    }
+
+    /// <summary>What the engine stand-in keeps (it exposes only what the project reads).</summary>
+    private static object Field(object target, string name)
+    {
+        return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>C15: timer, delay, gauge, slider and touch map placed on a page as a bundle places them.</summary>
+public class TimerGaugeTests : EngineTest
+{
+    [Fact]
+    public void TimerStartedByTriggerCountsDownAndFiresTimeIsUpOnce()
+    {
+        TimerComponent timer = NewTimer(3);
+        DelayBehaviour delay = timer.gameObject.AddComponent<DelayBehaviour>();
+        delay.delayTime = 0.5f;
+        Wire(timer, "TimeStartedEvent", delay, "StartCountdown");
+        int up = 0, delayed = 0;
+        timer.TimerIsUpEvent += (s, e) => up++;
+        delay.countdownFinishedEvent += (s, e) => delayed++;
+        Frames(1);
+        Assert.Equal("00:03", timer.label.text);
+
+        timer.FireAction(TimerComponent.actionStart);
+        Frames(1);
+        Assert.Equal(TimerComponent.TimerState.RUNNING, timer.currentState);
+        Assert.Equal("00:03", timer.label.text);
+        timer.timeStamp = timer.timeStamp.AddSeconds(-1.5);    // wall time goes on
+        Frames(1);
+        Assert.Equal("00:02", timer.label.text);
+        Assert.Equal(0, up);
+
+        timer.timeStamp = timer.timeStamp.AddSeconds(-2);
+        Frames(3);
+        Assert.Equal(1, up);
+        Assert.Equal(TimerComponent.TimerState.STOPPED, timer.currentState);
+        Assert.Equal("00:00", timer.label.text);
+
+        // The delay the timer started finishes after its own 0.5 s of frame time.
+        Assert.Equal(0, delayed);
+        for (int i = 0; i < 3; i++) EngineHost.Step(0.1f);
+        Assert.Equal(0, delayed);
+        for (int i = 0; i < 3; i++) EngineHost.Step(0.1f);
+        Assert.Equal(1, delayed);
+    }
+
+    [Fact]
+    public void LoopingTimerRestartsUntilItsLastLoop()
+    {
+        TimerComponent timer = NewTimer(2);
+        timer.loop = true;
+        timer.maxLoop = 2;
+        int up = 0, over = 0;
+        timer.TimerIsUpEvent += (s, e) => up++;
+        timer.TimerAllLoopsAreOverEvent += (s, e) => over++;
+        Frames(1);
+        timer.StartTimer();
+
+        timer.timeStamp = timer.timeStamp.AddSeconds(-2.5);
+        Frames(3);
+        Assert.Equal(1, up);
+        Assert.Equal(TimerComponent.TimerState.RUNNING, timer.currentState);
+        Assert.Equal("00:02", timer.label.text);    // the next loop started half a second in
+
+        timer.timeStamp = timer.timeStamp.AddSeconds(-2);
+        Frames(1);
+        Assert.Equal(2, up);
+        Assert.Equal(1, over);
+        Assert.Equal(TimerComponent.TimerState.STOPPED, timer.currentState);
+    }
+
+    [Fact]
+    public void PausedTimeIsNotCounted()
+    {
+        TimerComponent timer = NewTimer(10);
+        Frames(1);
+        timer.StartTimer();
+        timer.timeStamp = timer.timeStamp.AddSeconds(-3.2);
+        Frames(1);
+        timer.FireAction(TimerComponent.actionPause);
+        timer.timeStamp = timer.timeStamp.AddSeconds(-60);     // a minute away while paused
+        Frames(1);
+        Assert.Equal("00:07", timer.label.text);
+
+        timer.FireAction(TimerComponent.actionStart);
+        Frames(1);
+        Assert.Equal(TimerComponent.TimerState.RUNNING, timer.currentState);
+        Assert.Equal("00:07", timer.label.text);
+    }
+
+    [Fact]
+    public void GaugeIncrementsTurnThePointerToTheValuesAngle()
+    {
+        GameObject go = Inactive("Gauge");
+        GaugeComponent gauge = go.AddComponent<GaugeComponent>();
+        gauge.backgroundImage = NewImage("Background", go.transform);
+        GameObject pivot = new GameObject("PointerPivot");
+        pivot.transform.SetParent(go.transform, false);
+        gauge.pointerImage = NewImage("Pointer", pivot.transform);
+        GameObject ghost = new GameObject("Ghost");
+        ghost.transform.SetParent(go.transform, false);
+        new GameObject("Tip").transform.SetParent(ghost.transform, false);
+        gauge.pointerGhost = ghost.transform;
+        gauge.incrementValue = 7;      // max 70, angles 113 .. -113 (authored defaults)
+        go.SetActive(true);
+        Frames(1);
+
+        for (int i = 0; i < 7; i++) gauge.FireAction("Increment");
+        Frames(60);
+        Assert.Equal(49f, gauge.currentValue);
+        Assert.Equal(Mathf.Repeat(113f - 226f * 0.7f, 360f), pivot.transform.localEulerAngles.z, 1);
+
+        for (int i = 0; i < 20; i++) gauge.FireAction("Increment");
+        gauge.FireAction("Decrement");
+        Frames(60);
+        Assert.Equal(63f, gauge.currentValue);     // held at 70, then one step down
+        Assert.Equal(Mathf.Repeat(113f - 226f * 0.9f, 360f), pivot.transform.localEulerAngles.z, 1);
+    }
+
+    [Fact]
+    public void SliderMovedByTheUserSnapsToItsStepAndReportsTheChange()
+    {
+        GameObject go = Inactive("Slider");
+        SliderComponent comp = go.AddComponent<SliderComponent>();
+        GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+        canvas.transform.SetParent(go.transform, false);
+        comp.canvasRect = canvas.GetComponent<RectTransform>();
+        GameObject sliderGo = new GameObject("Slider", typeof(RectTransform));
+        sliderGo.transform.SetParent(canvas.transform, false);
+        comp.sliderRect = sliderGo.GetComponent<RectTransform>();
+        comp.slider = sliderGo.AddComponent<Slider>();
+        comp.background = UiImage("Background", sliderGo.transform);
+        comp.fill = UiImage("Fill", sliderGo.transform);
+        comp.handle = UiImage("Handle", sliderGo.transform);
+        comp.col = go.AddComponent<BoxCollider>();
+        comp.slider.maxValue = 100;
+        comp.doStep = true;
+        comp.stepSize = 10;
+        comp.slider.onValueChanged.AddListener(v => comp.OnValueChanged());   // the bundle's wiring
+        go.SetActive(true);
+        int changed = 0;
+        comp.valueChangedEvent += (s, e) => changed++;
+        Frames(1);
+
+        comp.slider.value = 37;     // the handle dragged to 37
+        Assert.Equal(40f, comp.value);
+        Assert.True(changed > 0);
+        Assert.Equal(40f, comp.slider.value);
+        comp.slider.value = 150;
+        Assert.Equal(100f, comp.value);
+    }
+
+    [Fact]
+    public void TouchMapReportsTheColourUnderTheTouch()
+    {
+        NewCameraAndTouch();
+        GameObject go = Inactive("TouchMap");
+        TouchMapComponent map = go.AddComponent<TouchMapComponent>();
+        map.mainImage = NewImage("Image_mainImage", go.transform);
+        map.mainImage.gameObject.AddComponent<BoxCollider>();
+        Texture2D tex = new Texture2D(8, 8);
+        Color[] pixels = new Color[64];
+        for (int i = 0; i < 64; i++) pixels[i] = (i % 8) < 6 ? Color.red : Color.blue;
+        tex.SetPixels(pixels);
+        tex.Apply();
+        map.SetMapTexture(tex, new UserData(8, 8, false));   // as the editor does when authoring
+        map.numColors = 2;
+        map.size = new Vector2(200, 200);
+        go.SetActive(true);
+        List<string> events = new List<string>();
+        map.eventsList["Touched Color #1"] += (s, e) => events.Add("#1");
+        map.eventsList["Touched Color #2"] += (s, e) => events.Add("#2");
+        map.maskTouchedEvent += (s, e) => events.Add("mask");
+        Frames(1);
+
+        Tap(new Vector2(512 - 60, 384));     // u = 0.2: red, the larger region
+        Assert.Equal(new[] { "#1", "mask" }, events);
+        Assert.Equal(1, map.touchedColorIndex);
+        Tap(new Vector2(512 + 80, 384));     // u = 0.9: blue
+        Assert.Equal(new[] { "#1", "mask", "#2", "mask" }, events);
+        Assert.Equal(Color.blue, map.touchedColor);
+
+        map.ignoredColor = 2;
+        Tap(new Vector2(512 + 80, 384));
+        Assert.Equal(4, events.Count);
+    }
+
+    // ---- page setup ----
+
+    private static GameObject Inactive(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    private static TimerComponent NewTimer(int seconds)
+    {
+        GameObject go = Inactive("Timer");
+        go.AddComponent<RectTransform>().sizeDelta = new Vector2(120, 40);
+        go.AddComponent<BoxCollider>();
+        GameObject label = new GameObject("Label");
+        label.transform.SetParent(go.transform, false);
+        label.AddComponent<Text>();
+        TimerComponent timer = go.AddComponent<TimerComponent>();
+        SetField(timer, "seconds", seconds);
+        SetField(timer, "_formatTimer", "mm:ss");
+        SetField(timer, "_showTime", true);
+        go.SetActive(true);
+        return timer;
+    }
+
+    private static Image3D NewImage(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<Image3D>();
+    }
+
+    private static Image UiImage(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<Image>();
+    }
+
+    private static void NewCameraAndTouch()
+    {
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        Camera camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
+        cam.transform.position = new Vector3(0, 0, -1000);
+        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
+    }
+
+    private static void Tap(Vector2 screen)
+    {
+        Input.BeginTouch(0, screen);
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    /// <summary>A SuperTrigger from an event to an action, as BaseBehaviour's autotrigger builds it.</summary>
+    private static void Wire(ActionReceiver source, string eventName, ActionReceiver target, string method)
+    {
+        SuperTriggerBehaviour trigger = source.gameObject.AddComponent<SuperTriggerBehaviour>();
+        trigger.SetTrigger(
+            new SuperTriggerDataSource { obj = source, key = eventName, reflectionType = SuperTriggerReflectionType.EVENT },
+            new SuperTriggerDataSource { obj = target, key = method, reflectionType = SuperTriggerReflectionType.METHOD });
+    }
+
+    private static void SetField(object target, string name, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+}

@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>C13: video players placed on a page, played through the desktop media player.</summary>
+public class VideoTests : EngineTest
+{
+    public VideoTests()
+    {
+        NewCameraAndTouch();
+        // The built-in video as a player build ships it: StreamingAssets/video/<Name>.lumiere.
+        string video = Path.Combine(Application.dataPath, "StreamingAssets", "video");
+        Directory.CreateDirectory(video);
+        File.WriteAllBytes(Path.Combine(video, "Intro.lumiere"), new byte[] { 1, 2, 3 });
+        MovieTexture.SetDuration("Intro", 2f);
+    }
+
+    [Fact]
+    public void InlineVideoPlaysPausesAndEndsThroughTheDesktopPlayer()
+    {
+        VideoInlineComponent video = NewInlineVideo();
+        List<string> events = new List<string>();
+        List<int> access = new List<int>();
+        video.videoStartedEvent += (s, e) => events.Add("started");
+        video.videoPausedEvent += (s, e) => events.Add("paused");
+        video.videoResumedEvent += (s, e) => events.Add("resumed");
+        video.videoRegisteredCompleteEvent += (s, e) => events.Add("complete");
+        video.videoEndedEvent += (s, e) => events.Add("ended");
+        video.videoResetedEvent += (s, e) => events.Add("reset");
+        video.onAccessComponentEvent += a => access.Add(a);
+        Frames(70);                                  // the movie loads (the player waits a second)
+        Assert.Equal(2000, video.mediaPlayer.GetDuration());
+
+        Tap(video.imagePlay);
+        Frames(30);
+        int position = video.mediaPlayer.GetSeekPosition();
+        Assert.InRange(position, 400, 600);
+        Tap(video.mainImage);                        // a tap on the picture pauses
+        Frames(30);
+        Assert.InRange(video.mediaPlayer.GetSeekPosition(), position, position + 50);
+        Tap(video.mainImage);
+        Frames(150);
+
+        Assert.Equal(new[] { "started", "paused", "resumed", "complete", "ended", "reset" }, events);
+        Assert.Equal(new[] { 1, 2, 3 }, access.GetRange(0, 3));
+        Assert.Equal(0, video.mediaPlayer.GetSeekPosition());
+    }
+
+    [Fact]
+    public void DesktopPlayerReportsTheEndOfTheMovieOrLoopsIt()
+    {
+        GameObject go = new GameObject("Player");
+        PIMediaPlayer player = PlatformManagerFactory.AddMediaPlayer(go);
+        Assert.IsType<PIMediaPlayer_Desktop>(player);
+        int ready = 0, ended = 0;
+        player.ReadyEvent += (s, e) => ready++;
+        player.StopEvent += (s, e) => { ended++; player.Stop(); };
+        player.SetFilePath("video/Intro.mp4");
+        player.Play();                               // queued until the movie has loaded
+        Frames(70);
+        Assert.Equal(1, ready);
+        Frames(60);
+        Assert.InRange(player.GetSeekPosition(), 1000, 1300);
+        Assert.Equal(0, ended);
+        Frames(80);
+        Assert.Equal(1, ended);
+
+        player.SetLoop(true);
+        player.Play();
+        Frames(150);
+        Assert.Equal(1, ended);
+        Assert.InRange(player.GetSeekPosition(), 300, 600);   // started over after 2 s
+    }
+
+    [Fact]
+    public void UiVideoPlayedByItsButtonEndsWhenTheDesktopPlayerReportsTheEnd()
+    {
+        UIVideoComponent video = NewUiVideo();
+        List<string> events = new List<string>();
+        video.videoLoadedEvent += (s, e) => events.Add("loaded");
+        video.videoStartedEvent += (s, e) => events.Add("started");
+        video.videoPausedEvent += (s, e) => events.Add("paused");
+        video.videoRegisteredCompleteEvent += (s, e) => events.Add("complete");
+        video.videoEndedEvent += (s, e) => events.Add("ended");
+        video.videoStoppedEvent += (s, e) => events.Add("stopped");
+        Frames(1);
+
+        Click(video.playPauseButton);                // not loaded yet: the play waits for it
+        Frames(70);
+        Assert.Equal(new[] { "loaded", "started" }, events);
+        Frames(30);
+        Click(video.playPauseButton);
+        Assert.Equal("paused", events[2]);
+        Click(video.playPauseButton);
+        Frames(150);
+
+        Assert.Equal(new[] { "loaded", "started", "paused", "started", "complete", "ended", "stopped" }, events);
+        Assert.Equal(" 00:00 / 00:02 ", video.timeText.text);
+    }
+
+    [Fact]
+    public void FullscreenVideoButtonPlaysTheBuiltInMovie()
+    {
+        GameObject go = new GameObject("Video");
+        go.SetActive(false);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<SolnonexButtonBase>();
+        VideoComponent video = go.AddComponent<VideoComponent>();
+        video.bgImage = NewImage("Background", go.transform);
+        video.bgImage.currentSize = new Vector2(200, 150);
+        video.buttonImage = NewImage("Button", go.transform);
+        video.videoPath = "clips/intro.mp4";
+        go.SetActive(true);
+        List<string> events = new List<string>();
+        video.videoStartedEvent += (s, e) => events.Add("started");
+        video.videoFinishedEvent += (s, e) => events.Add("finished");
+        Frames(1);
+
+        Tap(video.bgImage);
+        Assert.Equal("video/Intro.mp4", Handheld.lastMovie);
+        Assert.Equal(new[] { "started", "finished" }, events);
+        Assert.True(Screen.autorotateToPortrait);     // the movie may turn with the device
+    }
+
+    // ---- page setup ----
+
+    /// <summary>The inline video prefab: picture, control bar with play, stop, seek and cursor, and the play icon.</summary>
+    private static VideoInlineComponent NewInlineVideo()
+    {
+        GameObject go = new GameObject("VideoInline");
+        go.SetActive(false);
+        VideoInlineComponent video = go.AddComponent<VideoInlineComponent>();
+        video.mainImage = Button("Picture", go.transform);
+        video.controlBar = new GameObject("ControlBar").transform;
+        video.controlBar.SetParent(go.transform, false);
+        video.imageBar = NewImage("Bar", video.controlBar);
+        video.imageBar.currentSize = new Vector2(440, 40);
+        video.imagePlay = Button("Play", video.controlBar);
+        video.imageStop = Button("Stop", video.controlBar);
+        video.imageSeek = NewImage("Seek", video.controlBar);
+        video.imageSeek.gameObject.AddComponent<BoxCollider>();
+        video.imageCursor = NewImage("Cursor", video.controlBar);
+        video.imagePlayOverlay = Button("PlayIcon", go.transform);
+        video.videoPath = "clips/intro.mp4";
+        video.storageMode = VideoInlineComponent.StorageMode.BuiltIn;
+        SetField(video, "_ranges", new Vector2[0]);
+        SetField(video, "_rangesCheck", new bool[0]);
+        go.SetActive(true);
+        return video;
+    }
+
+    /// <summary>The uGUI video prefab: every part the component names is a child with its UI
+    /// component; the play/pause button is wired to TogglePlayPause as the prefab wires it.</summary>
+    private static UIVideoComponent NewUiVideo()
+    {
+        GameObject go = new GameObject("UIVideo", typeof(RectTransform), typeof(Canvas));
+        go.SetActive(false);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<UnityEngine.UI.Image>();      // the fullscreen backdrop
+        UIVideoComponent video = go.AddComponent<UIVideoComponent>();
+        foreach (FieldInfo f in typeof(UIVideoComponent).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (f.FieldType == typeof(Sprite))
+            {
+                f.SetValue(video, Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero));
+                continue;
+            }
+            if (!typeof(Component).IsAssignableFrom(f.FieldType)) continue;
+            GameObject part = new GameObject(f.Name, typeof(RectTransform));
+            part.transform.SetParent(go.transform, false);
+            if (f.FieldType == typeof(UnityEngine.UI.Button)) { part.AddComponent<UnityEngine.UI.Image>(); part.AddComponent<UnityEngine.UI.Text>(); }
+            if (f.FieldType == typeof(CanvasGroup)) part.AddComponent<UnityEngine.UI.Image>();
+            if (f.FieldType == typeof(UnityEngine.UI.Mask)) part.AddComponent<UnityEngine.UI.RawImage>();
+            Component c = f.FieldType == typeof(RectTransform) ? part.transform : part.AddComponent(f.FieldType);
+            if (c is UnityEngine.UI.Button) ((UnityEngine.UI.Button)c).image = part.GetComponent<UnityEngine.UI.Image>();
+            f.SetValue(video, c);
+        }
+        video.videoPath = "clips/intro.mp4";
+        SetField(video, "_ranges", new Vector2[0]);
+        SetField(video, "_rangesCheck", new bool[0]);
+        video.imageScalePanel.gameObject.AddComponent<CanvasGroup>();
+        video.playPauseButton.onClick.AddListener(video.TogglePlayPause);
+        go.SetActive(true);
+        return video;
+    }
+
+    private static void Click(UnityEngine.UI.Button button)
+    {
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current),
+            UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+    }
+
+    private static Image3D Button(string name, Transform parent)
+    {
+        Image3D image = NewImage(name, parent);
+        image.currentSize = new Vector2(40, 40);
+        image.gameObject.AddComponent<BoxCollider>();
+        image.gameObject.AddComponent<SolnonexButtonBase>();
+        return image;
+    }
+
+    private static Image3D NewImage(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<Image3D>();
+    }
+
+    private static void NewCameraAndTouch()
+    {
+        GameObject cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        Camera camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
+        cam.transform.position = new Vector3(0, 0, -1000);
+        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
+    }
+
+    /// <summary>A finger down and up on the centre of an on-page image.</summary>
+    private static void Tap(Image3D image)
+    {
+        Vector3 p = image.transform.position;
+        Vector2 screen = new Vector2(Screen.width / 2f + p.x, Screen.height / 2f + p.y);
+        Input.BeginTouch(0, screen);
+        Frames(1);
+        Input.EndTouch(0);
+        Frames(1);
+    }
+
+    private static void SetField(object target, string name, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+}
