@@ -15,6 +15,20 @@ using Xunit;
 /// </summary>
 public class DownloadTests : EngineTest
 {
+    [Fact]
+    public void DownloadItemsAreTheSameByContentIdOrVideoHashWhateverTheirCrc()
+    {
+        // Many ids have a CRC32 above int.MaxValue: the comparer's hash must still be an int.
+        HashSet<DownloadItem> items = new HashSet<DownloadItem>(new DownloadItem());
+        for (int i = 0; i < 64; i++)
+        {
+            Assert.True(items.Add(new DownloadItem(DownloadItem.ItemType.Content, "PKG1/L" + i)));
+        }
+        Assert.False(items.Add(new DownloadItem(DownloadItem.ItemType.Content, "PKG1/L7")));
+        Assert.True(items.Add(new DownloadItem(DownloadItem.ItemType.Chapter, "PKG1/L7")));
+        Assert.Equal(unchecked((int)0xCBF43926), new DownloadItem().GetHashCode(new DownloadItem(DownloadItem.ItemType.Content, "123456789")));
+    }
+
     private const string Pkg = "PKG2";
 
     /// <summary>The remote package: chapter CH1 with master page MP and lesson L7 of one page.</summary>
