@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Vuforia;
+using Xunit;
+
+/// <summary>C17: AR image targets (VuforiaComponent, DataSetLoader, VuforiaInterface) on the Vuforia stand-in.</summary>
+public class ARTests : EngineTest
+{
+    const string DataSetXml = "<?xml version=\"1.0\"?><QCARConfig><Tracking>"
+        + "<ImageTarget name=\"Stone\" size=\"0.2 0.1\" /><ImageTarget name=\"Leaf\" size=\"0.3 0.3\" />"
+        + "</Tracking></QCARConfig>";
+
+    public ARTests()
+    {
+        VuforiaComponent.vuforiaStarted = false;
+        GPSServiceController.lastLocation = new CustomLocationInfo();
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        SetCurrentPage(null);
+        VuforiaComponent.vuforiaStarted = false;
+        SystemInfo.SetSensorSupport(false, false, false);
+        GPSServiceController.lastLocation = new CustomLocationInfo();
+        typeof(GPSCheckpointClass).GetField("_GPSCheckpointClassList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<GPSCheckpointClass>());
+        GPSCheckpointList.GPSCheckpointLists = new List<GPSCheckpointList>();
+    }
+
+    [Fact]
+    public void SightedTargetRaisesFoundAndPlacesItsObjectAndLosingItRaisesLost()
+    {
+        VuforiaComponent ar = StartVuforiaPage();
+        List<string> events = new List<string>();
+        ar.targetDetectedEvent += (s, e) => events.Add("detected " + ar.activeTargetName);
+        ar.targetLostEvent += (s, e) => events.Add("lost");
+        ar.eventsList["Stone Detected"] += (s, e) => events.Add("Stone Detected");
+        ar.eventsList["Stone Lost"] += (s, e) => events.Add("Stone Lost");
+
+        // The data set loaded from its XML, written with the authored target width (height kept
+        // in proportion): one target object per target, under the component.
+        string written = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Cards_vf1.xml"));
+        Assert.Contains("name=\"Stone\" size=\"0.500000 0.250000\"", written);
+        TrackableBehaviour stone = Trackable(ar, "Stone");
+        Assert.Equal(2, ar.GetComponentsInChildren<TrackableBehaviour>().Length);
+
+        Assert.True(stone.ReportStatus(TrackableBehaviour.Status.TRACKED));
+        Assert.Equal(new[] { "detected Stone", "Stone Detected" }, events);
+        Transform placed = stone.transform.Find("Statue(Clone)_Parent/Statue(Clone)");
+        Assert.NotNull(placed);
+        Assert.Equal(0.5f, placed.localScale.x, 3);
+
+        Assert.True(stone.ReportStatus(TrackableBehaviour.Status.NOT_FOUND));
+        Assert.Equal(new[] { "detected Stone", "Stone Detected", "lost", "Stone Lost" }, events);
+        Assert.Equal(string.Empty, ar.activeTargetName);
+    }
+
+    [Fact]
+    public void SetActiveOffStopsTrackingAndOnResumesTheSameDataSet()
+    {
+        VuforiaComponent ar = StartVuforiaPage();
+        TrackableBehaviour leaf = Trackable(ar, "Leaf");
+
+        ar.SetComponentActive(false);
+        Assert.False(ar.vuforiaStatus);
+        Assert.False(leaf.ReportStatus(TrackableBehaviour.Status.TRACKED));
+
+        ar.SetComponentActive(true);
+        Frames(1);
+        Assert.True(ar.vuforiaStatus);
+        Assert.Same(leaf, Trackable(ar, "Leaf"));
+        Assert.True(leaf.ReportStatus(TrackableBehaviour.Status.TRACKED));
+        Assert.Equal("Leaf", ar.activeTargetName);
+    }
+
+    // ---- C18: AR locations and GPS ----------------------------------------------------------
+
+    const string CheckpointClasses = "[{\"classIdentifier\":\"flag\",\"threeDPrefabPath\":\"Flag\",\"visibleRange\":{\"x\":0,\"y\":120000}}]";
+    const string Checkpoints = "[{\"listIdentifier\":\"Walk\",\"listID\":3,\"list\":["
+        + "{\"classIdentifier\":\"flag\",\"coordinates\":{\"x\":0.0,\"y\":0.01,\"z\":0.0},\"hasIdentifier\":true,\"checkpointIdentifier\":\"east\"},"
+        + "{\"classIdentifier\":\"flag\",\"coordinates\":{\"x\":1.0,\"y\":0.0,\"z\":0.0},\"hasIdentifier\":true,\"checkpointIdentifier\":\"north\"}]}]";
+
+    [Fact]
+    public void FedLocationPlacesCheckpointObjectsAtTheirDistanceAndBearingAndRaisesCheckpointEvents()
+    {
+        ARLocationsComponent ar = StartARLocationsPage();
+        List<string> events = new List<string>();
+        ar.checkpointActivatedEvent += (s, e) => events.Add("in " + ar.lastActiveCheckpointIdentifiers);
+        ar.checkpointDeactivatedEvent += (s, e) => events.Add("out " + ar.lastDeactiveCheckpointIdentifiers);
+
+        Input.SetLocation(0f, 0f, 0f, 5f, 5f);
+        Frames(10);
+        // East: 0.01 degree of longitude on the equator, bearing 90 (+x); north: one degree of
+        // latitude (~111 km), bearing 0 (+z).
+        Transform east = ar.virtualObjectManager.virtualObjects[0].gameObject.transform;
+        Transform north = ar.virtualObjectManager.virtualObjects[1].gameObject.transform;
+        Assert.Same(ar.transform, east.parent);
+        AssertNear(new Vector3(1111.95f, 0f, 0f), east.localPosition, 0.5f);
+        AssertNear(new Vector3(0f, 0f, 111194.9f), north.localPosition, 5f);
+        Assert.Equal(new[] { "in east", "in north" }, events);
+
+        // Walking to (1, 0.5): the north flag lies ~55.6 km due west, the east one (~124 km) beyond
+        // the 120 km visible range.
+        Input.SetLocation(1f, 0.5f, 0f, 5f, 5f);
+        Frames(10);
+        AssertNear(new Vector3(-55589f, 0f, 0f), north.localPosition, 60f);
+        Assert.False(east.gameObject.activeSelf);
+        Assert.True(north.gameObject.activeSelf);
+        Assert.Equal(new[] { "in east", "in north", "out east" }, events);
+    }
+
+    [Fact]
+    public void MapMarkerIsPlacedFromTheReferencePointsNearestTheFix()
+    {
+        Input.SetLocationEnabledByUser(true);
+        // An authored map: 1 unit per 0.001 degree, x east and y north. The first reference point
+        // is far away and placed inexactly; the five near ones are exact.
+        GameObject map = UnityEngine.Object.Instantiate(EngineHost.BuildPrefab(() =>
+        {
+            GameObject m = new GameObject("Map");
+            GameObject marker = new GameObject("Marker");
+            marker.transform.SetParent(m.transform, false);
+            marker.AddComponent<GroupComponent>();
+            GPSLocationBehaviour gps = marker.AddComponent<GPSLocationBehaviour>();
+            gps.showPrecision = false;
+            gps.SetReferencePoint(new Vector2(80f, 20f), new DoubleVector3(0.05, 0.05, 0));
+            foreach (double[] p in new[] { new[] { 0.001, 0.0 }, new[] { 0.002, 0.003 }, new[] { -0.001, 0.002 }, new[] { 0.003, -0.002 }, new[] { -0.002, -0.001 } })
+                gps.SetReferencePoint(new Vector2((float)(p[1] * 1000), (float)(p[0] * 1000)), new DoubleVector3(p[0], p[1], 0));
+            return m;
+        }));
+        GPSLocationBehaviour located = map.GetComponentInChildren<GPSLocationBehaviour>();
+
+        Input.SetLocation(0.0005f, 0.001f, 0f, 5f, 5f);
+        Frames(3);
+
+        Assert.Equal(0.0005, located.location.x, 6);
+        AssertNear(new Vector3(1f, 0.5f, 0f), located.transform.localPosition, 0.01f);
+    }
+
+    /// <summary>The AR locations page as the bundle holds it (camera view, virtual object manager,
+    /// UI panel, camera parent, the flag prefab for the "Flag" path), the scene's CardboardManager
+    /// with its rig and JSON interface, and the checkpoint files in Resources; frames run until
+    /// the component has set up.</summary>
+    ARLocationsComponent StartARLocationsPage()
+    {
+        SystemInfo.SetSensorSupport(true, true, true);
+        Input.SetLocationEnabledByUser(true);
+        Resources.Register("gps_checkpoint_classes", new TextAsset(CheckpointClasses));
+        Resources.Register("gps_checkpoints", new TextAsset(Checkpoints));
+        ForgetCheckpointFiles();
+        new GameObject("JsonDotNet").AddComponent<JsonDotNetInterface>();
+        GameObject rig = EngineHost.BuildPrefab(() =>
+        {
+            GameObject main = new GameObject("CardboardMain");
+            GameObject head = Child("Head", main);
+            GameObject camera = Child("CbCamera", head);
+            camera.AddComponent<Camera>();
+            Child("Main Camera Left", camera).AddComponent<Camera>();
+            Child("Main Camera Right", camera).AddComponent<Camera>();
+            return main;
+        });
+        new GameObject("CardboardManager").AddComponent<CardboardManager>().cardboardMainPrefab = rig;
+
+        GameObject flag = EngineHost.BuildPrefab(() => new GameObject("Flag"));
+        GameObject page = EngineHost.BuildPrefab(() =>
+        {
+            GameObject p = new GameObject("Page1");
+            GameObject root = new GameObject("ARLocations", typeof(RectTransform));
+            root.transform.SetParent(p.transform, false);
+            root.AddComponent<Canvas>();
+            GameObject view = new GameObject("CameraWindow", typeof(RectTransform));
+            view.transform.SetParent(root.transform, false);
+            DeviceCameraService camera = view.AddComponent<DeviceCameraService>();
+            camera.targetRawImageObject = view.AddComponent<RawImage>();
+            GameObject panel = new GameObject("UIPanel", typeof(RectTransform));
+            panel.transform.SetParent(root.transform, false);
+            VirtualObjectManager manager = Child("VirtualObjects", root).AddComponent<VirtualObjectManager>();
+            manager.targetPanel = (RectTransform)panel.transform;
+            GameObject virtualImage = new GameObject("VirtualCameraImage", typeof(RectTransform));
+            virtualImage.transform.SetParent(root.transform, false);
+            virtualImage.AddComponent<AspectRatioFitter>();
+            ARLocationsComponent ar = root.AddComponent<ARLocationsComponent>();
+            ar.guid = "ar-page1";
+            ar.checkpointGroupID = 3;
+            ar.deviceCameraService = camera;
+            ar.virtualObjectManager = manager;
+            ar.cameraWindow = (RectTransform)view.transform;
+            ar.virtualObjecsUIElementsPanel = panel.AddComponent<CanvasGroup>();
+            ar.loadingImage = Child("Loading", root);
+            ar.virtualCameraImage = virtualImage.AddComponent<RawImage>();
+            ar.cameraParentTransform = Child("CameraParent", root).transform;
+            ar.prefabPaths = new List<string> { "Flag" };
+            ar.prefabDependences = new List<GameObject> { flag };
+            return p;
+        });
+        ARLocationsComponent located = UnityEngine.Object.Instantiate(page).GetComponentInChildren<ARLocationsComponent>();
+        Frames(1);
+        Assert.Equal(VirtualObjectManagerStatus.RUNNING, located.virtualObjectManager.status);
+        return located;
+    }
+
+    static GameObject Child(string name, GameObject parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void AssertNear(Vector3 expected, Vector3 actual, float tolerance)
+    {
+        Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + ", was " + actual);
+    }
+
+    /// <summary>The checkpoint files are read once and kept; make the next read load them again.</summary>
+    static void ForgetCheckpointFiles()
+    {
+        typeof(GPSCheckpointClass).GetField("_GPSCheckpointClassList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GPSCheckpointList.GPSCheckpointLists = null;
+    }
+
+    /// <summary>The page's VuforiaComponent as the bundle holds it, the scene's VuforiaInterface
+    /// with the Vuforia prefab (AR camera, scene camera, DataSetLoader), page 1 of L1 current;
+    /// frames run until the data set is loaded.</summary>
+    VuforiaComponent StartVuforiaPage()
+    {
+        GameObject statue = EngineHost.BuildPrefab(() =>
+        {
+            GameObject go = new GameObject("Statue");
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            return go;
+        });
+        GameObject vuforia = EngineHost.BuildPrefab(() =>
+        {
+            GameObject root = new GameObject("Vuforia");
+            GameObject arCamera = new GameObject("ARCamera");
+            arCamera.transform.SetParent(root.transform, false);
+            arCamera.AddComponent<Camera>();
+            VuforiaBehaviour behaviour = arCamera.AddComponent<VuforiaBehaviour>();
+            GameObject sceneCamera = new GameObject("SceneCamera");
+            sceneCamera.transform.SetParent(root.transform, false);
+            SceneCameraImageHandler handler = sceneCamera.AddComponent<SceneCameraImageHandler>();
+            handler.vuforiaSceneCamera = sceneCamera.AddComponent<Camera>();
+            DataSetLoader loader = root.AddComponent<DataSetLoader>();
+            loader.vuforiaBehaviour = behaviour;
+            loader.sceneCameraImageHandler = handler;
+            return root;
+        });
+        GameObject page = EngineHost.BuildPrefab(() =>
+        {
+            GameObject p = new GameObject("Page1");
+            GameObject area = new GameObject("Area", typeof(RectTransform));
+            area.transform.SetParent(p.transform, false);
+            GameObject image = new GameObject("CameraImage", typeof(RectTransform));
+            image.transform.SetParent(area.transform, false);
+            VuforiaComponent component = area.AddComponent<VuforiaComponent>();
+            component.targetRawImage = image.AddComponent<RawImage>();
+            component.pageNum = 1;
+            component.lesson = "L1";
+            component.guid = "vf1";
+            component.dataSetName = "Cards";
+            component.dataSetXml = new TextAsset(DataSetXml);
+            component.dataSetDat = new TextAsset(new byte[] { 1, 2, 3 });
+            component.targetDataList = new List<VuforiaComponent.TargetData>
+            {
+                new VuforiaComponent.TargetData("Stone", 0.5f) { objectToInstantiate = statue, scale = 0.5f },
+                new VuforiaComponent.TargetData("Leaf", 0.3f) { objectToInstantiate = statue },
+            };
+            return p;
+        });
+
+        new GameObject("VuforiaInterface").AddComponent<VuforiaInterface>().vuforiaGameObjectPrefab = vuforia;
+        SetCurrentPage(new Page(1, new Lesson("Lesson", null, "", "", "L1", 1, 0)));
+        VuforiaComponent ar = UnityEngine.Object.Instantiate(page).GetComponentInChildren<VuforiaComponent>();
+        Frames(3);
+        Assert.True(ar.vuforiaStatus);
+        return ar;
+    }
+
+    static TrackableBehaviour Trackable(VuforiaComponent ar, string name)
+    {
+        return ar.GetComponentsInChildren<TrackableBehaviour>().Single(t => t.TrackableName == name);
+    }
+
+    /// <summary>AppController.CurrentPage as the NavController leaves it once a page is open.</summary>
+    static void SetCurrentPage(Page page)
+    {
+        typeof(AppController).GetProperty("CurrentPage").GetSetMethod(true).Invoke(null, new object[] { page });
+    }
+}
