@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -123,8 +122,7 @@ public class ARTests : EngineTest
         GameObject map = UnityEngine.Object.Instantiate(EngineHost.BuildPrefab(() =>
         {
             GameObject m = new GameObject("Map");
-            GameObject marker = new GameObject("Marker");
-            marker.transform.SetParent(m.transform, false);
+            GameObject marker = Child(m.transform, "Marker");
             marker.AddComponent<GroupComponent>();
             GPSLocationBehaviour gps = marker.AddComponent<GPSLocationBehaviour>();
             gps.showPrecision = false;
@@ -157,11 +155,11 @@ public class ARTests : EngineTest
         GameObject rig = EngineHost.BuildPrefab(() =>
         {
             GameObject main = new GameObject("CardboardMain");
-            GameObject head = Child("Head", main);
-            GameObject camera = Child("CbCamera", head);
+            GameObject head = Child(main.transform, "Head");
+            GameObject camera = Child(head.transform, "CbCamera");
             camera.AddComponent<Camera>();
-            Child("Main Camera Left", camera).AddComponent<Camera>();
-            Child("Main Camera Right", camera).AddComponent<Camera>();
+            Child(camera.transform, "Main Camera Left").AddComponent<Camera>();
+            Child(camera.transform, "Main Camera Right").AddComponent<Camera>();
             return main;
         });
         new GameObject("CardboardManager").AddComponent<CardboardManager>().cardboardMainPrefab = rig;
@@ -170,30 +168,24 @@ public class ARTests : EngineTest
         GameObject page = EngineHost.BuildPrefab(() =>
         {
             GameObject p = new GameObject("Page1");
-            GameObject root = new GameObject("ARLocations", typeof(RectTransform));
-            root.transform.SetParent(p.transform, false);
+            GameObject root = UiChild(p.transform, "ARLocations");
             root.AddComponent<Canvas>();
-            GameObject view = new GameObject("CameraWindow", typeof(RectTransform));
-            view.transform.SetParent(root.transform, false);
-            DeviceCameraService camera = view.AddComponent<DeviceCameraService>();
-            camera.targetRawImageObject = view.AddComponent<RawImage>();
-            GameObject panel = new GameObject("UIPanel", typeof(RectTransform));
-            panel.transform.SetParent(root.transform, false);
-            VirtualObjectManager manager = Child("VirtualObjects", root).AddComponent<VirtualObjectManager>();
+            DeviceCameraService camera = CameraWindow(root.transform);
+            GameObject panel = UiChild(root.transform, "UIPanel");
+            VirtualObjectManager manager = Child(root.transform, "VirtualObjects").AddComponent<VirtualObjectManager>();
             manager.targetPanel = (RectTransform)panel.transform;
-            GameObject virtualImage = new GameObject("VirtualCameraImage", typeof(RectTransform));
-            virtualImage.transform.SetParent(root.transform, false);
+            GameObject virtualImage = UiChild(root.transform, "VirtualCameraImage");
             virtualImage.AddComponent<AspectRatioFitter>();
             ARLocationsComponent ar = root.AddComponent<ARLocationsComponent>();
             ar.guid = "ar-page1";
             ar.checkpointGroupID = 3;
             ar.deviceCameraService = camera;
             ar.virtualObjectManager = manager;
-            ar.cameraWindow = (RectTransform)view.transform;
+            ar.cameraWindow = (RectTransform)camera.transform;
             ar.virtualObjecsUIElementsPanel = panel.AddComponent<CanvasGroup>();
-            ar.loadingImage = Child("Loading", root);
+            ar.loadingImage = Child(root.transform, "Loading");
             ar.virtualCameraImage = virtualImage.AddComponent<RawImage>();
-            ar.cameraParentTransform = Child("CameraParent", root).transform;
+            ar.cameraParentTransform = Child(root.transform, "CameraParent").transform;
             ar.prefabPaths = new List<string> { "Flag" };
             ar.prefabDependences = new List<GameObject> { flag };
             return p;
@@ -202,18 +194,6 @@ public class ARTests : EngineTest
         Frames(1);
         Assert.Equal(VirtualObjectManagerStatus.RUNNING, located.virtualObjectManager.status);
         return located;
-    }
-
-    static GameObject Child(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void AssertNear(Vector3 expected, Vector3 actual, float tolerance)
-    {
-        Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + ", was " + actual);
     }
 
     /// <summary>The checkpoint files are read once and kept; make the next read load them again.</summary>
@@ -238,12 +218,10 @@ public class ARTests : EngineTest
         GameObject vuforia = EngineHost.BuildPrefab(() =>
         {
             GameObject root = new GameObject("Vuforia");
-            GameObject arCamera = new GameObject("ARCamera");
-            arCamera.transform.SetParent(root.transform, false);
+            GameObject arCamera = Child(root.transform, "ARCamera");
             arCamera.AddComponent<Camera>();
             VuforiaBehaviour behaviour = arCamera.AddComponent<VuforiaBehaviour>();
-            GameObject sceneCamera = new GameObject("SceneCamera");
-            sceneCamera.transform.SetParent(root.transform, false);
+            GameObject sceneCamera = Child(root.transform, "SceneCamera");
             SceneCameraImageHandler handler = sceneCamera.AddComponent<SceneCameraImageHandler>();
             handler.vuforiaSceneCamera = sceneCamera.AddComponent<Camera>();
             DataSetLoader loader = root.AddComponent<DataSetLoader>();
@@ -254,10 +232,8 @@ public class ARTests : EngineTest
         GameObject page = EngineHost.BuildPrefab(() =>
         {
             GameObject p = new GameObject("Page1");
-            GameObject area = new GameObject("Area", typeof(RectTransform));
-            area.transform.SetParent(p.transform, false);
-            GameObject image = new GameObject("CameraImage", typeof(RectTransform));
-            image.transform.SetParent(area.transform, false);
+            GameObject area = UiChild(p.transform, "Area");
+            GameObject image = UiChild(area.transform, "CameraImage");
             VuforiaComponent component = area.AddComponent<VuforiaComponent>();
             component.targetRawImage = image.AddComponent<RawImage>();
             component.pageNum = 1;
@@ -285,11 +261,5 @@ public class ARTests : EngineTest
     static TrackableBehaviour Trackable(VuforiaComponent ar, string name)
     {
         return ar.GetComponentsInChildren<TrackableBehaviour>().Single(t => t.TrackableName == name);
-    }
-
-    /// <summary>AppController.CurrentPage as the NavController leaves it once a page is open.</summary>
-    static void SetCurrentPage(Page page)
-    {
-        typeof(AppController).GetProperty("CurrentPage").GetSetMethod(true).Invoke(null, new object[] { page });
     }
 }

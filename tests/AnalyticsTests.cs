@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -9,8 +8,6 @@ using Xunit;
 /// </summary>
 public class AnalyticsTests : EngineTest
 {
-    private const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-
     [Fact]
     public void OpeningAPageSendsItsPageViewAtOnceWhenDispatchIsImmediate()
     {
@@ -31,8 +28,7 @@ public class AnalyticsTests : EngineTest
     {
         GoogleAnalyticsV4 tracker = StartApp("Often");
         ButtonComponent button = Object.FindObjectOfType<ButtonComponent>();
-        GameObject go = new GameObject("Analytics");
-        go.SetActive(false);
+        GameObject go = Inactive("Analytics");
         go.transform.SetParent(button.transform, false);
         AnalyticsBehaviour analytics = go.AddComponent<AnalyticsBehaviour>();
         analytics.unifyDataSource[0].actionReceiver = button;
@@ -64,15 +60,7 @@ public class AnalyticsTests : EngineTest
     /// </summary>
     private GoogleAnalyticsV4 StartApp(string frequency)
     {
-        string content = Path.Combine(folder, "content");
-        foreach (string file in Directory.GetFiles(global::Start.DefaultContentFolder, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(content, Path.GetRelativePath(global::Start.DefaultContentFolder, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        string masterPath = Path.Combine(content, "StreamingAssets", "Bundles", "Master.xml");
-        File.WriteAllText(masterPath, File.ReadAllText(masterPath).Replace("</Settings>",
+        string content = CopySampleContent(master => master.Replace("</Settings>",
             "<SendAnalyticsData>True</SendAnalyticsData><AnalyticsPropertyID>UA-1</AnalyticsPropertyID>" +
             "<AnalyticsDevPropertyID>UA-1</AnalyticsDevPropertyID><AnalyticsDispathFrequency>" + frequency +
             "</AnalyticsDispathFrequency></Settings>"));

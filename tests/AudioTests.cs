@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,7 +15,8 @@ public class AudioTests : EngineTest
         // AudioManager is a process-wide singleton whose sources died with the last test's objects.
         typeof(AudioManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Microphone.Reset();
-        NewCameraAndTouch();
+        OnePixelPerUnitCamera(-1000);
+        AddTouchManager();
     }
 
     [Fact]
@@ -31,18 +31,18 @@ public class AudioTests : EngineTest
         b.audioPausedEvent += (s, e) => events.Add("B paused");
         Frames(1);
 
-        Tap(a.imagePlayStop);
+        TapOnPage(a.imagePlayStop);
         Frames(30);
         Assert.True(a.isPlaying);
         Assert.True(SourceOf(a).isPlaying);
         Assert.True(SourceOf(a).loop);
 
-        Tap(b.imagePlayStop);
+        TapOnPage(b.imagePlayStop);
         Assert.False(a.isPlaying);
         Assert.False(SourceOf(a).isPlaying);
         Assert.True(SourceOf(b).isPlaying);
 
-        Tap(b.imagePause);
+        TapOnPage(b.imagePause);
         Assert.False(SourceOf(b).isPlaying);
         Assert.Equal(new[] { "A started", "A reset", "B started", "B paused" }, events);
     }
@@ -79,7 +79,7 @@ public class AudioTests : EngineTest
         voice.gameObject.SetActive(true);
         Frames(1);
 
-        Tap(voice.imagePlayStop);
+        TapOnPage(voice.imagePlayStop);
         Assert.Equal(0, played);
         Frames(40);
         Assert.Equal(1, ended);
@@ -126,7 +126,7 @@ public class AudioTests : EngineTest
         GameObject go = Inactive("Recorder");
         AudioRecorderComponent recorder = go.AddComponent<AudioRecorderComponent>();
         recorder.guid = "recorder-1";
-        recorder.mainImage = NewImage("Image", go.transform);
+        recorder.mainImage = Quad(go.transform, "Image");
         recorder.audioComponentPrefab = (AudioComponent)EngineHost.BuildPrefab(
             () => NewAudio("Player", 0, null, null).gameObject).GetComponent<AudioComponent>();
         go.SetActive(true);
@@ -189,13 +189,6 @@ public class AudioTests : EngineTest
         return UnityEngine.Object.FindObjectsOfType<AudioComponentUtil>().Single(u => u.audioComponent == c).GetComponent<AudioSource>();
     }
 
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
     /// <summary>The audio player prefab: body, progress bar, time text and its buttons and backgrounds.</summary>
     private static AudioComponent NewAudio(string name, float x, AudioGroup group, AudioClip clip, Transform parent = null, bool activate = true)
     {
@@ -204,20 +197,20 @@ public class AudioTests : EngineTest
         go.transform.localPosition = new Vector3(x, 0, 0);
         AudioComponent audio = go.AddComponent<AudioComponent>();
         audio.guid = Guid.NewGuid().ToString();
-        audio.body = Child("Body", go.transform);
-        audio.progressBar = Child("Progress", audio.body.transform);
-        audio.timeMesh = Child("Time", audio.body.transform).AddComponent<TextMesh>();
+        audio.body = Child(go.transform, "Body");
+        audio.progressBar = Child(audio.body.transform, "Progress");
+        audio.timeMesh = Child<TextMesh>(audio.body.transform, "Time");
         audio.timeMesh.gameObject.AddComponent<MeshRenderer>();
         audio.imagePlayStop = Button("PlayStop", go.transform, -50);
         audio.imagePause = Button("Pause", go.transform, 0);
         audio.imageLoop = Button("Loop", go.transform, 50);
         audio.imageSpeed = Button("Speed", go.transform, 100);
-        audio.imageBackground = NewImage("Background", audio.body.transform);
+        audio.imageBackground = Quad(audio.body.transform, "Background");
         audio.imageBackground.gameObject.AddComponent<BoxCollider>();
-        audio.imageBackground2 = NewImage("Background2", audio.body.transform);
+        audio.imageBackground2 = Quad(audio.body.transform, "Background2");
         audio.imageBackground2.gameObject.AddComponent<BoxCollider>();
-        audio.imageProgressEmpty = NewImage("Empty", audio.progressBar.transform);
-        audio.imageProgressFill = NewImage("Fill", audio.progressBar.transform);
+        audio.imageProgressEmpty = Quad(audio.progressBar.transform, "Empty");
+        audio.imageProgressFill = Quad(audio.progressBar.transform, "Fill");
         audio.audioGroup = group;
         audio.audioClip = clip;
         if (activate) go.SetActive(true);
@@ -226,26 +219,9 @@ public class AudioTests : EngineTest
 
     private static Image3D Button(string name, Transform parent, float x)
     {
-        Image3D image = NewImage(name, parent);
+        Image3D image = QuadButton(parent, name);
         image.transform.localPosition = new Vector3(x, 0, -1);
-        image.currentSize = new Vector2(40, 40);
-        image.gameObject.AddComponent<BoxCollider>();
-        image.gameObject.AddComponent<SolnonexButtonBase>();
         return image;
-    }
-
-    private static GameObject Child(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static Image3D NewImage(string name, Transform parent)
-    {
-        GameObject go = Child(name, parent);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<Image3D>();
     }
 
     /// <summary>The uGUI audio player prefab, its buttons wired to the component as the prefab wires them.</summary>
@@ -258,14 +234,14 @@ public class AudioTests : EngineTest
         canvas.transform.SetParent(go.transform, false);
         ui.canvasRect = canvas.GetComponent<RectTransform>();
         ui.backgroundImage = canvas.AddComponent<Image>();
-        ui.playButton = UiChild("Play", canvas.transform).AddComponent<UnityEngine.UI.Button>();
+        ui.playButton = UiChild<UnityEngine.UI.Button>(canvas.transform, "Play");
         ui.playButton.image = ui.playButton.gameObject.AddComponent<Image>();
-        ui.stopButton = UiChild("Stop", canvas.transform).AddComponent<UnityEngine.UI.Button>();
+        ui.stopButton = UiChild<UnityEngine.UI.Button>(canvas.transform, "Stop");
         ui.stopButton.image = ui.stopButton.gameObject.AddComponent<Image>();
-        ui.timeLabel = UiChild("Time", canvas.transform).AddComponent<Text>();
-        ui.progressBar = UiChild("Progress", canvas.transform).AddComponent<Slider>();
-        ui.sliderBackground = UiChild("SliderBackground", ui.progressBar.transform).AddComponent<Image>();
-        ui.sliderFill = UiChild("SliderFill", ui.progressBar.transform).AddComponent<Image>();
+        ui.timeLabel = UiChild<Text>(canvas.transform, "Time");
+        ui.progressBar = UiChild<Slider>(canvas.transform, "Progress");
+        ui.sliderBackground = UiChild<Image>(ui.progressBar.transform, "SliderBackground");
+        ui.sliderFill = UiChild<Image>(ui.progressBar.transform, "SliderFill");
         ui.col = go.AddComponent<BoxCollider>();
         ui.playSprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
         ui.pauseSprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
@@ -274,39 +250,5 @@ public class AudioTests : EngineTest
         ui.playButton.onClick.AddListener(ui.OnPlayClick);
         go.SetActive(true);
         return ui;
-    }
-
-    private static GameObject UiChild(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static void Click(UnityEngine.UI.Button button)
-    {
-        ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-    }
-
-    private static void NewCameraAndTouch()
-    {
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
-        cam.transform.position = new Vector3(0, 0, -1000);
-        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
-    }
-
-    /// <summary>A finger down and up on the centre of an on-page image.</summary>
-    private static void Tap(Image3D image)
-    {
-        Vector3 p = image.transform.position;
-        Vector2 screen = new Vector2(Screen.width / 2f + p.x, Screen.height / 2f + p.y);
-        Input.BeginTouch(0, screen);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
     }
 }

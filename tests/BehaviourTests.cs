@@ -16,12 +16,7 @@ public class BehaviourTests : EngineTest
     public BehaviourTests()
     {
         Screen.SetSize(768, 1024);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 512;
-        cam.transform.position = new Vector3(0, 0, -100);
+        OnePixelPerUnitCamera(-100);
         Application.LastOpenedURL.Clear();
     }
 
@@ -41,7 +36,7 @@ public class BehaviourTests : EngineTest
         fade.fadeType = FadeBehaviour.FadeType.IN;
         fade.transparency = 0f;
         fade.time = 0.5f;
-        List<string> events = Events(fade, FadeBehaviour.evFadeStarted, FadeBehaviour.evFadeCompleted, FadeBehaviour.evFadeRevertCompleted);
+        List<string> events = RecordEvents(fade, FadeBehaviour.evFadeStarted, FadeBehaviour.evFadeCompleted, FadeBehaviour.evFadeRevertCompleted);
         page.SetActive(true);
         Frames(1);
         Assert.Equal(0f, image.color.a);
@@ -70,7 +65,7 @@ public class BehaviourTests : EngineTest
         ZoomBehaviour zoom = host.gameObject.AddComponent<ZoomBehaviour>();
         zoom.scale = new Vector3(1.5f, 1.5f, 1f);
         zoom.time = 0.5f;
-        List<string> events = Events(zoom, ZoomBehaviour.evZoomInCompleted, ZoomBehaviour.evZoomOutCompleted);
+        List<string> events = RecordEvents(zoom, ZoomBehaviour.evZoomInCompleted, ZoomBehaviour.evZoomOutCompleted);
         page.SetActive(true);
         Frames(1);
 
@@ -92,7 +87,7 @@ public class BehaviourTests : EngineTest
         TranslationBehaviour move = host.gameObject.AddComponent<TranslationBehaviour>();
         move.offset = new Vector2(-300, 200);
         move.time = 0.5f;
-        List<string> events = Events(move, TranslationBehaviour.evTransitionBegan, TranslationBehaviour.evTransitionEnded);
+        List<string> events = RecordEvents(move, TranslationBehaviour.evTransitionBegan, TranslationBehaviour.evTransitionEnded);
         page.SetActive(true);
         Frames(1);
         AssertNear(new Vector3(-300, 200, 5), host.transform.localPosition);
@@ -115,7 +110,7 @@ public class BehaviourTests : EngineTest
         PathTranslationBehaviour path = host.gameObject.AddComponent<PathTranslationBehaviour>();
         path.waypointList.AddRange(new[] { new Vector3(0, 0, 0), new Vector3(0, 100, 0), new Vector3(0, 300, 0) });
         path.time = 0.5f;
-        List<string> events = Events(path, PathTranslationBehaviour.evTransitionBegan, PathTranslationBehaviour.evTransitionEnded);
+        List<string> events = RecordEvents(path, PathTranslationBehaviour.evTransitionBegan, PathTranslationBehaviour.evTransitionEnded);
         page.SetActive(true);
         Frames(1);
 
@@ -166,7 +161,7 @@ public class BehaviourTests : EngineTest
     public void AnchorPlacesItsComponentAtTheScreenCornerAndSwapsSidesWhenTheDeviceTurns()
     {
         // The sample book's Master.xml: pages of 768x1024.
-        MasterData.LoadMasterXml(File.ReadAllText(Path.Combine(Start.DefaultContentFolder, "StreamingAssets", "Bundles", "Master.xml")));
+        MasterData.LoadMasterXml(File.ReadAllText(MasterXmlPath(Start.DefaultContentFolder)));
         Screen.orientation = ScreenOrientation.Portrait;
         GameObject page = Page();
         GroupComponent host = Host(page);
@@ -198,7 +193,7 @@ public class BehaviourTests : EngineTest
         host.pageNum = 1;
         SetCurrentPage(new Page(1, new Lesson("Lesson", null, "", "", "L1", 1, 0)));
         FollowTouchBehaviour follow = host.gameObject.AddComponent<FollowTouchBehaviour>();
-        List<string> events = Events(follow, "Follow Began", "Follow Ended", "Follow Reached");
+        List<string> events = RecordEvents(follow, "Follow Began", "Follow Ended", "Follow Reached");
         page.SetActive(true);
         Frames(1);
 
@@ -223,7 +218,7 @@ public class BehaviourTests : EngineTest
         WWWBehaviour www = host.gameObject.AddComponent<WWWBehaviour>();
         www.url = " https://example.org/lesson/{{ECHO[7]}} ";
         www.browserType = WWWBehaviour.BrowserType.WEBVIEW;
-        List<string> events = Events(www, "WebView Load Began", "WebView Opened", "WebView Closed");
+        List<string> events = RecordEvents(www, "WebView Load Began", "WebView Opened", "WebView Closed");
         page.SetActive(true);
         Frames(1);
 
@@ -262,7 +257,7 @@ public class BehaviourTests : EngineTest
         PunchBehaviour punch = button.gameObject.AddComponent<PunchBehaviour>();
         punch.amount = new Vector2(0.5f, 0.5f);
         punch.autotriggerEventSource = new SuperTriggerDataSource { obj = button, key = "buttonPressedEvent", reflectionType = SuperTriggerReflectionType.EVENT };
-        List<string> events = Events(punch, "Animation Started", "Animation Completed");
+        List<string> events = RecordEvents(punch, "Animation Started", "Animation Completed");
         page.SetActive(true);
         Frames(2);
 
@@ -284,13 +279,12 @@ public class BehaviourTests : EngineTest
         Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
         Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH1/L1/1", 600));
         // A teacher's note on the open page.
-        GameObject note = new GameObject("TeacherNote");
-        note.SetActive(false);
+        GameObject note = Inactive("TeacherNote");
         note.transform.SetParent(AppController.CurrentPage.PageTransform, false);
         note.AddComponent<GroupComponent>();
         ViewBehaviour view = note.AddComponent<ViewBehaviour>();
         view.viewTags = new List<string> { "teacher" };
-        List<string> events = Events(view, ViewBehaviour.evViewActivated, ViewBehaviour.evViewDeactivated);
+        List<string> events = RecordEvents(view, ViewBehaviour.evViewActivated, ViewBehaviour.evViewDeactivated);
         note.SetActive(true);
 
         SystemActions.SetViewTag("student");
@@ -305,64 +299,17 @@ public class BehaviourTests : EngineTest
     /// <summary>An inactive page root: its objects wake together when it is shown, as a bundle's page.</summary>
     static GameObject Page()
     {
-        GameObject page = new GameObject("Page1");
-        page.SetActive(false);
-        return page;
+        return Inactive("Page1");
     }
 
     static GroupComponent Host(GameObject page)
     {
-        GameObject go = new GameObject("Component");
-        go.transform.SetParent(page.transform, false);
-        return go.AddComponent<GroupComponent>();
+        return Child<GroupComponent>(page.transform, "Component");
     }
 
     /// <summary>A touchable 3D push button at the page centre.</summary>
     static ButtonComponent Button(GameObject page)
     {
-        GameObject go = new GameObject("Button");
-        go.transform.SetParent(page.transform, false);
-        go.AddComponent<BoxCollider>();
-        ButtonComponent button = go.AddComponent<ButtonComponent>();
-        GameObject image = new GameObject("Image");
-        image.transform.SetParent(go.transform, false);
-        image.AddComponent<MeshRenderer>();
-        button.mainImage = image.AddComponent<Image3D>();
-        GameObject label = new GameObject("Label");
-        label.transform.SetParent(go.transform, false);
-        label.AddComponent<MeshRenderer>();
-        button.labelMesh = label.AddComponent<TextMesh>();
-        button.states = ButtonComponent.States.ONE;
-        button.showType = ButtonComponent.ShowType.IMAGE;
-        button.buttonSize = new Vector2(200, 100);
-        return button;
-    }
-
-    /// <summary>Subscribes to the named events as a trigger does (eventsList entries).</summary>
-    static List<string> Events(ActionReceiver receiver, params string[] names)
-    {
-        List<string> raised = new List<string>();
-        foreach (string name in names)
-            receiver.eventsList[name] += (s, e) => raised.Add(name);
-        return raised;
-    }
-
-    static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    /// <summary>AppController.CurrentPage as the NavController leaves it once a page is open.</summary>
-    static void SetCurrentPage(Page page)
-    {
-        typeof(AppController).GetProperty("CurrentPage").GetSetMethod(true).Invoke(null, new object[] { page });
-    }
-
-    static void AssertNear(Vector3 expected, Vector3 actual)
-    {
-        Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + ", was " + actual);
+        return Button3D(page.transform, Vector3.zero, ButtonComponent.States.ONE, new Vector2(200, 100));
     }
 }

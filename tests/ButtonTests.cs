@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,29 +11,13 @@ using Xunit;
 /// </summary>
 public class ButtonTests : EngineTest
 {
-    private readonly List<string> exceptions = new List<string>();
+    private readonly List<string> exceptions;
 
     public ButtonTests()
     {
-        Application.logMessageReceived += OnLog;
+        exceptions = RecordLog(LogType.Exception);
         Screen.SetSize(200, 200);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 100;
-        cam.transform.position = new Vector3(0, 0, -100);
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
+        OnePixelPerUnitCamera(-100);
     }
 
     [Fact]
@@ -46,14 +27,7 @@ public class ButtonTests : EngineTest
         GroupComponent group = Group(page.transform);
         ButtonComponent a = Button3D(Wrapper(group), new Vector3(-50, 0, 0), ButtonComponent.States.TWO);
         ButtonComponent b = Button3D(Wrapper(group), new Vector3(50, 0, 0), ButtonComponent.States.TWO);
-        ButtonGroupingManager manager = group.gameObject.AddComponent<ButtonGroupingManager>();
-        Set(manager, "groupComponent", group);
-        foreach (ButtonComponent button in new[] { a, b })
-        {
-            button.isGrouped = true;
-            button.isManaged = true;
-            Set(button, "groupManager", manager);
-        }
+        ManageGroup<ButtonGroupingManager>(group, a, b);
         List<string> log = new List<string>();
         a.buttonPressedEvent += (s, e) => log.Add("A on");
         a.buttonReleasedEvent += (s, e) => log.Add("A off");
@@ -130,14 +104,7 @@ public class ButtonTests : EngineTest
         GroupComponent group = Group(page.transform);
         UIButtonComponent a = UIButton(Wrapper(group), art);
         UIButtonComponent b = UIButton(Wrapper(group), art);
-        UIButtonGroupingManager manager = group.gameObject.AddComponent<UIButtonGroupingManager>();
-        Set(manager, "groupComponent", group);
-        foreach (UIButtonComponent button in new[] { a, b })
-        {
-            button.isGrouped = true;
-            button.isManaged = true;
-            button.groupManager = manager;
-        }
+        ManageGroup<UIButtonGroupingManager>(group, a, b);
         int changed = 0;
         b.stateChangedEvent += (s, e) => changed++;
         page.SetActive(true);
@@ -166,14 +133,7 @@ public class ButtonTests : EngineTest
         GroupComponent group = Group(page.transform);
         UISwitchComponent a = UISwitch(Wrapper(group));
         UISwitchComponent b = UISwitch(Wrapper(group));
-        UISwitchGroupingManager manager = group.gameObject.AddComponent<UISwitchGroupingManager>();
-        Set(manager, "groupComponent", group);
-        foreach (UISwitchComponent s in new[] { a, b })
-        {
-            s.isGrouped = true;
-            s.isManaged = true;
-            s.groupManager = manager;
-        }
+        ManageGroup<UISwitchGroupingManager>(group, a, b);
         int aOff = 0;
         a.turnedOffEvent += (s, e) => aOff++;
         page.SetActive(true);
@@ -198,11 +158,9 @@ public class ButtonTests : EngineTest
     public void SolnonexButtonSendsItsMessageOnATapButNotOnASlide()
     {
         GameObject page = Inactive("Page");
-        GameObject target = new GameObject("Target");
-        target.transform.SetParent(page.transform, false);
+        GameObject target = Child(page.transform, "Target");
         MessageProbe probe = target.AddComponent<MessageProbe>();
-        GameObject go = new GameObject("Solnonex Button");
-        go.transform.SetParent(page.transform, false);
+        GameObject go = Child(page.transform, "Solnonex Button");
         go.transform.localScale = new Vector3(60, 60, 1);
         go.AddComponent<BoxCollider>();
         SolnonexSendMessageButton button = go.AddComponent<SolnonexSendMessageButton>();
@@ -239,60 +197,20 @@ public class ButtonTests : EngineTest
 
     // ---- page set-up -------------------------------------------------------------------------
 
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    private static GroupComponent Group(Transform parent)
-    {
-        GameObject go = new GameObject("Group");
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<GroupComponent>();
-    }
-
-    private static Transform Wrapper(GroupComponent group)
-    {
-        GameObject wrapper = new GameObject("Wrapper");
-        wrapper.transform.SetParent(group.transform, false);
-        return wrapper.transform;
-    }
-
     private static ButtonComponent Button3D(Transform parent, Vector3 position, ButtonComponent.States states)
     {
-        GameObject go = new GameObject("Button");
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = position;
-        go.AddComponent<BoxCollider>();
-        ButtonComponent button = go.AddComponent<ButtonComponent>();
-        GameObject image = new GameObject("Image");
-        image.transform.SetParent(go.transform, false);
-        image.AddComponent<MeshRenderer>();
-        button.mainImage = image.AddComponent<Image3D>();
-        GameObject label = new GameObject("Label");
-        label.transform.SetParent(go.transform, false);
-        label.AddComponent<MeshRenderer>();
-        button.labelMesh = label.AddComponent<TextMesh>();
-        button.states = states;
-        button.showType = ButtonComponent.ShowType.IMAGE;
-        button.buttonSize = new Vector2(60, 30);
-        return button;
+        return Button3D(parent, position, states, new Vector2(60, 30));
     }
 
     private static UIButtonComponent UIButton(Transform parent, Sprite[] sprites)
     {
-        GameObject go = new GameObject("UI Button");
-        go.transform.SetParent(parent, false);
+        GameObject go = Child(parent, "UI Button");
         UIButtonComponent ui = go.AddComponent<UIButtonComponent>();
         ui.canvasRect = go.AddComponent<RectTransform>();
         go.AddComponent<GraphicRaycaster>();
         ui.col = go.AddComponent<BoxCollider>();
         ui.button = go.AddComponent<Button>();
-        GameObject text = new GameObject("Text");
-        text.transform.SetParent(go.transform, false);
-        ui.buttonText = text.AddComponent<Text>();
+        ui.buttonText = Child<Text>(go.transform, "Text");
         ui.imageComponent = UIImage(go.transform, sprites);
         ui.imageComponent.loopType = LoopType.Loop;
         // The prefab's persistent onClick listener.
@@ -300,73 +218,21 @@ public class ButtonTests : EngineTest
         return ui;
     }
 
-    private static UIImageComponent UIImage(Transform parent, Sprite[] sprites)
-    {
-        GameObject go = new GameObject("UI Image");
-        go.transform.SetParent(parent, false);
-        UIImageComponent image = go.AddComponent<UIImageComponent>();
-        image.canvasRect = go.AddComponent<RectTransform>();
-        image.col = go.AddComponent<BoxCollider>();
-        image.mainImage = go.AddComponent<Image>();
-        image.multiImage = true;
-        image.count = sprites.Length;
-        List<Sprite> list = image.sprites;
-        list.Clear();
-        list.AddRange(sprites);
-        image.mainImage.sprite = sprites[0];
-        return image;
-    }
-
     private static UISwitchComponent UISwitch(Transform parent)
     {
-        GameObject go = new GameObject("UI Switch");
-        go.transform.SetParent(parent, false);
+        GameObject go = Child(parent, "UI Switch");
         UISwitchComponent s = go.AddComponent<UISwitchComponent>();
         s.canvasRect = go.AddComponent<RectTransform>();
         go.AddComponent<GraphicRaycaster>();
         s.col = go.AddComponent<BoxCollider>();
         s.button = go.AddComponent<Button>();
         s.image = go.AddComponent<Image>();
-        GameObject text = new GameObject("Text");
-        text.transform.SetParent(go.transform, false);
-        s.text = text.AddComponent<Text>();
+        s.text = Child<Text>(go.transform, "Text");
         s.switchMode = SwitchMode.Mode3;
         return s;
     }
 
-    private static Sprite Art()
-    {
-        return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-    }
-
-    private static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
     // ---- input -------------------------------------------------------------------------------
-
-    private static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static void Click(Button button)
-    {
-        ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-    }
 
     /// <summary>Pointer enter, down, (exit,) up: the calls the switch prefab's EventTrigger makes.</summary>
     private static void Press(UISwitchComponent s, bool releaseOver)

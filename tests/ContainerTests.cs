@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,29 +6,13 @@ using Xunit;
 /// <summary>C11: containers placed on a page as a bundle places them, driven by touch and triggers.</summary>
 public class ContainerTests : EngineTest
 {
-    private readonly List<string> log = new List<string>();
+    private readonly List<string> log;
 
     public ContainerTests()
     {
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
-        cam.transform.position = new Vector3(0, 0, -5000);
-        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
-        Application.logMessageReceived += OnLog;
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        log.Add(condition);
+        OnePixelPerUnitCamera(-5000);
+        AddTouchManager();
+        log = RecordLog();
     }
 
     [Fact]
@@ -38,9 +20,7 @@ public class ContainerTests : EngineTest
     {
         GameObject go = Inactive("Group");
         GroupComponent group = go.AddComponent<GroupComponent>();
-        GameObject wrapper = new GameObject("Wrapper");
-        wrapper.transform.SetParent(go.transform, false);
-        VideoComponent video = NewVideo(wrapper.transform);
+        VideoComponent video = AddFullscreenVideo(Child(Wrapper(group), "Video"), new Vector2(200, 150));
         List<int> access = new List<int>();
         group.onAccessComponentEvent += a => access.Add(a);
         go.SetActive(true);
@@ -51,17 +31,17 @@ public class ContainerTests : EngineTest
 
         group.FireAction("Hide Component");
         Assert.False(video.bgImage.GetComponent<Renderer>().enabled);
-        Tap(Vector2.zero);
+        TapOnPage(Vector2.zero);
         Assert.Equal(0, started);                          // hidden content takes no touch
 
         group.FireAction("Show Component");
         Assert.True(video.bgImage.GetComponent<Renderer>().enabled);
-        Tap(Vector2.zero);
+        TapOnPage(Vector2.zero);
         Assert.Equal(1, started);
 
         group.FireAction("Disable Component Touch");
         Assert.True(video.bgImage.GetComponent<Renderer>().enabled);
-        Tap(Vector2.zero);
+        TapOnPage(Vector2.zero);
         Assert.Equal(1, started);
     }
 
@@ -70,16 +50,14 @@ public class ContainerTests : EngineTest
     {
         GameObject go = Inactive("Container");
         ContainerComponent container = go.AddComponent<ContainerComponent>();
-        container.imageView = NewImage("ImageView", go.transform);
+        container.imageView = Quad(go.transform, "ImageView");
         container.imageView.gameObject.AddComponent<BoxCollider>();
-        GameObject rig = new GameObject("Rig");
-        rig.transform.SetParent(go.transform, false);
+        GameObject rig = Child(go.transform, "Rig");
         rig.transform.localPosition = new Vector3(10000, 0, 0);
         container.camera3D = new GameObject("Camera3D").AddComponent<Camera>();
         container.camera3D.transform.SetParent(rig.transform, false);
         container.camera3D.transform.localPosition = new Vector3(0, 0, -500);
-        container.container3D = new GameObject("Container3D");
-        container.container3D.transform.SetParent(rig.transform, false);
+        container.container3D = Child(rig.transform, "Container3D");
         new GameObject("Module").AddComponent<TemplateContainerObject>().transform.SetParent(container.container3D.transform, false);
         int started = 0;
         container.eventsList["Just Started"] += (s, e) => started++;
@@ -87,7 +65,7 @@ public class ContainerTests : EngineTest
         Frames(1);
         Assert.Equal(1, started);
 
-        Tap(new Vector2(-128, 128));                        // a quarter in from the left, a quarter down
+        TapOnPage(new Vector2(-128, 128));                  // a quarter in from the left, a quarter down
         Assert.Contains("Touch began on point (x, y) = (0.2500, 0.7500)", log);
         Assert.Contains("Touch ended on point (x, y) = (0.2500, 0.7500)", log);
 
@@ -100,8 +78,7 @@ public class ContainerTests : EngineTest
     {
         GameObject go = Inactive("ExternalModule");
         ExternalModuleComponent host = go.AddComponent<ExternalModuleComponent>();
-        GameObject module = new GameObject("Module");
-        module.transform.SetParent(go.transform, false);
+        GameObject module = Child(go.transform, "Module");
         host.theObject = module;
         host.objectManager = module.AddComponent<TemplateExternalModule>();
         int started = 0;
@@ -122,15 +99,14 @@ public class ContainerTests : EngineTest
         GameObject go = Inactive("Leaflet");
         go.AddComponent<MaskWindow>();
         LeafletComponent leaflet = go.AddComponent<LeafletComponent>();
-        leaflet.mainImage = NewImage("Panel", go.transform);
+        leaflet.mainImage = Quad(go.transform, "Panel");
         leaflet.mainImage.currentSize = new Vector2(300, 200);
         leaflet.mainImage.gameObject.AddComponent<BoxCollider>();
         leaflet.mainImage.gameObject.AddComponent<SolnonexScrollable>();
         leaflet.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
-        leaflet.body = new GameObject("Body");
-        leaflet.body.transform.SetParent(leaflet.mainImage.transform, false);
+        leaflet.body = Child(leaflet.mainImage.transform, "Body");
         leaflet.body.AddComponent<BoxCollider>();
-        leaflet.iconImage = NewImage("Icon", go.transform);
+        leaflet.iconImage = Quad(go.transform, "Icon");
         leaflet.iconImage.gameObject.AddComponent<BoxCollider>();
         leaflet.iconImage.gameObject.AddComponent<SolnonexScrollable>();
         leaflet.iconImage.gameObject.AddComponent<SolnonexButtonBase>();
@@ -144,13 +120,13 @@ public class ContainerTests : EngineTest
         float parked = leaflet.mainImage.transform.position.x;
         Assert.Equal(Screen.width / 2f - 40 + 150, parked, 1);     // off the right edge, 40 showing
 
-        Tap(new Vector2(Screen.width / 2f - 20, 0));
+        TapOnPage(new Vector2(Screen.width / 2f - 20, 0));
         Frames(30);
         Assert.Equal(new[] { "opened" }, events);
         Assert.True(leaflet.isOpened);
         Assert.Equal(parked - 259, leaflet.mainImage.transform.position.x, 1);   // slid in by its width less the strip
 
-        Tap(new Vector2(Screen.width / 2f - 100, 0));
+        TapOnPage(new Vector2(Screen.width / 2f - 100, 0));
         Frames(30);
         Assert.Equal(new[] { "opened", "closed" }, events);
         Assert.Equal(parked, leaflet.mainImage.transform.position.x, 1);
@@ -166,28 +142,19 @@ public class ContainerTests : EngineTest
         GameObject go = Inactive("ObjectStrip");
         go.AddComponent<MaskWindow>();
         ObjectStripComponent strip = go.AddComponent<ObjectStripComponent>();
-        strip.containerObject = new GameObject("Objects");
-        strip.containerObject.transform.SetParent(go.transform, false);
+        strip.containerObject = Child(go.transform, "Objects");
         strip.containerObject.AddComponent<SolnonexScrollableContainer>();
-        strip.containerMarker = new GameObject("Markers");
-        strip.containerMarker.transform.SetParent(go.transform, false);
+        strip.containerMarker = Child(go.transform, "Markers");
         for (int i = 0; i < 3; i++)
         {
-            GameObject wrapper = new GameObject("Item" + i);
-            wrapper.transform.SetParent(strip.containerObject.transform, false);
+            GameObject wrapper = Child(strip.containerObject.transform, "Item" + i);
             wrapper.AddComponent<BoxCollider>();
             wrapper.AddComponent<SolnonexScrollable>();
             NewSprite(wrapper.transform, new Vector2(280, 280));
-            NewImage("Marker" + i, strip.containerMarker.transform);
+            Quad(strip.containerMarker.transform, "Marker" + i);
         }
-        strip.arrowLeft = NewImage("ArrowLeft", go.transform);
-        strip.arrowRight = NewImage("ArrowRight", go.transform);
-        foreach (Image3D arrow in new[] { strip.arrowLeft, strip.arrowRight })
-        {
-            arrow.currentSize = new Vector2(40, 40);
-            arrow.gameObject.AddComponent<BoxCollider>();
-            arrow.gameObject.AddComponent<SolnonexButtonBase>();
-        }
+        strip.arrowLeft = QuadButton(go.transform, "ArrowLeft");
+        strip.arrowRight = QuadButton(go.transform, "ArrowRight");
         SetField(strip, "_size", 1);                   // one item in view at a time
         Texture on = new Texture2D(2, 2), off = new Texture2D(2, 2);
         SetField(strip, "_markersTexture", new Texture[] { on, off });
@@ -202,14 +169,14 @@ public class ContainerTests : EngineTest
         Frames(1);
         Assert.Equal(250f, strip.arrowRight.transform.position.x, 1);   // half a slot and half the arrow spacing out
 
-        TapAt(strip.arrowRight.transform.position);
+        TapOnPage(strip.arrowRight);
         Frames(30);
         Assert.Equal(new[] { "next" }, events);
         Assert.Equal(-300f, strip.containerObject.transform.localPosition.x, 1);
         Assert.Same(on, strip.listMarkers[1].texture);
         Assert.Same(off, strip.listMarkers[0].texture);
 
-        TapAt(strip.arrowRight.transform.position);
+        TapOnPage(strip.arrowRight);
         Frames(30);
         Assert.Equal(new[] { "next", "next", "last" }, events);
         Assert.Contains(3, access);
@@ -226,8 +193,7 @@ public class ContainerTests : EngineTest
         GameObject go = Inactive("Roll");
         RollComponent roll = go.AddComponent<RollComponent>();
         roll.pan = RollComponent.Pan.X_AXIS;
-        GameObject wrapper = new GameObject("Wrapper");
-        wrapper.transform.SetParent(go.transform, false);
+        GameObject wrapper = Child(go.transform, "Wrapper");
         wrapper.AddComponent<BoxCollider>();
         wrapper.AddComponent<SolnonexScrollable>();
         SpriteAnimationComponent content = NewSprite(wrapper.transform, new Vector2(900, 300));
@@ -252,14 +218,14 @@ public class ContainerTests : EngineTest
         GameObject go = Inactive("Scroll");
         go.AddComponent<BoxCollider>();
         ScrollComponent scroll = go.AddComponent<ScrollComponent>();
-        scroll.mainRect = UiChild("MainRect", go.transform);
+        scroll.mainRect = UiChild<RectTransform>(go.transform, "MainRect");
         scroll.mainRect.sizeDelta = new Vector2(300, 300);
         scroll.scrollRect = scroll.mainRect.gameObject.AddComponent<ScrollRect>();
-        scroll.viewport = UiChild("Viewport", scroll.mainRect);
+        scroll.viewport = UiChild<RectTransform>(scroll.mainRect, "Viewport");
         scroll.viewport.gameObject.AddComponent<Image>();
-        scroll.scrollRect.horizontalScrollbar = UiChild("HorizontalBar", scroll.mainRect).gameObject.AddComponent<Scrollbar>();
-        scroll.scrollRect.verticalScrollbar = UiChild("VerticalBar", scroll.mainRect).gameObject.AddComponent<Scrollbar>();
-        RectTransform content = UiChild("Content", scroll.viewport);
+        scroll.scrollRect.horizontalScrollbar = UiChild<Scrollbar>(scroll.mainRect, "HorizontalBar");
+        scroll.scrollRect.verticalScrollbar = UiChild<Scrollbar>(scroll.mainRect, "VerticalBar");
+        RectTransform content = UiChild<RectTransform>(scroll.viewport, "Content");
         content.gameObject.AddComponent<Image>();
         SetField(scroll, "content", content);
         scroll.baseObject = NewSprite(content, new Vector2(600, 600));
@@ -286,74 +252,11 @@ public class ContainerTests : EngineTest
 
     // ---- page setup ----
 
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    /// <summary>A full-screen video button (background, button image, collider), tapped to play.</summary>
-    private static VideoComponent NewVideo(Transform parent)
-    {
-        GameObject go = new GameObject("Video");
-        go.transform.SetParent(parent, false);
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<SolnonexButtonBase>();
-        VideoComponent video = go.AddComponent<VideoComponent>();
-        video.bgImage = NewImage("Background", go.transform);
-        video.bgImage.currentSize = new Vector2(200, 150);
-        video.buttonImage = NewImage("Button", go.transform);
-        video.videoPath = "clips/intro.mp4";
-        return video;
-    }
-
     private static SpriteAnimationComponent NewSprite(Transform parent, Vector2 size)
     {
-        GameObject go = new GameObject("Content");
-        go.transform.SetParent(parent, false);
-        SpriteAnimationComponent sprite = go.AddComponent<SpriteAnimationComponent>();
-        sprite.mainImage = NewImage("Image", go.transform);
+        SpriteAnimationComponent sprite = Child<SpriteAnimationComponent>(parent, "Content");
+        sprite.mainImage = Quad(sprite.transform, "Image");
         sprite.mainImage.currentSize = size;
         return sprite;
-    }
-
-    private static Image3D NewImage(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<Image3D>();
-    }
-
-    private static RectTransform UiChild(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return (RectTransform)go.transform;
-    }
-
-    /// <summary>A finger down and up at a point of the page (world units from the screen centre).</summary>
-    private static void Tap(Vector2 world)
-    {
-        Input.BeginTouch(0, new Vector2(Screen.width / 2f + world.x, Screen.height / 2f + world.y));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static void TapAt(Vector3 world)
-    {
-        Tap(new Vector2(world.x, world.y));
-    }
-
-    private static void SetField(object target, string name, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }

@@ -18,7 +18,7 @@ public class CrosswordTests : EngineTest
         Assert.Same(cat.wordLetters[0], cow.wordLetters[0]);
         Assert.Equal(5, crossword.myContainer.GetComponentsInChildren<LetterField>().Length);
 
-        Click(cat.myButton.gameObject);
+        Click(cat.myButton);
         Type("CAT");
         Assert.True(cat.locked);
         Assert.Equal("CAT", Shown(cat));
@@ -35,7 +35,7 @@ public class CrosswordTests : EngineTest
     {
         OpenPage();
         Word cat = crossword.hWords[0], cow = crossword.vWords[0];
-        Click(cat.myButton.gameObject);
+        Click(cat.myButton);
         Type("CAT");
 
         Type("XOX");
@@ -52,15 +52,15 @@ public class CrosswordTests : EngineTest
     {
         GameObject letter = EngineHost.BuildPrefab(() =>
         {
-            GameObject go = Ui("Letter", null);
-            Ui("Text", go).AddComponent<Text>();
+            GameObject go = UiChild(null, "Letter");
+            UiChild(go.transform, "Text").AddComponent<Text>();
             go.AddComponent<Image>();
             go.AddComponent<LetterField>().BGobject = go;
             return go;
         });
         GameObject wordButton = EngineHost.BuildPrefab(() =>
         {
-            GameObject go = Ui("WordButton", null);
+            GameObject go = UiChild(null, "WordButton");
             go.AddComponent<CanvasGroup>();
             go.AddComponent<Button>();
             go.AddComponent<WordButtonBehaviour>();
@@ -68,19 +68,19 @@ public class CrosswordTests : EngineTest
         });
         GameObject number = EngineHost.BuildPrefab(() =>
         {
-            GameObject go = Ui("Number", null);
-            Ui("Text", go).AddComponent<Text>();
+            GameObject go = UiChild(null, "Number");
+            UiChild(go.transform, "Text").AddComponent<Text>();
             return go;
         });
         GameObject hint = EngineHost.BuildPrefab(() =>
         {
-            GameObject go = Ui("Hint", null);
+            GameObject go = UiChild(null, "Hint");
             go.AddComponent<Image>();
             go.AddComponent<HintButtonBehaviour>();
-            Ui("Text", go).AddComponent<Text>();
-            GameObject badge = Ui("Badge", go);
+            UiChild(go.transform, "Text").AddComponent<Text>();
+            GameObject badge = UiChild(go.transform, "Badge");
             badge.AddComponent<Image>();
-            Ui("Number", badge).AddComponent<Text>();
+            UiChild(badge.transform, "Number").AddComponent<Text>();
             return go;
         });
         GameObject pagePrefab = EngineHost.BuildPrefab(() =>
@@ -88,14 +88,14 @@ public class CrosswordTests : EngineTest
             GameObject page = new GameObject("PageV");
             ExternalModuleComponent host = new GameObject("ExternalModule").AddComponent<ExternalModuleComponent>();
             host.transform.SetParent(page.transform, false);
-            GameObject module = Ui("Crossword", host.gameObject);
+            GameObject module = UiChild(host.transform, "Crossword");
             module.AddComponent<Canvas>();
             module.AddComponent<BoxCollider>();
             CrosswordController controller = module.AddComponent<CrosswordController>();
-            controller.hintText = Ui("HintText", module).AddComponent<Text>();
-            controller.hintList = Ui("HintList", module).transform;
-            controller.keyboard = Ui("Keyboard", module).transform;
-            CrosswordContainer container = Ui("Container", module).AddComponent<CrosswordContainer>();
+            controller.hintText = UiChild(module.transform, "HintText").AddComponent<Text>();
+            controller.hintList = UiChild(module.transform, "HintList").transform;
+            controller.keyboard = UiChild(module.transform, "Keyboard").transform;
+            CrosswordContainer container = UiChild(module.transform, "Container").AddComponent<CrosswordContainer>();
             container.myController = controller;
             container.hintText = controller.hintText;
             container.HintList = controller.hintList.gameObject;
@@ -107,7 +107,7 @@ public class CrosswordTests : EngineTest
             controller.myContainer = container;
             foreach (char c in "ACOTWX")
             {
-                GameObject key = Ui("Key" + c, controller.keyboard.gameObject);
+                GameObject key = UiChild(controller.keyboard, "Key" + c);
                 key.AddComponent<Image>();
                 KeyboardButtonBehaviour behaviour = key.AddComponent<KeyboardButtonBehaviour>();
                 behaviour.outputLetters = new[] { c.ToString() };
@@ -127,11 +127,7 @@ public class CrosswordTests : EngineTest
         foreach (WordButtonBehaviour button in live.GetComponentsInChildren<WordButtonBehaviour>())
             button.GetComponent<Button>().onClick.AddListener(button.OnClick);
         ExternalModuleComponent module = live.GetComponentInChildren<ExternalModuleComponent>();
-        foreach (string ev in new[] { CrosswordController.evGameWon, CrosswordController.evGameLost })
-        {
-            string name = ev;
-            module.eventsList[ev] += (s, e) => raised.Add(name);
-        }
+        RecordEvents(raised, module, CrosswordController.evGameWon, CrosswordController.evGameLost);
         new GameObject("EventSystem").AddComponent<EventSystem>();
         Frames(1);
     }
@@ -152,17 +148,5 @@ public class CrosswordTests : EngineTest
     static string Shown(Word word)
     {
         return string.Concat(word.wordLetters.Select(l => l.GetComponentInChildren<Text>().text));
-    }
-
-    static void Click(GameObject go)
-    {
-        ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-    }
-
-    static GameObject Ui(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go;
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TouchScript;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -13,13 +12,8 @@ public class DotConnectTests : EngineTest
     {
         // 1 world unit per pixel; the page's origin is at the middle of the screen.
         Screen.SetSize(1000, 1000);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 500;
-        cam.transform.position = new Vector3(0, 0, -100);
-        new GameObject("TouchManager").AddComponent<TouchManager>();
+        OnePixelPerUnitCamera(-100);
+        AddTouchManager();
     }
 
     [Theory]
@@ -58,20 +52,15 @@ public class DotConnectTests : EngineTest
     // Touches down on the first point, moves over the others in turn and lifts on the last.
     void Drag(params Vector2[] points)
     {
-        Input.BeginTouch(0, ToScreen(points[0]));
+        Input.BeginTouch(0, PageToScreen(points[0]));
         Frames(3);
         for (int i = 1; i < points.Length; i++)
         {
-            Input.MoveTouch(0, ToScreen(points[i]));
+            Input.MoveTouch(0, PageToScreen(points[i]));
             Frames(3);
         }
         Input.EndTouch(0);
         Frames(3);
-    }
-
-    static Vector2 ToScreen(Vector2 world)
-    {
-        return world + new Vector2(500, 500);
     }
 
     // The page as its bundle holds it: an external module hosting a sequential figure of three
@@ -81,9 +70,9 @@ public class DotConnectTests : EngineTest
         GameObject dotPrefab = EngineHost.BuildPrefab(() =>
         {
             GameObject go = new GameObject("Dot");
-            Child("DotImage", go).AddComponent<RawImage>();
-            Child("Label", go).AddComponent<Text>();
-            Child("LineRenderer", go).AddComponent<LineRenderer>();
+            Child(go.transform, "DotImage").AddComponent<RawImage>();
+            Child(go.transform, "Label").AddComponent<Text>();
+            Child(go.transform, "LineRenderer").AddComponent<LineRenderer>();
             go.AddComponent<BoxCollider>();
             go.AddComponent<DotBehaviour>();
             return go;
@@ -91,16 +80,16 @@ public class DotConnectTests : EngineTest
         GameObject pagePrefab = EngineHost.BuildPrefab(() =>
         {
             GameObject page = new GameObject("PageV");
-            ExternalModuleComponent host = Child("ExternalModule", page).AddComponent<ExternalModuleComponent>();
-            GameObject module = Child("DotConnect", host.gameObject);
+            ExternalModuleComponent host = Child(page.transform, "ExternalModule").AddComponent<ExternalModuleComponent>();
+            GameObject module = Child(host.transform, "DotConnect");
             module.AddComponent<Canvas>();
             module.AddComponent<BoxCollider>();
-            Child("Background", module).AddComponent<RawImage>();
-            Child("Dots", module);
+            Child(module.transform, "Background").AddComponent<RawImage>();
+            Child(module.transform, "Dots");
             DotConnectController controller = module.AddComponent<DotConnectController>();
             host.theObject = module;
             host.objectManager = controller;
-            controller.linkingLineRenederer = Child("LinkingLineRenderer", module).AddComponent<LineRenderer>();
+            controller.linkingLineRenederer = Child(module.transform, "LinkingLineRenderer").AddComponent<LineRenderer>();
             controller.dotPrefab = dotPrefab;
             controller.backgroundTexture = new Texture2D(600, 200);
             controller.dotSize = new Vector2(50, 50);
@@ -121,18 +110,7 @@ public class DotConnectTests : EngineTest
         ExternalModuleComponent hostLive = live.GetComponentInChildren<ExternalModuleComponent>();
         string[] names;
         dots.GetEvents(out names);
-        foreach (string ev in names)
-        {
-            string name = ev;
-            hostLive.eventsList[ev] += (s, e) => raised.Add(name);
-        }
+        RecordEvents(raised, hostLive, names);
         Frames(3);
-    }
-
-    static GameObject Child(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
     }
 }

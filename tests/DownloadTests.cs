@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -62,7 +60,7 @@ public class DownloadTests : EngineTest
         Assert.True(manager.PackageHasUpdates(Pkg));
 
         download.DoTouch();
-        Assert.True(RunUntil(() => !manager.IsDownloadingSomething()));
+        Assert.True(StepUntil(() => !manager.IsDownloadingSomething(), 10));
 
         Assert.Equal(new byte[] { 0x4D }, File.ReadAllBytes(Saved("PKG2/MP_p1.unity3d")));
         Assert.Equal(new byte[] { 0x4C }, File.ReadAllBytes(Saved("PKG2/L7_p1.unity3d")));
@@ -85,7 +83,7 @@ public class DownloadTests : EngineTest
         download.DoTouch();
         download.DoTouch(); // while the master page is on its way: pause
         server.Release();
-        Assert.True(RunUntil(() => !manager.IsDownloadingSomething()));
+        Assert.True(StepUntil(() => !manager.IsDownloadingSomething(), 10));
         Assert.Equal(DownloadManager.PackageDownloadState.Paused, manager.GetPackageDownloadState(Pkg));
         Assert.True(File.Exists(Saved("PKG2/MP_p1.unity3d")));
         Assert.False(File.Exists(Saved("PKG2/L7_p1.unity3d")));
@@ -93,7 +91,7 @@ public class DownloadTests : EngineTest
         Assert.Contains(DownloadComponent.evDownloadPaused, events);
 
         download.DoTouch();
-        Assert.True(RunUntil(() => !manager.IsDownloadingSomething()));
+        Assert.True(StepUntil(() => !manager.IsDownloadingSomething(), 10));
         Assert.Equal(DownloadManager.PackageDownloadState.Ready, manager.GetPackageDownloadState(Pkg));
         Assert.True(File.Exists(Saved("PKG2/L7_p1.unity3d")));
         Assert.Single(server.Asked, "/PKG2/MP_p1.unity3d");
@@ -103,7 +101,7 @@ public class DownloadTests : EngineTest
         Assert.Equal(DownloadManager.PackageDownloadState.NotReady, manager.GetPackageDownloadState(Pkg));
         Assert.True(manager.IsPackagePPBlocked(Pkg));
         Assert.Contains(DownloadComponent.evPackageErased, events);
-        Assert.True(RunUntil(() => manager.PackageHasUpdates(Pkg)));
+        Assert.True(StepUntil(() => manager.PackageHasUpdates(Pkg), 10));
     }
 
     [Fact]
@@ -115,7 +113,7 @@ public class DownloadTests : EngineTest
         List<string> events = Listen(download);
 
         download.DoTouch();
-        Assert.True(RunUntil(() => !manager.IsDownloadingSomething()));
+        Assert.True(StepUntil(() => !manager.IsDownloadingSomething(), 10));
 
         Assert.Equal(DownloadManager.MaxNumRetry + 1, new List<string>(server.Asked).FindAll(p => p == "/PKG2/L7_p1.unity3d").Count);
         Assert.False(File.Exists(Saved("PKG2/L7_p1.unity3d")));
@@ -183,15 +181,11 @@ public class DownloadTests : EngineTest
     /// </summary>
     private DownloadManager StartApp()
     {
-        string content = Path.Combine(folder, "content");
-        CopyFolder(global::Start.DefaultContentFolder, content);
-        string masterPath = Path.Combine(content, "StreamingAssets", "Bundles", "Master.xml");
-        string master = File.ReadAllText(masterPath)
+        string content = CopySampleContent(master => master
             .Replace("<Settings>", "<Server><URL>" + server.Url + "</URL><Auth></Auth></Server><Settings>")
-            .Replace("</Settings>", "<DownloadTimeout>5</DownloadTimeout><MaxTimeBeforeDownloadAbort>15</MaxTimeBeforeDownloadAbort></Settings>");
-        File.WriteAllText(masterPath, master);
+            .Replace("</Settings>", "<DownloadTimeout>5</DownloadTimeout><MaxTimeBeforeDownloadAbort>15</MaxTimeBeforeDownloadAbort></Settings>"));
         File.AppendAllText(Path.Combine(content, "Resources", "BuildInfo.txt"), "\nDownloadPkg:" + Pkg + "\n");
-        server.Files["/Master.xml"] = Encoding.UTF8.GetBytes(master);
+        server.Files["/Master.xml"] = File.ReadAllBytes(MasterXmlPath(content));
         server.Files["/PKG2.xml"] = Encoding.UTF8.GetBytes(RemotePackageXml);
         server.Files["/PKG2/MP_p1.unity3d"] = new byte[] { 0x4D };
         server.Files["/PKG2/L7_p1.unity3d"] = new byte[] { 0x4C };
@@ -202,16 +196,15 @@ public class DownloadTests : EngineTest
         SpinWait.SpinUntil(() => warmUp.isDone, 10000);
 
         global::Start.Build(content, Path.Combine(folder, "Persistent"));
-        Assert.True(RunUntil(() => global::Start.PageChanges.Contains("OPEN DEMO/PKG1/CH1/L1/1")
-            && AppController.instance.downloadManager.PackageHasUpdates(Pkg)));
+        Assert.True(StepUntil(() => global::Start.PageChanges.Contains("OPEN DEMO/PKG1/CH1/L1/1")
+            && AppController.instance.downloadManager.PackageHasUpdates(Pkg), 10));
         return AppController.instance.downloadManager;
     }
 
     /// <summary>A DownloadComponent for PKG2 on the open page (images, collider, button).</summary>
     private static DownloadComponent DownloadButton()
     {
-        GameObject go = new GameObject("Download");
-        go.SetActive(false);
+        GameObject go = Inactive("Download");
         go.transform.SetParent(AppController.CurrentPage.PageTransform, false);
         go.AddComponent<BoxCollider>();
         go.AddComponent<SolnonexButtonBase>();
@@ -226,70 +219,27 @@ public class DownloadTests : EngineTest
 
     private static Image3D Image(GameObject parent, string name)
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        GameObject go = Child(parent.transform, name);
         go.AddComponent<MeshFilter>();
         go.AddComponent<MeshRenderer>();
         return go.AddComponent<Image3D>();
     }
 
-    /// <summary>Records the component's events by name, subscribed as the menu icons do.</summary>
+    /// <summary>Records all the component's events by name, subscribed as the menu icons do.</summary>
     private static List<string> Listen(DownloadComponent download)
     {
-        List<string> raised = new List<string>();
-        foreach (string name in new List<string>(download.eventsList.Keys))
-        {
-            string key = name;
-            download.eventsList[key] += (s, e) => raised.Add(key);
-        }
-        return raised;
-    }
-
-    private static void CopyFolder(string from, string to)
-    {
-        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(to, Path.GetRelativePath(from, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-    }
-
-    /// <summary>Steps frames (giving the loopback server time to answer) until done or 10 s.</summary>
-    private static bool RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            EngineHost.Step();
-            Thread.Sleep(3);
-        }
-        return done();
+        return RecordEvents(download, new List<string>(download.eventsList.Keys).ToArray());
     }
 
     /// <summary>A loopback HTTP server answering GETs from Files (404 otherwise) and recording the
     /// paths asked; the answer for a held path waits until Release.</summary>
-    private sealed class ContentServer : IDisposable
+    private sealed class ContentServer : LoopbackServer
     {
-        private readonly HttpListener listener = new HttpListener();
         private readonly ManualResetEventSlim released = new ManualResetEventSlim(true);
         private volatile string held;
 
-        public readonly string Url;
         public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
         public readonly ConcurrentQueue<string> Asked = new ConcurrentQueue<string>();
-
-        public ContentServer()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
 
         public void Hold(string path)
         {
@@ -302,28 +252,23 @@ public class DownloadTests : EngineTest
             released.Set();
         }
 
-        private void Serve()
+        protected override void Answer(HttpListenerContext context)
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); } catch (Exception) { return; }
-                string path = context.Request.Url.AbsolutePath;
-                Asked.Enqueue(path);
-                if (path == held) released.Wait(10000);
-                byte[] data;
-                if (Files.TryGetValue(path, out data))
-                    context.Response.OutputStream.Write(data, 0, data.Length);
-                else
-                    context.Response.StatusCode = 404;
-                context.Response.Close();
-            }
+            string path = context.Request.Url.AbsolutePath;
+            Asked.Enqueue(path);
+            if (path == held) released.Wait(10000);
+            byte[] data;
+            if (Files.TryGetValue(path, out data))
+                context.Response.OutputStream.Write(data, 0, data.Length);
+            else
+                context.Response.StatusCode = 404;
+            context.Response.Close();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             released.Set();
-            try { listener.Close(); } catch (ObjectDisposedException) { }
+            base.Dispose();
         }
     }
 }

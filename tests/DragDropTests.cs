@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using TouchScript;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,13 +13,8 @@ public class DragDropTests : EngineTest
     {
         // 1 world unit per pixel; the page's origin is at the middle of the screen.
         Screen.SetSize(1000, 1000);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 500;
-        cam.transform.position = new Vector3(0, 0, -100);
-        new GameObject("TouchManager").AddComponent<TouchManager>();
+        OnePixelPerUnitCamera(-100);
+        AddTouchManager();
     }
 
     [Fact]
@@ -30,8 +24,8 @@ public class DragDropTests : EngineTest
         DragBehaviour drag = page.GetComponentInChildren<DragBehaviour>();
         DropAreaComponent basket = page.transform.Find("Basket").GetComponent<DropAreaComponent>();
         DropAreaComponent box = page.transform.Find("Box").GetComponent<DropAreaComponent>();
-        Listen(drag, DragBehaviour.evDragCompletedRight, DragBehaviour.evDragCompletedWrong, DragBehaviour.evDragReseted);
-        Listen(basket, DropAreaComponent.evAreaCompletedRight);
+        RecordEvents(raised, drag, DragBehaviour.evDragCompletedRight, DragBehaviour.evDragCompletedWrong, DragBehaviour.evDragReseted);
+        RecordEvents(raised, basket, DropAreaComponent.evAreaCompletedRight);
 
         DragTo(drag.myComponent, box.position);
         Assert.Equal(Start, drag.myComponent.position);
@@ -55,8 +49,7 @@ public class DragDropTests : EngineTest
             group.transform.SetParent(page.transform, false);
             foreach (string name in new[] { "Apple", "Pear" })
             {
-                GameObject wrapper = new GameObject(name + "Wrapper");
-                wrapper.transform.SetParent(group.transform, false);
+                GameObject wrapper = Child(group.transform, name + "Wrapper");
                 UIImageComponent image = Image(name, wrapper, name == "Apple" ? Start : -Start);
                 image.isGrouped = true;
                 DragBehaviour drag = image.gameObject.AddComponent<DragBehaviour>();
@@ -72,8 +65,8 @@ public class DragDropTests : EngineTest
         GameObject page = Object.Instantiate(pagePrefab, new GameObject("MasterRoot(Clone)").transform);
         Frames(2);
         DragGroupingManager manager = page.GetComponentInChildren<DragGroupingManager>();
-        Listen(manager, DragGroupingManager.evDragsCompletedRight);
-        Listen(page.GetComponentInChildren<DragBehaviour>(), DragBehaviour.evAllCompleted_ThisRight);
+        RecordEvents(raised, manager, DragGroupingManager.evDragsCompletedRight);
+        RecordEvents(raised, page.GetComponentInChildren<DragBehaviour>(), DragBehaviour.evAllCompleted_ThisRight);
         BaseComponent apple = page.transform.Find("Group/AppleWrapper/Apple").GetComponent<BaseComponent>();
         BaseComponent pear = page.transform.Find("Group/PearWrapper/Pear").GetComponent<BaseComponent>();
 
@@ -89,7 +82,7 @@ public class DragDropTests : EngineTest
     {
         GameObject page = OpenPage(fit: true);
         FitBehaviour fit = page.GetComponentInChildren<FitBehaviour>();
-        Listen(fit, FitBehaviour.evSnappedRight, FitBehaviour.evReseted);
+        RecordEvents(raised, fit, FitBehaviour.evSnappedRight, FitBehaviour.evReseted);
 
         DragTo(fit.myComponent, fit.completePosition + new Vector2(0, 200));
         Assert.Equal(Start, fit.myComponent.position);
@@ -105,29 +98,15 @@ public class DragDropTests : EngineTest
     static void DragTo(BaseComponent item, Vector2 target)
     {
         Vector2 from = item.position;
-        Input.BeginTouch(0, ToScreen(from));
+        Input.BeginTouch(0, PageToScreen(from));
         Frames(2);
         for (int i = 1; i <= 5; i++)
         {
-            Input.MoveTouch(0, ToScreen(Vector2.Lerp(from, target, i / 5f)));
+            Input.MoveTouch(0, PageToScreen(Vector2.Lerp(from, target, i / 5f)));
             Frames(2);
         }
         Input.EndTouch(0);
         Frames(60);
-    }
-
-    static Vector2 ToScreen(Vector2 world)
-    {
-        return world + new Vector2(500, 500);
-    }
-
-    void Listen(ActionReceiver receiver, params string[] events)
-    {
-        foreach (string ev in events)
-        {
-            string name = ev;
-            receiver.eventsList[ev] += (s, e) => raised.Add(name);
-        }
     }
 
     // The page as its bundle holds it: an image with a drag behaviour whose right area is the
@@ -161,8 +140,7 @@ public class DragDropTests : EngineTest
 
     static UIImageComponent Image(string name, GameObject parent, Vector2 position)
     {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
+        GameObject go = UiChild(parent.transform, name);
         go.transform.localPosition = position;
         UIImageComponent image = go.AddComponent<UIImageComponent>();
         image.mainImage = go.AddComponent<Image>();
@@ -172,8 +150,7 @@ public class DragDropTests : EngineTest
 
     static DropAreaComponent Area(string name, GameObject page, Vector2 position)
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(page.transform, false);
+        GameObject go = Child(page.transform, name);
         go.transform.localPosition = position;
         return go.AddComponent<DropAreaComponent>();
     }

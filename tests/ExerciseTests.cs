@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -9,8 +8,6 @@ using Xunit;
 // seeded from the Resources Activities.xml that the authoring editor writes.
 public class ExerciseTests : EngineTest
 {
-    const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-
     public ExerciseTests()
     {
         ExerciseBehaviour.initializedFromResourcesFolder = false;
@@ -106,18 +103,7 @@ public class ExerciseTests : EngineTest
     {
         Start.Build(Start.DefaultContentFolder, persistent);
         Resources.Register("Activities", new TextAsset(ActivitiesXml("", Exercise("q1"))));
-        AssetBundle.Register(Application.streamingAssetsPath + "/Bundles/PKG1/L1_p1.unity3d", EngineHost.BuildPrefab(() =>
-        {
-            GameObject page = new GameObject("PageV");
-            GameObject background = new GameObject("Background");
-            background.transform.SetParent(page.transform, false);
-            background.AddComponent<MeshFilter>();
-            background.AddComponent<MeshRenderer>();
-            background.AddComponent<BoxCollider>();
-            background.AddComponent<PageMovementBehaviour>();
-            Question("q1").transform.SetParent(page.transform, false);
-            return page;
-        }));
+        RegisterFirstPageBundle(page => Question("q1").transform.SetParent(page.transform, false));
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
     }
 
@@ -125,20 +111,8 @@ public class ExerciseTests : EngineTest
     /// guid is the exercise id.</summary>
     static GameObject Question(string id)
     {
-        GameObject go = new GameObject(id);
-        go.SetActive(false);
-        GameObject text = new GameObject("Text");
-        text.transform.SetParent(go.transform, false);
-        text.AddComponent<MeshRenderer>();
-        GameObject image = new GameObject("Image");
-        image.transform.SetParent(go.transform, false);
-        image.AddComponent<MeshFilter>();
-        image.AddComponent<MeshRenderer>();
-        go.AddComponent<BoxCollider>();
-        ButtonComponent button = go.AddComponent<ButtonComponent>();
-        button.labelMesh = text.AddComponent<TextMesh>();
-        button.mainImage = image.AddComponent<Image3D>();
-        button.guid = id;
+        GameObject go = Inactive(id);
+        AddEditorButton(go, id);
         ExerciseBehaviour exercise = go.AddComponent<ExerciseBehaviour>();
         exercise.attributes = new ExerciseBehaviour.ExerciseAttributes(id, id);
         go.SetActive(true);

@@ -8,8 +8,6 @@ using Xunit;
 // lesson search (SearchLesson over the notebook XML), on the sample book opened by the start.
 public class HudTests : EngineTest
 {
-    const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-
     const string NotebookXml =
         "<Notebook><Chapter subject=\"MAT\" front=\"1\" id=\"3\">" +
         "<Lesson title=\"Fractions\" description=\"Parts of a whole\" unit=\"2\" keywords=\"fraction part whole\"/>" +
@@ -25,7 +23,7 @@ public class HudTests : EngineTest
         Frames(2);
         string favorites = Path.Combine(Application.persistentDataPath, "favorites.xml");
 
-        Tap(bar.btFavorite);
+        TapThroughMainCamera(bar.btFavorite);
         XmlNodeList saved = Favorites(favorites);
         Assert.Single(saved);
         Assert.Equal(FirstPage, saved[0]["location"].InnerText);
@@ -37,7 +35,7 @@ public class HudTests : EngineTest
         bar = BuildHud();
         Frames(2);
         Assert.True(bar.isFavoriteSelected);
-        Tap(bar.btFavorite);
+        TapThroughMainCamera(bar.btFavorite);
         Assert.Empty(Favorites(favorites));
         Assert.False(bar.isFavoriteSelected);
 
@@ -60,21 +58,11 @@ public class HudTests : EngineTest
         return doc.SelectNodes("Favorites/SingleFavorite");
     }
 
-    static void Tap(Component target)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(target.transform.position);
-        Input.BeginTouch(0, new Vector2(p.x, p.y));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
     /// <summary>The HUD as its prefab holds it, in front of the camera: the controller with its
     /// background, the upper bar with its buttons, and the other panels hidden (inactive).</summary>
     static HUDUpperBar BuildHud()
     {
-        GameObject hud = new GameObject("HUD");
-        hud.SetActive(false);
+        GameObject hud = Inactive("HUD");
         hud.transform.SetParent(Camera.main.transform, false);
         hud.transform.localPosition = new Vector3(0f, 0f, 5f);
         hud.AddComponent<BoxCollider>().size = new Vector3(1024f, 1024f, 0f);
@@ -82,8 +70,7 @@ public class HudTests : EngineTest
         HUDController controller = hud.AddComponent<HUDController>();
         controller.background = Quad("Background", hud, new Vector3(0f, 0f, 1f));
 
-        GameObject barObject = new GameObject("UpperBar");
-        barObject.transform.SetParent(hud.transform, false);
+        GameObject barObject = Child(hud.transform, "UpperBar");
         barObject.AddComponent<BoxCollider>().enabled = false;
         barObject.AddComponent<SolnonexButtonBase>();
         HUDUpperBar bar = barObject.AddComponent<HUDUpperBar>();
@@ -117,16 +104,14 @@ public class HudTests : EngineTest
 
     static void Panel<T>(GameObject parent) where T : Component
     {
-        GameObject go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
+        GameObject go = Inactive(typeof(T).Name);
         go.transform.SetParent(parent.transform, false);
         go.AddComponent<T>();
     }
 
     static GameObject Quad(string name, GameObject parent, Vector3 position)
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        GameObject go = Child(parent.transform, name);
         go.transform.localPosition = position;
         go.AddComponent<MeshFilter>();
         go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,29 +10,13 @@ using Xunit;
 /// </summary>
 public class ImageTextTests : EngineTest
 {
-    private readonly List<string> exceptions = new List<string>();
+    private readonly List<string> exceptions;
 
     public ImageTextTests()
     {
-        Application.logMessageReceived += OnLog;
+        exceptions = RecordLog(LogType.Exception);
         Screen.SetSize(200, 200);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 100;
-        cam.transform.position = new Vector3(0, 0, -100);
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
+        OnePixelPerUnitCamera(-100);
     }
 
     [Fact]
@@ -69,14 +51,7 @@ public class ImageTextTests : EngineTest
         TextComponent hours = Label(Wrapper(group), "HH", "10", 3600, 0);
         TextComponent minutes = Label(Wrapper(group), "mm", "30", 60, 1);
         hours.identifier = "alarm";
-        LabelFieldGroupingManager manager = group.gameObject.AddComponent<LabelFieldGroupingManager>();
-        Set(manager, "groupComponent", group);
-        foreach (TextComponent label in new[] { hours, minutes })
-        {
-            label.isGrouped = true;
-            label.isManaged = true;
-            Set(label, "groupManager", manager);
-        }
+        LabelFieldGroupingManager manager = ManageGroup<LabelFieldGroupingManager>(group, hours, minutes);
         page.SetActive(true);
         Frames(2);
         List<string> selected = new List<string>();
@@ -149,14 +124,7 @@ public class ImageTextTests : EngineTest
         UIImageComponent a = UIImage(Wrapper(group), art);
         UIImageComponent b = UIImage(Wrapper(group), art);
         a.loopType = LoopType.PingPong;
-        UIImageGroupingManager manager = group.gameObject.AddComponent<UIImageGroupingManager>();
-        Set(manager, "groupComponent", group);
-        foreach (UIImageComponent image in new[] { a, b })
-        {
-            image.isGrouped = true;
-            image.isManaged = true;
-            image.groupManager = manager;
-        }
+        ManageGroup<UIImageGroupingManager>(group, a, b);
         page.SetActive(true);
         Frames(2);
 
@@ -181,13 +149,7 @@ public class ImageTextTests : EngineTest
     private static ImageComponent BuildImage()
     {
         GameObject root = Inactive("Image");
-        ImageComponent image = root.AddComponent<ImageComponent>();
-        image.mainImage = Quad(root.transform, "Main", true);
-        image.creditBG = Quad(root.transform, "Credit BG", false);
-        image.labelBG = Quad(root.transform, "Label BG", false);
-        image.fullscreenBG = Quad(root.transform, "Fullscreen BG", false);
-        image.creditMesh = Mesh(root.transform, "Credit");
-        image.labelMesh = Mesh(root.transform, "Label");
+        ImageComponent image = AddImageComponent(root);
         SolnonexButtonBase touch = image.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
         touch.Activation = SolnonexButtonBase.ButtonActivation.OnTouchBeginAndThenEnd;
         image.SetTexture(new Texture2D(40, 20), new UserData(40, 20, false));
@@ -202,12 +164,11 @@ public class ImageTextTests : EngineTest
 
     private static TextComponent Label(Transform parent, string format, string value, float step, int order)
     {
-        GameObject go = new GameObject("Label");
-        go.transform.SetParent(parent, false);
+        GameObject go = Child(parent, "Label");
         go.AddComponent<BoxCollider>();
         TextComponent label = go.AddComponent<TextComponent>();
-        label.mainImage = Quad(go.transform, "Image", false);
-        label.labelMesh = Mesh(go.transform, "Text");
+        label.mainImage = Quad(go.transform, "Image");
+        label.labelMesh = TextMeshChild(go.transform, "Text");
         label.labelType = TextComponent.LabelType.TIME;
         label.format = format;
         label.labelValue = value;
@@ -218,14 +179,12 @@ public class ImageTextTests : EngineTest
 
     private static InputTextComponent InputText(Transform parent)
     {
-        GameObject go = new GameObject("Input Text");
-        go.transform.SetParent(parent, false);
+        GameObject go = Child(parent, "Input Text");
         InputTextComponent input = go.AddComponent<InputTextComponent>();
         input.canvasRect = go.AddComponent<RectTransform>();
         go.AddComponent<GraphicRaycaster>();
         input.col = go.AddComponent<BoxCollider>();
-        GameObject field = new GameObject("Field");
-        field.transform.SetParent(go.transform, false);
+        GameObject field = Child(go.transform, "Field");
         input.background = field.AddComponent<Image>();
         input.inputField = field.AddComponent<InputField>();
         input.inputField.image = input.background;
@@ -240,101 +199,11 @@ public class ImageTextTests : EngineTest
 
     private static UITextComponent UIText(Transform parent)
     {
-        GameObject go = new GameObject("UI Text");
-        go.transform.SetParent(parent, false);
+        GameObject go = Child(parent, "UI Text");
         UITextComponent text = go.AddComponent<UITextComponent>();
         text.canvasRect = go.AddComponent<RectTransform>();
         text.col = go.AddComponent<BoxCollider>();
         text.text = go.AddComponent<Text>();
         return text;
-    }
-
-    private static UIImageComponent UIImage(Transform parent, Sprite[] sprites)
-    {
-        GameObject go = new GameObject("UI Image");
-        go.transform.SetParent(parent, false);
-        UIImageComponent image = go.AddComponent<UIImageComponent>();
-        image.canvasRect = go.AddComponent<RectTransform>();
-        image.col = go.AddComponent<BoxCollider>();
-        image.mainImage = go.AddComponent<Image>();
-        image.multiImage = true;
-        image.count = sprites.Length;
-        List<Sprite> list = image.sprites;
-        list.Clear();
-        list.AddRange(sprites);
-        image.mainImage.sprite = sprites[0];
-        return image;
-    }
-
-    private static T Child<T>(Transform parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    private static Image3D Quad(Transform parent, string name, bool collider)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        if (collider) go.AddComponent<BoxCollider>();
-        return go.AddComponent<Image3D>();
-    }
-
-    private static TextMesh Mesh(Transform parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<TextMesh>();
-    }
-
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    private static GroupComponent Group(Transform parent)
-    {
-        GameObject go = new GameObject("Group");
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<GroupComponent>();
-    }
-
-    private static Transform Wrapper(GroupComponent group)
-    {
-        GameObject wrapper = new GameObject("Wrapper");
-        wrapper.transform.SetParent(group.transform, false);
-        return wrapper.transform;
-    }
-
-    private static Sprite Art()
-    {
-        return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-    }
-
-    private static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
-    private static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
     }
 }

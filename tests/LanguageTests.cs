@@ -46,21 +46,13 @@ public class LanguageTests : EngineTest
         File.WriteAllBytes(Path.Combine(folder, "Resources", "Languages", "Spanish", "cover.png"), spanishCover.EncodeToPNG());
         Application.SetSystemLanguage(SystemLanguage.Spanish);
 
-        GameObject root = new GameObject("Root");
-        root.SetActive(false);
-        AutoLanguage auto = root.AddComponent<AutoLanguage>();
-        auto.defaultLang = SystemLanguage.English;
-        auto.AdicionalLanguages = new[] { SystemLanguage.Spanish };
-        auto.useSystemLang = true;
-        TextMesh label = Label(root, "Label", "Hello");
-        label.gameObject.AddComponent<TextLang>();
-        GameObject title = new GameObject("Title");
-        title.transform.SetParent(root.transform, false);
+        GameObject root = AutoLanguageRoot();
+        TextMesh label = TranslatedLabel(root);
+        GameObject title = Child(root.transform, "Title");
         i18nChangeTextMesh changer = title.AddComponent<i18nChangeTextMesh>();
         changer.text_color = Color.green;
         TextMesh titleText = Label(title, "Text", "Two lines");
-        GameObject cover = new GameObject("Cover");
-        cover.transform.SetParent(root.transform, false);
+        GameObject cover = Child(root.transform, "Cover");
         MeshRenderer coverRenderer = cover.AddComponent<MeshRenderer>();
         coverRenderer.material = new Material(Shader.Find("Unlit/Texture"));
         coverRenderer.material.mainTexture = new Texture2D(2, 2) { name = "cover" };
@@ -99,15 +91,9 @@ public class LanguageTests : EngineTest
     public void AutoLanguageUsesTheDefaultForAnUnlistedLanguageAndTheForcedOneFirst(SystemLanguage system, SystemLanguage forced, string shown)
     {
         Application.SetSystemLanguage(system);
-        GameObject root = new GameObject("Root");
-        root.SetActive(false);
-        AutoLanguage auto = root.AddComponent<AutoLanguage>();
-        auto.defaultLang = SystemLanguage.English;
-        auto.AdicionalLanguages = new[] { SystemLanguage.Spanish };
-        auto.useSystemLang = true;
-        auto.forceLanguage = forced;
-        TextMesh label = Label(root, "Label", "Hello");
-        label.gameObject.AddComponent<TextLang>();
+        GameObject root = AutoLanguageRoot();
+        root.GetComponent<AutoLanguage>().forceLanguage = forced;
+        TextMesh label = TranslatedLabel(root);
 
         root.SetActive(true);
         Frames(1);
@@ -115,10 +101,29 @@ public class LanguageTests : EngineTest
         Assert.Equal(shown, label.text);
     }
 
+    /// <summary>An inactive root whose AutoLanguage picks the system language among English (the
+    /// default) and Spanish.</summary>
+    static GameObject AutoLanguageRoot()
+    {
+        GameObject root = Inactive("Root");
+        AutoLanguage auto = root.AddComponent<AutoLanguage>();
+        auto.defaultLang = SystemLanguage.English;
+        auto.AdicionalLanguages = new[] { SystemLanguage.Spanish };
+        auto.useSystemLang = true;
+        return root;
+    }
+
+    /// <summary>A "Hello" label that TextLang translates.</summary>
+    static TextMesh TranslatedLabel(GameObject root)
+    {
+        TextMesh label = Label(root, "Label", "Hello");
+        label.gameObject.AddComponent<TextLang>();
+        return label;
+    }
+
     static TextMesh Label(GameObject parent, string name, string text)
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        GameObject go = Child(parent.transform, name);
         go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("GUI/Text Shader"));
         TextMesh mesh = go.AddComponent<TextMesh>();
         mesh.text = text;

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,17 +9,12 @@ using Xunit;
 /// with a copy of its content whose Master.xml turns on keyboard navigation, border taps and zoom.
 /// Screen 768x1024 showing the 768x1024 page.
 /// </summary>
-public class PageTurnTests : IDisposable
+public class PageTurnTests : EngineTest
 {
-    const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-    const string SecondPage = "DEMO/PKG1/CH1/L1/2";
-    readonly string folder = Path.Combine(Path.GetTempPath(), "unify-tests", Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
+    public override void Dispose()
     {
-        EngineHost.Reset();
+        base.Dispose();
         ForgetPageZoom();
-        try { Directory.Delete(folder, true); } catch (IOException) { }
     }
 
     /// <summary>What a book with keyboard navigation, border taps and zoom adds to the sample
@@ -56,11 +50,11 @@ public class PageTurnTests : IDisposable
         StartBook();
 
         int since = Start.PageChanges.Count;
-        Swipe(new Vector2(384, 300), new Vector2(384, 900));
+        Swipe(new Vector2(384, 300), new Vector2(384, 900), 12);
         Assert.True(Start.RunUntilOpen(SecondPage, 300, since));
 
         since = Start.PageChanges.Count;
-        Swipe(new Vector2(384, 800), new Vector2(384, 200));
+        Swipe(new Vector2(384, 800), new Vector2(384, 200), 12);
         Assert.True(Start.RunUntilOpen(FirstPage, 300, since));
     }
 
@@ -120,24 +114,18 @@ public class PageTurnTests : IDisposable
     /// until the first page is open.</summary>
     void StartBook()
     {
-        string content = Path.Combine(folder, "content");
-        foreach (string file in Directory.GetFiles(Start.DefaultContentFolder, "*", SearchOption.AllDirectories))
+        string content = CopySampleContent(xml =>
         {
-            string target = Path.Combine(content, Path.GetRelativePath(Start.DefaultContentFolder, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        string master = Path.Combine(content, "StreamingAssets", "Bundles", "Master.xml");
-        string xml = File.ReadAllText(master);
-        foreach (string setting in Settings)
-        {
-            string name = setting.Substring(1, setting.IndexOf('>') - 1);
-            int at = xml.IndexOf("<" + name + ">");
-            xml = at >= 0
-                ? xml.Remove(at, xml.IndexOf("</" + name + ">") + name.Length + 3 - at).Insert(at, setting)
-                : xml.Replace("</Settings>", setting + "</Settings>");
-        }
-        File.WriteAllText(master, xml);
+            foreach (string setting in Settings)
+            {
+                string name = setting.Substring(1, setting.IndexOf('>') - 1);
+                int at = xml.IndexOf("<" + name + ">");
+                xml = at >= 0
+                    ? xml.Remove(at, xml.IndexOf("</" + name + ">") + name.Length + 3 - at).Insert(at, setting)
+                    : xml.Replace("</Settings>", setting + "</Settings>");
+            }
+            return xml;
+        });
         ForgetPageZoom();
         Start.Build(content, Path.Combine(folder, "data"));
         Screen.SetSize(768, 1024);
@@ -148,28 +136,6 @@ public class PageTurnTests : IDisposable
     static void ForgetPageZoom()
     {
         typeof(PageZoomBehaviour).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-    }
-
-    /// <summary>One finger dragged over the page in 12 frames, then lifted.</summary>
-    static void Swipe(Vector2 from, Vector2 to)
-    {
-        Input.BeginTouch(0, from);
-        EngineHost.Step();
-        for (int i = 1; i <= 12; i++)
-        {
-            Input.MoveTouch(0, Vector2.Lerp(from, to, i / 12f));
-            EngineHost.Step();
-        }
-        Input.EndTouch(0);
-        EngineHost.Step();
-    }
-
-    static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        EngineHost.Step();
-        Input.EndTouch(0);
-        EngineHost.Step();
     }
 
     static void Key(KeyCode key)

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -16,29 +15,13 @@ using Xunit;
 /// </summary>
 public class PaintTests : EngineTest
 {
-    private readonly List<string> exceptions = new List<string>();
+    private readonly List<string> exceptions;
 
     public PaintTests()
     {
-        Application.logMessageReceived += OnLog;
+        exceptions = RecordLog(LogType.Exception);
         Screen.SetSize(200, 200);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 100;
-        cam.transform.position = new Vector3(0, 0, -100);
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
+        OnePixelPerUnitCamera(-100);
     }
 
     [Fact]
@@ -127,8 +110,7 @@ public class PaintTests : EngineTest
     /// <summary>The paint prefab: canvas, drawing camera, toolbox, 12 colours and 3 sizes.</summary>
     private static PaintInlineComponent BuildPaint(Texture2D overlay)
     {
-        GameObject root = new GameObject("Page");
-        root.SetActive(false);
+        GameObject root = Inactive("Page");
         GameObject go = Child(root.transform, "Paint Inline");
         PaintInlineComponent paint = go.AddComponent<PaintInlineComponent>();
         paint.overlayImage = overlay;
@@ -273,8 +255,7 @@ public class PaintTests : EngineTest
     /// <summary>The marker prefab: button canvas, options panel with two tools, drawing panel.</summary>
     private static MarkerComponent BuildMarker()
     {
-        GameObject page = new GameObject("Page");
-        page.SetActive(false);
+        GameObject page = Inactive("Page");
         GameObject go = Child(page.transform, "Marker");
         MarkerComponent marker = go.AddComponent<MarkerComponent>();
         marker.col = go.AddComponent<BoxCollider>();
@@ -356,12 +337,5 @@ public class PaintTests : EngineTest
     private static void Near(Vector2 expected, Vector2 actual)
     {
         Assert.True(Vector2.Distance(expected, actual) < 1e-4f, "expected " + expected + " but was " + actual);
-    }
-
-    private static GameObject Child(Transform parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
     }
 }

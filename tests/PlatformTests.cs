@@ -19,19 +19,19 @@ public class PlatformTests : EngineTest
         box.ShowAlertDialogWithMultipleButtons("Warning", "Download now?", new[] { "Yes", "No" }, answers.Add);
         UIAlertDialog alert = Object.FindObjectsOfType<UIAlertDialog>().Single();
         Assert.Equal("Download now?", alert.messageText.text);
-        Press(alert.buttonContainer, "No");
+        PressDialogButton(alert.buttonContainer, "No");
 
         box.ShowPlainTextPromptDialog("Login", "User?", "name", new[] { "Go" }, (b, text) => answers.Add(b + ":" + text));
         UIPromptDialog prompt = Object.FindObjectsOfType<UIPromptDialog>().Single();
         Assert.False(prompt.securedInputField.gameObject.activeSelf);
         prompt.plainInputField.text = "ana";
-        Press(prompt.buttonContainer, "Go");
+        PressDialogButton(prompt.buttonContainer, "Go");
 
         box.ShowSecuredTextPromptDialog("Key", "Key?", "key", new string[0], (b, text) => answers.Add(b + ":" + text));
         prompt = Object.FindObjectsOfType<UIPromptDialog>().Single(p => p.plainInputField.text == "");
         Assert.False(prompt.plainInputField.gameObject.activeSelf);
         prompt.securedInputField.text = "s3cret";
-        Press(prompt.buttonContainer, "OK");
+        PressDialogButton(prompt.buttonContainer, "OK");
         Frames(1);
 
         Assert.Equal(new[] { "No", "Go:ana", "OK:s3cret" }, answers);
@@ -96,14 +96,12 @@ public class PlatformTests : EngineTest
     [Fact]
     public void NotebookShelfShowsVisibleNotebooksAndOpensInAppOnesOnlyWhenBought()
     {
-        LoadMaster("<App prefix='DEMO' name='Demo'><Notebook prefix='NB1' name='One'/><Notebook prefix='NB2' status='Hidden'/>"
+        LoadMinimalMaster("<PageChangeMode>Move</PageChangeMode>",
+            "<App prefix='DEMO' name='Demo'><Notebook prefix='NB1' name='One'/><Notebook prefix='NB2' status='Hidden'/>"
             + "<Notebook prefix='NB3' name='Three' status='Unavailable'/><Notebook prefix='NB4' name='Four' inAppID='com.unify.nb4'/></App>");
         MasterData.m_sCurrentBook = MasterData.GetBookByPrefix("DEMO");
         MasterData.Login = true; // nobody logged in: OpenLocation refuses, the dispatch itself is what counts here
-        GameObject app = new GameObject("AppController");
-        AppController controller = app.AddComponent<AppController>();
-        controller.enabled = false;
-        controller.appControllerStarted = true;
+        StartedAppController();
         NotebookIndex shelf = new GameObject("Shelf").AddComponent<NotebookIndex>();
         shelf.RightItemPrefab = EngineHost.BuildPrefab(ShelfItemPrefab).GetComponent<TriggerBehaviour>();
         shelf.LeftItemPrefab = EngineHost.BuildPrefab(ShelfItemPrefab).GetComponent<TriggerBehaviour>();
@@ -141,13 +139,12 @@ public class PlatformTests : EngineTest
         second.AddSummary(new Summary { depth = 1, title = "Next", page = page3 });
         second.AddSummary(new Summary { depth = 2, title = "Last", page = page3 });
 
-        GameObject host = new GameObject("SummaryPage");
-        host.SetActive(false);
+        GameObject host = Inactive("SummaryPage");
         SummaryIndex summary = host.AddComponent<SummaryIndex>();
         summary.TitleItemPrefab = EngineHost.BuildPrefab(SummaryItemPrefab).GetComponent<SolnonexScrollable>();
         summary.SubTitleItemPrefab = EngineHost.BuildPrefab(SummaryItemPrefab).GetComponent<SolnonexScrollable>();
         summary.LoaderBarPrefab = EngineHost.BuildPrefab(() => { GameObject bar = new GameObject("LoaderBar"); bar.AddComponent<Animation>(); return bar; });
-        summary.ScrollContainer = Child(host, "Scroll");
+        summary.ScrollContainer = UiChild(host.transform, "Scroll");
         summary.ScrollContainer.AddComponent<SolnonexScrollableContainer>();
         summary.BackGroundCollider = host.AddComponent<BoxCollider>();
         host.SetActive(true);
@@ -161,28 +158,15 @@ public class PlatformTests : EngineTest
         Assert.Equal(new[] { page1.Location, page2.Location, page3.Location, page3.Location }, items.Select(i => i.GetComponent<TriggerBehaviour>().path));
     }
 
-    private static void LoadMaster(string apps)
-    {
-        MasterData.LoadMasterXml("<Master><Config><Settings><AutoLoadSidePage>None</AutoLoadSidePage>"
-            + "<FlickOneFinger>None</FlickOneFinger><FlickTwoFinger>None</FlickTwoFinger><SwipeMode>None</SwipeMode>"
-            + "<MainNavigationDirection>Horizontal</MainNavigationDirection><NavigationStyle>Nav_2D</NavigationStyle>"
-            + "<PageChangeMode>Move</PageChangeMode></Settings></Config>" + apps + "</Master>");
-    }
-
-    private static void Press(RectTransform buttons, string label)
-    {
-        buttons.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<Text>().text == label).onClick.Invoke();
-    }
-
     /// <summary>A shelf item as NotebookIndex reads it: trigger, button, label, status text and loading bar.</summary>
     private static GameObject ShelfItemPrefab()
     {
         GameObject item = new GameObject("Notebook");
-        Child(item, "Downloading_Text").AddComponent<TextMesh>();
-        Child(item, "Loading_Bar_Enabled").AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-        Child(item, "Downloading_Animation").SetActive(false);
+        UiChild(item.transform, "Downloading_Text").AddComponent<TextMesh>();
+        UiChild(item.transform, "Loading_Bar_Enabled").AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+        UiChild(item.transform, "Downloading_Animation").SetActive(false);
         SolnonexIndexedLabel label = item.AddComponent<SolnonexIndexedLabel>();
-        label.labelMesh = Child(item, "Label").AddComponent<TextMesh>();
+        label.labelMesh = UiChild(item.transform, "Label").AddComponent<TextMesh>();
         item.AddComponent<SolnonexButtonBase>();
         item.AddComponent<TriggerBehaviour>().eventKey = "";
         return item;
@@ -193,61 +177,35 @@ public class PlatformTests : EngineTest
         GameObject item = new GameObject("SummaryItem");
         item.AddComponent<BoxCollider>();
         SolnonexIndexedLabel label = item.AddComponent<SolnonexIndexedLabel>();
-        label.indexMesh = Child(item, "Index").AddComponent<TextMesh>();
-        label.labelMesh = Child(item, "Label").AddComponent<TextMesh>();
+        label.indexMesh = UiChild(item.transform, "Index").AddComponent<TextMesh>();
+        label.labelMesh = UiChild(item.transform, "Label").AddComponent<TextMesh>();
         item.AddComponent<SolnonexScrollable>();
         item.AddComponent<TriggerBehaviour>().eventKey = "";
         return item;
     }
 
-    private static GameObject AlertDialogPrefab()
-    {
-        GameObject root = Child(null, "AlertDialog");
-        root.AddComponent<Canvas>();
-        UIAlertDialog dialog = root.AddComponent<UIAlertDialog>();
-        dialog.titleText = Child(root, "Title").AddComponent<Text>();
-        dialog.messageText = Child(root, "Message").AddComponent<Text>();
-        dialog.buttonContainer = (RectTransform)Child(root, "Buttons").transform;
-        dialog.buttonBase = ButtonTemplate(dialog.buttonContainer.gameObject);
-        return root;
-    }
-
     private static GameObject PromptDialogPrefab()
     {
-        GameObject root = Child(null, "PromptDialog");
+        GameObject root = UiChild(null, "PromptDialog");
         root.AddComponent<Canvas>();
         UIPromptDialog dialog = root.AddComponent<UIPromptDialog>();
-        dialog.titleText = Child(root, "Title").AddComponent<Text>();
-        dialog.messageText = Child(root, "Message").AddComponent<Text>();
+        dialog.titleText = UiChild<Text>(root.transform, "Title");
+        dialog.messageText = UiChild<Text>(root.transform, "Message");
         dialog.plainInputField = Field(root, "Plain");
         dialog.securedInputField = Field(root, "Secured");
-        dialog.buttonContainer = (RectTransform)Child(root, "Buttons").transform;
-        dialog.buttonBase = ButtonTemplate(dialog.buttonContainer.gameObject);
+        dialog.buttonContainer = UiChild<RectTransform>(root.transform, "Buttons");
+        dialog.buttonBase = TextButton(dialog.buttonContainer, "Button");
         return root;
     }
 
     private static InputField Field(GameObject parent, string name)
     {
-        GameObject go = Child(parent, name);
-        Text text = Child(go, "Text").AddComponent<Text>();
-        Text placeholder = Child(go, "Placeholder").AddComponent<Text>();
+        GameObject go = UiChild(parent.transform, name);
+        Text text = UiChild(go.transform, "Text").AddComponent<Text>();
+        Text placeholder = UiChild(go.transform, "Placeholder").AddComponent<Text>();
         InputField field = go.AddComponent<InputField>();
         field.textComponent = text;
         field.placeholder = placeholder;
         return field;
-    }
-
-    private static Button ButtonTemplate(GameObject parent)
-    {
-        GameObject button = Child(parent, "Button");
-        Child(button, "Text").AddComponent<Text>();
-        return button.AddComponent<Button>();
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go;
     }
 }

@@ -9,8 +9,6 @@ using Xunit;
 // records and the group's progress register.
 public class ProgressTests : EngineTest
 {
-    const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-
     [Fact]
     public void TouchedComponentsAreRecordedAndTheGroupRegisterHoldsTheCompletedShare()
     {
@@ -21,19 +19,11 @@ public class ProgressTests : EngineTest
         Resources.Register(notebook, new TextAsset("<ProgressGroups><ProgressGroup id=\"1\" name=\"Lesson\" register=\"Progress\">" +
             "<ProgressBehaviour guid=\"b1\" type=\"ButtonComponent\"/><ProgressBehaviour guid=\"b2\" type=\"ButtonComponent\"/>" +
             "</ProgressGroup></ProgressGroups>"));
-        AssetBundle.Register(Application.streamingAssetsPath + "/Bundles/PKG1/L1_p1.unity3d", EngineHost.BuildPrefab(() =>
+        RegisterFirstPageBundle(page =>
         {
-            GameObject page = new GameObject("PageV");
-            GameObject background = new GameObject("Background");
-            background.transform.SetParent(page.transform, false);
-            background.AddComponent<MeshFilter>();
-            background.AddComponent<MeshRenderer>();
-            background.AddComponent<BoxCollider>();
-            background.AddComponent<PageMovementBehaviour>();
             Button(page, "b1", 200f);
             Button(page, "b2", -200f);
-            return page;
-        }));
+        });
         int completed = 0, updated = 0;
         System.EventHandler<System.EventArgs> onCompleted = (s, e) => completed++, onUpdated = (s, e) => updated++;
         ProgressBehaviour.groupsCompletedEvent += onCompleted;
@@ -86,33 +76,15 @@ public class ProgressTests : EngineTest
 
     static void Tap(string guid)
     {
-        ButtonComponent button = System.Array.Find(Object.FindObjectsOfType<ButtonComponent>(), b => b.guid == guid);
-        Vector3 p = Camera.main.WorldToScreenPoint(button.transform.position);
-        Input.BeginTouch(0, new Vector2(p.x, p.y));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
+        TapThroughMainCamera(System.Array.Find(Object.FindObjectsOfType<ButtonComponent>(), b => b.guid == guid));
     }
 
     /// <summary>A button component with a progress behaviour, as the editor leaves it on a page.</summary>
     static void Button(GameObject page, string guid, float y)
     {
-        GameObject go = new GameObject(guid);
-        go.transform.SetParent(page.transform, false);
+        GameObject go = Child(page.transform, guid);
         go.transform.localPosition = new Vector3(0f, y, -1f);
-        GameObject text = new GameObject("Text");
-        text.transform.SetParent(go.transform, false);
-        text.AddComponent<MeshRenderer>();
-        GameObject image = new GameObject("Image");
-        image.transform.SetParent(go.transform, false);
-        image.AddComponent<MeshFilter>();
-        image.AddComponent<MeshRenderer>();
-        go.AddComponent<BoxCollider>();
-        ButtonComponent button = go.AddComponent<ButtonComponent>();
-        button.labelMesh = text.AddComponent<TextMesh>();
-        button.mainImage = image.AddComponent<Image3D>();
-        button.guid = guid;
-        button.identifier = guid;
+        AddEditorButton(go, guid).identifier = guid;
         go.AddComponent<ProgressBehaviour>();
     }
 }

@@ -43,10 +43,10 @@ public class QRCodeTests : EngineTest
         int reads = 0;
         reader.onReadQRCodeEvent += (s, e) => reads++;
 
-        Assert.True(StepUntil(() => DeviceCameraService.status == CameraServiceStatus.RUNNING, 300));
+        Assert.True(StepFramesUntil(() => DeviceCameraService.status == CameraServiceStatus.RUNNING, 300));
         // The camera sees the printed code on a white sheet.
         DeviceCameraService.camTexture.SetFrame(OnWhiteSheet(printed, 400), 400, 400);
-        Assert.True(StepUntil(() => reads > 0, 600));
+        Assert.True(StepFramesUntil(() => reads > 0, 600));
 
         Assert.Equal(Link, reader.codeScanner.lastResult);
         Assert.Equal(new[] { Link }, Application.LastOpenedURL);
@@ -86,7 +86,7 @@ public class QRCodeTests : EngineTest
         generator.GenerateQRCode("https://qr.example.org/demo?URL=DEMO/PKG1/CH1/L1/2", QRCodeImageSizes.SIZE_256, "page2", Path.Combine(folder, "Out"));
         PlaceReader(QRCodeStringTarget.PAGE);
 
-        Assert.True(StepUntil(() => DeviceCameraService.status == CameraServiceStatus.RUNNING, 300));
+        Assert.True(StepFramesUntil(() => DeviceCameraService.status == CameraServiceStatus.RUNNING, 300));
         int since = Start.PageChanges.Count;
         DeviceCameraService.camTexture.SetFrame(OnWhiteSheet(generator.QRImage, 400), 400, 400);
         Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH1/L1/2", 600, since));
@@ -110,7 +110,7 @@ public class QRCodeTests : EngineTest
         scanner.QRCodeReadEvent += (s, e) => reads++;
         scanner.Initialize();
 
-        StepUntil(() => reads > 0, 300);
+        StepFramesUntil(() => reads > 0, 300);
         Assert.Equal(text, scanner.lastResult);
         Assert.Equal(raised ? 1 : 0, reads);
     }
@@ -127,12 +127,10 @@ public class QRCodeTests : EngineTest
     static GameObject BuildReaderPage(QRCodeStringTarget target)
     {
         GameObject page = new GameObject("Page1");
-        GameObject root = UI("QRCodeReader", page);
+        GameObject root = UiChild(page.transform, "QRCodeReader");
         root.AddComponent<Canvas>();
-        GameObject view = UI("CameraWindow", root);
-        DeviceCameraService camera = view.AddComponent<DeviceCameraService>();
-        camera.targetRawImageObject = view.AddComponent<RawImage>();
-        GameObject scannerObject = UI("Scanner", root);
+        DeviceCameraService camera = CameraWindow(root.transform);
+        GameObject scannerObject = UiChild(root.transform, "Scanner");
         CodeScanner scanner = scannerObject.AddComponent<CodeScanner>();
         scanner.animator = scannerObject.AddComponent<Animator>();
         scanner.imageSource = ImageSource.CAMERA;
@@ -140,16 +138,9 @@ public class QRCodeTests : EngineTest
         reader.stringTarget = target;
         reader.deviceCameraService = camera;
         reader.codeScanner = scanner;
-        reader.cameraWindow = (RectTransform)view.transform;
-        reader.frameMarkerPanel = (RectTransform)UI("FrameMarker", root).transform;
+        reader.cameraWindow = (RectTransform)camera.transform;
+        reader.frameMarkerPanel = UiChild<RectTransform>(root.transform, "FrameMarker");
         return page;
-    }
-
-    static GameObject UI(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
     }
 
     /// <summary>The image centred on a white size x size frame (bottom-up rows).</summary>
@@ -164,7 +155,8 @@ public class QRCodeTests : EngineTest
         return frame;
     }
 
-    static bool StepUntil(Func<bool> done, int maxFrames)
+    /// <summary>Steps frames of 0.05 s until done holds or maxFrames have run; returns done().</summary>
+    static bool StepFramesUntil(Func<bool> done, int maxFrames)
     {
         for (int i = 0; i < maxFrames && !done(); i++) EngineHost.Step(0.05f);
         return done();

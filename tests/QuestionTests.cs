@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,17 +10,13 @@ public class QuestionTests : EngineTest
 
     public QuestionTests()
     {
-        // The open package names the answers folder (AppController.OpenNotebook sets it).
-        typeof(AppController).GetProperty("CurrentPackage").SetValue(null, new HierarchyNode { data = { prefix = "PKG1" } });
-        Resources.Register("QuizGroups", new TextAsset(
-            "<groups><group id=\"G2\" guid=\"g2\" passScore=\"0.5\"><guid weight=\"1\">" + QuestionGuid + "</guid></group></groups>"));
-        new QuizGroupsManager();
+        OpenPackageWithQuizGroups(
+            "<groups><group id=\"G2\" guid=\"g2\" passScore=\"0.5\"><guid weight=\"1\">" + QuestionGuid + "</guid></group></groups>");
     }
 
     public override void Dispose()
     {
-        typeof(AppController).GetProperty("CurrentPackage").SetValue(null, null);
-        typeof(QuizGroupsManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ClosePackageAndQuizGroups();
         QuestionnaireComponent.activeQuestionnaire = null;
         base.Dispose();
     }
@@ -66,8 +61,8 @@ public class QuestionTests : EngineTest
     {
         GameObject go = new GameObject("Questionnaire");
         QuestionnaireComponent questionnaire = go.AddComponent<QuestionnaireComponent>();
-        questionnaire.labelMesh = Mesh("Label", go);
-        questionnaire.answerMesh = Mesh("Answer", go);
+        questionnaire.labelMesh = TextMeshChild(go.transform, "Label");
+        questionnaire.answerMesh = TextMeshChild(go.transform, "Answer");
         questionnaire.questionLabel = "Your name?";
         List<int> access = new List<int>();
         questionnaire.onAccessComponentEvent += access.Add;
@@ -100,39 +95,24 @@ public class QuestionTests : EngineTest
         GameObject pagePrefab = EngineHost.BuildPrefab(() =>
         {
             GameObject page = new GameObject("PageV");
-            GameObject go = Ui("WrittenQuestion", page);
+            GameObject go = UiChild(page.transform, "WrittenQuestion");
             WrittenQuestionComponent q = go.AddComponent<WrittenQuestionComponent>();
             q.myCanvas = go.AddComponent<Canvas>();
-            q.questionText = Ui("Question", go).AddComponent<Text>();
-            GameObject input = Ui("Input", go);
+            q.questionText = UiChild(go.transform, "Question").AddComponent<Text>();
+            GameObject input = UiChild(go.transform, "Input");
             q.userInput = input.AddComponent<InputField>();
-            q.userInput.textComponent = Ui("Text", input).AddComponent<Text>();
-            q.userInput.placeholder = Ui("Placeholder", input).AddComponent<Text>();
-            GameObject button = Ui("ACButton", go);
+            q.userInput.textComponent = UiChild(input.transform, "Text").AddComponent<Text>();
+            q.userInput.placeholder = UiChild(input.transform, "Placeholder").AddComponent<Text>();
+            GameObject button = UiChild(go.transform, "ACButton");
             button.AddComponent<Image>();
             q.ACButton = button.AddComponent<Button>();
-            Ui("Text", button).AddComponent<Text>();
-            q.ACImage = Ui("ACImage", go).AddComponent<Image>();
+            UiChild(button.transform, "Text").AddComponent<Text>();
+            q.ACImage = UiChild(go.transform, "ACImage").AddComponent<Image>();
             q.AddAnswer(new QuestionAnswer { correctAnswer = "\u00c1gua" });
             q.guid = QuestionGuid;
             q.autoCompleteGroup = true;
             return page;
         });
         return Object.Instantiate(pagePrefab, root.transform).GetComponentInChildren<WrittenQuestionComponent>();
-    }
-
-    static GameObject Ui(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static TextMesh Mesh(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<TextMesh>();
     }
 }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,17 +17,13 @@ public class QuizTests : EngineTest
 
     public QuizTests()
     {
-        // The open package names the answers folder (AppController.OpenNotebook sets it).
-        typeof(AppController).GetProperty("CurrentPackage").SetValue(null, new HierarchyNode { data = { prefix = "PKG1" } });
-        Resources.Register("QuizGroups", new TextAsset(
-            "<groups><group id=\"G1\" guid=\"g1\" passScore=\"0.5\"><guid weight=\"1\">" + QuizGuid + "</guid></group></groups>"));
-        new QuizGroupsManager();
+        OpenPackageWithQuizGroups(
+            "<groups><group id=\"G1\" guid=\"g1\" passScore=\"0.5\"><guid weight=\"1\">" + QuizGuid + "</guid></group></groups>");
     }
 
     public override void Dispose()
     {
-        typeof(AppController).GetProperty("CurrentPackage").SetValue(null, null);
-        typeof(QuizGroupsManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ClosePackageAndQuizGroups();
         base.Dispose();
     }
 
@@ -116,13 +110,13 @@ public class QuizTests : EngineTest
         GameObject pagePrefab = EngineHost.BuildPrefab(() =>
         {
             GameObject page = new GameObject("PageV");
-            GameObject go = Ui("Quiz", page);
+            GameObject go = UiChild(page.transform, "Quiz");
             QuizComponent q = go.AddComponent<QuizComponent>();
             q.myCanvas = go.AddComponent<Canvas>();
-            q.questionText = Ui("Question", go).AddComponent<Text>();
+            q.questionText = UiChild(go.transform, "Question").AddComponent<Text>();
             q.answerPrefab = toggle.GetComponent<Toggle>();
             q.populateType = QuizComponent.QuizPopulateType.CSV;
-            typeof(QuizComponent).GetField("_csvAsset", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(q, new TextAsset(Csv));
+            SetField(q, "_csvAsset", new TextAsset(Csv));
             q.guid = guid;
             q.groupId = guid == QuizGuid ? "G1" : "None";
             q.autoCompleteGroup = autoCompleteGroup;
@@ -130,37 +124,21 @@ public class QuizTests : EngineTest
         });
         GameObject live = Object.Instantiate(pagePrefab, root.transform);
         QuizComponent quiz = live.GetComponentInChildren<QuizComponent>();
-        foreach (string ev in new[] { QuizComponent.evAnswerCorrect, QuizComponent.evAnswerWrong, QuizComponent.evGroupAced })
-        {
-            string name = ev;
-            quiz.eventsList[ev] += (s, e) => raised.Add(name);
-        }
+        RecordEvents(raised, quiz, QuizComponent.evAnswerCorrect, QuizComponent.evAnswerWrong, QuizComponent.evGroupAced);
         Frames(1);
         return quiz;
     }
 
     static GameObject BuildAnswerToggle()
     {
-        GameObject go = new GameObject("Answer", typeof(RectTransform));
-        Ui("Label", go).AddComponent<Text>();
-        GameObject background = Ui("Background", go);
+        GameObject go = UiChild(null, "Answer");
+        UiChild(go.transform, "Label").AddComponent<Text>();
+        GameObject background = UiChild(go.transform, "Background");
         background.AddComponent<Image>();
         background.AddComponent<LayoutElement>();
-        Ui("Checkmark", background).AddComponent<Image>();
-        Ui("FalseCheckmark", background).AddComponent<Image>();
+        UiChild(background.transform, "Checkmark").AddComponent<Image>();
+        UiChild(background.transform, "FalseCheckmark").AddComponent<Image>();
         go.AddComponent<Toggle>();
         return go;
-    }
-
-    static GameObject Ui(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Click(Toggle toggle)
-    {
-        ExecuteEvents.Execute(toggle.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 }

@@ -57,7 +57,7 @@ public class RegisterTests : EngineTest
     {
         UseResources("RegisterGroups.xml", Groups, "RegisterData.xml",
             "<RegisterData><Reg key=\"r1\"><Data location=\"OTHER\">7</Data></Reg></RegisterData>");
-        StartedApp();
+        StartedAppController();
         AtLocation("DEMO/PKG1/CH1/L1/1");
         RegisterManager.SaveRegisterByName("score", "42");
         RegisterManager.SaveRegisterByName("unit", "u1");
@@ -90,7 +90,7 @@ public class RegisterTests : EngineTest
     [Fact]
     public void AliasGivesTheUserLocationBeforeTheDefaultAndAnUnknownAliasIsRemoved()
     {
-        StartedApp().aliasMap = new Dictionary<string, string> { { "home", "DEMO/PKG1/CH1" } };
+        StartedAppController().aliasMap = new Dictionary<string, string> { { "home", "DEMO/PKG1/CH1" } };
 
         Assert.Equal("DEMO/PKG1/CH1", Evaluate("{{ALIAS[home]}}"));
         RegisterManager.SetAlias("home", "DEMO/PKG1/CH2");
@@ -145,15 +145,6 @@ public class RegisterTests : EngineTest
         Application.SetPaths(data, streaming, persistent + "-elsewhere", temp);
         PlayerPrefs.HasKey("any");
         Application.SetPaths(data, streaming, persistent, temp);
-    }
-
-    /// <summary>The first scene's AppController after its Start (its Start itself is J1's).</summary>
-    private static AppController StartedApp()
-    {
-        AppController app = new GameObject("AppController").AddComponent<AppController>();
-        app.enabled = false;
-        app.appControllerStarted = true;
-        return app;
     }
 
     /// <summary>The location OpenLocation last opened.</summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -11,29 +10,13 @@ using Xunit;
 /// </summary>
 public class ScratchTraceTests : EngineTest
 {
-    private readonly List<string> exceptions = new List<string>();
+    private readonly List<string> exceptions;
 
     public ScratchTraceTests()
     {
-        Application.logMessageReceived += OnLog;
+        exceptions = RecordLog(LogType.Exception);
         Screen.SetSize(200, 200);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 100;
-        cam.transform.position = new Vector3(0, 0, -100);
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
+        OnePixelPerUnitCamera(-100);
     }
 
     [Fact]
@@ -122,14 +105,12 @@ public class ScratchTraceTests : EngineTest
 
     private static ScratchOffComponent BuildScratchOff(ScratchOffComponent.ScratchMode mode)
     {
-        GameObject root = new GameObject("Scratch Off");
-        root.SetActive(false);
+        GameObject root = Inactive("Scratch Off");
         ScratchOffComponent scratch = root.AddComponent<ScratchOffComponent>();
-        scratch.mainImage = Quad(root.transform, "Main");
-        scratch.handleContainer = new GameObject("Handle Container");
-        scratch.handleContainer.transform.SetParent(root.transform, false);
-        scratch.imageHandle = Quad(scratch.handleContainer.transform, "Handle");
-        scratch.imageSeparator = Quad(scratch.handleContainer.transform, "Separator");
+        scratch.mainImage = Quad(root.transform, "Main", true);
+        scratch.handleContainer = Child(root.transform, "Handle Container");
+        scratch.imageHandle = Quad(scratch.handleContainer.transform, "Handle", true);
+        scratch.imageSeparator = Quad(scratch.handleContainer.transform, "Separator", true);
         scratch.radius = 12;
         scratch.softness = 2;
         scratch.scratchMode = mode;
@@ -142,10 +123,9 @@ public class ScratchTraceTests : EngineTest
 
     private static TraceComponent BuildTrace()
     {
-        GameObject root = new GameObject("Trace");
-        root.SetActive(false);
+        GameObject root = Inactive("Trace");
         TraceComponent trace = root.AddComponent<TraceComponent>();
-        trace.mainImage = Quad(root.transform, "Main");
+        trace.mainImage = Quad(root.transform, "Main", true);
         trace.radius = 8;
         trace.softness = 2;
         Texture2D art = Filled(64, 64, Color.black);
@@ -159,15 +139,6 @@ public class ScratchTraceTests : EngineTest
         return trace;
     }
 
-    private static Image3D Quad(Transform parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        go.AddComponent<BoxCollider>();
-        return go.AddComponent<Image3D>();
-    }
-
     private static Texture2D Filled(int w, int h, Color color)
     {
         Texture2D t = new Texture2D(w, h);
@@ -179,14 +150,6 @@ public class ScratchTraceTests : EngineTest
     }
 
     // ---- touch -------------------------------------------------------------------------------
-
-    private static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
 
     /// <summary>One finger down at the first point, through the others in 4-pixel steps, then up.</summary>
     private static void Drag(params Vector2[] points)

@@ -12,7 +12,7 @@ public class ScreenTests : EngineTest
     [Fact]
     public void ScreenSaverStartsAfterIdleTimeAndOpensItsLocationOnClick()
     {
-        LoadMaster("<ScreenSaverEnabled>true</ScreenSaverEnabled>");
+        LoadMinimalMaster("<ScreenSaverEnabled>true</ScreenSaverEnabled>");
         Object.DontDestroyOnLoad(StartedAppController().gameObject);
         new GameObject("BundleCache").AddComponent<BundleCacheManager>();
         EngineHost.RegisterScene("ScreenSaver", () => new GameObject("Attract"));
@@ -38,17 +38,17 @@ public class ScreenTests : EngineTest
     [Fact]
     public void SplashShowsEachTextureForItsPeriodShowsTheLogoThenCallsBack()
     {
-        LoadMaster("<SplashscreenForeground>Light</SplashscreenForeground><PoweredByPosition>Right</PoweredByPosition>"
+        LoadMinimalMaster("<SplashscreenForeground>Light</SplashscreenForeground><PoweredByPosition>Right</PoweredByPosition>"
             + "<PoweredByAnimated>false</PoweredByAnimated>");
-        GameObject root = UI("Splash", null);
+        GameObject root = UiChild(null, "Splash");
         UISplashScreen splash = root.AddComponent<UISplashScreen>();
         splash.canvasGroup = root.AddComponent<CanvasGroup>();
-        GameObject image = UI("Image", root);
+        GameObject image = UiChild(root.transform, "Image");
         splash.rawImage = image.AddComponent<RawImage>();
         splash.imageAspectFitter = image.AddComponent<AspectRatioFitter>();
-        splash.PoweredByUnifyBottom = UI("Bottom", root).AddComponent<Image>();
-        splash.PoweredByUnifyRight = UI("Right", root).AddComponent<Image>();
-        splash.PoweredByUnifyFree = UI("Free", root).AddComponent<Image>();
+        splash.PoweredByUnifyBottom = UiChild(root.transform, "Bottom").AddComponent<Image>();
+        splash.PoweredByUnifyRight = UiChild(root.transform, "Right").AddComponent<Image>();
+        splash.PoweredByUnifyFree = UiChild(root.transform, "Free").AddComponent<Image>();
         splash.PoweredByUnifyRight.rectTransform.sizeDelta = new Vector2(120f, 40f);
         Texture2D first = new Texture2D(4, 3), second = new Texture2D(2, 2);
         splash.splashTextures = new Texture[] { first, second };
@@ -73,15 +73,15 @@ public class ScreenTests : EngineTest
     [Fact]
     public void VersionOverlayShowsTheVersionsInItsCorner()
     {
-        LoadMaster("<SplashscreenForeground>Light</SplashscreenForeground>");
-        GameObject root = UI("Persistent", null);
+        LoadMinimalMaster("<SplashscreenForeground>Light</SplashscreenForeground>");
+        GameObject root = UiChild(null, "Persistent");
         root.SetActive(false);
         UIPersistent overlay = root.AddComponent<UIPersistent>();
         overlay.canvasGroup = root.AddComponent<CanvasGroup>();
-        GameObject versions = UI("Versions", root);
+        GameObject versions = UiChild(root.transform, "Versions");
         overlay.verticalLayoutGroup = versions.AddComponent<VerticalLayoutGroup>();
-        overlay.appVersionText = UI("App", versions).AddComponent<Text>();
-        overlay.unifyVersionText = UI("Unify", versions).AddComponent<Text>();
+        overlay.appVersionText = UiChild(versions.transform, "App").AddComponent<Text>();
+        overlay.unifyVersionText = UiChild(versions.transform, "Unify").AddComponent<Text>();
         overlay.position = UIPersistent.Position.BOTTOM_RIGHT;
         overlay.positionOffset = new Vector2(10f, 20f);
         root.SetActive(true);
@@ -104,7 +104,7 @@ public class ScreenTests : EngineTest
     [Fact]
     public void RefreshOrientationLetterboxesAPortraitBookOnALandscapeScreen()
     {
-        LoadMaster("<ScreenOrientation>Portrait</ScreenOrientation><LetterBox>true</LetterBox>"
+        LoadMinimalMaster("<ScreenOrientation>Portrait</ScreenOrientation><LetterBox>true</LetterBox>"
             + "<PageSizeW>768</PageSizeW><PageSizeH>1024</PageSizeH>");
         Camera camera = MainCamera();
         Screen.SetSize(1024, 768);
@@ -122,19 +122,18 @@ public class ScreenTests : EngineTest
     [Fact]
     public void CoverBackButtonSitsInItsCornerAndGoesUp()
     {
-        LoadMaster("<CoverBackBehaviour>SHOW</CoverBackBehaviour><CoverBackPosition>TOP_LEFT</CoverBackPosition>"
+        LoadMinimalMaster("<CoverBackBehaviour>SHOW</CoverBackBehaviour><CoverBackPosition>TOP_LEFT</CoverBackPosition>"
             + "<CoverBackOffset>(4.00, 6.00)</CoverBackOffset><BackNavigationActive>true</BackNavigationActive>");
         AppController controller = StartedAppController();
         controller.ClearCurrentLocation();
-        GameObject panel = UI("Panel", null);
-        GameObject host = new GameObject("CoverBack");
-        host.SetActive(false);
+        GameObject panel = UiChild(null, "Panel");
+        GameObject host = Inactive("CoverBack");
         CoverBackButton cover = host.AddComponent<CoverBackButton>();
         cover.parentPanel = (RectTransform)panel.transform;
         cover.backButtonPrefab = EngineHost.BuildPrefab(() =>
         {
-            GameObject button = UI("Back", null);
-            UI("Icon", button).AddComponent<RawImage>().texture = new Texture2D(64, 32);
+            GameObject button = UiChild(null, "Back");
+            UiChild(button.transform, "Icon").AddComponent<RawImage>().texture = new Texture2D(64, 32);
             return button;
         }).AddComponent<Button>();
         host.SetActive(true);
@@ -152,7 +151,7 @@ public class ScreenTests : EngineTest
     [Fact]
     public void PageChangeFadeRisesToItsColourOverFramesAndFadesOut()
     {
-        LoadMaster("<PageChangeFadeColor>(255, 255, 255, 128)</PageChangeFadeColor><PageChangeFadeTime>0.5</PageChangeFadeTime>");
+        LoadMinimalMaster("<PageChangeFadeColor>(255, 255, 255, 128)</PageChangeFadeColor><PageChangeFadeTime>0.5</PageChangeFadeTime>");
         MainCamera();
         CameraFadeController fade = CameraFadeController.instance;
         Image background = fade.transform.Find("BackgroundImage").GetComponent<Image>();
@@ -187,23 +186,6 @@ public class ScreenTests : EngineTest
         }
     }
 
-    private static void LoadMaster(string settings)
-    {
-        MasterData.LoadMasterXml("<Master><Config><Settings><AutoLoadSidePage>None</AutoLoadSidePage>"
-            + "<FlickOneFinger>None</FlickOneFinger><FlickTwoFinger>None</FlickTwoFinger><SwipeMode>None</SwipeMode>"
-            + "<MainNavigationDirection>Horizontal</MainNavigationDirection><NavigationStyle>Nav_2D</NavigationStyle>"
-            + settings + "</Settings></Config></Master>");
-    }
-
-    /// <summary>An AppController that counts as started; its own start-up (J1) is not run here.</summary>
-    private static AppController StartedAppController()
-    {
-        AppController controller = new GameObject("AppController").AddComponent<AppController>();
-        controller.enabled = false;
-        controller.appControllerStarted = true;
-        return controller;
-    }
-
     private static Camera MainCamera()
     {
         GameObject go = new GameObject("Main Camera");
@@ -216,12 +198,5 @@ public class ScreenTests : EngineTest
     private static void Steps(int count, float dt)
     {
         for (int i = 0; i < count; i++) EngineHost.Step(dt);
-    }
-
-    private static GameObject UI(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go;
     }
 }

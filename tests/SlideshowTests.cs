@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,29 +11,13 @@ using Xunit;
 /// </summary>
 public class SlideshowTests : EngineTest
 {
-    private readonly List<string> exceptions = new List<string>();
+    private readonly List<string> exceptions;
 
     public SlideshowTests()
     {
-        Application.logMessageReceived += OnLog;
+        exceptions = RecordLog(LogType.Exception);
         Screen.SetSize(400, 400);
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 200;
-        cam.transform.position = new Vector3(0, 0, -500);
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        base.Dispose();
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception) exceptions.Add(condition);
+        OnePixelPerUnitCamera(-500);
     }
 
     [Fact]
@@ -55,7 +37,7 @@ public class SlideshowTests : EngineTest
         Assert.Same(show.markerOnTexture, show.listMarkers[1].texture);
         Assert.Same(show.markerOffTexture, show.listMarkers[0].texture);
 
-        Swipe(new Vector2(260, 200), new Vector2(140, 200)); // to the left: next
+        Swipe(new Vector2(260, 200), new Vector2(140, 200), 3); // to the left: next
         Assert.Equal(3, show.selectedItem);
         Tap(RightArrow); // past the last one it loops to the first
         Assert.Equal(1, show.selectedItem);
@@ -141,9 +123,9 @@ public class SlideshowTests : EngineTest
     {
         GameObject root = Inactive("Slideshow");
         SlideshowComponent show = root.AddComponent<SlideshowComponent>();
-        show.imageBackground = Quad(root.transform, "Image Background", false);
-        show.thumbnailBackground = Quad(root.transform, "Thumbnail Background", false);
-        show.imageDescription = Quad(root.transform, "Description", false);
+        show.imageBackground = Quad(root.transform, "Image Background");
+        show.thumbnailBackground = Quad(root.transform, "Thumbnail Background");
+        show.imageDescription = Quad(root.transform, "Description");
         show.arrowLeft = Arrow(root.transform, "Left", -160);
         show.arrowRight = Arrow(root.transform, "Right", 160);
 
@@ -178,7 +160,7 @@ public class SlideshowTests : EngineTest
             scroll.threshold = 10;
             scroll.type = SolnonexScrollable.Type.ONLY_HORIZONTAL;
             thumb.gameObject.AddComponent<SolnonexButtonBase>().Activation = SolnonexButtonBase.ButtonActivation.OnTouchBeginAndThenEndWithoutSlide;
-            Quad(show.containerMarker.transform, "Marker " + i, false);
+            Quad(show.containerMarker.transform, "Marker " + i);
             show.listDescriptions.Add(null);
         }
         show.swipeOrientation = SlideshowComponent.SwipeOrientation.HORIZONTAL;
@@ -198,83 +180,9 @@ public class SlideshowTests : EngineTest
 
     private static ImageComponent Image(Transform parent, string name)
     {
-        GameObject go = Child(parent, name);
-        ImageComponent image = go.AddComponent<ImageComponent>();
-        image.mainImage = Quad(go.transform, "Main", true);
+        ImageComponent image = AddImageComponent(Child(parent, name));
         image.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
-        image.creditBG = Quad(go.transform, "Credit BG", false);
-        image.labelBG = Quad(go.transform, "Label BG", false);
-        image.fullscreenBG = Quad(go.transform, "Fullscreen BG", false);
-        image.creditMesh = Mesh(go.transform, "Credit");
-        image.labelMesh = Mesh(go.transform, "Label");
         image.SetTexture(new Texture2D(20, 10), new UserData(20, 10, false));
         return image;
-    }
-
-    private static GameObject Child(Transform parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static T Child<T>(Transform parent, string name) where T : Component
-    {
-        return Child(parent, name).AddComponent<T>();
-    }
-
-    private static Image3D Quad(Transform parent, string name, bool collider)
-    {
-        GameObject go = Child(parent, name);
-        go.AddComponent<MeshRenderer>();
-        if (collider) go.AddComponent<BoxCollider>();
-        return go.AddComponent<Image3D>();
-    }
-
-    private static TextMesh Mesh(Transform parent, string name)
-    {
-        GameObject go = Child(parent, name);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<TextMesh>();
-    }
-
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    private static Sprite Art()
-    {
-        return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-    }
-
-    // ---- input -------------------------------------------------------------------------------
-
-    private static void Tap(Vector2 at)
-    {
-        Input.BeginTouch(0, at);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static void Swipe(Vector2 from, Vector2 to)
-    {
-        Input.BeginTouch(0, from);
-        Frames(1);
-        for (int i = 1; i <= 3; i++)
-        {
-            Input.MoveTouch(0, Vector2.Lerp(from, to, i / 3f));
-            Frames(1);
-        }
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static void Click(Button button)
-    {
-        ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 }

@@ -1,26 +1,15 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // J1 start-up and J2 open a location, on the example start and its sample book.
-public class StartTests : IDisposable
+public class StartTests : EngineTest
 {
-    const string FirstPage = "DEMO/PKG1/CH1/L1/1";
-    const string SecondPage = "DEMO/PKG1/CH1/L1/2";
-    readonly string persistent = Path.Combine(Path.GetTempPath(), "unify-tests", Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        EngineHost.Reset();
-        try { Directory.Delete(persistent, true); } catch (IOException) { }
-    }
-
     [Fact]
     public void StartUpReadsTheBookAndOpensTheStartLocation()
     {
-        Start.Build(Start.DefaultContentFolder, persistent);
+        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
 
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
         Assert.Equal("DEMO", AppController.CurrentApp.data.prefix);
@@ -35,11 +24,8 @@ public class StartTests : IDisposable
     [Fact]
     public void ANegativeLicenceStatusQuitsAfterItsDialog()
     {
-        string content = Path.Combine(persistent, "content");
-        CopyFolder(Start.DefaultContentFolder, content);
-        string master = Path.Combine(content, "StreamingAssets", "Bundles", "Master.xml");
-        File.WriteAllText(master, File.ReadAllText(master).Replace("<LicenseStatus>0</LicenseStatus>", "<LicenseStatus>-3</LicenseStatus>"));
-        Start.Build(content, Path.Combine(persistent, "data"));
+        string content = CopySampleContent(master => master.Replace("<LicenseStatus>0</LicenseStatus>", "<LicenseStatus>-3</LicenseStatus>"));
+        Start.Build(content, Path.Combine(folder, "data"));
 
         Assert.True(Start.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIAlertDialog>() != null, 300));
         UIAlertDialog dialog = UnityEngine.Object.FindObjectOfType<UIAlertDialog>();
@@ -54,7 +40,7 @@ public class StartTests : IDisposable
     [Fact]
     public void OpenLocationTurnsToAnotherPageAndBackAndRefusesAMissingOne()
     {
-        Start.Build(Start.DefaultContentFolder, persistent);
+        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
 
         Assert.True(Start.Open(SecondPage, 300));
@@ -68,15 +54,5 @@ public class StartTests : IDisposable
 
         // The app's own root: needs CurrentApp, which is looked up once the app XML is parsed.
         Assert.True(AppController.instance.OpenLocation(""));
-    }
-
-    static void CopyFolder(string from, string to)
-    {
-        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(to, Path.GetRelativePath(from, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
     }
 }

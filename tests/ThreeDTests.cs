@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -11,13 +10,8 @@ public class ThreeDTests : EngineTest
 
     public ThreeDTests()
     {
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
-        cam.transform.position = new Vector3(0, 0, -5000);
-        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
+        camera = OnePixelPerUnitCamera(-5000);
+        AddTouchManager();
     }
 
     [Fact]
@@ -31,7 +25,7 @@ public class ThreeDTests : EngineTest
         Frames(2);
         Assert.Equal(Mathf.Repeat(before + 1f, 360f), view.container3D.transform.localEulerAngles.y, 2);   // 0.5 degrees a frame
 
-        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Vector2 p = ScreenCentre;
         Input.BeginTouch(0, p);
         Frames(1);
         p.x += 30;
@@ -85,7 +79,7 @@ public class ThreeDTests : EngineTest
         Frames(1);
         Assert.Contains(3, access);
 
-        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Vector2 p = ScreenCentre;
         Input.BeginTouch(0, p);
         Frames(1);
         p.x += 30;
@@ -110,10 +104,7 @@ public class ThreeDTests : EngineTest
 
         view.camera3D.transform.localEulerAngles = Vector3.zero;     // look straight at the hotspot
         view.StopRotation();
-        Input.BeginTouch(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
+        Tap(ScreenCentre);
         Assert.Equal(1, activated);
     }
 
@@ -125,8 +116,7 @@ public class ThreeDTests : EngineTest
         view.vrCanvasPrefab = EngineHost.BuildPrefab(() =>
         {
             GameObject canvas = new GameObject("VRCanvas", typeof(RectTransform), typeof(Canvas));
-            GameObject button = new GameObject("Exit", typeof(RectTransform));
-            button.transform.SetParent(canvas.transform, false);
+            GameObject button = UiChild(canvas.transform, "Exit");
             button.AddComponent<UnityEngine.UI.Image>();
             button.AddComponent<UnityEngine.UI.Button>().image = button.GetComponent<UnityEngine.UI.Image>();
             new GameObject("Text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
@@ -143,17 +133,11 @@ public class ThreeDTests : EngineTest
             p.aimProgressImage.transform.SetParent(pointer.transform, false);
             return pointer;
         }).GetComponent<VRModePointer>();
-        GameObject target = Child("Target", hotspot.transform.parent);     // a video button in the panorama
+        GameObject target = Child(hotspot.transform.parent, "Target");     // a video button in the panorama
         target.SetActive(false);
         target.transform.localPosition = new Vector3(0, 0, 300);
         target.layer = LayerManager.FromFakeToReal(0);
-        target.AddComponent<BoxCollider>();
-        target.AddComponent<SolnonexButtonBase>();
-        VideoComponent video = target.AddComponent<VideoComponent>();
-        video.bgImage = NewImage("Background", target.transform);
-        video.bgImage.currentSize = new Vector2(100, 100);
-        video.buttonImage = NewImage("Button", target.transform);
-        video.videoPath = "clips/intro.mp4";
+        VideoComponent video = AddFullscreenVideo(target, new Vector2(100, 100));
         target.SetActive(true);
         UnityEngine.Object.Destroy(hotspot);
         List<string> events = new List<string>();
@@ -197,12 +181,12 @@ public class ThreeDTests : EngineTest
             {
                 GameObject main = new GameObject("CardboardMain");
                 main.AddComponent<Cardboard>();
-                GameObject head = Child("Head", main.transform);
+                GameObject head = Child(main.transform, "Head");
                 head.AddComponent<CardboardHead>();
-                GameObject eyes = Child("CbCamera", head.transform);
+                GameObject eyes = Child(head.transform, "CbCamera");
                 eyes.AddComponent<Camera>();
-                Child("Main Camera Left", eyes.transform).AddComponent<Camera>().gameObject.AddComponent<CardboardEye>();
-                Child("Main Camera Right", eyes.transform).AddComponent<Camera>().gameObject.AddComponent<CardboardEye>();
+                Child<Camera>(eyes.transform, "Main Camera Left").gameObject.AddComponent<CardboardEye>();
+                Child<Camera>(eyes.transform, "Main Camera Right").gameObject.AddComponent<CardboardEye>();
                 return main;
             });
             GameObject hotspot;
@@ -222,10 +206,9 @@ public class ThreeDTests : EngineTest
     [Fact]
     public void SpriteAnimationStepsThroughItsSheetOverFramesAndFinishesOnce()
     {
-        GameObject go = new GameObject("SpriteAnimation");
-        go.SetActive(false);
+        GameObject go = Inactive("SpriteAnimation");
         SpriteAnimationComponent anim = go.AddComponent<SpriteAnimationComponent>();
-        anim.mainImage = NewImage("Image", go.transform);
+        anim.mainImage = Quad(go.transform, "Image");
         anim.sheetArray = new Texture[] { new Texture2D(512, 512) };    // 2 x 2 sprites of 256
         anim.sheetSize = new Vector2[] { new Vector2(512, 512) };
         anim.spriteNumber = 4;
@@ -255,21 +238,18 @@ public class ThreeDTests : EngineTest
     [Fact]
     public void SwipingAVrObjectTurnsItFrameByFrameAndItsArrowsJumpBetweenKeyFrames()
     {
-        GameObject go = new GameObject("VRObject");
-        go.SetActive(false);
+        GameObject go = Inactive("VRObject");
         go.AddComponent<BoxCollider>();
         VRObjectComponent vr = go.AddComponent<VRObjectComponent>();
-        GameObject sprite = new GameObject("Sprite");
-        sprite.transform.SetParent(go.transform, false);
-        vr.spriteAnimation = sprite.AddComponent<SpriteAnimationComponent>();
-        vr.spriteAnimation.mainImage = NewImage("Image", sprite.transform);
+        vr.spriteAnimation = Child<SpriteAnimationComponent>(go.transform, "Sprite");
+        vr.spriteAnimation.mainImage = Quad(vr.spriteAnimation.transform, "Image");
         vr.spriteAnimation.sheetArray = new Texture[] { new Texture2D(1024, 512) };   // 4 x 2 views of 256
         vr.spriteAnimation.sheetSize = new Vector2[] { new Vector2(1024, 512) };
         vr.spriteAnimation.spriteNumber = 8;
         vr.spriteAnimation.loop = true;
         vr.spriteAnimation.viewSize = 1f;
-        vr.arrowLeft = Arrow("Left", go.transform);
-        vr.arrowRight = Arrow("Right", go.transform);
+        vr.arrowLeft = QuadButton(go.transform, "Left");
+        vr.arrowRight = QuadButton(go.transform, "Right");
         vr.keyFrameList = new List<int> { 2, 6 };
         go.SetActive(true);
         List<string> events = new List<string>();
@@ -278,7 +258,7 @@ public class ThreeDTests : EngineTest
         vr.changedFrameEvent += (s, e) => events.Add("frame " + vr.spriteAnimation.activeFrame);
         Frames(1);
 
-        Vector2 p = new Vector2(Screen.width / 2f, Screen.height / 2f + 60);
+        Vector2 p = ScreenCentre + new Vector2(0, 60);
         Input.BeginTouch(0, p);
         Frames(1);
         for (int i = 0; i < 32; i++)                   // at speed 1 every 16th move turns one view
@@ -292,24 +272,21 @@ public class ThreeDTests : EngineTest
         Assert.Equal(new[] { "frame 2", "key 1", "frame 3" }, events);
 
         events.Clear();
-        TapAt(vr.arrowRight.transform.position);
+        TapOnPage(vr.arrowRight);
         Assert.Equal(new[] { "frame 6", "key 2" }, events);
         Assert.Equal(new Vector2(0.25f, 0f), vr.spriteAnimation.mainImage.offset);   // second row, second view
-        TapAt(vr.arrowRight.transform.position);         // looping: back round to the first key frame
-        TapAt(vr.arrowLeft.transform.position);
+        TapOnPage(vr.arrowRight);         // looping: back round to the first key frame
+        TapOnPage(vr.arrowLeft);
         Assert.Equal(new[] { "frame 6", "key 2", "frame 2", "key 1", "frame 6", "key 2" }, events);
     }
 
     [Fact]
     public void TouchingAnAnimatedModelRaisesItsEventAndClipActionsDriveTheAnimator()
     {
-        GameObject go = new GameObject("Animation");
-        go.SetActive(false);
+        GameObject go = Inactive("Animation");
         AnimationComponent anim = go.AddComponent<AnimationComponent>();
-        anim.container3D = new GameObject("Container");
-        anim.container3D.transform.SetParent(go.transform, false);
-        GameObject model = new GameObject("Model");
-        model.transform.SetParent(anim.container3D.transform, false);
+        anim.container3D = Child(go.transform, "Container");
+        GameObject model = Child(anim.container3D.transform, "Model");
         model.transform.localScale = new Vector3(100, 100, 100);
         model.AddComponent<BoxCollider>();
         Animator animator = model.AddComponent<Animator>();
@@ -321,10 +298,7 @@ public class ThreeDTests : EngineTest
         Frames(1);
         Assert.Equal(2f, animator.speed);
 
-        Input.BeginTouch(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
+        Tap(ScreenCentre);
         Assert.Equal(1, touched);
 
         anim.FireAction("Play Clip #3");
@@ -334,17 +308,12 @@ public class ThreeDTests : EngineTest
     [Fact]
     public void ParticleActionsPlayAndStopTheObjectsSystemsWithTheirChildren()
     {
-        GameObject go = new GameObject("Particle");
-        go.SetActive(false);
+        GameObject go = Inactive("Particle");
         ParticleComponent particle = go.AddComponent<ParticleComponent>();
-        particle.container3D = new GameObject("Container");
-        particle.container3D.transform.SetParent(go.transform, false);
-        GameObject fire = new GameObject("Fire");
-        fire.transform.SetParent(particle.container3D.transform, false);
+        particle.container3D = Child(go.transform, "Container");
+        GameObject fire = Child(particle.container3D.transform, "Fire");
         ParticleSystem flames = fire.AddComponent<ParticleSystem>();
-        GameObject sparks = new GameObject("Sparks");
-        sparks.transform.SetParent(fire.transform, false);
-        ParticleSystem sparkSystem = sparks.AddComponent<ParticleSystem>();
+        ParticleSystem sparkSystem = Child<ParticleSystem>(fire.transform, "Sparks");
         particle.theObject = fire;
         go.SetActive(true);
         List<int> access = new List<int>();
@@ -387,25 +356,19 @@ public class ThreeDTests : EngineTest
     /// light, model container with the model and the model's touch map.</summary>
     private static ThreeDViewComponent New3DView(bool gyroscope, List<int> access)
     {
-        GameObject go = new GameObject("3DView");
-        go.SetActive(false);
+        GameObject go = Inactive("3DView");
         ThreeDViewComponent view = go.AddComponent<ThreeDViewComponent>();
-        view.imageView = NewImage("ImageView", go.transform);
+        view.imageView = Quad(go.transform, "ImageView");
         view.imageView.gameObject.AddComponent<BoxCollider>();
-        view.container3D = new GameObject("Container3D");
-        view.container3D.transform.SetParent(go.transform, false);
+        view.container3D = Child(go.transform, "Container3D");
         view.container3D.transform.localPosition = new Vector3(10000, 0, 0);
-        GameObject model = new GameObject("Model");
-        model.transform.SetParent(view.container3D.transform, false);
+        GameObject model = Child(view.container3D.transform, "Model");
         model.AddComponent<MeshRenderer>();
         view.threeDObject = model;
-        GameObject touchMap = new GameObject("TouchMap");
-        touchMap.transform.SetParent(view.container3D.transform, false);
-        TouchMapComponent map = touchMap.AddComponent<TouchMapComponent>();
-        map.mainImage = NewImage("Image_mainImage", touchMap.transform);
+        TouchMapComponent map = Child<TouchMapComponent>(view.container3D.transform, "TouchMap");
+        map.mainImage = Quad(map.transform, "Image_mainImage");
         map.mainImage.gameObject.AddComponent<BoxCollider>();
-        view.cameraContainer = new GameObject("CameraContainer");
-        view.cameraContainer.transform.SetParent(go.transform, false);
+        view.cameraContainer = Child(go.transform, "CameraContainer");
         view.cameraContainer.transform.localPosition = new Vector3(10000, 0, 0);
         view.camera3D = new GameObject("Camera3D").AddComponent<Camera>();
         view.camera3D.transform.SetParent(view.cameraContainer.transform, false);
@@ -422,23 +385,22 @@ public class ThreeDTests : EngineTest
     /// neck, the cube, touch maps, geometry and groups; plus a hotspot button in the panorama.</summary>
     private static ThreeSixtyViewComponent New360View(out GameObject hotspot, bool gyroscope = false)
     {
-        GameObject go = new GameObject("View360");
-        go.SetActive(false);
+        GameObject go = Inactive("View360");
         ThreeSixtyViewComponent view = go.AddComponent<ThreeSixtyViewComponent>();
-        view.imageView = NewImage("ImageView", go.transform);
+        view.imageView = Quad(go.transform, "ImageView");
         view.imageView.gameObject.AddComponent<BoxCollider>();
-        GameObject rig = Child("Rig", go.transform);
+        GameObject rig = Child(go.transform, "Rig");
         rig.transform.localPosition = new Vector3(20000, 0, 0);
-        view.cameraNeck = Child("Neck", rig.transform).transform;
-        view.camera3D = Child("Camera3D", view.cameraNeck).AddComponent<Camera>();
-        view.touchMaps = Child("TouchMaps", rig.transform);
-        view.cubeVR = Child("Cube", rig.transform);
+        view.cameraNeck = Child(rig.transform, "Neck").transform;
+        view.camera3D = Child<Camera>(view.cameraNeck, "Camera3D");
+        view.touchMaps = Child(rig.transform, "TouchMaps");
+        view.cubeVR = Child(rig.transform, "Cube");
         foreach (string face in new[] { "Front", "Back", "Left", "Right", "Top", "Bottom" })
-            Child(face, view.cubeVR.transform).AddComponent<MeshRenderer>();
-        view.geometryContainer = Child("Geometry", rig.transform);
-        view.groupsCube = new[] { Child("Group", Child("Groups", rig.transform).transform).AddComponent<GroupComponent>() };
+            Child<MeshRenderer>(view.cubeVR.transform, face);
+        view.geometryContainer = Child(rig.transform, "Geometry");
+        view.groupsCube = new[] { Child<GroupComponent>(Child(rig.transform, "Groups").transform, "Group") };
         view.cardboardEventHandlerBase = go.AddComponent<CardboardEventHandlerBase>();
-        hotspot = Child("Hotspot", rig.transform);
+        hotspot = Child(rig.transform, "Hotspot");
         hotspot.transform.localPosition = new Vector3(0, 0, 300);
         hotspot.transform.localScale = new Vector3(100, 100, 1);
         hotspot.layer = LayerManager.FromFakeToReal(0);
@@ -447,38 +409,6 @@ public class ThreeDTests : EngineTest
         view.useGyro = gyroscope;
         go.SetActive(true);
         return view;
-    }
-
-    private static GameObject Child(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    private static Image3D Arrow(string name, Transform parent)
-    {
-        Image3D arrow = NewImage(name, parent);
-        arrow.currentSize = new Vector2(40, 40);
-        arrow.gameObject.AddComponent<BoxCollider>();
-        arrow.gameObject.AddComponent<SolnonexButtonBase>();
-        return arrow;
-    }
-
-    private static void TapAt(Vector3 world)
-    {
-        Input.BeginTouch(0, new Vector2(Screen.width / 2f + world.x, Screen.height / 2f + world.y));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static Image3D NewImage(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<Image3D>();
     }
 
     /// <summary>What the engine stand-in keeps (it exposes only what the project reads).</summary>

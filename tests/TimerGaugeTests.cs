@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -93,13 +91,11 @@ public class TimerGaugeTests : EngineTest
     {
         GameObject go = Inactive("Gauge");
         GaugeComponent gauge = go.AddComponent<GaugeComponent>();
-        gauge.backgroundImage = NewImage("Background", go.transform);
-        GameObject pivot = new GameObject("PointerPivot");
-        pivot.transform.SetParent(go.transform, false);
-        gauge.pointerImage = NewImage("Pointer", pivot.transform);
-        GameObject ghost = new GameObject("Ghost");
-        ghost.transform.SetParent(go.transform, false);
-        new GameObject("Tip").transform.SetParent(ghost.transform, false);
+        gauge.backgroundImage = Quad(go.transform, "Background");
+        GameObject pivot = Child(go.transform, "PointerPivot");
+        gauge.pointerImage = Quad(pivot.transform, "Pointer");
+        GameObject ghost = Child(go.transform, "Ghost");
+        Child(ghost.transform, "Tip");
         gauge.pointerGhost = ghost.transform;
         gauge.incrementValue = 7;      // max 70, angles 113 .. -113 (authored defaults)
         go.SetActive(true);
@@ -125,13 +121,12 @@ public class TimerGaugeTests : EngineTest
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         canvas.transform.SetParent(go.transform, false);
         comp.canvasRect = canvas.GetComponent<RectTransform>();
-        GameObject sliderGo = new GameObject("Slider", typeof(RectTransform));
-        sliderGo.transform.SetParent(canvas.transform, false);
+        GameObject sliderGo = UiChild(canvas.transform, "Slider");
         comp.sliderRect = sliderGo.GetComponent<RectTransform>();
         comp.slider = sliderGo.AddComponent<Slider>();
-        comp.background = UiImage("Background", sliderGo.transform);
-        comp.fill = UiImage("Fill", sliderGo.transform);
-        comp.handle = UiImage("Handle", sliderGo.transform);
+        comp.background = UiChild<Image>(sliderGo.transform, "Background");
+        comp.fill = UiChild<Image>(sliderGo.transform, "Fill");
+        comp.handle = UiChild<Image>(sliderGo.transform, "Handle");
         comp.col = go.AddComponent<BoxCollider>();
         comp.slider.maxValue = 100;
         comp.doStep = true;
@@ -153,10 +148,11 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void TouchMapReportsTheColourUnderTheTouch()
     {
-        NewCameraAndTouch();
+        OnePixelPerUnitCamera(-1000);
+        AddTouchManager();
         GameObject go = Inactive("TouchMap");
         TouchMapComponent map = go.AddComponent<TouchMapComponent>();
-        map.mainImage = NewImage("Image_mainImage", go.transform);
+        map.mainImage = Quad(go.transform, "Image_mainImage");
         map.mainImage.gameObject.AddComponent<BoxCollider>();
         Texture2D tex = new Texture2D(8, 8);
         Color[] pixels = new Color[64];
@@ -187,61 +183,18 @@ public class TimerGaugeTests : EngineTest
 
     // ---- page setup ----
 
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
     private static TimerComponent NewTimer(int seconds)
     {
         GameObject go = Inactive("Timer");
         go.AddComponent<RectTransform>().sizeDelta = new Vector2(120, 40);
         go.AddComponent<BoxCollider>();
-        GameObject label = new GameObject("Label");
-        label.transform.SetParent(go.transform, false);
-        label.AddComponent<Text>();
+        Child<Text>(go.transform, "Label");
         TimerComponent timer = go.AddComponent<TimerComponent>();
         SetField(timer, "seconds", seconds);
         SetField(timer, "_formatTimer", "mm:ss");
         SetField(timer, "_showTime", true);
         go.SetActive(true);
         return timer;
-    }
-
-    private static Image3D NewImage(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<Image3D>();
-    }
-
-    private static Image UiImage(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<Image>();
-    }
-
-    private static void NewCameraAndTouch()
-    {
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
-        cam.transform.position = new Vector3(0, 0, -1000);
-        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
-    }
-
-    private static void Tap(Vector2 screen)
-    {
-        Input.BeginTouch(0, screen);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
     }
 
     /// <summary>A SuperTrigger from an event to an action, as BaseBehaviour's autotrigger builds it.</summary>
@@ -251,15 +204,5 @@ public class TimerGaugeTests : EngineTest
         trigger.SetTrigger(
             new SuperTriggerDataSource { obj = source, key = eventName, reflectionType = SuperTriggerReflectionType.EVENT },
             new SuperTriggerDataSource { obj = target, key = method, reflectionType = SuperTriggerReflectionType.METHOD });
-    }
-
-    private static void SetField(object target, string name, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }

@@ -6,20 +6,12 @@ using Xunit;
 /// <summary>J9: TriggerBehaviour, SuperTriggerBehaviour, SystemActions/SystemEvents and EventHubComponent.</summary>
 public class TriggerTests : EngineTest
 {
-    private readonly List<string> logs = new List<string>();
-    private readonly Application.LogCallback capture;
+    private readonly List<string> logs;
 
     public TriggerTests()
     {
         Application.LastOpenedURL.Clear();
-        capture = (message, stack, type) => logs.Add(message);
-        Application.logMessageReceived += capture;
-    }
-
-    public override void Dispose()
-    {
-        Application.logMessageReceived -= capture;
-        base.Dispose();
+        logs = RecordLog();
     }
 
     [Fact]
@@ -142,14 +134,6 @@ public class TriggerTests : EngineTest
     }
 
     // ---- helpers ---------------------------------------------------------------------------------
-
-    /// <summary>An inactive object, so that fields are set before Awake, as a page bundle gives them.</summary>
-    private static GameObject Inactive(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
 
     private static EventHubComponent Hub(GameObject go, string[] inputs, string[] outputs)
     {

@@ -3,10 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -35,7 +33,7 @@ public class UploadTests : EngineTest
         List<string> succeeded = new List<string>();
         upload.onSuccessEvent.AddListener((token, name) => succeeded.Add(token + " " + name));
 
-        Touch();
+        Tap(ScreenCentre); // the button is in the middle of the screen
         FileDialog dialog = UnityEngine.Object.FindObjectOfType<FileDialog>();
         Assert.Equal((int)UploadComponent.States.UPLOADING, upload.currentState);
         Assert.NotNull(dialog);
@@ -45,7 +43,7 @@ public class UploadTests : EngineTest
         Button file = Array.Find(dialog.folderContent.GetComponentsInChildren<Button>(), b => b.GetComponentInChildren<Text>().text == "photo.jpg");
         dialog.FileButtonClick(file);
         dialog.FileButtonClick(file);
-        Assert.True(RunUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING));
+        Assert.True(StepUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING, 10));
 
         UploadServer.Request request = Assert.Single(server.Requests);
         Assert.Equal("POST /upload", request.Method + " " + request.Path);
@@ -72,8 +70,8 @@ public class UploadTests : EngineTest
         List<string> failed = new List<string>();
         upload.onFailEvent.AddListener((code, error) => failed.Add(code + " " + error));
 
-        Touch();
-        Assert.True(RunUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING));
+        Tap(ScreenCentre); // the button is in the middle of the screen
+        Assert.True(StepUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING, 10));
 
         Assert.Single(server.Requests);
         Assert.Equal((int)UploadComponent.States.FAILED, upload.currentState);
@@ -90,7 +88,7 @@ public class UploadTests : EngineTest
         List<string> failed = new List<string>();
         upload.onFailEvent.AddListener((code, error) => failed.Add(code + " " + error));
 
-        Touch();
+        Tap(ScreenCentre); // the button is in the middle of the screen
         UnityEngine.Object.FindObjectOfType<FileDialog>().Cancel();
         Frames(2);
 
@@ -105,7 +103,7 @@ public class UploadTests : EngineTest
     /// <summary>The sample book's Master.xml with the upload settings FileUploader reads.</summary>
     private static void LoadMaster(string uploadUrl, string bucket)
     {
-        string master = File.ReadAllText(Path.Combine(global::Start.DefaultContentFolder, "StreamingAssets", "Bundles", "Master.xml"));
+        string master = File.ReadAllText(MasterXmlPath(global::Start.DefaultContentFolder));
         MasterData.LoadMasterXml(master.Replace("</Settings>",
             "<UploadServerURL>" + uploadUrl + "</UploadServerURL><UploadBucket>" + bucket + "</UploadBucket></Settings>"));
         Assert.Equal(uploadUrl, MasterData.UploadServerURL);
@@ -120,14 +118,11 @@ public class UploadTests : EngineTest
         cameraObject.transform.position = new Vector3(0f, 0f, -10f);
         cameraObject.AddComponent<Camera>();
 
-        GameObject go = new GameObject("Upload");
-        go.SetActive(false);
-        GameObject image = new GameObject("Image");
-        image.transform.SetParent(go.transform, false);
+        GameObject go = Inactive("Upload");
+        GameObject image = Child(go.transform, "Image");
         image.AddComponent<MeshFilter>();
         image.AddComponent<MeshRenderer>();
-        GameObject label = new GameObject("Label");
-        label.transform.SetParent(go.transform, false);
+        GameObject label = Child(go.transform, "Label");
         label.AddComponent<MeshRenderer>();
         go.AddComponent<BoxCollider>();
         go.AddComponent<SolnonexButtonBase>();
@@ -144,59 +139,24 @@ public class UploadTests : EngineTest
         return upload;
     }
 
-    /// <summary>A finger taps the middle of the screen, where the button is.</summary>
-    private static void Touch()
-    {
-        Input.BeginTouch(0, new Vector2(Screen.width / 2f, Screen.height / 2f));
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
     /// <summary>The DialogWindows/FileDialog prefab: path and file fields, the listing and its button templates.</summary>
     private static GameObject BuildFileDialog()
     {
-        GameObject root = new GameObject("FileDialog", typeof(RectTransform));
+        GameObject root = UiChild(null, "FileDialog");
         FileDialog dialog = root.AddComponent<FileDialog>();
-        dialog.folderScroll = Child(root, "Scroll").AddComponent<ScrollRect>();
-        dialog.folderScroll.verticalScrollbar = Child(root, "Scrollbar").AddComponent<Scrollbar>();
-        dialog.folderContent = (RectTransform)Child(root, "Content").transform;
-        dialog.pathInput = Child(root, "Path").AddComponent<InputField>();
-        dialog.fileInput = Child(root, "File").AddComponent<InputField>();
-        dialog.selectButton = TextButton(root, "Select");
-        dialog.fileButton = TextButton(root, "FileButton");
-        dialog.directoryButton = TextButton(root, "DirectoryButton");
+        dialog.folderScroll = UiChild<ScrollRect>(root.transform, "Scroll");
+        dialog.folderScroll.verticalScrollbar = UiChild<Scrollbar>(root.transform, "Scrollbar");
+        dialog.folderContent = UiChild<RectTransform>(root.transform, "Content");
+        dialog.pathInput = UiChild<InputField>(root.transform, "Path");
+        dialog.fileInput = UiChild<InputField>(root.transform, "File");
+        dialog.selectButton = TextButton(root.transform, "Select");
+        dialog.fileButton = TextButton(root.transform, "FileButton");
+        dialog.directoryButton = TextButton(root.transform, "DirectoryButton");
         return root;
     }
 
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    private static Button TextButton(GameObject parent, string name)
-    {
-        GameObject go = Child(parent, name);
-        Child(go, "Text").AddComponent<Text>();
-        return go.AddComponent<Button>();
-    }
-
-    /// <summary>Steps frames (giving the loopback server time to answer) until done or 10 s.</summary>
-    private static bool RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            EngineHost.Step();
-            Thread.Sleep(2);
-        }
-        return done();
-    }
-
     /// <summary>A loopback HTTP endpoint that records each request (multipart fields parsed) and gives one fixed answer.</summary>
-    private sealed class UploadServer : IDisposable
+    private sealed class UploadServer : LoopbackServer
     {
         public sealed class Request
         {
@@ -204,60 +164,36 @@ public class UploadTests : EngineTest
             public Dictionary<string, string> Fields = new Dictionary<string, string>();
         }
 
-        private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentQueue<Request> requests = new ConcurrentQueue<Request>();
 
-        public readonly string Url;
         public volatile int Status = 200;
         public volatile string Body = "{}";
 
         public Request[] Requests { get { return requests.ToArray(); } }
 
-        public UploadServer()
+        protected override void Answer(HttpListenerContext context)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        private void Serve()
-        {
-            while (listener.IsListening)
+            MemoryStream body = new MemoryStream();
+            context.Request.InputStream.CopyTo(body);
+            Request request = new Request { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, ContentType = context.Request.ContentType ?? "" };
+            Match boundary = Regex.Match(request.ContentType, "boundary=\"?([^\";]+)");
+            if (boundary.Success)
             {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); } catch (Exception) { return; }
-                MemoryStream body = new MemoryStream();
-                context.Request.InputStream.CopyTo(body);
-                Request request = new Request { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, ContentType = context.Request.ContentType ?? "" };
-                Match boundary = Regex.Match(request.ContentType, "boundary=\"?([^\";]+)");
-                if (boundary.Success)
+                string text = Encoding.Latin1.GetString(body.ToArray());
+                foreach (string part in text.Split("--" + boundary.Groups[1].Value))
                 {
-                    string text = Encoding.Latin1.GetString(body.ToArray());
-                    foreach (string part in text.Split("--" + boundary.Groups[1].Value))
-                    {
-                        int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                        Match name = Regex.Match(part, "name=\"?([^\";\r]+)");
-                        if (split >= 0 && name.Success)
-                            request.Fields[name.Groups[1].Value] = part.Substring(split + 4, part.Length - split - 6);
-                    }
+                    int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                    Match name = Regex.Match(part, "name=\"?([^\";\r]+)");
+                    if (split >= 0 && name.Success)
+                        request.Fields[name.Groups[1].Value] = part.Substring(split + 4, part.Length - split - 6);
                 }
-                requests.Enqueue(request);
-                byte[] data = Encoding.UTF8.GetBytes(Body);
-                context.Response.StatusCode = Status;
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
             }
-        }
-
-        public void Dispose()
-        {
-            try { listener.Close(); } catch (ObjectDisposedException) { }
+            requests.Enqueue(request);
+            byte[] data = Encoding.UTF8.GetBytes(Body);
+            context.Response.StatusCode = Status;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(data, 0, data.Length);
+            context.Response.Close();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -10,7 +9,8 @@ public class VideoTests : EngineTest
 {
     public VideoTests()
     {
-        NewCameraAndTouch();
+        OnePixelPerUnitCamera(-1000);
+        AddTouchManager();
         // The built-in video as a player build ships it: StreamingAssets/video/<Name>.lumiere.
         string video = Path.Combine(Application.dataPath, "StreamingAssets", "video");
         Directory.CreateDirectory(video);
@@ -34,14 +34,14 @@ public class VideoTests : EngineTest
         Frames(70);                                  // the movie loads (the player waits a second)
         Assert.Equal(2000, video.mediaPlayer.GetDuration());
 
-        Tap(video.imagePlay);
+        TapOnPage(video.imagePlay);
         Frames(30);
         int position = video.mediaPlayer.GetSeekPosition();
         Assert.InRange(position, 400, 600);
-        Tap(video.mainImage);                        // a tap on the picture pauses
+        TapOnPage(video.mainImage);                        // a tap on the picture pauses
         Frames(30);
         Assert.InRange(video.mediaPlayer.GetSeekPosition(), position, position + 50);
-        Tap(video.mainImage);
+        TapOnPage(video.mainImage);
         Frames(150);
 
         Assert.Equal(new[] { "started", "paused", "resumed", "complete", "ended", "reset" }, events);
@@ -104,22 +104,15 @@ public class VideoTests : EngineTest
     [Fact]
     public void FullscreenVideoButtonPlaysTheBuiltInMovie()
     {
-        GameObject go = new GameObject("Video");
-        go.SetActive(false);
-        go.AddComponent<BoxCollider>();
-        go.AddComponent<SolnonexButtonBase>();
-        VideoComponent video = go.AddComponent<VideoComponent>();
-        video.bgImage = NewImage("Background", go.transform);
-        video.bgImage.currentSize = new Vector2(200, 150);
-        video.buttonImage = NewImage("Button", go.transform);
-        video.videoPath = "clips/intro.mp4";
+        GameObject go = Inactive("Video");
+        VideoComponent video = AddFullscreenVideo(go, new Vector2(200, 150));
         go.SetActive(true);
         List<string> events = new List<string>();
         video.videoStartedEvent += (s, e) => events.Add("started");
         video.videoFinishedEvent += (s, e) => events.Add("finished");
         Frames(1);
 
-        Tap(video.bgImage);
+        TapOnPage(video.bgImage);
         Assert.Equal("video/Intro.mp4", Handheld.lastMovie);
         Assert.Equal(new[] { "started", "finished" }, events);
         Assert.True(Screen.autorotateToPortrait);     // the movie may turn with the device
@@ -130,20 +123,18 @@ public class VideoTests : EngineTest
     /// <summary>The inline video prefab: picture, control bar with play, stop, seek and cursor, and the play icon.</summary>
     private static VideoInlineComponent NewInlineVideo()
     {
-        GameObject go = new GameObject("VideoInline");
-        go.SetActive(false);
+        GameObject go = Inactive("VideoInline");
         VideoInlineComponent video = go.AddComponent<VideoInlineComponent>();
-        video.mainImage = Button("Picture", go.transform);
-        video.controlBar = new GameObject("ControlBar").transform;
-        video.controlBar.SetParent(go.transform, false);
-        video.imageBar = NewImage("Bar", video.controlBar);
+        video.mainImage = QuadButton(go.transform, "Picture");
+        video.controlBar = Child(go.transform, "ControlBar").transform;
+        video.imageBar = Quad(video.controlBar, "Bar");
         video.imageBar.currentSize = new Vector2(440, 40);
-        video.imagePlay = Button("Play", video.controlBar);
-        video.imageStop = Button("Stop", video.controlBar);
-        video.imageSeek = NewImage("Seek", video.controlBar);
+        video.imagePlay = QuadButton(video.controlBar, "Play");
+        video.imageStop = QuadButton(video.controlBar, "Stop");
+        video.imageSeek = Quad(video.controlBar, "Seek");
         video.imageSeek.gameObject.AddComponent<BoxCollider>();
-        video.imageCursor = NewImage("Cursor", video.controlBar);
-        video.imagePlayOverlay = Button("PlayIcon", go.transform);
+        video.imageCursor = Quad(video.controlBar, "Cursor");
+        video.imagePlayOverlay = QuadButton(go.transform, "PlayIcon");
         video.videoPath = "clips/intro.mp4";
         video.storageMode = VideoInlineComponent.StorageMode.BuiltIn;
         SetField(video, "_ranges", new Vector2[0]);
@@ -169,8 +160,7 @@ public class VideoTests : EngineTest
                 continue;
             }
             if (!typeof(Component).IsAssignableFrom(f.FieldType)) continue;
-            GameObject part = new GameObject(f.Name, typeof(RectTransform));
-            part.transform.SetParent(go.transform, false);
+            GameObject part = UiChild(go.transform, f.Name);
             if (f.FieldType == typeof(UnityEngine.UI.Button)) { part.AddComponent<UnityEngine.UI.Image>(); part.AddComponent<UnityEngine.UI.Text>(); }
             if (f.FieldType == typeof(CanvasGroup)) part.AddComponent<UnityEngine.UI.Image>();
             if (f.FieldType == typeof(UnityEngine.UI.Mask)) part.AddComponent<UnityEngine.UI.RawImage>();
@@ -185,61 +175,5 @@ public class VideoTests : EngineTest
         video.playPauseButton.onClick.AddListener(video.TogglePlayPause);
         go.SetActive(true);
         return video;
-    }
-
-    private static void Click(UnityEngine.UI.Button button)
-    {
-        UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject,
-            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current),
-            UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-    }
-
-    private static Image3D Button(string name, Transform parent)
-    {
-        Image3D image = NewImage(name, parent);
-        image.currentSize = new Vector2(40, 40);
-        image.gameObject.AddComponent<BoxCollider>();
-        image.gameObject.AddComponent<SolnonexButtonBase>();
-        return image;
-    }
-
-    private static Image3D NewImage(string name, Transform parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<Image3D>();
-    }
-
-    private static void NewCameraAndTouch()
-    {
-        GameObject cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        Camera camera = cam.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = Screen.height / 2f;   // one unit per pixel
-        cam.transform.position = new Vector3(0, 0, -1000);
-        new GameObject("TouchManager").AddComponent<TouchScript.TouchManager>();
-    }
-
-    /// <summary>A finger down and up on the centre of an on-page image.</summary>
-    private static void Tap(Image3D image)
-    {
-        Vector3 p = image.transform.position;
-        Vector2 screen = new Vector2(Screen.width / 2f + p.x, Screen.height / 2f + p.y);
-        Input.BeginTouch(0, screen);
-        Frames(1);
-        Input.EndTouch(0);
-        Frames(1);
-    }
-
-    private static void SetField(object target, string name, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 }
