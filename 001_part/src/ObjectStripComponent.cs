@@ -562,7 +562,7 @@ public class ObjectStripComponent : BaseComponent
 
         // Grouped strips clip markers against the first group's MaskWindow; otherwise the strip's
         // own mask is used.
-        marker.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+        marker.SetEffects(Image3D.EfxType.MASK);
         
         if(isGrouped)
             marker.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
@@ -796,8 +796,8 @@ public class ObjectStripComponent : BaseComponent
 		UpdateMask();
 		UpdateScrolls();
 
-		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
-		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+		arrowLeft.SetEffects(Image3D.EfxType.MASK);
+		arrowRight.SetEffects(Image3D.EfxType.MASK);
 
 		if(isGrouped)
         {
@@ -827,7 +827,7 @@ public class ObjectStripComponent : BaseComponent
 
 		foreach(var marker in listMarkers)
 		{
-			marker.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+			marker.SetEffects(Image3D.EfxType.MASK);
 			
 			if(isGrouped)
 				marker.SetMaskWindow(GetFirstGroup().GetComponent<MaskWindow>());
@@ -859,8 +859,8 @@ public class ObjectStripComponent : BaseComponent
     {
         base.OnInstantiate();
 
-		arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
-		arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.MASK);
+		arrowLeft.SetEffects(Image3D.EfxType.MASK);
+		arrowRight.SetEffects(Image3D.EfxType.MASK);
 
 		if(isGrouped)
         {

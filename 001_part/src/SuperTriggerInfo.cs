@@ -169,7 +169,7 @@ public class SuperTriggerActionTree {
             string resultStr = result.ToString();
             if (ExpressionEvaluator.instance != null && ExpressionEvaluator.instance.IsValidExpression(resultStr)) {
                 string error = string.Empty;
-                result = ExpressionEvaluator.instance.Evaluate(resultStr, out error) ? error : resultStr;
+                ExpressionEvaluator.instance.Evaluate(resultStr, out error);
                 if (!string.IsNullOrEmpty(error)) {
                     result = error;
                 }
