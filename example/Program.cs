@@ -17,7 +17,7 @@ using UnityEngine.UI;
 /// SOLNONEX_Manager; AppController.OpenLocation loads it by name). Build only prepares; Run,
 /// RunUntil and RunUntilOpen step the frames.
 /// </summary>
-public static class Start
+public static partial class Start
 {
     public const string LoaderScene = "Loader";
     public const string LoginScene = "Login";
@@ -67,6 +67,9 @@ public static class Start
         s_MasterRoot = EngineHost.BuildPrefab(() => Add<PageMovementController>(new GameObject("MasterRoot")).gameObject);
         s_ScreenShot = EngineHost.BuildPrefab(() => Add<PageMovementBehaviour>(Quad("ScreenShot", null, true)).gameObject);
         Resources.Register("DialogWindows/AlertDialog", EngineHost.BuildPrefab(BuildAlertDialog));
+        RegisterServicePrefabs();
+        RegisterPageArt();
+        RegisterMenuScenes();
 
         EngineHost.RegisterScene(LoaderScene, BuildLoaderScene);
         EngineHost.RegisterScene(LoginScene, BuildLoginScene);
@@ -103,6 +106,13 @@ public static class Start
         int since = PageChanges.Count;
         return AppController.instance.OpenLocation(location) && RunUntilOpen(location, maxFrames, since);
     }
+
+    // Parts of the scenes and Resources built in the other files of the start.
+    static partial void RegisterServicePrefabs();
+    static partial void RegisterPageArt();
+    static partial void RegisterMenuScenes();
+    static partial void BuildServices(GameObject app);
+    static partial void BuildHud(GameObject camera);
 
     // ---- Scenes: the objects each scene file held, with the references it set -----------------
 
@@ -145,27 +155,9 @@ public static class Start
         Add<StandaloneInputModule>(eventSystem);
         controller.uiCalibrator = calibrator;
 
+        BuildServices(app);
         app.SetActive(true);
         Add<BundleCacheManager>(new GameObject("BundleCacheManager"));
-    }
-
-    static void BuildLoginScene()
-    {
-        Console.WriteLine("[Start] scene " + LoginScene + " (additive)");
-        GameObject root = UI("Login", null);
-        root.SetActive(false);
-        LoginController login = Add<LoginController>(root);
-        login.loginCanvasGroup = Add<CanvasGroup>(root);
-        login.requestKeyText = Label("RequestKey", root);
-        login.updateText = Label("Update", root);
-        login.requestKeyLabelText = Label("RequestKeyLabel", root);
-        login.supportLinkText = Label("SupportLink", root);
-        login.authenticateText = Label("Authenticate", root);
-        login.onChechStoredKeyText = Label("Authenticating", root);
-        login.updateWarningMessage = Label("Message", UI("UpdateWarning", root));
-        login.errorMessageImage = Add<Image>(UI("ErrorMessage", root));
-        login.updateButton = Add<Button>(UI("UpdateButton", root));
-        root.SetActive(true);
     }
 
     static void BuildRuntimeScene()
@@ -176,8 +168,10 @@ public static class Start
         GameObject cameraObject = new GameObject("Main Camera");
         cameraObject.tag = "MainCamera";
         cameraObject.transform.SetParent(cameraRoot.transform, false);
-        cameraObject.transform.localPosition = new Vector3(0f, 0f, -10f);
+        // In front of every layer depth (LayerManager: -50 to -2950) and seeing the pages at z 0.
+        cameraObject.transform.localPosition = new Vector3(0f, 0f, -3000f);
         Camera camera = Add<Camera>(cameraObject);
+        camera.farClipPlane = 6000f;
         camera.orthographic = true;
         camera.orthographicSize = MasterData.PageDimensions.y * 0.5f;
         Quad("LeftHideQuad", cameraRoot, false);
@@ -185,6 +179,7 @@ public static class Start
         Quad("Background", cameraRoot, false);
 
         new GameObject("SOLNONEX_Manager");
+        BuildHud(cameraObject);
 
         GameObject navObject = new GameObject("NavController");
         navObject.SetActive(false);

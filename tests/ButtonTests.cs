@@ -6,8 +6,7 @@ using Xunit;
 /// <summary>
 /// C8: buttons and switches placed on a page as a bundle holds them (grouped ones under a
 /// GroupComponent with their grouping manager) and driven by touch through TouchScript, or by the
-/// uGUI click and pointer calls the prefabs wire.
-/// Screen 200x200, ortho size 100: screen point (x, y) is world point (x - 100, y - 100).
+/// uGUI click and pointer calls the prefabs wire, on the page the start opened, under its camera.
 /// </summary>
 public class ButtonTests : EngineTest
 {
@@ -16,14 +15,13 @@ public class ButtonTests : EngineTest
     public ButtonTests()
     {
         exceptions = RecordLog(LogType.Exception);
-        Screen.SetSize(200, 200);
-        OnePixelPerUnitCamera(-100);
+        OpenPage();
     }
 
     [Fact]
     public void TouchedToggleButtonsOfAGroupKeepOnlyOneOn()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GroupComponent group = Group(page.transform);
         ButtonComponent a = Button3D(Wrapper(group), new Vector3(-50, 0, 0), ButtonComponent.States.TWO);
         ButtonComponent b = Button3D(Wrapper(group), new Vector3(50, 0, 0), ButtonComponent.States.TWO);
@@ -36,14 +34,14 @@ public class ButtonTests : EngineTest
         page.SetActive(true);
         Frames(2);
 
-        Tap(new Vector2(50, 100));
+        Tap(PageToScreen(new Vector3(-50, 0, 0)));
         Assert.True(a.pressed);
         Assert.False(b.pressed);
-        Tap(new Vector2(150, 100));
+        Tap(PageToScreen(new Vector3(50, 0, 0)));
         Assert.False(a.pressed);
         Assert.True(b.pressed);
         Frames(10);
-        Tap(new Vector2(150, 100)); // a toggle touched again turns off
+        Tap(PageToScreen(new Vector3(50, 0, 0))); // a toggle touched again turns off
         Assert.False(b.pressed);
         Assert.Equal(new[] { "A on", "A off", "B on", "B off" }, log);
         Assert.Empty(exceptions);
@@ -52,7 +50,7 @@ public class ButtonTests : EngineTest
     [Fact]
     public void PushButtonPressesOnTouchAndReleasesOnLift()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         ButtonComponent push = Button3D(page.transform, Vector3.zero, ButtonComponent.States.ONE);
         List<string> log = new List<string>();
         push.buttonPressedEvent += (s, e) => log.Add("pressed");
@@ -60,7 +58,7 @@ public class ButtonTests : EngineTest
         page.SetActive(true);
         Frames(2);
 
-        Input.BeginTouch(0, new Vector2(100, 100));
+        Input.BeginTouch(0, PageToScreen(Vector3.zero));
         Frames(1);
         Assert.True(push.pressed);
         Input.EndTouch(0);
@@ -73,7 +71,7 @@ public class ButtonTests : EngineTest
     [Fact]
     public void MultiStateButtonStepsAndWrapsOnEachTouchRaisingItsStateEvents()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         ButtonComponent button = Button3D(page.transform, Vector3.zero, ButtonComponent.States.THREE);
         List<string> entered = new List<string>();
         page.SetActive(true);
@@ -87,7 +85,7 @@ public class ButtonTests : EngineTest
         int start = button.currentState;
         for (int i = 0; i < 3; i++)
         {
-            Tap(new Vector2(100, 100));
+            Tap(PageToScreen(Vector3.zero));
             Frames(10);
         }
         Assert.Equal(start, button.currentState);
@@ -100,7 +98,7 @@ public class ButtonTests : EngineTest
     public void ClickedUIButtonAdvancesAndResetsTheOtherButtonsOfItsGroup()
     {
         Sprite[] art = { Art(), Art(), Art() };
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GroupComponent group = Group(page.transform);
         UIButtonComponent a = UIButton(Wrapper(group), art);
         UIButtonComponent b = UIButton(Wrapper(group), art);
@@ -129,7 +127,7 @@ public class ButtonTests : EngineTest
     [Fact]
     public void SwitchTogglesOnReleaseOverItAndTurnsTheOthersOfItsGroupOff()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GroupComponent group = Group(page.transform);
         UISwitchComponent a = UISwitch(Wrapper(group));
         UISwitchComponent b = UISwitch(Wrapper(group));
@@ -157,7 +155,7 @@ public class ButtonTests : EngineTest
     [Fact]
     public void SolnonexButtonSendsItsMessageOnATapButNotOnASlide()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GameObject target = Child(page.transform, "Target");
         MessageProbe probe = target.AddComponent<MessageProbe>();
         GameObject go = Child(page.transform, "Solnonex Button");
@@ -172,12 +170,12 @@ public class ButtonTests : EngineTest
         page.SetActive(true);
         Frames(2);
 
-        Tap(new Vector2(100, 100));
+        Tap(PageToScreen(Vector3.zero));
         Assert.Equal(new[] { "hello" }, probe.received);
 
-        Input.BeginTouch(0, new Vector2(90, 100));
+        Input.BeginTouch(0, PageToScreen(new Vector3(-10, 0, 0)));
         Frames(1);
-        Input.MoveTouch(0, new Vector2(110, 100));
+        Input.MoveTouch(0, PageToScreen(new Vector3(10, 0, 0)));
         Frames(1);
         Input.EndTouch(0);
         Frames(1);
