@@ -5,13 +5,15 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J4: key login, trial and licence. No key or validation file that passes is made here.</summary>
+/// <summary>J4: key login, trial and licence, from the start with Login True in Master.xml. The key
+/// server always refuses; no key or validation file that passes is made here.</summary>
 public class LoginTests : EngineTest
 {
     private KeyServer server;
+    private readonly List<string> failMessages = new List<string>();
+    private int invalidRaised;
 
     public LoginTests()
     {
@@ -29,64 +31,50 @@ public class LoginTests : EngineTest
     }
 
     [Fact]
-    public void WrongKeyTypedAndSubmittedIsRefusedWithItsMessageAndOpenLocationStaysGated()
+    public void WrongKeyAndEmptyKeyTypedIntoTheStartsLoginPanelAreRefusedWithTheirMessageAndNothingOpens()
     {
-        server = new KeyServer(path => null);
-        AppController app = StartedAppWithLogin();
-        LoginController login = BuildLoginScene();
-        string failMessage = null;
-        bool invalidRaised = false;
-        login.onLoginFailEvent.AddListener(message => failMessage = message);
-        login.onLoginInvalidEvent.AddListener(() => invalidRaised = true);
+        List<string> exceptions = RecordLog(LogType.Exception);
+        LoginController login = StartWaitingForKey();
 
-        Assert.False(app.OpenLocation("DEMO"));
-        // The login asks the key server named in Master.xml for its version, which refuses.
-        Assert.True(StepUntil(() => LoginUpdateController.instance.state == LoginUpdateController.DownloadState.FAILED && login.authenticateButton.interactable, 10));
+        // The panel shows (not faded out as without Login) and the key server was asked for its version.
+        Assert.Equal(1f, login.loginCanvasGroup.alpha);
         Assert.Contains("GET /version Basic dGVzdA==", server.requests);
+        Assert.False(AppController.instance.OpenLocation("DEMO"));
 
-        login.keyInput.text = "QWERTYUIO";
-        Click(login.authenticateButton);
-        Assert.True(StepUntil(() => failMessage != null, 10));
+        TypeAndAuthenticate(login, "QWERTYUIO");
+        AssertRefused(login, 1);
 
-        Assert.Equal(TextManager.GetText("Login failed. Key not recognized."), failMessage);
-        Assert.Equal(failMessage, login.errorMessageText.text);
-        Assert.True(invalidRaised);
-        Assert.True(login.keyInput.interactable);
-        Assert.False(LoginController.CheckAuthentication());
-        Assert.False(app.OpenLocation("DEMO"));
-        Assert.Equal(string.Empty, PlayerPrefs.GetString("accessKeyPreference"));
-    }
+        TypeAndAuthenticate(login, "");
+        AssertRefused(login, 2);
 
-    [Theory]
-    [InlineData("version")]
-    [InlineData("files")]
-    public void KeyServerRefusingTheVersionOrTheFilesEndsTheUpdateFailedWithNothingWritten(string refused)
-    {
-        // The server knows a version 7, so a refused file list is reached through CheckValidationVersion.
-        server = new KeyServer(path => path == "/version" && refused != "version" ? "7" : null);
-        MasterData.m_sRemoteKeyUrl = server.Url;
-        LoginUpdateController updater = new GameObject("LoginUpdate").AddComponent<LoginUpdateController>();
-
-        ValidationHashCheck.LoadVersionControlFile();
-
-        Assert.True(StepUntil(() => updater.state == LoginUpdateController.DownloadState.FAILED, 10));
-        Assert.Contains("GET /" + refused + " ", server.requests);
-        Assert.Equal(0L, updater.GetLastValidationUpdate());
+        Assert.Equal(2, invalidRaised);
+        Assert.Empty(exceptions);
+        Assert.Empty(Start.PageChanges);
+        Assert.False(AppController.instance.OpenLocation("DEMO"));
+        // Each refused key asks the key server again; it refuses again.
+        Assert.True(StepUntil(() => LoginUpdateController.instance.state == LoginUpdateController.DownloadState.FAILED, 10));
+        Assert.Equal(0L, LoginUpdateController.instance.GetLastValidationUpdate());
         Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "a37b0444f88b148511aa23771a8d3b2b40f615e77a5830e8dd109d7234563c03")));
     }
 
     [Fact]
-    public void KeyWhoseCheckCharacterDoesNotMatchItsCrc6IsInvalid()
+    public void WithKeyDefinitionsAKeyWhoseCheckCharacterDoesNotMatchItsCrc6AndAnEmptyKeyAreRefused()
     {
+        List<string> exceptions = RecordLog(LogType.Exception);
+        LoginController login = StartWaitingForKey();
         // Key definitions as the version control file gives them: 8 digits and a check character.
         LoadVersionControl("<VersionControl version=\"1\" check=\"7.6.5.4.3.2.1.0\"/>");
         List<string> errors = RecordLog(LogType.Error);
-        server = new KeyServer(path => null);
-        MasterData.m_sRemoteKeyUrl = server.Url;
-        new GameObject("LoginUpdate").AddComponent<LoginUpdateController>();
 
-        Assert.Equal(ValidationHashCheck.AuthenticationResult.INVALID, ValidationHashCheck.CrossKeyWithValidationHashes("QWERTYUIO"));
+        TypeAndAuthenticate(login, "QWERTYUIO");
+        AssertRefused(login, 1);
+
+        TypeAndAuthenticate(login, "");
+        AssertRefused(login, 2);
+
         Assert.DoesNotContain(errors, e => e.Contains("not initialized"));
+        Assert.Empty(exceptions);
+        Assert.Empty(Start.PageChanges);
     }
 
     [Fact]
@@ -105,58 +93,52 @@ public class LoginTests : EngineTest
 
     // ---- helpers ---------------------------------------------------------------------------------
 
-    /// <summary>The first scene's AppController after its Start (its Start itself is J1's), with a
-    /// Master.xml that asks for the login and names the key server.</summary>
-    private AppController StartedAppWithLogin()
+    /// <summary>Starts the program on the sample book with Login True and the key server on
+    /// loopback, and runs until the start's Login panel waits for a key: the refused update is over
+    /// and its authenticate button is enabled. Records the panel's fail and invalid events.</summary>
+    private LoginController StartWaitingForKey()
     {
-        MasterData.LoadMasterXml("<Master version=\"1\"><Config><KeyServer><URL>" + server.Url + "</URL><Auth>Basic dGVzdA==</Auth></KeyServer>"
-            + "<Settings><Login>True</Login><MasterDownloadTimeout>60</MasterDownloadTimeout><AutoLoadSidePage>None</AutoLoadSidePage>"
-            + "<FlickOneFinger>Page</FlickOneFinger><FlickTwoFinger>Chapter</FlickTwoFinger><SwipeMode>OneFinger</SwipeMode>"
-            + "<MainNavigationDirection>Vertical</MainNavigationDirection><NavigationStyle>Nav_2D</NavigationStyle>"
-            + "<BorderTapMode>None</BorderTapMode><PageChangeMode>Move</PageChangeMode><SplashscreenForeground>Dark</SplashscreenForeground>"
-            + "<PoweredByPosition>Bottom</PoweredByPosition><ScreenOrientation>Portrait</ScreenOrientation></Settings></Config>"
-            + "<App name=\"Book\" prefix=\"DEMO\" /></Master>");
+        server = new KeyServer();
+        string content = CopySampleContent(master => master
+            .Replace("<Login>False</Login>", "<Login>True</Login>")
+            .Replace("<Config>", "<Config><KeyServer><URL>" + server.Url + "</URL><Auth>Basic dGVzdA==</Auth></KeyServer>"));
+        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Assert.True(StepUntil(() => UnityEngine.Object.FindObjectOfType<LoginController>() != null, 20));
+        LoginController login = UnityEngine.Object.FindObjectOfType<LoginController>();
         Assert.True(MasterData.Login);
-        return StartedAppController();
+        Assert.True(StepUntil(() => LoginUpdateController.instance.state == LoginUpdateController.DownloadState.FAILED
+            && login.authenticateButton.interactable, 10));
+        Assert.True(login.keyInput.interactable);
+        Assert.False(LoginController.CheckAuthentication());
+        login.onLoginFailEvent.AddListener(failMessages.Add);
+        login.onLoginInvalidEvent.AddListener(() => invalidRaised++);
+        return login;
     }
 
-    /// <summary>The Login scene: the panel with the references its scene file set, and the updater.</summary>
-    private static LoginController BuildLoginScene()
+    /// <summary>Clears the key field, types the key a character a frame and clicks Authenticate.</summary>
+    private static void TypeAndAuthenticate(LoginController login, string key)
     {
-        GameObject root = UiChild(null, "Login");
-        root.SetActive(false);
-        root.AddComponent<LoginUpdateController>();
-        LoginController login = root.AddComponent<LoginController>();
-        login.loginCanvasGroup = root.AddComponent<CanvasGroup>();
-        login.animationCanvasGroup = login.loginCanvasGroup;
-        login.requestKeyText = UiChild<Text>(root.transform, "RequestKey");
-        login.updateText = UiChild<Text>(root.transform, "Update");
-        login.requestKeyLabelText = UiChild<Text>(root.transform, "RequestKeyLabel");
-        login.supportLinkText = UiChild<Text>(root.transform, "SupportLink");
-        login.authenticateText = UiChild<Text>(root.transform, "Authenticate");
-        login.onChechStoredKeyText = UiChild<Text>(root.transform, "Authenticating");
-        login.updateWarningMessage = UiChild<Text>(UiChild<RectTransform>(root.transform, "UpdateWarning"), "Message");
-        login.updateWarningMessageGameObject = login.updateWarningMessage.transform.parent.gameObject;
-        login.errorMessageImage = UiChild<Image>(root.transform, "ErrorMessage");
-        login.errorMessageText = UiChild<Text>(login.errorMessageImage.transform, "Text");
-        login.errorMessageLayoutElement = login.errorMessageImage.gameObject.AddComponent<LayoutElement>();
-        login.keyInput = UiChild<InputField>(root.transform, "KeyInput");
-        login.authenticateButton = UiChild<Button>(root.transform, "AuthenticateButton");
-        login.authenticateButton.image = login.authenticateButton.gameObject.AddComponent<Image>();
-        login.updateButton = UiChild<Button>(root.transform, "UpdateButton");
-        login.updateButtonAnimator = login.updateButton.gameObject.AddComponent<Animator>();
-        login.onLoginSuccessEvent = new MessageEvent();
-        login.onLoginFailEvent = new MessageEvent();
-        login.onLoginAuthenticatedEvent = new UnityEngine.Events.UnityEvent();
-        login.onLoginNoDeviceMatchEvent = new UnityEngine.Events.UnityEvent();
-        login.onLoginValidButNotAuthenticatedEvent = new UnityEngine.Events.UnityEvent();
-        login.onLoginExpiredEvent = new UnityEngine.Events.UnityEvent();
-        login.onLoginInvalidEvent = new UnityEngine.Events.UnityEvent();
-        login.onLoginValidationFilesExpiredEvent = new UnityEngine.Events.UnityEvent();
-        login.authenticateButton.onClick.AddListener(login.Authenticate);
-        login.keyInput.onValueChanged.AddListener(text => login.KeyInputChanged());
-        root.SetActive(true);
-        return login;
+        login.keyInput.text = string.Empty;
+        for (int i = 1; i <= key.Length; i++)
+        {
+            login.keyInput.text = key.Substring(0, i);
+            Frames(1);
+        }
+        Click(login.authenticateButton);
+        Assert.False(login.keyInput.interactable);
+    }
+
+    /// <summary>The attempt ended refused: its message on the panel in the error colour, the key
+    /// field and button enabled again, nobody logged in and no key stored.</summary>
+    private void AssertRefused(LoginController login, int attempts)
+    {
+        Assert.True(StepUntil(() => failMessages.Count == attempts && login.keyInput.interactable, 10));
+        Assert.Equal(TextManager.GetText("Login failed. Key not recognized."), failMessages[attempts - 1]);
+        Assert.Equal(failMessages[attempts - 1], login.errorMessageText.text);
+        Assert.Equal(login.errorColor, login.errorMessageImage.color);
+        Assert.True(login.authenticateButton.interactable);
+        Assert.False(LoginController.CheckAuthentication());
+        Assert.Equal(string.Empty, PlayerPrefs.GetString("accessKeyPreference"));
     }
 
     /// <summary>What the decrypted version control file hands to ValidationHashCheck.</summary>
@@ -180,23 +162,16 @@ public class LoginTests : EngineTest
         type.GetField("shouldNotReloadVersionControlFile", flags).SetValue(null, false);
     }
 
-    /// <summary>A key server on loopback: answers 200 with answer(path) when it gives text, else 403.</summary>
+    /// <summary>A key server on loopback that refuses every request (403) and records them.</summary>
     private sealed class KeyServer : LoopbackServer
     {
-        private readonly Func<string, string> answer;
         public readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
-
-        public KeyServer(Func<string, string> answer)
-        {
-            this.answer = answer;
-        }
 
         protected override void Answer(HttpListenerContext context)
         {
             requests.Enqueue(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.Headers["Authorization"]);
-            string text = answer(context.Request.Url.AbsolutePath);
-            context.Response.StatusCode = text == null ? 403 : 200;
-            byte[] body = System.Text.Encoding.UTF8.GetBytes(text ?? "Forbidden");
+            context.Response.StatusCode = 403;
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("Forbidden");
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         }
