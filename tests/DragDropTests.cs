@@ -4,31 +4,37 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+/// <summary>
+/// C5: drags, drop areas and fit pieces placed on a page as a bundle holds them (grouped ones
+/// under a GroupComponent with their grouping manager) and dragged by touch, on the page the start
+/// opened, under its camera.
+/// </summary>
 public class DragDropTests : EngineTest
 {
-    static readonly Vector2 Start = new Vector2(0, -200);
+    static readonly Vector2 Origin = new Vector2(0, -200);
     readonly List<string> raised = new List<string>();
 
     public DragDropTests()
     {
-        // 1 world unit per pixel; the page's origin is at the middle of the screen.
-        Screen.SetSize(1000, 1000);
-        OnePixelPerUnitCamera(-100);
-        AddTouchManager();
+        OpenPage();
     }
 
     [Fact]
     public void DraggedOntoItsAreaIsAcceptedRightAndElsewhereReturns()
     {
-        GameObject page = OpenPage(fit: false);
-        DragBehaviour drag = page.GetComponentInChildren<DragBehaviour>();
-        DropAreaComponent basket = page.transform.Find("Basket").GetComponent<DropAreaComponent>();
-        DropAreaComponent box = page.transform.Find("Box").GetComponent<DropAreaComponent>();
+        GameObject page = OnPage("Content");
+        DragBehaviour drag = Image("Apple", page, Origin).gameObject.AddComponent<DragBehaviour>();
+        DropAreaComponent basket = Area("Basket", page, new Vector2(300, 0));
+        basket.allowedDragList.Add(drag);
+        drag.rightDropAreaList.Add(basket);
+        DropAreaComponent box = Area("Box", page, new Vector2(-300, 0));
+        page.SetActive(true);
+        Frames(2);
         RecordEvents(raised, drag, DragBehaviour.evDragCompletedRight, DragBehaviour.evDragCompletedWrong, DragBehaviour.evDragReseted);
         RecordEvents(raised, basket, DropAreaComponent.evAreaCompletedRight);
 
         DragTo(drag.myComponent, box.position);
-        Assert.Equal(Start, drag.myComponent.position);
+        Assert.Equal(Origin, drag.myComponent.position);
         Assert.False(drag.isComplete);
         Assert.Equal(new[] { DragBehaviour.evDragReseted }, raised);
 
@@ -42,56 +48,86 @@ public class DragDropTests : EngineTest
     [Fact]
     public void GroupOfDragsReportsItsResultOnlyOnceEveryDragIsPlaced()
     {
-        GameObject pagePrefab = EngineHost.BuildPrefab(() =>
+        GameObject page = OnPage("Content");
+        GroupComponent group = Group(page.transform);
+        DragBehaviour[] drags = new DragBehaviour[2];
+        for (int i = 0; i < 2; i++)
         {
-            GameObject page = new GameObject("PageV");
-            GroupComponent group = new GameObject("Group").AddComponent<GroupComponent>();
-            group.transform.SetParent(page.transform, false);
-            foreach (string name in new[] { "Apple", "Pear" })
-            {
-                GameObject wrapper = Child(group.transform, name + "Wrapper");
-                UIImageComponent image = Image(name, wrapper, name == "Apple" ? Start : -Start);
-                image.isGrouped = true;
-                DragBehaviour drag = image.gameObject.AddComponent<DragBehaviour>();
-                drag.OnAdd();
-                DropAreaComponent area = Area(name + "Area", page, new Vector2(name == "Apple" ? 300 : -300, 0));
-                area.allowedDragList.Add(drag);
-                drag.rightDropAreaList.Add(area);
-            }
-            // The editor's Reset message, sent when the manager was added, binds it to the group.
-            typeof(BaseGroupingManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(group.GetComponent<DragGroupingManager>(), null);
-            return page;
-        });
-        GameObject page = Object.Instantiate(pagePrefab, new GameObject("MasterRoot(Clone)").transform);
+            UIImageComponent image = Image(i == 0 ? "Apple" : "Pear", Wrapper(group).gameObject, i == 0 ? Origin : -Origin);
+            image.isGrouped = true;
+            drags[i] = image.gameObject.AddComponent<DragBehaviour>();
+            drags[i].OnAdd();
+            DropAreaComponent area = Area(image.name + "Area", page, new Vector2(i == 0 ? 300 : -300, 0));
+            area.allowedDragList.Add(drags[i]);
+            drags[i].rightDropAreaList.Add(area);
+        }
+        DragGroupingManager manager = group.GetComponent<DragGroupingManager>();
+        BindToGroup(manager);
+        page.SetActive(true);
         Frames(2);
-        DragGroupingManager manager = page.GetComponentInChildren<DragGroupingManager>();
         RecordEvents(raised, manager, DragGroupingManager.evDragsCompletedRight);
-        RecordEvents(raised, page.GetComponentInChildren<DragBehaviour>(), DragBehaviour.evAllCompleted_ThisRight);
-        BaseComponent apple = page.transform.Find("Group/AppleWrapper/Apple").GetComponent<BaseComponent>();
-        BaseComponent pear = page.transform.Find("Group/PearWrapper/Pear").GetComponent<BaseComponent>();
+        RecordEvents(raised, drags[0], DragBehaviour.evAllCompleted_ThisRight);
 
-        DragTo(apple, new Vector2(300, 0));
+        DragTo(drags[0].myComponent, new Vector2(300, 0));
         Assert.Empty(raised);
 
-        DragTo(pear, new Vector2(-300, 0));
+        DragTo(drags[1].myComponent, new Vector2(-300, 0));
         Assert.Equal(new[] { DragBehaviour.evAllCompleted_ThisRight, DragGroupingManager.evDragsCompletedRight }, raised);
     }
 
     [Fact]
     public void FitPieceSnapsWithinItsRadiusAndOtherwiseReturns()
     {
-        GameObject page = OpenPage(fit: true);
-        FitBehaviour fit = page.GetComponentInChildren<FitBehaviour>();
+        GameObject page = OnPage("Content");
+        FitBehaviour fit = Image("Apple", page, Origin).gameObject.AddComponent<FitBehaviour>();
+        fit.completePosition = new Vector2(300, 0);
+        fit.radius = 100;
+        page.SetActive(true);
+        Frames(2);
         RecordEvents(raised, fit, FitBehaviour.evSnappedRight, FitBehaviour.evReseted);
 
         DragTo(fit.myComponent, fit.completePosition + new Vector2(0, 200));
-        Assert.Equal(Start, fit.myComponent.position);
+        Assert.Equal(Origin, fit.myComponent.position);
         Assert.False(fit.isComplete);
 
         DragTo(fit.myComponent, fit.completePosition + new Vector2(-50, 60));
         Assert.Equal(fit.completePosition, fit.myComponent.position);
         Assert.True(fit.isRight);
         Assert.Equal(new[] { FitBehaviour.evReseted, FitBehaviour.evSnappedRight }, raised);
+    }
+
+    [Fact]
+    public void GroupedFitPiecesAtTheirLayerDepthAreDraggedOntoTheirTargets()
+    {
+        GameObject page = OnPage("Content");
+        GroupComponent group = Group(page.transform);
+        FitBehaviour[] fits = new FitBehaviour[2];
+        for (int i = 0; i < 2; i++)
+        {
+            UIImageComponent image = Image(i == 0 ? "Apple" : "Pear", Wrapper(group).gameObject, i == 0 ? Origin : -Origin);
+            image.isGrouped = true;
+            fits[i] = image.gameObject.AddComponent<FitBehaviour>();
+            fits[i].completePosition = new Vector2(i == 0 ? 300 : -300, 0);
+            fits[i].radius = 100;
+            fits[i].OnAdd();
+        }
+        FitGroupingManager manager = group.GetComponent<FitGroupingManager>();
+        BindToGroup(manager);
+        page.SetActive(true);
+        Frames(2);
+        RecordEvents(raised, manager, FitGroupingManager.evCompletedRight);
+        // LayerManager put the pieces in layer 1, far in front of the page.
+        Assert.Equal(-2000f, fits[0].transform.localPosition.z);
+
+        DragTo(fits[0].myComponent, new Vector2(300, 0) + new Vector2(-50, 60));
+        Assert.Equal(new Vector2(300, 0), fits[0].myComponent.position);
+        Assert.True(fits[0].isRight);
+        Assert.Empty(raised);
+
+        DragTo(fits[1].myComponent, new Vector2(-300, 0) + new Vector2(40, -30));
+        Assert.Equal(new Vector2(-300, 0), fits[1].myComponent.position);
+        Assert.True(fits[1].isRight);
+        Assert.Equal(new[] { FitGroupingManager.evCompletedRight }, raised);
     }
 
     // Touches the item, drags it in steps to the page point and lifts, then lets it settle.
@@ -109,33 +145,10 @@ public class DragDropTests : EngineTest
         Frames(60);
     }
 
-    // The page as its bundle holds it: an image with a drag behaviour whose right area is the
-    // basket (the box does not take it), or an image with a fit behaviour aimed at (300, 0).
-    static GameObject OpenPage(bool fit)
+    // The editor's Reset message, sent when the manager was added, binds it to its group.
+    static void BindToGroup(BaseGroupingManager manager)
     {
-        GameObject pagePrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject page = new GameObject("PageV");
-            UIImageComponent image = Image("Apple", page, Start);
-            if (fit)
-            {
-                FitBehaviour piece = image.gameObject.AddComponent<FitBehaviour>();
-                piece.completePosition = new Vector2(300, 0);
-                piece.radius = 100;
-            }
-            else
-            {
-                DragBehaviour drag = image.gameObject.AddComponent<DragBehaviour>();
-                DropAreaComponent basket = Area("Basket", page, new Vector2(300, 0));
-                basket.allowedDragList.Add(drag);
-                drag.rightDropAreaList.Add(basket);
-                Area("Box", page, new Vector2(-300, 0));
-            }
-            return page;
-        });
-        GameObject live = Object.Instantiate(pagePrefab, new GameObject("MasterRoot(Clone)").transform);
-        Frames(2);
-        return live;
+        typeof(BaseGroupingManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
     }
 
     static UIImageComponent Image(string name, GameObject parent, Vector2 position)
