@@ -3,10 +3,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// C7: scratch-off and trace placed on a page (Image3D quad with its collider under an orthographic
-/// main camera) and driven by touches through TouchScript.
-/// Screen 200x200, ortho size 100: a screen point (x, y) is the world point (x - 100, y - 100); the
-/// 64x64 image spans screen 68..132, so mask pixel = screen - 68.
+/// C7: scratch-off and trace placed on a page (Image3D quad with its collider) and driven by
+/// touches through TouchScript, on the page the start opened, under its camera. The 64x64 image
+/// spans page points -32..32, so mask pixel = page point + 32.
 /// </summary>
 public class ScratchTraceTests : EngineTest
 {
@@ -15,8 +14,7 @@ public class ScratchTraceTests : EngineTest
     public ScratchTraceTests()
     {
         exceptions = RecordLog(LogType.Exception);
-        Screen.SetSize(200, 200);
-        OnePixelPerUnitCamera(-100);
+        OpenPage();
     }
 
     [Fact]
@@ -29,14 +27,14 @@ public class ScratchTraceTests : EngineTest
         Texture2D mask = (Texture2D)scratch.mainImage.texture;
 
         // One dab in the middle clears a circle only: not enough to complete.
-        Tap(new Vector2(100, 100));
+        TapOnPage(Vector3.zero);
         Assert.Equal(1, touched);
         Assert.Equal(0f, mask.GetPixel(32, 32).a);
         Assert.Equal(1f, mask.GetPixel(2, 2).a);
         Assert.Equal(0, completed);
 
         // Scratching three rows over the whole width passes the 50% threshold on release.
-        Drag(new Vector2(70, 78), new Vector2(130, 78), new Vector2(130, 100), new Vector2(70, 100), new Vector2(70, 122), new Vector2(130, 122));
+        Drag(new Vector2(-30, -22), new Vector2(30, -22), new Vector2(30, 0), new Vector2(-30, 0), new Vector2(-30, 22), new Vector2(30, 22));
         Assert.Equal(1, completed);
         Frames(30); // the auto-complete fade (0.2 s) clears what is left
         foreach (Color pixel in mask.GetPixels())
@@ -56,13 +54,13 @@ public class ScratchTraceTests : EngineTest
         Assert.Equal(1f, mask.GetPixel(50, 32).a);
 
         // Dragging the line back to a quarter covers the right part again, short of completion.
-        Drag(new Vector2(100, 100), new Vector2(84, 100));
+        Drag(new Vector2(0, 0), new Vector2(-16, 0));
         Assert.Equal(0f, mask.GetPixel(10, 32).a);
         Assert.Equal(1f, mask.GetPixel(30, 32).a);
         Assert.Equal(0, completed);
 
         // Dragging it to the right edge completes.
-        Drag(new Vector2(84, 100), new Vector2(110, 100), new Vector2(131, 100));
+        Drag(new Vector2(-16, 0), new Vector2(10, 0), new Vector2(31, 0));
         Assert.Equal(0f, mask.GetPixel(50, 32).a);
         Assert.Equal(1, completed);
         Assert.Empty(exceptions);
@@ -77,7 +75,7 @@ public class ScratchTraceTests : EngineTest
         trace.completedTraceWrongEvent += (s, e) => wrong++;
 
         // The path is the white band of rows 24..39; the finger follows it from end to end.
-        Drag(new Vector2(70, 100), new Vector2(85, 100), new Vector2(100, 100), new Vector2(115, 100), new Vector2(130, 100));
+        Drag(new Vector2(-30, 0), new Vector2(-15, 0), new Vector2(0, 0), new Vector2(15, 0), new Vector2(30, 0));
         Assert.Equal(1, right);
         Assert.Equal(0, wrong);
         Frames(30); // the completion fade fills the whole path
@@ -95,7 +93,7 @@ public class ScratchTraceTests : EngineTest
         trace.completedTraceRightEvent += (s, e) => right++;
         trace.completedTraceWrongEvent += (s, e) => wrong++;
 
-        Drag(new Vector2(70, 76), new Vector2(100, 76), new Vector2(130, 76));
+        Drag(new Vector2(-30, -24), new Vector2(0, -24), new Vector2(30, -24));
         Assert.Equal(0, right);
         Assert.Equal(1, wrong);
         Assert.Empty(exceptions);
@@ -105,7 +103,7 @@ public class ScratchTraceTests : EngineTest
 
     private static ScratchOffComponent BuildScratchOff(ScratchOffComponent.ScratchMode mode)
     {
-        GameObject root = Inactive("Scratch Off");
+        GameObject root = OnPage("Scratch Off");
         ScratchOffComponent scratch = root.AddComponent<ScratchOffComponent>();
         scratch.mainImage = Quad(root.transform, "Main", true);
         scratch.handleContainer = Child(root.transform, "Handle Container");
@@ -123,7 +121,7 @@ public class ScratchTraceTests : EngineTest
 
     private static TraceComponent BuildTrace()
     {
-        GameObject root = Inactive("Trace");
+        GameObject root = OnPage("Trace");
         TraceComponent trace = root.AddComponent<TraceComponent>();
         trace.mainImage = Quad(root.transform, "Main", true);
         trace.radius = 8;
@@ -151,10 +149,11 @@ public class ScratchTraceTests : EngineTest
 
     // ---- touch -------------------------------------------------------------------------------
 
-    /// <summary>One finger down at the first point, through the others in 4-pixel steps, then up.</summary>
+    /// <summary>One finger down at the first page point, through the others in steps of 4 page
+    /// units, then up.</summary>
     private static void Drag(params Vector2[] points)
     {
-        Input.BeginTouch(0, points[0]);
+        Input.BeginTouch(0, PageToScreen(points[0]));
         Frames(1);
         for (int i = 1; i < points.Length; i++)
         {
@@ -162,7 +161,7 @@ public class ScratchTraceTests : EngineTest
             int steps = Mathf.Max(1, Mathf.CeilToInt(Vector2.Distance(from, to) / 4f));
             for (int s = 1; s <= steps; s++)
             {
-                Input.MoveTouch(0, Vector2.Lerp(from, to, s / (float)steps));
+                Input.MoveTouch(0, PageToScreen(Vector2.Lerp(from, to, s / (float)steps)));
                 Frames(1);
             }
         }
