@@ -8,15 +8,14 @@ using Xunit;
 
 /// <summary>
 /// C19: behaviours placed on a page's components as a bundle holds them, driven by the trigger
-/// actions (FireAction, as TriggerBehaviour calls them), autotriggers, touch and time.
-/// Screen 768x1024, orthographic camera of size 512: screen point (x, y) is world (x - 384, y - 512).
+/// actions (FireAction, as TriggerBehaviour calls them), autotriggers, touch and time, on the page
+/// the start opened, under its camera.
 /// </summary>
 public class BehaviourTests : EngineTest
 {
     public BehaviourTests()
     {
-        Screen.SetSize(768, 1024);
-        OnePixelPerUnitCamera(-100);
+        OpenPage();
         Application.LastOpenedURL.Clear();
     }
 
@@ -29,7 +28,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void FadeInPlaysFromItsTransparencyToOpaqueAndRevertsBack()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         Image image = host.gameObject.AddComponent<Image>();
         FadeBehaviour fade = host.gameObject.AddComponent<FadeBehaviour>();
@@ -59,7 +58,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void ZoomSwitchScalesByItsFactorAndBack()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         host.transform.localScale = new Vector3(2, 2, 1);
         ZoomBehaviour zoom = host.gameObject.AddComponent<ZoomBehaviour>();
@@ -81,7 +80,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void TranslationInStartsAtItsOffsetAndMovesToItsPlace()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         host.transform.localPosition = new Vector3(100, 50, 5);
         TranslationBehaviour move = host.gameObject.AddComponent<TranslationBehaviour>();
@@ -105,7 +104,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void PathTranslationFollowsItsWaypointsFacingItsWay()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         PathTranslationBehaviour path = host.gameObject.AddComponent<PathTranslationBehaviour>();
         path.waypointList.AddRange(new[] { new Vector3(0, 0, 0), new Vector3(0, 100, 0), new Vector3(0, 300, 0) });
@@ -127,7 +126,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void HintAppearsAfterItsDelaySwipesAndReturns()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         HintBehaviour hint = host.gameObject.AddComponent<HintBehaviour>();
         hint.interactionType = HintBehaviour.InteractionType.SWIPE;
@@ -160,10 +159,9 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void AnchorPlacesItsComponentAtTheScreenCornerAndSwapsSidesWhenTheDeviceTurns()
     {
-        // The sample book's Master.xml: pages of 768x1024.
-        MasterData.LoadMasterXml(File.ReadAllText(MasterXmlPath(Start.DefaultContentFolder)));
+        // The sample book's pages are 768x1024.
         Screen.orientation = ScreenOrientation.Portrait;
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         host.groupSize = new Vector2(100, 50);
         AnchorBehaviour anchor = host.gameObject.AddComponent<AnchorBehaviour>();
@@ -188,22 +186,21 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void FollowTouchMovesItsComponentToTheTouch()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         host.pageNum = 1;
-        SetCurrentPage(new Page(1, new Lesson("Lesson", null, "", "", "L1", 1, 0)));
         FollowTouchBehaviour follow = host.gameObject.AddComponent<FollowTouchBehaviour>();
         List<string> events = RecordEvents(follow, "Follow Began", "Follow Ended", "Follow Reached");
         page.SetActive(true);
         Frames(1);
 
-        Input.BeginTouch(0, new Vector2(584, 612));
+        Input.BeginTouch(0, PageToScreen(new Vector3(200, 100, 0)));
         Frames(1);
-        AssertNear(new Vector3(200, 100, 0), host.transform.position);
-        Input.MoveTouch(0, new Vector2(284, 312));
+        AssertNear(page.transform.TransformPoint(new Vector3(200, 100, 0)), host.transform.position);
+        Input.MoveTouch(0, PageToScreen(new Vector3(-100, -200, 0)));
         Frames(1);
-        AssertNear(new Vector3(-100, -200, 0), host.transform.position);
-        Input.MoveTouch(0, new Vector2(284.5f, 312));
+        AssertNear(page.transform.TransformPoint(new Vector3(-100, -200, 0)), host.transform.position);
+        Input.MoveTouch(0, PageToScreen(new Vector3(-99.5f, -200, 0)));
         Frames(1);
         Input.EndTouch(0);
         Frames(1);
@@ -213,7 +210,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void WWWOpensItsEvaluatedUrlInTheWebPanelAndReportsItsStates()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         GroupComponent host = Host(page);
         WWWBehaviour www = host.gameObject.AddComponent<WWWBehaviour>();
         www.url = " https://example.org/lesson/{{ECHO[7]}} ";
@@ -234,7 +231,7 @@ public class BehaviourTests : EngineTest
         string bundled = Path.Combine(Application.streamingAssetsPath, "document");
         Directory.CreateDirectory(bundled);
         File.WriteAllText(Path.Combine(bundled, "GuiaDoAluno.pdf"), "%PDF-1.4 guide");
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         ButtonComponent button = Button(page);
         DocumentBehaviour document = button.gameObject.AddComponent<DocumentBehaviour>();
         document.originalFilePath = "C:/Authoring/Docs/Guia do aluno.pdf";
@@ -242,7 +239,7 @@ public class BehaviourTests : EngineTest
         page.SetActive(true);
         Frames(2);
 
-        Tap(new Vector2(384, 512));
+        Tap(PageToScreen(Vector3.zero));
         Frames(2);
         string copy = Path.Combine(Application.persistentDataPath, "Guia do aluno.pdf");
         Assert.Equal("%PDF-1.4 guide", File.ReadAllText(copy));
@@ -252,7 +249,7 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void PunchOnAButtonPunchesItsScaleOnTouchAndSettles()
     {
-        GameObject page = Page();
+        GameObject page = OnPage("Content");
         ButtonComponent button = Button(page);
         PunchBehaviour punch = button.gameObject.AddComponent<PunchBehaviour>();
         punch.amount = new Vector2(0.5f, 0.5f);
@@ -261,7 +258,7 @@ public class BehaviourTests : EngineTest
         page.SetActive(true);
         Frames(2);
 
-        Tap(new Vector2(384, 512));
+        Tap(PageToScreen(Vector3.zero));
         float largest = 1f;
         for (int i = 0; i < 40; i++)
         {
@@ -276,11 +273,8 @@ public class BehaviourTests : EngineTest
     [Fact]
     public void ViewShowsItsObjectOnlyInItsTaggedViewWhenTheViewTagIsSet()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
-        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH1/L1/1", 600));
         // A teacher's note on the open page.
-        GameObject note = Inactive("TeacherNote");
-        note.transform.SetParent(AppController.CurrentPage.PageTransform, false);
+        GameObject note = OnPage("TeacherNote");
         note.AddComponent<GroupComponent>();
         ViewBehaviour view = note.AddComponent<ViewBehaviour>();
         view.viewTags = new List<string> { "teacher" };
@@ -295,12 +289,6 @@ public class BehaviourTests : EngineTest
     }
 
     // ---- helpers ------------------------------------------------------------------------------
-
-    /// <summary>An inactive page root: its objects wake together when it is shown, as a bundle's page.</summary>
-    static GameObject Page()
-    {
-        return Inactive("Page1");
-    }
 
     static GroupComponent Host(GameObject page)
     {
