@@ -7,7 +7,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>C12: audio players, AudioManager groups, SFX and the voice recorder, placed on a page.</summary>
+/// <summary>
+/// C12: audio players, AudioManager groups, SFX and the voice recorder, placed on the page the start
+/// opened and touched through its camera.
+/// </summary>
 public class AudioTests : EngineTest
 {
     public AudioTests()
@@ -15,20 +18,21 @@ public class AudioTests : EngineTest
         // AudioManager is a process-wide singleton whose sources died with the last test's objects.
         typeof(AudioManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Microphone.Reset();
-        OnePixelPerUnitCamera(-1000);
-        AddTouchManager();
+        OpenPage();
     }
 
     [Fact]
     public void TappingPlayOnASecondBackgroundMusicStopsTheFirst()
     {
-        AudioComponent a = NewAudio("A", -300, Group(AudioManager.SoundType.BGM), Clip("a", 2f));
-        AudioComponent b = NewAudio("B", 300, Group(AudioManager.SoundType.BGM), Clip("b", 2f));
+        GameObject page = OnPage("Content");
+        AudioComponent a = NewAudio("A", -300, Group(AudioManager.SoundType.BGM), Clip("a", 2f), page.transform);
+        AudioComponent b = NewAudio("B", 300, Group(AudioManager.SoundType.BGM), Clip("b", 2f), page.transform);
         List<string> events = new List<string>();
         a.audioStartedEvent += (s, e) => events.Add("A started");
         a.audioResetedEvent += (s, e) => events.Add("A reset");
         b.audioStartedEvent += (s, e) => events.Add("B started");
         b.audioPausedEvent += (s, e) => events.Add("B paused");
+        page.SetActive(true);
         Frames(1);
 
         TapOnPage(a.imagePlayStop);
@@ -51,8 +55,10 @@ public class AudioTests : EngineTest
     public void TheSameBackgroundTrackStartedElsewhereGoesOnWithoutRestarting()
     {
         AudioClip clip = Clip("theme", 4f);
-        AudioComponent a = NewAudio("A", -300, Group(AudioManager.SoundType.BGM), clip);
-        AudioComponent b = NewAudio("B", 300, Group(AudioManager.SoundType.BGM), clip);
+        GameObject page = OnPage("Content");
+        AudioComponent a = NewAudio("A", -300, Group(AudioManager.SoundType.BGM), clip, page.transform);
+        AudioComponent b = NewAudio("B", 300, Group(AudioManager.SoundType.BGM), clip, page.transform);
+        page.SetActive(true);
         Frames(1);
         a.FireAction("Play Audio");
         Frames(60);
@@ -68,15 +74,15 @@ public class AudioTests : EngineTest
     [Fact]
     public void SoundEffectEndsOnItsOwnAndItsAutotriggeredSfxStopsWhenThePageCloses()
     {
-        GameObject page = new GameObject("Page1");
-        AudioComponent voice = NewAudio("Voice", 0, Group(AudioManager.SoundType.SFX), Clip("voice", 0.5f), page.transform, false);
+        GameObject page = OnPage("Content");
+        AudioComponent voice = NewAudio("Voice", 0, Group(AudioManager.SoundType.SFX), Clip("voice", 0.5f), page.transform);
         SFXBehaviour sfx = voice.gameObject.AddComponent<SFXBehaviour>();
         sfx.audioClip = Clip("ding", 5f);
         sfx.autotriggerEventSource = new SuperTriggerDataSource { obj = voice, key = "audioEndedEvent", reflectionType = SuperTriggerReflectionType.EVENT };
         int ended = 0, played = 0;
         voice.audioEndedEvent += (s, e) => ended++;
         sfx.playedSFXEvent += (s, e) => played++;
-        voice.gameObject.SetActive(true);
+        page.SetActive(true);
         Frames(1);
 
         TapOnPage(voice.imagePlayStop);
@@ -90,17 +96,19 @@ public class AudioTests : EngineTest
         Assert.True(ding.isPlaying);
         Assert.False(ding.loop);
 
-        page.SetActive(false);
+        Assert.True(Start.Open(SecondPage, 600));     // the learner turns to the next page
         Assert.False(ding.isPlaying);
     }
 
     [Fact]
     public void UiAudioPlayButtonTogglesAndOneUiBackgroundMusicPlaysAtATime()
     {
-        UIAudioComponent first = NewUiAudio("First", Clip("one", 1f), Group(AudioManager.SoundType.BGM));
-        UIAudioComponent second = NewUiAudio("Second", Clip("two", 1f), Group(AudioManager.SoundType.BGM));
+        GameObject page = OnPage("Content");
+        UIAudioComponent first = NewUiAudio("First", Clip("one", 1f), Group(AudioManager.SoundType.BGM), page.transform);
+        UIAudioComponent second = NewUiAudio("Second", Clip("two", 1f), Group(AudioManager.SoundType.BGM), page.transform);
         int stopped = 0;
         first.audioStoppedEvent += (s, e) => stopped++;
+        page.SetActive(true);
         Frames(1);
 
         Click(first.playButton);
@@ -123,13 +131,14 @@ public class AudioTests : EngineTest
     [Fact]
     public void RecordedVoiceIsSavedAsWavAndPlaysBackWithTheSameSamples()
     {
-        GameObject go = Inactive("Recorder");
+        GameObject page = OnPage("Content");
+        GameObject go = Child(page.transform, "Recorder");
         AudioRecorderComponent recorder = go.AddComponent<AudioRecorderComponent>();
         recorder.guid = "recorder-1";
         recorder.mainImage = Quad(go.transform, "Image");
         recorder.audioComponentPrefab = (AudioComponent)EngineHost.BuildPrefab(
-            () => NewAudio("Player", 0, null, null).gameObject).GetComponent<AudioComponent>();
-        go.SetActive(true);
+            () => NewAudio("Player", 0, null, null, null).gameObject).GetComponent<AudioComponent>();
+        page.SetActive(true);
         List<string> events = new List<string>();
         recorder.eventsList[AudioRecorderComponent.evStoppedRecording] += (s, e) => events.Add("recorded");
         recorder.eventsList[AudioRecorderComponent.evLoadedRecording] += (s, e) => events.Add("loaded");
@@ -190,7 +199,7 @@ public class AudioTests : EngineTest
     }
 
     /// <summary>The audio player prefab: body, progress bar, time text and its buttons and backgrounds.</summary>
-    private static AudioComponent NewAudio(string name, float x, AudioGroup group, AudioClip clip, Transform parent = null, bool activate = true)
+    private static AudioComponent NewAudio(string name, float x, AudioGroup group, AudioClip clip, Transform parent)
     {
         GameObject go = Inactive(name);
         go.transform.SetParent(parent, false);
@@ -213,7 +222,7 @@ public class AudioTests : EngineTest
         audio.imageProgressFill = Quad(audio.progressBar.transform, "Fill");
         audio.audioGroup = group;
         audio.audioClip = clip;
-        if (activate) go.SetActive(true);
+        go.SetActive(true);
         return audio;
     }
 
@@ -225,9 +234,10 @@ public class AudioTests : EngineTest
     }
 
     /// <summary>The uGUI audio player prefab, its buttons wired to the component as the prefab wires them.</summary>
-    private static UIAudioComponent NewUiAudio(string name, AudioClip clip, AudioGroup group)
+    private static UIAudioComponent NewUiAudio(string name, AudioClip clip, AudioGroup group, Transform parent)
     {
         GameObject go = Inactive(name);
+        go.transform.SetParent(parent, false);
         UIAudioComponent ui = go.AddComponent<UIAudioComponent>();
         ui.guid = Guid.NewGuid().ToString();
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
