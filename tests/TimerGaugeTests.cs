@@ -3,19 +3,29 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>C15: timer, delay, gauge, slider and touch map placed on a page as a bundle places them.</summary>
+/// <summary>
+/// C15: timer, delay, gauge, slider and touch map placed as a bundle places them on the page the
+/// start opened, and touched through its camera.
+/// </summary>
 public class TimerGaugeTests : EngineTest
 {
+    public TimerGaugeTests()
+    {
+        OpenPage();
+    }
+
     [Fact]
     public void TimerStartedByTriggerCountsDownAndFiresTimeIsUpOnce()
     {
-        TimerComponent timer = NewTimer(3);
+        GameObject page = OnPage("Content");
+        TimerComponent timer = NewTimer(page.transform, 3);
         DelayBehaviour delay = timer.gameObject.AddComponent<DelayBehaviour>();
         delay.delayTime = 0.5f;
         Wire(timer, "TimeStartedEvent", delay, "StartCountdown");
         int up = 0, delayed = 0;
         timer.TimerIsUpEvent += (s, e) => up++;
         delay.countdownFinishedEvent += (s, e) => delayed++;
+        page.SetActive(true);
         Frames(1);
         Assert.Equal("00:03", timer.label.text);
 
@@ -45,12 +55,14 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void LoopingTimerRestartsUntilItsLastLoop()
     {
-        TimerComponent timer = NewTimer(2);
+        GameObject page = OnPage("Content");
+        TimerComponent timer = NewTimer(page.transform, 2);
         timer.loop = true;
         timer.maxLoop = 2;
         int up = 0, over = 0;
         timer.TimerIsUpEvent += (s, e) => up++;
         timer.TimerAllLoopsAreOverEvent += (s, e) => over++;
+        page.SetActive(true);
         Frames(1);
         timer.StartTimer();
 
@@ -70,7 +82,9 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void PausedTimeIsNotCounted()
     {
-        TimerComponent timer = NewTimer(10);
+        GameObject page = OnPage("Content");
+        TimerComponent timer = NewTimer(page.transform, 10);
+        page.SetActive(true);
         Frames(1);
         timer.StartTimer();
         timer.timeStamp = timer.timeStamp.AddSeconds(-3.2);
@@ -89,7 +103,8 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void GaugeIncrementsTurnThePointerToTheValuesAngle()
     {
-        GameObject go = Inactive("Gauge");
+        GameObject page = OnPage("Content");
+        GameObject go = Child(page.transform, "Gauge");
         GaugeComponent gauge = go.AddComponent<GaugeComponent>();
         gauge.backgroundImage = Quad(go.transform, "Background");
         GameObject pivot = Child(go.transform, "PointerPivot");
@@ -98,7 +113,7 @@ public class TimerGaugeTests : EngineTest
         Child(ghost.transform, "Tip");
         gauge.pointerGhost = ghost.transform;
         gauge.incrementValue = 7;      // max 70, angles 113 .. -113 (authored defaults)
-        go.SetActive(true);
+        page.SetActive(true);
         Frames(1);
 
         for (int i = 0; i < 7; i++) gauge.FireAction("Increment");
@@ -116,7 +131,8 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void SliderMovedByTheUserSnapsToItsStepAndReportsTheChange()
     {
-        GameObject go = Inactive("Slider");
+        GameObject page = OnPage("Content");
+        GameObject go = Child(page.transform, "Slider");
         SliderComponent comp = go.AddComponent<SliderComponent>();
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         canvas.transform.SetParent(go.transform, false);
@@ -132,7 +148,7 @@ public class TimerGaugeTests : EngineTest
         comp.doStep = true;
         comp.stepSize = 10;
         comp.slider.onValueChanged.AddListener(v => comp.OnValueChanged());   // the bundle's wiring
-        go.SetActive(true);
+        page.SetActive(true);
         int changed = 0;
         comp.valueChangedEvent += (s, e) => changed++;
         Frames(1);
@@ -148,9 +164,8 @@ public class TimerGaugeTests : EngineTest
     [Fact]
     public void TouchMapReportsTheColourUnderTheTouch()
     {
-        OnePixelPerUnitCamera(-1000);
-        AddTouchManager();
-        GameObject go = Inactive("TouchMap");
+        GameObject page = OnPage("Content");
+        GameObject go = Child(page.transform, "TouchMap");
         TouchMapComponent map = go.AddComponent<TouchMapComponent>();
         map.mainImage = Quad(go.transform, "Image_mainImage");
         map.mainImage.gameObject.AddComponent<BoxCollider>();
@@ -162,30 +177,30 @@ public class TimerGaugeTests : EngineTest
         map.SetMapTexture(tex, new UserData(8, 8, false));   // as the editor does when authoring
         map.numColors = 2;
         map.size = new Vector2(200, 200);
-        go.SetActive(true);
+        page.SetActive(true);
         List<string> events = new List<string>();
         map.eventsList["Touched Color #1"] += (s, e) => events.Add("#1");
         map.eventsList["Touched Color #2"] += (s, e) => events.Add("#2");
         map.maskTouchedEvent += (s, e) => events.Add("mask");
         Frames(1);
 
-        Tap(new Vector2(512 - 60, 384));     // u = 0.2: red, the larger region
+        Tap(PageToScreen(new Vector3(-60, 0, 0)));     // u = 0.2: red, the larger region
         Assert.Equal(new[] { "#1", "mask" }, events);
         Assert.Equal(1, map.touchedColorIndex);
-        Tap(new Vector2(512 + 80, 384));     // u = 0.9: blue
+        Tap(PageToScreen(new Vector3(80, 0, 0)));      // u = 0.9: blue
         Assert.Equal(new[] { "#1", "mask", "#2", "mask" }, events);
         Assert.Equal(Color.blue, map.touchedColor);
 
         map.ignoredColor = 2;
-        Tap(new Vector2(512 + 80, 384));
+        Tap(PageToScreen(new Vector3(80, 0, 0)));
         Assert.Equal(4, events.Count);
     }
 
     // ---- page setup ----
 
-    private static TimerComponent NewTimer(int seconds)
+    private static TimerComponent NewTimer(Transform page, int seconds)
     {
-        GameObject go = Inactive("Timer");
+        GameObject go = Child(page, "Timer");
         go.AddComponent<RectTransform>().sizeDelta = new Vector2(120, 40);
         go.AddComponent<BoxCollider>();
         Child<Text>(go.transform, "Label");
@@ -193,7 +208,6 @@ public class TimerGaugeTests : EngineTest
         SetField(timer, "seconds", seconds);
         SetField(timer, "_formatTimer", "mm:ss");
         SetField(timer, "_showTime", true);
-        go.SetActive(true);
         return timer;
     }
 
