@@ -4,24 +4,29 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>C13: video players placed on a page, played through the desktop media player.</summary>
+/// <summary>
+/// C13: video players placed on the page the start opened, touched through its camera and played
+/// through the desktop media player.
+/// </summary>
 public class VideoTests : EngineTest
 {
     public VideoTests()
     {
-        OnePixelPerUnitCamera(-1000);
-        AddTouchManager();
-        // The built-in video as a player build ships it: StreamingAssets/video/<Name>.lumiere.
-        string video = Path.Combine(Application.dataPath, "StreamingAssets", "video");
+        // The built-in video as a player build ships it: StreamingAssets/video/<Name>.lumiere in
+        // the data folder, which is the book's content folder.
+        string content = CopySampleContent(master => master);
+        string video = Path.Combine(content, "StreamingAssets", "video");
         Directory.CreateDirectory(video);
         File.WriteAllBytes(Path.Combine(video, "Intro.lumiere"), new byte[] { 1, 2, 3 });
         MovieTexture.SetDuration("Intro", 2f);
+        OpenPage(content: content);
     }
 
     [Fact]
     public void InlineVideoPlaysPausesAndEndsThroughTheDesktopPlayer()
     {
-        VideoInlineComponent video = NewInlineVideo();
+        GameObject page = OnPage("Content");
+        VideoInlineComponent video = NewInlineVideo(page.transform);
         List<string> events = new List<string>();
         List<int> access = new List<int>();
         video.videoStartedEvent += (s, e) => events.Add("started");
@@ -31,6 +36,7 @@ public class VideoTests : EngineTest
         video.videoEndedEvent += (s, e) => events.Add("ended");
         video.videoResetedEvent += (s, e) => events.Add("reset");
         video.onAccessComponentEvent += a => access.Add(a);
+        page.SetActive(true);
         Frames(70);                                  // the movie loads (the player waits a second)
         Assert.Equal(2000, video.mediaPlayer.GetDuration());
 
@@ -78,7 +84,8 @@ public class VideoTests : EngineTest
     [Fact]
     public void UiVideoPlayedByItsButtonEndsWhenTheDesktopPlayerReportsTheEnd()
     {
-        UIVideoComponent video = NewUiVideo();
+        GameObject page = OnPage("Content");
+        UIVideoComponent video = NewUiVideo(page.transform);
         List<string> events = new List<string>();
         video.videoLoadedEvent += (s, e) => events.Add("loaded");
         video.videoStartedEvent += (s, e) => events.Add("started");
@@ -86,6 +93,7 @@ public class VideoTests : EngineTest
         video.videoRegisteredCompleteEvent += (s, e) => events.Add("complete");
         video.videoEndedEvent += (s, e) => events.Add("ended");
         video.videoStoppedEvent += (s, e) => events.Add("stopped");
+        page.SetActive(true);
         Frames(1);
 
         Click(video.playPauseButton);                // not loaded yet: the play waits for it
@@ -104,9 +112,9 @@ public class VideoTests : EngineTest
     [Fact]
     public void FullscreenVideoButtonPlaysTheBuiltInMovie()
     {
-        GameObject go = Inactive("Video");
-        VideoComponent video = AddFullscreenVideo(go, new Vector2(200, 150));
-        go.SetActive(true);
+        GameObject page = OnPage("Content");
+        VideoComponent video = AddFullscreenVideo(Child(page.transform, "Video"), new Vector2(200, 150));
+        page.SetActive(true);
         List<string> events = new List<string>();
         video.videoStartedEvent += (s, e) => events.Add("started");
         video.videoFinishedEvent += (s, e) => events.Add("finished");
@@ -121,9 +129,9 @@ public class VideoTests : EngineTest
     // ---- page setup ----
 
     /// <summary>The inline video prefab: picture, control bar with play, stop, seek and cursor, and the play icon.</summary>
-    private static VideoInlineComponent NewInlineVideo()
+    private static VideoInlineComponent NewInlineVideo(Transform page)
     {
-        GameObject go = Inactive("VideoInline");
+        GameObject go = Child(page, "VideoInline");
         VideoInlineComponent video = go.AddComponent<VideoInlineComponent>();
         video.mainImage = QuadButton(go.transform, "Picture");
         video.controlBar = Child(go.transform, "ControlBar").transform;
@@ -139,16 +147,15 @@ public class VideoTests : EngineTest
         video.storageMode = VideoInlineComponent.StorageMode.BuiltIn;
         SetField(video, "_ranges", new Vector2[0]);
         SetField(video, "_rangesCheck", new bool[0]);
-        go.SetActive(true);
         return video;
     }
 
     /// <summary>The uGUI video prefab: every part the component names is a child with its UI
     /// component; the play/pause button is wired to TogglePlayPause as the prefab wires it.</summary>
-    private static UIVideoComponent NewUiVideo()
+    private static UIVideoComponent NewUiVideo(Transform page)
     {
-        GameObject go = new GameObject("UIVideo", typeof(RectTransform), typeof(Canvas));
-        go.SetActive(false);
+        GameObject go = UiChild(page, "UIVideo");
+        go.AddComponent<Canvas>();
         go.AddComponent<BoxCollider>();
         go.AddComponent<UnityEngine.UI.Image>();      // the fullscreen backdrop
         UIVideoComponent video = go.AddComponent<UIVideoComponent>();
@@ -173,7 +180,6 @@ public class VideoTests : EngineTest
         SetField(video, "_rangesCheck", new bool[0]);
         video.imageScalePanel.gameObject.AddComponent<CanvasGroup>();
         video.playPauseButton.onClick.AddListener(video.TogglePlayPause);
-        go.SetActive(true);
         return video;
     }
 }

@@ -977,7 +977,9 @@ public class VideoInlineComponent : BaseComponent
 
 			// This fires once when the elapsed play time reaches the completion share of the
 			// duration. For example, with 120000 ms and 0.9, it fires at 108 s of playing.
-			if (!completedYet && (playTimeCount * 1000) >= mediaPlayer.GetDuration() * completeVideoPercentage)
+			// Approximately is checked as well, because the default share of 1 would otherwise be
+			// missed when floating error leaves the summed play time slightly below the duration.
+			if (!completedYet && ((playTimeCount * 1000) >= mediaPlayer.GetDuration() * completeVideoPercentage || Mathf.Approximately(playTimeCount * 1000, mediaPlayer.GetDuration() * completeVideoPercentage)))
 			{
 				TriggerAccessEvent(3);
 				completedYet = true;
