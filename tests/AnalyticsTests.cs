@@ -4,7 +4,8 @@ using Xunit;
 
 /// <summary>
 /// J12: AnalyticsManager page views and AnalyticsBehaviour hits reach AnalyticsSender's tracker
-/// (the GoogleAnalyticsV4 stand-in), from the program's start on the sample book.
+/// (the GoogleAnalyticsV4 stand-in), from the program's start on the sample book with the analytics
+/// objects the start's Loader scene holds.
 /// </summary>
 public class AnalyticsTests : EngineTest
 {
@@ -56,7 +57,7 @@ public class AnalyticsTests : EngineTest
 
     /// <summary>
     /// Starts the sample book with analytics on (property UA-1, the given dispatch frequency) and
-    /// the analytics objects on the AppController's object, and steps until the first page is open.
+    /// steps until the first page is open; returns the start's tracker.
     /// </summary>
     private GoogleAnalyticsV4 StartApp(string frequency)
     {
@@ -66,12 +67,7 @@ public class AnalyticsTests : EngineTest
             "</AnalyticsDispathFrequency></Settings>"));
 
         global::Start.Build(content, Path.Combine(folder, "Persistent"));
-        Frames(1);
-        GameObject app = AppController.instance.gameObject;
-        app.AddComponent<AnalyticsManager>();
-        GoogleAnalyticsV4 tracker = app.AddComponent<GoogleAnalyticsV4>();
-        app.AddComponent<AnalyticsSender>().googleAnalytics = tracker;
         Assert.True(global::Start.RunUntilOpen(FirstPage, 600));
-        return tracker;
+        return Object.FindObjectOfType<GoogleAnalyticsV4>();
     }
 }

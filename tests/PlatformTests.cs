@@ -1,17 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J15: the desktop platform services that PlatformManagerFactory hands out, and the notebook shelf.</summary>
+/// <summary>J15: the desktop platform services that PlatformManagerFactory hands out (the dialogs and
+/// the network check in the running program, with the start's prefabs and handler), and the notebook shelf.</summary>
 public class PlatformTests : EngineTest
 {
     [Fact]
     public void DesktopDialogsCallBackWithThePressedButtonAndTheTypedText()
     {
-        Resources.Register("DialogWindows/AlertDialog", EngineHost.BuildPrefab(AlertDialogPrefab));
-        Resources.Register("DialogWindows/PromptDialog", EngineHost.BuildPrefab(PromptDialogPrefab));
+        OpenPage(); // the dialogs come from the start's Resources
         PIDialogBox box = PlatformManagerFactory.GetDialogBox();
         Assert.IsType<PIDialogBox_Desktop>(box);
         List<string> answers = new List<string>();
@@ -80,7 +79,7 @@ public class PlatformTests : EngineTest
     [Fact]
     public void NetworkCheckFollowsReachability()
     {
-        new GameObject("Network").AddComponent<NCEventHandler>();
+        OpenPage(); // the start's Loader scene holds the NCEventHandler that answers
         try
         {
             Assert.True(SystemActions.CheckNetworkConnectivity());
@@ -182,30 +181,5 @@ public class PlatformTests : EngineTest
         item.AddComponent<SolnonexScrollable>();
         item.AddComponent<TriggerBehaviour>().eventKey = "";
         return item;
-    }
-
-    private static GameObject PromptDialogPrefab()
-    {
-        GameObject root = UiChild(null, "PromptDialog");
-        root.AddComponent<Canvas>();
-        UIPromptDialog dialog = root.AddComponent<UIPromptDialog>();
-        dialog.titleText = UiChild<Text>(root.transform, "Title");
-        dialog.messageText = UiChild<Text>(root.transform, "Message");
-        dialog.plainInputField = Field(root, "Plain");
-        dialog.securedInputField = Field(root, "Secured");
-        dialog.buttonContainer = UiChild<RectTransform>(root.transform, "Buttons");
-        dialog.buttonBase = TextButton(dialog.buttonContainer, "Button");
-        return root;
-    }
-
-    private static InputField Field(GameObject parent, string name)
-    {
-        GameObject go = UiChild(parent.transform, name);
-        Text text = UiChild(go.transform, "Text").AddComponent<Text>();
-        Text placeholder = UiChild(go.transform, "Placeholder").AddComponent<Text>();
-        InputField field = go.AddComponent<InputField>();
-        field.textComponent = text;
-        field.placeholder = placeholder;
-        return field;
     }
 }
