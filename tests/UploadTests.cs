@@ -10,7 +10,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J13: UploadComponent -> UploadManager -> FileUploader -> BestHTTP -> a loopback endpoint.
+/// J13: UploadComponent -> UploadManager -> FileUploader -> BestHTTP -> a loopback endpoint, on the
+/// page the start opened, the file chosen in the start's Resources file dialog.
 /// </summary>
 public class UploadTests : EngineTest
 {
@@ -25,24 +26,16 @@ public class UploadTests : EngineTest
     [Fact]
     public void PressingDirectUploadSendsTheChosenFileAndFinishesWithTheServerToken()
     {
-        LoadMaster(server.Url + "upload", "lesson-bucket");
+        StartWithUploadServer();
         server.Body = "{\"status\":0,\"response\":\"OK\",\"token\":\"tok-42\"}";
         File.WriteAllBytes(Path.Combine(folder, "photo.jpg"), new byte[] { 1, 2, 3, 4, 5 });
-        Resources.Register("DialogWindows/FileDialog", EngineHost.BuildPrefab(BuildFileDialog));
         UploadComponent upload = UploadButton(UploadComponent.TransferProtocol.DIRECT);
         List<string> succeeded = new List<string>();
         upload.onSuccessEvent.AddListener((token, name) => succeeded.Add(token + " " + name));
 
-        Tap(ScreenCentre); // the button is in the middle of the screen
-        FileDialog dialog = UnityEngine.Object.FindObjectOfType<FileDialog>();
+        TapOnPage(upload);
         Assert.Equal((int)UploadComponent.States.UPLOADING, upload.currentState);
-        Assert.NotNull(dialog);
-        // The user goes to the folder and double-clicks the file.
-        dialog.pathInput.text = folder;
-        dialog.InputPath(dialog.pathInput);
-        Button file = Array.Find(dialog.folderContent.GetComponentsInChildren<Button>(), b => b.GetComponentInChildren<Text>().text == "photo.jpg");
-        dialog.FileButtonClick(file);
-        dialog.FileButtonClick(file);
+        ChooseFile("photo.jpg");
         Assert.True(StepUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING, 10));
 
         UploadServer.Request request = Assert.Single(server.Requests);
@@ -63,14 +56,14 @@ public class UploadTests : EngineTest
     [InlineData(200, "not json", "Response parsing fail")]
     public void AnUploadTheServerDoesNotAcceptEndsFailed(int status, string body, string message)
     {
-        LoadMaster(server.Url + "upload", "lesson-bucket");
+        StartWithUploadServer();
         server.Status = status;
         server.Body = body;
         UploadComponent upload = UploadButton(UploadComponent.TransferProtocol.EXTERNAL);
         List<string> failed = new List<string>();
         upload.onFailEvent.AddListener((code, error) => failed.Add(code + " " + error));
 
-        Tap(ScreenCentre); // the button is in the middle of the screen
+        TapOnPage(upload);
         Assert.True(StepUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING, 10));
 
         Assert.Single(server.Requests);
@@ -82,13 +75,12 @@ public class UploadTests : EngineTest
     [Fact]
     public void CancellingTheFileDialogReturnsTheButtonToReadyWithoutUploading()
     {
-        LoadMaster(server.Url + "upload", "lesson-bucket");
-        Resources.Register("DialogWindows/FileDialog", EngineHost.BuildPrefab(BuildFileDialog));
+        StartWithUploadServer();
         UploadComponent upload = UploadButton(UploadComponent.TransferProtocol.DIRECT);
         List<string> failed = new List<string>();
         upload.onFailEvent.AddListener((code, error) => failed.Add(code + " " + error));
 
-        Tap(ScreenCentre); // the button is in the middle of the screen
+        TapOnPage(upload);
         UnityEngine.Object.FindObjectOfType<FileDialog>().Cancel();
         Frames(2);
 
@@ -100,25 +92,20 @@ public class UploadTests : EngineTest
 
     // ---- helpers ----------------------------------------------------------------------------
 
-    /// <summary>The sample book's Master.xml with the upload settings FileUploader reads.</summary>
-    private static void LoadMaster(string uploadUrl, string bucket)
+    /// <summary>Starts the program on the sample book with the upload settings FileUploader reads
+    /// (the loopback endpoint, bucket "lesson-bucket") and runs until the first page is open.</summary>
+    private void StartWithUploadServer()
     {
-        string master = File.ReadAllText(MasterXmlPath(global::Start.DefaultContentFolder));
-        MasterData.LoadMasterXml(master.Replace("</Settings>",
-            "<UploadServerURL>" + uploadUrl + "</UploadServerURL><UploadBucket>" + bucket + "</UploadBucket></Settings>"));
-        Assert.Equal(uploadUrl, MasterData.UploadServerURL);
-        Assert.Equal(bucket, MasterData.UploadBucket);
+        OpenPage(content: CopySampleContent(master => master.Replace("</Settings>",
+            "<UploadServerURL>" + server.Url + "upload</UploadServerURL><UploadBucket>lesson-bucket</UploadBucket></Settings>")));
+        Assert.Equal(server.Url + "upload", MasterData.UploadServerURL);
+        Assert.Equal("lesson-bucket", MasterData.UploadBucket);
     }
 
-    /// <summary>An upload button as a page holds it, in front of the main camera.</summary>
+    /// <summary>An upload button as a page holds it, on the open page.</summary>
     private static UploadComponent UploadButton(UploadComponent.TransferProtocol protocol)
     {
-        GameObject cameraObject = new GameObject("Main Camera");
-        cameraObject.tag = "MainCamera";
-        cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-        cameraObject.AddComponent<Camera>();
-
-        GameObject go = Inactive("Upload");
+        GameObject go = OnPage("Upload");
         GameObject image = Child(go.transform, "Image");
         image.AddComponent<MeshFilter>();
         image.AddComponent<MeshRenderer>();
@@ -139,20 +126,16 @@ public class UploadTests : EngineTest
         return upload;
     }
 
-    /// <summary>The DialogWindows/FileDialog prefab: path and file fields, the listing and its button templates.</summary>
-    private static GameObject BuildFileDialog()
+    /// <summary>In the open file dialog the learner goes to the test's folder and double-clicks the file.</summary>
+    private void ChooseFile(string name)
     {
-        GameObject root = UiChild(null, "FileDialog");
-        FileDialog dialog = root.AddComponent<FileDialog>();
-        dialog.folderScroll = UiChild<ScrollRect>(root.transform, "Scroll");
-        dialog.folderScroll.verticalScrollbar = UiChild<Scrollbar>(root.transform, "Scrollbar");
-        dialog.folderContent = UiChild<RectTransform>(root.transform, "Content");
-        dialog.pathInput = UiChild<InputField>(root.transform, "Path");
-        dialog.fileInput = UiChild<InputField>(root.transform, "File");
-        dialog.selectButton = TextButton(root.transform, "Select");
-        dialog.fileButton = TextButton(root.transform, "FileButton");
-        dialog.directoryButton = TextButton(root.transform, "DirectoryButton");
-        return root;
+        FileDialog dialog = UnityEngine.Object.FindObjectOfType<FileDialog>();
+        Assert.NotNull(dialog);
+        dialog.pathInput.text = folder;
+        dialog.InputPath(dialog.pathInput);
+        Button file = Array.Find(dialog.folderContent.GetComponentsInChildren<Button>(), b => b.GetComponentInChildren<Text>().text == name);
+        dialog.FileButtonClick(file);
+        dialog.FileButtonClick(file);
     }
 
     /// <summary>A loopback HTTP endpoint that records each request (multipart fields parsed) and gives one fixed answer.</summary>
