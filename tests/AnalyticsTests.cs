@@ -1,16 +1,17 @@
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J12: AnalyticsManager page views and AnalyticsBehaviour hits reach AnalyticsSender's tracker
-/// (the GoogleAnalyticsV4 stand-in), from the program's start on the sample book with the analytics
-/// objects the start's Loader scene holds.
+/// J12: AnalyticsManager page views and view times and AnalyticsBehaviour hits reach
+/// AnalyticsSender's tracker (the GoogleAnalyticsV4 stand-in), from the program's start on the
+/// sample book with the analytics objects the start's Loader scene holds.
 /// </summary>
 public class AnalyticsTests : EngineTest
 {
     [Fact]
-    public void OpeningAPageSendsItsPageViewAtOnceWhenDispatchIsImmediate()
+    public void OpeningAPageSendsItsPageViewAndLeavingItItsViewTimeAtOnceWhenDispatchIsImmediate()
     {
         GoogleAnalyticsV4 tracker = StartApp("Immediately");
 
@@ -22,10 +23,22 @@ public class AnalyticsTests : EngineTest
         Assert.Equal("UA-1", view.parameters["tid"]);
         Assert.True(view.inSession);
         Assert.True(view.dispatched);
+
+        Thread.Sleep(20); // the learner looks at the page
+        Assert.True(global::Start.Open(SecondPage, 600));
+
+        GoogleAnalyticsV4.Hit time = Assert.Single(tracker.hits.FindAll(h => h.hitType == "timing"));
+        Assert.Equal("PAGE_VIEW_TIME", time.parameters["utc"]);
+        Assert.Equal(FirstPage, time.parameters["utv"]);
+        Assert.True(long.Parse(time.parameters["utt"]) >= 20, "view time " + time.parameters["utt"] + " ms");
+        Assert.Equal(FirstPage, time.parameters["cd1"]);
+        Assert.Equal("PAGE_VIEW_TIME", time.parameters["cd9"]);
+        Assert.True(time.dispatched);
+        Assert.Equal(new[] { FirstPage, SecondPage }, tracker.hits.FindAll(h => h.hitType == "screenview").ConvertAll(h => h.parameters["cd"]));
     }
 
     [Fact]
-    public void AButtonPressHitWaitsForTheDispatchPeriodUntilTheAppPauses()
+    public void AButtonPressHitWaitsForTheDispatchPeriodUntilTheAppPausesAndStopsWhileDisabled()
     {
         GoogleAnalyticsV4 tracker = StartApp("Often");
         ButtonComponent button = Object.FindObjectOfType<ButtonComponent>();
@@ -35,7 +48,10 @@ public class AnalyticsTests : EngineTest
         analytics.unifyDataSource[0].actionReceiver = button;
         analytics.unifyDataSource[0].eventKey = "buttonPressedEvent";
         analytics.triggerSource = (int)AnalyticsBehaviour.TriggerSource.EVENT;
-        analytics.dataSource = (int)AnalyticsBehaviour.DataSource.LITERAL;
+        analytics.dataSource = (int)AnalyticsBehaviour.DataSource.UNIFY;
+        analytics.addCustomStringProperty = true; // the button's state, serialized through the JSON interface
+        analytics.unifyDataSource[4].actionReceiver = button;
+        analytics.unifyDataSource[4].propertyKey = "pressed";
         analytics.analyticsType = (int)AnalyticsBehaviour.AnalyticsType.EVENT;
         analytics.category = "Lesson";
         analytics.action = "Next pressed";
@@ -48,8 +64,17 @@ public class AnalyticsTests : EngineTest
         Assert.Equal("Lesson", press.parameters["ec"]);
         Assert.Equal("Next pressed", press.parameters["ea"]);
         Assert.Equal(FirstPage, press.parameters["cd1"]);
+        Assert.Equal("false", press.parameters["cd11"]);
         Assert.Single(tracker.hits.FindAll(h => h.hitType == "screenview"));
         Assert.True(tracker.hits.TrueForAll(h => !h.dispatched));
+
+        // A trigger's "Disable Trigger" stops the hits until "Enable Trigger".
+        analytics.actionsList["Disable Trigger"]();
+        button.DoTouch();
+        Assert.Single(tracker.hits.FindAll(h => h.hitType == "event" && h.parameters["ea"] == "Next pressed"));
+        analytics.actionsList["Enable Trigger"]();
+        button.DoTouch();
+        Assert.Equal(2, tracker.hits.FindAll(h => h.hitType == "event" && h.parameters["ea"] == "Next pressed").Count);
 
         EngineHost.Pause(true);
         Assert.True(tracker.hits.TrueForAll(h => h.dispatched));

@@ -534,8 +534,8 @@ public class AnalyticsBehaviour : BaseBehaviour {
 	public EventSubscriptionData eventSubscriptionData = new EventSubscriptionData();
 
 	/// <summary>
-	/// Tracks the upload state that EnableBehaviour and DisableBehaviour switch. It starts enabled,
-	/// so the first enable call raises nothing.
+	/// Whether TriggerAnalyticsHit sends; EnableBehaviour and DisableBehaviour switch it. It starts
+	/// enabled, so the first enable call raises nothing.
 	/// </summary>
 	private bool enabled = true;
 	private EventInfo eventInfo;
@@ -992,6 +992,7 @@ public class AnalyticsBehaviour : BaseBehaviour {
 	
 	[SuperTriggerAction("Send Analytics Data Set", "Description for the <b>Send Analytics Data Set</b> action.")]
 	public void TriggerAnalyticsHit() {
+		if(!this.enabled) return;
 		// LITERAL sends only the stored fields. UNIFY first collects up to four custom property
 		// values into one parameter object and then sends through the same path. A _dataSource
 		// value that matches neither case sends nothing.

@@ -122,7 +122,7 @@ public class AnalyticsManager : MonoBehaviour {
 	}
 
 	/*
-	 * Marks the last page data as a view time event and resets the page timer.
+	 * Sends the last page's view time so far (a timing hit, in milliseconds) and resets the page timer.
 	 * This function is *not* thread-safe, but since all variables interacted with are private control variables and
 	 * the events involved are mutually exclusive (when one starts the other finished, since they are chained) we
 	 * should be fine.
@@ -131,6 +131,7 @@ public class AnalyticsManager : MonoBehaviour {
 		// Nothing happens when no time has elapsed or no page is pending.
 		if (pageTimer.ElapsedMilliseconds != 0 && lastParameters != null) {
 			lastParameters.eventDescriptor = "PAGE_VIEW_TIME";
+			AnalyticsEvents.OnLogTimingEventTrigger (category: lastParameters.eventDescriptor, name: lastParameters.location, interval: pageTimer.ElapsedMilliseconds, eventParameters: lastParameters);
 
 			pageTimer.Reset ();
 
