@@ -49,12 +49,15 @@ public class UploadTests : EngineTest
         Assert.Equal((int)UploadComponent.States.FINISHED, upload.currentState);
         Assert.Equal("tok-42", upload.successToken);
         Assert.Equal(new[] { "tok-42 homework" }, succeeded);
+        Frames(1);
+        Assert.Null(GameObject.Find("FileUploader")); // the uploader's object goes with it
     }
 
     [Theory]
     [InlineData(500, "oops", "Server error")]
     [InlineData(200, "not json", "Response parsing fail")]
-    public void AnUploadTheServerDoesNotAcceptEndsFailed(int status, string body, string message)
+    [InlineData(200, "{\"status\":0,\"response\":\"OK\"}", "Download succeeded but token is empty")]
+    public void AnUploadTheServerDoesNotAcceptEndsFailedAndIsTriedAgainOnTheNextPresses(int status, string body, string message)
     {
         StartWithUploadServer();
         server.Status = status;
@@ -70,24 +73,45 @@ public class UploadTests : EngineTest
         Assert.Equal((int)UploadComponent.States.FAILED, upload.currentState);
         Assert.Equal(new[] { "-1 " + message }, failed);
         Assert.Equal(string.Empty, upload.successToken);
+
+        // The learner presses again (FAILED -> READY) and once more to send it again.
+        server.Status = 200;
+        server.Body = "{\"status\":0,\"response\":\"OK\",\"token\":\"tok-7\"}";
+        TapOnPage(upload);
+        Assert.Equal((int)UploadComponent.States.READY, upload.currentState);
+        TapOnPage(upload);
+        Assert.True(StepUntil(() => upload.currentState != (int)UploadComponent.States.UPLOADING, 10));
+        Assert.Equal(2, server.Requests.Length);
+        Assert.Equal((int)UploadComponent.States.FINISHED, upload.currentState);
+        Assert.Equal("tok-7", upload.successToken);
     }
 
     [Fact]
-    public void CancellingTheFileDialogReturnsTheButtonToReadyWithoutUploading()
+    public void AFileDialogThatGivesNothingToSendUploadsNothing()
     {
         StartWithUploadServer();
+        File.WriteAllBytes(Path.Combine(folder, "empty.jpg"), new byte[0]);
         UploadComponent upload = UploadButton(UploadComponent.TransferProtocol.DIRECT);
         List<string> failed = new List<string>();
         upload.onFailEvent.AddListener((code, error) => failed.Add(code + " " + error));
 
+        // Cancelled: back to READY, no failure.
         TapOnPage(upload);
         UnityEngine.Object.FindObjectOfType<FileDialog>().Cancel();
         Frames(2);
-
         Assert.Equal((int)UploadComponent.States.READY, upload.currentState);
         Assert.Empty(failed);
-        Assert.Empty(server.Requests);
         Assert.Null(UnityEngine.Object.FindObjectOfType<FileDialog>());
+
+        // An empty file: not sent, the upload ends FAILED (a press makes it READY again).
+        TapOnPage(upload);
+        ChooseFile("empty.jpg");
+        Frames(2);
+        Assert.Equal((int)UploadComponent.States.FAILED, upload.currentState);
+        Assert.Equal(new[] { "-1 Empty file" }, failed);
+
+        Assert.Empty(server.Requests);
+        Assert.Null(GameObject.Find("FileUploader"));
     }
 
     // ---- helpers ----------------------------------------------------------------------------

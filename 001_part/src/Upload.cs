@@ -954,12 +954,13 @@ public class UploadComponent : BaseComponent
             }
             else
             {
-                // A non-negative return with an empty token counts as a failure, but the state is
-                // left unchanged.
+                // A non-negative return with an empty token counts as a failure.
                 UnifyDebugger.LogError("Upload seems completed but returned with no token.");
                 RaiseEvent(uploadFailInvoker);
 
                 onFailEvent.Invoke(-1, TextManager.GetText("Download succeeded but token is empty") );
+                if (automaticStateSwitch)
+                    currentState = (int)States.FAILED;
             }
         }
         else

@@ -122,9 +122,17 @@ public class FileUploader : MonoBehaviour
 	private void ReadAndUpload ()
 	{
 		bytes = File.ReadAllBytes (path);
-		// An empty file is neither uploaded nor reported, so doneCallback is never called for it.
+		// An empty file is not uploaded; it is reported as a failure.
 		if (bytes.Length > 0)
 			UploadFile ();
+		else {
+			OnFinishReturnJson r = new OnFinishReturnJson ();
+			r.fileId = id.ToString ();
+			r.sucessRet = (int)ReturnSuccess.FAILED;
+			r.statusUploadMsg = "Empty file";
+			doneCallback (JsonConvert.SerializeObject (r));
+			Destroy (gameObject);
+		}
 	}
 		
 	/// <summary>
@@ -195,8 +203,7 @@ public class FileUploader : MonoBehaviour
 
 		doneCallback (JsonConvert.SerializeObject (r));
 
-		// Destroys only this component, not its GameObject.
-		Destroy (this);
+		Destroy (gameObject);
 	}
 
 	/// <summary>
@@ -247,7 +254,7 @@ public class FileUploader : MonoBehaviour
 
 		doneCallback (JsonConvert.SerializeObject (r));
 
-		Destroy (this);
+		Destroy (gameObject);
 	}
 
 	/// <summary>
