@@ -4,8 +4,9 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// J6 HUD: the upper bar's favourite button (HUDController, HUDFavorite, favorites.xml) and the
-// lesson search (SearchLesson over the notebook XML), on the sample book opened by the start.
+// J6 HUD: the start's HUD (HUDController with its bars, windows and page number under the camera)
+// opened from the page edge on the page the start opened: the upper bar's favourite button
+// (favorites.xml) and the lesson search (SearchLesson over the notebook XML).
 public class HudTests : EngineTest
 {
     const string NotebookXml =
@@ -15,13 +16,19 @@ public class HudTests : EngineTest
         "</Chapter></Notebook>";
 
     [Fact]
-    public void FavouriteTapAddsTheLessonToFavoritesXmlAndASecondTapRemovesItAndSearchFindsALesson()
+    public void HudOpensOnAnOpenPageAndItsFavouriteButtonAndSearchWork()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
-        Assert.True(Start.RunUntilOpen(FirstPage, 600));
-        HUDUpperBar bar = BuildHud();
-        Frames(2);
+        OpenPage();
+        HUDController hud = Object.FindObjectOfType<HUDController>();
+        Assert.NotNull(hud);
+        HUDUpperBar bar = hud.upperBar;
         string favorites = Path.Combine(Application.persistentDataPath, "favorites.xml");
+
+        // Closed, only the strips at the page edges catch a touch: one opens the HUD.
+        Assert.False(hud.GetComponent<Collider>().enabled);
+        OpenHud();
+        Assert.True(bar.isBarShown);
+        Assert.True(hud.GetComponent<Collider>().enabled);
 
         TapThroughMainCamera(bar.btFavorite);
         XmlNodeList saved = Favorites(favorites);
@@ -30,11 +37,17 @@ public class HudTests : EngineTest
         Assert.Equal(AppController.CurrentLesson.Title, saved[0]["title"].InnerText);
         Assert.True(bar.isFavoriteSelected);
 
-        // A new HUD (the next scene or run) reads favorites.xml and shows the lesson as a favourite.
-        Object.Destroy(bar.controllerHUD.gameObject);
-        bar = BuildHud();
-        Frames(2);
+        // A tap on the page around the bars closes the HUD.
+        TapOnPage(Vector3.zero);
+        Assert.False(bar.isBarShown);
+        Assert.False(hud.GetComponent<Collider>().enabled);
+
+        // The next run's HUD reads favorites.xml and shows the lesson as a favourite.
+        OpenPage();
+        hud = Object.FindObjectOfType<HUDController>();
+        bar = hud.upperBar;
         Assert.True(bar.isFavoriteSelected);
+        OpenHud();
         TapThroughMainCamera(bar.btFavorite);
         Assert.Empty(Favorites(favorites));
         Assert.False(bar.isFavoriteSelected);
@@ -44,11 +57,26 @@ public class HudTests : EngineTest
         XmlDocument notebook = new XmlDocument();
         notebook.LoadXml(NotebookXml);
         typeof(AppController).GetField("m_XmlNotebookDoc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(AppController.instance, notebook);
-        SearchLesson[] found = SearchLesson.SearchInCurrentNotebook(" part whole ".Trim().Split(' '));
+        TapThroughMainCamera(bar.btSearch);
+        HUDSearch search = hud.searchWindow;
+        TapThroughMainCamera(search.queryBackground);
+        Input.AddInputString("part whole");
+        Frames(1);
+        TapThroughMainCamera(search.buttonSearch);
+        Frames(2);
+        SearchItemBehaviour[] found = search.resultsContainer.GetComponentsInChildren<SearchItemBehaviour>();
         Assert.Single(found);
-        Assert.Equal("Fractions", found[0].m_Title);
-        Assert.Equal("PKG1/MAT/1/3/2/1", found[0].m_Location);
+        Assert.Equal("Fractions", found[0].titleMesh.text);
+        Assert.Equal("PKG1/MAT/1/3/2/1", found[0].location);
         Assert.Equal(2, SearchLesson.SearchInCurrentNotebook(new[] { "part" }).Length);
+    }
+
+    /// <summary>A tap on the strip at the top edge of the page, then the frames the bars take to
+    /// slide in.</summary>
+    static void OpenHud()
+    {
+        Tap(new Vector2(Screen.width / 2f, Screen.height - 10f));
+        Frames(90);
     }
 
     static XmlNodeList Favorites(string path)
@@ -56,65 +84,5 @@ public class HudTests : EngineTest
         XmlDocument doc = new XmlDocument();
         doc.Load(path);
         return doc.SelectNodes("Favorites/SingleFavorite");
-    }
-
-    /// <summary>The HUD as its prefab holds it, in front of the camera: the controller with its
-    /// background, the upper bar with its buttons, and the other panels hidden (inactive).</summary>
-    static HUDUpperBar BuildHud()
-    {
-        GameObject hud = Inactive("HUD");
-        hud.transform.SetParent(Camera.main.transform, false);
-        hud.transform.localPosition = new Vector3(0f, 0f, 5f);
-        hud.AddComponent<BoxCollider>().size = new Vector3(1024f, 1024f, 0f);
-        hud.AddComponent<SolnonexButtonBase>();
-        HUDController controller = hud.AddComponent<HUDController>();
-        controller.background = Quad("Background", hud, new Vector3(0f, 0f, 1f));
-
-        GameObject barObject = Child(hud.transform, "UpperBar");
-        barObject.AddComponent<BoxCollider>().enabled = false;
-        barObject.AddComponent<SolnonexButtonBase>();
-        HUDUpperBar bar = barObject.AddComponent<HUDUpperBar>();
-        bar.barBackground = Quad("BarBackground", barObject, new Vector3(0f, 480f, 1f)).GetComponent<MeshRenderer>();
-        bar.locationText = Quad("Location", barObject, new Vector3(0f, 480f, 0f)).AddComponent<TextMesh>();
-        bar.btMenu = Button("Menu", barObject, -400f);
-        bar.btBack = Button("Back", barObject, -300f);
-        bar.btForward = Button("Forward", barObject, -200f);
-        bar.btMap = Button("Map", barObject, -100f);
-        bar.btFavorite = Button("Favorite", barObject, 0f);
-        bar.btHelp = Button("Help", barObject, 100f);
-        bar.btSearch = Button("Search", barObject, 200f);
-        bar.btClose = Button("Close", barObject, 300f);
-        bar.closeDialog = Button("CloseDialog", bar.btClose.gameObject, 0f);
-
-        Panel<HUDLowerBar>(hud);
-        Panel<HUDMap>(hud);
-        Panel<HUDSearch>(hud);
-        Panel<HUDFavorite>(hud);
-        Panel<HUDHelp>(hud);
-        hud.SetActive(true);
-        return bar;
-    }
-
-    static SolnonexButtonBase Button(string name, GameObject parent, float x)
-    {
-        GameObject go = Quad(name, parent, new Vector3(x, 400f, -1f));
-        go.AddComponent<BoxCollider>().size = new Vector3(80f, 80f, 1f);
-        return go.AddComponent<SolnonexButtonBase>();
-    }
-
-    static void Panel<T>(GameObject parent) where T : Component
-    {
-        GameObject go = Inactive(typeof(T).Name);
-        go.transform.SetParent(parent.transform, false);
-        go.AddComponent<T>();
-    }
-
-    static GameObject Quad(string name, GameObject parent, Vector3 position)
-    {
-        GameObject go = Child(parent.transform, name);
-        go.transform.localPosition = position;
-        go.AddComponent<MeshFilter>();
-        go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
-        return go;
     }
 }

@@ -63,13 +63,14 @@ public class PageTurnTests : EngineTest
     {
         StartBook();
 
+        // Within the 10% borders, clear of the closed HUD's 50-unit strips at the page edges.
         int since = Start.PageChanges.Count;
-        Tap(new Vector2(384, 50));
+        Tap(new Vector2(384, 80));
         Assert.True(Start.RunUntilOpen(SecondPage, 300, since));
 
         Start.Run(30);
         since = Start.PageChanges.Count;
-        Tap(new Vector2(384, 990));
+        Tap(new Vector2(384, 950));
         Assert.True(Start.RunUntilOpen(FirstPage, 300, since));
     }
 

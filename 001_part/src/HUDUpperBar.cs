@@ -312,6 +312,8 @@ public class HUDUpperBar : MonoBehaviour
 			switch (args.state)
 			{
 				case PageChangeEventArgs.PageChangeState.OPEN:
+					if (!args.Page.isSidePage)
+						break;
 					controllerHUD.HideEverything();
 					controllerHUD.gameObject.SetActive(false);
 					break;
