@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // J6 HUD: the start's HUD (HUDController with its bars, windows and page number under the camera)
-// opened from the page edge on the page the start opened: the upper bar's favourite button
-// (favorites.xml) and the lesson search (SearchLesson over the notebook XML).
+// opened from the page edge on the page the start opened: the page number's markers, the upper
+// bar's favourite button (favorites.xml) and the lesson search (SearchLesson over the notebook XML).
 public class HudTests : EngineTest
 {
     const string NotebookXml =
@@ -23,6 +23,8 @@ public class HudTests : EngineTest
         Assert.NotNull(hud);
         HUDUpperBar bar = hud.upperBar;
         string favorites = Path.Combine(Application.persistentDataPath, "favorites.xml");
+        // Two markers more than the chapter's pages (its two-page lesson), as the map draws them.
+        Assert.Equal(4, hud.GetComponentInChildren<HUDPageNumber>().markersContainer.transform.childCount);
 
         // Closed, only the strips at the page edges catch a touch: one opens the HUD.
         Assert.False(hud.GetComponent<Collider>().enabled);

@@ -33,7 +33,6 @@ public class Chapter
 	private List<Lesson> m_LessonList;
 	private Page m_CoverPage;
 	private Page m_SummaryPage;
-    private int m_PageCount;
     private long m_Time;
 	private long m_ByteSize;
 
@@ -103,7 +102,7 @@ public class Chapter
 			}
 		} 
 	}
-	public int PageCount { get { return m_PageCount; } }
+	public int PageCount { get { return m_LessonList.Sum(lesson => lesson.PageCount); } }
     public long ChapterTime { get { return m_Time; } set { m_Time = value; } }
 	public long ChapterSize { get { return m_ByteSize; } set { m_ByteSize = value; } }
 
@@ -120,9 +119,6 @@ public class Chapter
 	public void AddLesson(Lesson lesson)
 	{
 		m_LessonList.Add(lesson);
-		// Adds the filtered page count at the time of adding, so later page additions or filter
-		// changes are not reflected.
-		m_PageCount += lesson.PageCount;
 	}
 
 	public Lesson GetDefaultLesson() {
