@@ -86,6 +86,23 @@ public class TriggerTests : EngineTest
     }
 
     [Fact]
+    public void SystemActionOfATriggerOnThePageTurnsToTheNextPage()
+    {
+        OpenPage();
+        GameObject content = OnPage("Content");
+        ButtonComponent button = Button3D(content.transform, Vector3.zero, ButtonComponent.States.ONE, new Vector2(100, 100));
+        TriggerBehaviour trigger = content.AddComponent<TriggerBehaviour>();
+        trigger.SetAction(button, null, SystemActions.prefix + "Next Page");
+        trigger.eventKey = ButtonComponent.evButtonPressed;
+        content.SetActive(true);
+        Frames(2);
+
+        int since = Start.PageChanges.Count;
+        TapOnPage(button);
+        Assert.True(Start.RunUntilOpen(SecondPage, 300, since));
+    }
+
+    [Fact]
     public void SuperTriggerOnTheStaticLoginEventRunsAStaticSystemActionWithItsEvaluatedParameter()
     {
         SuperTriggerEvent loginSucceeded = new SuperTriggerEvent { eventSource = Member("SystemEvents", "loginSucceededEvent", SuperTriggerReflectionType.EVENT) };
