@@ -55,6 +55,23 @@ public class ProgressTests : EngineTest
     }
 
     [Fact]
+    public void GroupRegisterTakesTheRecordsOfAnEarlierRunWhenThePackageOpens()
+    {
+        // An earlier run completed q1, on the second page; q2 is untouched.
+        ComponentAccessorManager.instance.OnAccessComponent("Quiz", "QuizComponent", SecondPage, "q1", (int)BaseComponent.ComponentAcessDescription.COMPLETED);
+        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
+        Resources.Register("RegisterGroups", new TextAsset(
+            "<Registers><Slot key=\"prog\" name=\"Progress\" scope=\"APP\" type=\"SIMPLE\"/></Registers>"));
+        Resources.Register(Md5("DEMO/PKG1/CH1/L1"), new TextAsset("<ProgressGroups><ProgressGroup id=\"1\" name=\"Lesson\" register=\"Progress\">" +
+            "<ProgressBehaviour guid=\"q1\" type=\"QuizComponent\"/><ProgressBehaviour guid=\"q2\" type=\"QuizComponent\"/>" +
+            "</ProgressGroup></ProgressGroups>"));
+
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+
+        Assert.Equal("0.5", RegisterManager.LoadRegisterByName("Progress"));
+    }
+
+    [Fact]
     public void AccessLevelsOnlyRiseAndTheRecordsComeBackFromPlayerPrefs()
     {
         ComponentAccessorManager manager = ComponentAccessorManager.instance;

@@ -88,6 +88,18 @@ public class RegisterTests : EngineTest
     }
 
     [Fact]
+    public void InitValuesFileInTheResourcesIsReadOnThePageTheStartedProgramOpens()
+    {
+        string content = CopySampleContent(master => master);
+        File.WriteAllText(Path.Combine(content, "Resources", "RegisterGroups.xml"), Groups);
+        File.WriteAllText(Path.Combine(content, "Resources", "RegisterValues.txt"), "LoadOnce=true\nscore = 7\n");
+
+        OpenPage(null, content);
+
+        Assert.Equal("7", Evaluate("{{REGN[score]}}"));
+    }
+
+    [Fact]
     public void AliasGivesTheUserLocationBeforeTheDefaultAndAnUnknownAliasIsRemoved()
     {
         StartedAppController().aliasMap = new Dictionary<string, string> { { "home", "DEMO/PKG1/CH1" } };

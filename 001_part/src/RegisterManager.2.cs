@@ -309,12 +309,14 @@ public class RegisterManager : MonoBehaviour
 			switch (registerScope)
 			{
 				case RegisterScope.APP:
-					// APP uses the first path segment. For example, "a/b/c" gives "a".
+					// APP uses the first path segment. For example, "a/b/c" gives "a". A location
+					// without "/" is the app root or, before a location opens, empty: both give the
+					// app's prefix, as OpenLocation reads an empty location.
 					slashIndex = AppController.CurrentLocation.IndexOf("/");
 					if (slashIndex >= 0)
 						currentLocKey = AppController.CurrentLocation.Substring(0, slashIndex);
 					else
-						currentLocKey = AppController.CurrentLocation;
+						currentLocKey = AppController.CurrentApp.data.prefix;
 					break;
 
 				case RegisterScope.PACKAGE:
