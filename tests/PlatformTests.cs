@@ -108,7 +108,7 @@ public class PlatformTests : EngineTest
         Frames(1);
 
         TriggerBehaviour[] items = shelf.GetComponentsInChildren<TriggerBehaviour>();
-        Assert.Equal(new[] { "NB1", "NB3", "NB4" }, items.Select(i => i.path));
+        Assert.Equal(new[] { "DEMO/NB1", "DEMO/NB3", "DEMO/NB4" }, items.Select(i => i.path));
         Assert.Equal(new[] { "Available", "Unavailable", "Available" },
             items.Select(i => i.transform.FindChild("Downloading_Text").GetComponent<TextMesh>().text));
         Assert.Equal("Four", items[2].GetComponent<SolnonexIndexedLabel>().labelText);
@@ -116,13 +116,30 @@ public class PlatformTests : EngineTest
         List<string> opened = new List<string>();
         foreach (TriggerBehaviour item in items) item.triggerDispatchedEvent += (s, e) => opened.Add(((TriggerBehaviour)s).path);
         foreach (TriggerBehaviour item in items) item.GetComponent<SolnonexButtonBase>().ActivationInvoker();
-        Assert.Equal(new[] { "NB1" }, opened);
+        Assert.Equal(new[] { "DEMO/NB1" }, opened);
         Assert.False(PlatformManagerFactory.GetInApp().IsItemRegistered("com.unify.nb4"));
 
         PlatformManagerFactory.GetInApp().RegisterItem("com.unify.nb4");
         shelf.GetNotebookTrigger("NB4").GetComponent<SolnonexButtonBase>().ActivationInvoker();
-        Assert.Equal(new[] { "NB1", "NB4" }, opened);
+        Assert.Equal(new[] { "DEMO/NB1", "DEMO/NB4" }, opened);
         MasterData.Login = false;
+    }
+
+    [Fact]
+    public void NotebookOnTheShelfOfTheStartedBookOpensItsPackage()
+    {
+        OpenPage(null, CopySampleContent(master => master.Replace("<App name=\"Sample Book\" prefix=\"DEMO\" />",
+            "<App name=\"Sample Book\" prefix=\"DEMO\"><Notebook prefix=\"PKG1\" name=\"Sample package\"/></App>")));
+        GameObject shelfObject = OnPage("Shelf");
+        NotebookIndex shelf = shelfObject.AddComponent<NotebookIndex>();
+        shelf.RightItemPrefab = EngineHost.BuildPrefab(ShelfItemPrefab).GetComponent<TriggerBehaviour>();
+        shelf.LeftItemPrefab = shelf.RightItemPrefab;
+        shelfObject.SetActive(true);
+        Frames(2);
+
+        TapOnPage(shelf.GetNotebookTrigger("PKG1"));
+
+        Assert.Equal("DEMO/PKG1", AppController.CurrentLocation);
     }
 
     [Fact]
@@ -167,6 +184,7 @@ public class PlatformTests : EngineTest
         UiChild(item.transform, "Downloading_Animation").SetActive(false);
         SolnonexIndexedLabel label = item.AddComponent<SolnonexIndexedLabel>();
         label.labelMesh = UiChild(item.transform, "Label").AddComponent<TextMesh>();
+        item.AddComponent<BoxCollider>().size = new Vector3(300f, 80f, 1f);
         item.AddComponent<SolnonexButtonBase>();
         item.AddComponent<TriggerBehaviour>().eventKey = "";
         return item;

@@ -49,7 +49,11 @@ public class Notebook {
 	/// give "books/nb1".
 	/// </summary>
 	public string Path { get { return m_Book.Path + "/" + Prefix;} }
-	public string Location { get { return Prefix; } }
+	/// <summary>
+	/// The notebook is a package of its book's app, so its location starts with the app prefix,
+	/// e.g. "DEMO/PKG1".
+	/// </summary>
+	public string Location { get { return m_Book.Prefix + "/" + Prefix; } }
 	public string Acronym { get { return m_Acronym; } set { m_Acronym = value; } }
 	public int Version { get { return m_Version; } }
 	public string ActiveIcon { get { return m_ActiveIconTexture; } set { m_ActiveIconTexture = value; } }

@@ -71,7 +71,7 @@ public class NotebookIndex : MonoBehaviour {
 					break;
 			}
 
-			notebook.SetLocation(notebookItem.Prefix);
+			notebook.SetLocation(notebookItem.Location);
 			notebook.GetComponent<SolnonexButtonBase>().Activate+=OnItemTouched;
 			transformLocation.y -= offset;
 		}
@@ -85,7 +85,7 @@ public class NotebookIndex : MonoBehaviour {
 		foreach (Transform tf in transform)
 		{
 			TriggerBehaviour notebook = tf.GetComponent<TriggerBehaviour>();
-			if(notebook != null && notebook.path == nbPrefix)
+			if(notebook != null && notebook.path == MasterData.m_sCurrentBook.Prefix + "/" + nbPrefix)
 			{
 				return notebook;
 			}
@@ -101,7 +101,7 @@ public class NotebookIndex : MonoBehaviour {
 		lastNotebookTriggered = notebook;
 
 		UnifyDebugger.Log("Touched MainMenu notebook: '" + notebook.path + "'");
-		Notebook notebookInfoItem = MasterData.GetNotebookByPrefix (MasterData.m_sCurrentBook, notebook.path);
+		Notebook notebookInfoItem = MasterData.GetNotebooks (MasterData.m_sCurrentBook).Where (nb => nb.Location == notebook.path).FirstOrDefault ();
 
 		if (this.inApp == null) {
 			this.inApp = PlatformManagerFactory.GetInApp ();
