@@ -40,21 +40,7 @@ public static partial class Start
         Add<HUDHelp>(help);
         BuildPageNumber(hud);
 
-        // The scene file's objects all exist before the first of them wakes; the bars look for the
-        // NavController (built after this) when they wake, so the HUD wakes with the scene's first
-        // frame.
-        Add<WakeWithScene>(camera).target = hud;
-    }
-
-    sealed class WakeWithScene : MonoBehaviour
-    {
-        public GameObject target;
-
-        void Start()
-        {
-            target.SetActive(true);
-            Destroy(this);
-        }
+        hud.SetActive(true);
     }
 
     static void BuildUpperBar(GameObject hud, float top)

@@ -179,7 +179,6 @@ public static partial class Start
         Quad("Background", cameraRoot, false);
 
         new GameObject("SOLNONEX_Manager");
-        BuildHud(cameraObject);
 
         GameObject navObject = new GameObject("NavController");
         navObject.SetActive(false);
@@ -189,6 +188,8 @@ public static partial class Start
         nav.screenShotPrefab = s_ScreenShot;
         nav.PageChange += OnPageChange;
         navObject.SetActive(true);
+        // Built after the NavController, which the HUD's bars look for when they wake.
+        BuildHud(cameraObject);
     }
 
     static void OnPageChange(object sender, PageChangeEventArgs e)

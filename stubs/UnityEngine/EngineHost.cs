@@ -159,12 +159,16 @@ namespace UnityEngine
 
         /// <summary>Destroys every GameObject (OnDisable/OnDestroy are sent), forgets scenes,
         /// coroutines, invokes and pending destroys, sets Time back to 0 and clears QuitRequested.
-        /// For use between tests.</summary>
+        /// For use between tests. Objects that an OnDisable or OnDestroy creates on the way (a
+        /// singleton's Instance getter) are destroyed too.</summary>
         public static void Reset()
         {
-            foreach (GameObject g in s_GameObjects.ToArray())
+            for (int pass = 0; pass < 4 && s_GameObjects.Exists(g => !g.m_Destroyed); pass++)
             {
-                if (!g.m_Destroyed && (object)g.transform != null && (object)g.transform.m_Parent == null) DestroyGameObjectNow(g);
+                foreach (GameObject g in s_GameObjects.ToArray())
+                {
+                    if (!g.m_Destroyed && (object)g.transform != null && (object)g.transform.m_Parent == null) DestroyGameObjectNow(g);
+                }
             }
             s_GameObjects.Clear();
             s_FrameComponents.Clear();
