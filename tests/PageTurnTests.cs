@@ -110,9 +110,35 @@ public class PageTurnTests : EngineTest
         Assert.Equal(FirstPage, AppController.CurrentLocation);
     }
 
-    /// <summary>Copies the sample content with these Master.xml settings added, starts it and runs
-    /// until the first page is open.</summary>
-    void StartBook()
+    /// <summary>On the two-chapter book: Space turns the first page to its side page and back; the
+    /// chapter keys (left and right on a vertical book) turn to the next chapter's cover, and the
+    /// next page there is the first of a chapter with a master page, loaded from its own bundle.</summary>
+    [Fact]
+    public void SpaceOpensTheSidePageAndTheArrowsTurnToTheChapterWithAMasterPage()
+    {
+        StartBook(twoChapters: true);
+
+        int since = Start.PageChanges.Count;
+        Key(KeyCode.Space);
+        Assert.True(Start.RunUntilOpen(FirstPage + "S", 60, since));
+        Assert.True(AppController.CurrentPage.SidePageTransform.gameObject.activeInHierarchy);
+        Assert.False(AppController.CurrentPage.PageTransform.gameObject.activeInHierarchy);
+        since = Start.PageChanges.Count;
+        Key(KeyCode.Space);
+        Assert.True(Start.RunUntilOpen(FirstPage, 60, since));
+
+        since = Start.PageChanges.Count;
+        Key(KeyCode.RightArrow);
+        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH2/L3/cover", 300, since));
+        since = Start.PageChanges.Count;
+        Key(KeyCode.DownArrow);
+        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH2/L3/1", 300, since));
+        Assert.Equal("PageH", AppController.CurrentChapter.data.chapter.masterPage.PagePrefab.name);
+    }
+
+    /// <summary>Copies the sample content with these Master.xml settings added (and, for a book of
+    /// two chapters, its package XML replaced), starts it and runs until the first page is open.</summary>
+    void StartBook(bool twoChapters = false)
     {
         string content = CopySampleContent(xml =>
         {
@@ -126,10 +152,68 @@ public class PageTurnTests : EngineTest
             }
             return xml;
         });
+        if (twoChapters) WriteTwoChapterBook(content);
         ForgetPageZoom();
         Start.Build(content, Path.Combine(folder, "data"));
+        if (twoChapters) RegisterTwoChapterBundles();
         Screen.SetSize(768, 1024);
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
+    }
+
+    /// <summary>The package of a book of two chapters: CH1 with lesson L1 (the sample's two pages,
+    /// the first with a side page) and lesson L2 (one page), and CH2 with the master page MP and
+    /// lesson L3 (one page). Its package menu lists the chapters with the SimpleListMenuTemplate.</summary>
+    const string TwoChapterPackageXml =
+        "<?xml version=\"1.0\" encoding=\"utf-8\"?><Package prefix=\"PKG1\"><PackageHierarchy><Package name=\"Package\" depth=\"2\" data=\"name\" />"
+        + "<Chapter name=\"Chapter\" depth=\"3\" data=\"name, id\" menuTemplate=\"SimpleListMenuTemplate\" />"
+        + "<Content name=\"Content\" depth=\"4\" data=\"name\" /></PackageHierarchy>"
+        + "<VirtualParents><VirtualParent>root</VirtualParent></VirtualParents><Data>"
+        + "<Package prefix=\"PKG1\" name=\"Sample package\" buildmode=\"BuiltIn\">"
+        + "<Chapter prefix=\"CH1\" name=\"Chapter 1\" id=\"1\">"
+        + "<Content prefix=\"L1\" name=\"Lesson 1\"><Page id=\"1\"><SidePage /></Page><Page id=\"2\" /></Content>"
+        + "<Content prefix=\"L2\" name=\"Lesson 2\"><Page id=\"1\" /></Content></Chapter>"
+        + "<Chapter prefix=\"CH2\" name=\"Chapter 2\" id=\"2\" masterpage=\"MP\">"
+        + "<Content prefix=\"L3\" name=\"Lesson 3\"><Page id=\"1\" /></Content></Chapter>"
+        + "</Package></Data></Package>";
+
+    /// <summary>Replaces the package XML of a copy of the sample content with the two-chapter book's.</summary>
+    internal static void WriteTwoChapterBook(string content)
+    {
+        File.WriteAllText(Path.Combine(content, "StreamingAssets", "Bundles", "PKG1.xml"), TwoChapterPackageXml);
+    }
+
+    /// <summary>The bundles the two-chapter book adds to the sample's (after Start.Build): the side
+    /// page of L1 page 1 ("PageHTemp" with its Background), the pages of L2 and L3 ("PageV" with
+    /// its background) and the master page ("PageH" with MASTER_BG and its camera).</summary>
+    internal static void RegisterTwoChapterBundles()
+    {
+        string bundles = Application.streamingAssetsPath + "/Bundles/PKG1/";
+        AssetBundle.Register(bundles + "L1_p1s.unity3d", EngineHost.BuildPrefab(() =>
+        {
+            GameObject side = new GameObject("PageHTemp");
+            Child(side.transform, "Background").AddComponent<BoxCollider>();
+            return side;
+        }));
+        foreach (string lesson in new[] { "L2", "L3" })
+        {
+            AssetBundle.Register(bundles + lesson + "_p1.unity3d", EngineHost.BuildPrefab(() =>
+            {
+                GameObject page = new GameObject("PageV");
+                GameObject background = Child(page.transform, "Background");
+                background.AddComponent<MeshFilter>();
+                background.AddComponent<MeshRenderer>();
+                background.AddComponent<BoxCollider>();
+                background.AddComponent<PageMovementBehaviour>();
+                return page;
+            }));
+        }
+        AssetBundle.Register(bundles + "MP_p1.unity3d", EngineHost.BuildPrefab(() =>
+        {
+            GameObject master = new GameObject("PageH");
+            Child(master.transform, "MASTER_BG");
+            Child<Camera>(master.transform, "Camera");
+            return master;
+        }));
     }
 
     /// <summary>The page zoom is one object per process, made on first use: a fresh one for each start.</summary>

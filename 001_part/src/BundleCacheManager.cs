@@ -262,9 +262,9 @@ public class BundleCacheManager : MonoBehaviour {
 				bool hasHP=false;
 				string sExternalScene = string.Empty;
 				string sCurricularItem = string.Empty;
-				// Every page is built with no horizontal page and no external scene, so
-				// LoadPageCoroutine stops after the vertical page for these.
-				Page page = new Page(index, lesson, hasHPage: hasHP, externalSceneName: sExternalScene, tags: null);
+				// A page with <SidePage> gets its horizontal page, which LoadPageCoroutine loads
+				// after the vertical page.
+				Page page = new Page(index, lesson, hasS, ss, hasHP, sExternalScene, null);
 				
 				XmlNodeList summaryNodes = vpageNode.SelectNodes("Summary");
 				foreach(XmlNode summaryNode in summaryNodes) {
@@ -658,7 +658,7 @@ public class BundleCacheManager : MonoBehaviour {
 		string pageUrl = "PageH";
 		// "_Thumb" is removed from the path. The cache key here has no base path, unlike the keys
 		// in LoadPageCoroutine, so the same file is cached under a separate key.
-		string bundleUrl = pageToLoad.Path.Replace("_Thumb", "").Replace("//", "/") + ".unity3d";
+		string bundleUrl = pageToLoad.masterPagePath.Replace("_Thumb", "").Replace("//", "/") + ".unity3d";
 		
 		AssetBundle asset = null;
 		WWW lessonLoader = null;
