@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -9,19 +10,19 @@ using Object = UnityEngine.Object;
 /// page-change fade and the time source.</summary>
 public class ScreenTests : EngineTest
 {
+    /// <summary>From the start, with the screen saver on and its component on the app's object:
+    /// idle time replaces the page scene with the screen saver's, and a click opens its location
+    /// (with its argument) in a page scene built again.</summary>
     [Fact]
     public void ScreenSaverStartsAfterIdleTimeAndOpensItsLocationOnClick()
     {
-        LoadMinimalMaster("<ScreenSaverEnabled>true</ScreenSaverEnabled>");
-        Object.DontDestroyOnLoad(StartedAppController().gameObject);
-        new GameObject("BundleCache").AddComponent<BundleCacheManager>();
-        EngineHost.RegisterScene("ScreenSaver", () => new GameObject("Attract"));
-        GameObject saverObject = new GameObject("ScreenSaver");
-        Object.DontDestroyOnLoad(saverObject);
-        ScreenSaver saver = saverObject.AddComponent<ScreenSaver>();
+        string content = CopySampleContent(master => master.Replace("</Settings>", "<ScreenSaverEnabled>true</ScreenSaverEnabled></Settings>"));
+        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        ScreenSaver saver = AppController.instance.gameObject.AddComponent<ScreenSaver>();
         saver.timeoutInSeconds = 1f;
         saver.runTimmerOnStart = true;
-        saver.openLocation = "DEMO/PKG1?from=saver";
+        saver.openLocation = SecondPage + "?from=saver";
 
         Input.SetMouseButton(0, true); // a held button keeps the app awake
         Steps(15, 0.1f);
@@ -30,9 +31,12 @@ public class ScreenTests : EngineTest
         Steps(13, 0.1f);
         Assert.Equal("ScreenSaver", SceneManager.GetActiveScene().name);
 
+        int since = Start.PageChanges.Count;
         Input.SetMouseButton(0, true);
         Steps(1, 0.1f);
+        Input.SetMouseButton(0, false);
         Assert.Equal("saver", RegisterManager.LoadSystemRegister("from"));
+        Assert.True(Start.RunUntilOpen(SecondPage, 600, since));
     }
 
     [Fact]

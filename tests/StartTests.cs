@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -54,5 +55,52 @@ public class StartTests : EngineTest
 
         // The app's own root: needs CurrentApp, which is looked up once the app XML is parsed.
         Assert.True(AppController.instance.OpenLocation(""));
+    }
+
+    /// <summary>On a book of two chapters whose package XML names the SimpleListMenuTemplate: the
+    /// package menu replaces the page scene, going up redraws the app level with the default
+    /// template, each icon click opens its location once, and a page opens again after the menus.</summary>
+    [Fact]
+    public void MenusOpenTheirLocationOnceGoingUpRedrawsThemAndAPageOpensAgain()
+    {
+        string content = CopySampleContent(master => master);
+        PageTurnTests.WriteTwoChapterBook(content);
+        Start.Build(content, Path.Combine(folder, "Persistent"));
+        PageTurnTests.RegisterTwoChapterBundles();
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+
+        // The package menu, drawn by the template its XML names, in place of the page scene.
+        Assert.True(AppController.instance.OpenLocation("DEMO/PKG1"));
+        Start.Run(10);
+        Assert.Equal(new[] { "DEMO/PKG1/CH1", "DEMO/PKG1/CH2" }, Shown<SimpleListNodeIcon>());
+
+        // Up: the app menu, drawn by the default template, lists the package instead.
+        AppController.instance.GoLocationUp();
+        Start.Run(10);
+        Assert.Equal(new[] { "DEMO/PKG1" }, Shown<DefaultNodeIcon>());
+        Assert.Empty(Shown<SimpleListNodeIcon>());
+
+        // Down by the package's icon, then the first chapter's icon: each opens its location once,
+        // and the chapter's first page opens again.
+        List<string> log = RecordLog();
+        Icon<DefaultNodeIcon>("DEMO/PKG1").OnClick();
+        Start.Run(10);
+        Icon<SimpleListNodeIcon>("DEMO/PKG1/CH1").OnClick();
+        Assert.True(Start.RunUntilOpen(FirstPage, 600, Start.PageChanges.Count));
+        Assert.Single(log, "Opening location: DEMO/PKG1");
+        Assert.Single(log, "Opening location: DEMO/PKG1/CH1");
+    }
+
+    /// <summary>The nodes of the menu icons of type T on screen, in order.</summary>
+    static string[] Shown<T>() where T : MenuIconBase
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().Where(i => i.gameObject.activeInHierarchy && i.representedMenuNode != null)
+            .Select(i => i.representedMenuNode.uri[0]).OrderBy(u => u).ToArray();
+    }
+
+    /// <summary>The menu icon of type T on screen for this node (its button calls OnClick).</summary>
+    static T Icon<T>(string node) where T : MenuIconBase
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().Single(i => i.gameObject.activeInHierarchy && i.representedMenuNode != null && i.representedMenuNode.uri[0] == node);
     }
 }

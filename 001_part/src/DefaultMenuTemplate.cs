@@ -478,8 +478,9 @@ public class DefaultMenuTemplate : MenuTemplateBase
         }
     }
 
-    private void OnDestroy()
+    public override void OnDestroy()
     {
+        base.OnDestroy();
         // Unsubscribes so the download manager does not call back into a destroyed template.
         if(callbackSet)
         {

@@ -357,7 +357,6 @@ public class MenuManager : MonoBehaviour
         //calculate the application max depth to evaluate if a template or more is calling 
         //based on it. this will prevent the entire structure to load a package template
         ushort minDepth = nodeDepth;
-        // With no matching key and a template already loaded, min and max both stay at nodeDepth.
         ushort maxDepth = nodeDepth;
         
         ushort AppHierarchyMaxDepth = (ushort)(HierarchyManager.instance.appDescriptionMap.GetMaxDepth()+1);// will insert package node as App node in a new level
@@ -378,10 +377,9 @@ public class MenuManager : MonoBehaviour
             //local to the locator menu will prevent hierarchy locking if full key exist
             this.DeployMenuTemplate(nodeDepthToTemplate[minDepth]);
         }
-        else if(this.currentTemplate == null)
+        else
         {
-            // The default template is only deployed when nothing is showing; an existing template
-            // keeps the new depth otherwise.
+            // Without a template for the depth, the default template shows it.
             UnifyDebugger.Message("Using default menu template.");
             DeployMenuTemplate(DefaultTemplateName);
             

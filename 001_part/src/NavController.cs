@@ -492,6 +492,7 @@ public class NavController : MonoBehaviour
             bundleCache.LoadedEvent -= HandleCacheEvents;
             AppController.instance.LocationOpen -= HandleLocationOpenEvents;
             masterRootContainer.UserEvent -= HandleScrollEvents;
+            UnloadAllChapters();
         }
     }
 

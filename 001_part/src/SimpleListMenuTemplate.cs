@@ -253,8 +253,9 @@ public class SimpleListMenuTemplate : MenuTemplateBase
       touchScriptInputModule.AddComponent<TouchInputModule>(); // INFO: disable this if you are using TouchScript
     }   
   }
-  void OnDestroy()
+  public override void OnDestroy()
   {
+    base.OnDestroy();
     // Unsubscribes so the download manager does not call into a destroyed menu.
     if (callbackSet)
     {
