@@ -38,6 +38,30 @@ public class StartTests : EngineTest
         Assert.DoesNotContain(Start.PageChanges, c => c.StartsWith("OPEN"));
     }
 
+    /// <summary>A positive licence status without a message is a warning that shows nothing; the
+    /// optional update's dialog then waits, and its download button opens the download and lets
+    /// start-up go on.</summary>
+    [Fact]
+    public void AWarningLicenceWithoutMessageAndTheOptionalUpdateDownloadLetStartUpGoOn()
+    {
+        string content = CopySampleContent(master => master
+            .Replace("<LicenseStatus>0</LicenseStatus>", "<LicenseStatus>2</LicenseStatus>")
+            .Replace("<MinimumVersionRequired>1.0</MinimumVersionRequired>", "<MinimumVersionRequired>2.0</MinimumVersionRequired>"
+                + "<ApplicationDownloadURL>http://127.0.0.1/app</ApplicationDownloadURL><ApplicationDownloadMessageTitle>Update</ApplicationDownloadMessageTitle>"
+                + "<ApplicationDownloadMessageButtonDownload>Download</ApplicationDownloadMessageButtonDownload>"
+                + "<ApplicationDownloadMessageButtonLater>Later</ApplicationDownloadMessageButtonLater>"));
+        Start.Build(content, Path.Combine(folder, "Persistent"));
+
+        Assert.True(Start.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIAlertDialog>() != null, 300));
+        UIAlertDialog dialog = UnityEngine.Object.FindObjectOfType<UIAlertDialog>();
+        Assert.Equal("Update", dialog.titleText.text);
+        PressDialogButton(dialog.buttonContainer, "Download");
+
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        Assert.Contains("http://127.0.0.1/app", Application.LastOpenedURL);
+        Assert.False(EngineHost.QuitRequested);
+    }
+
     [Fact]
     public void OpenLocationTurnsToAnotherPageAndBackAndRefusesAMissingOne()
     {

@@ -578,6 +578,7 @@ public class AppController : MonoBehaviour
                 if (string.IsNullOrEmpty(messageBody))
                 {
                     showDialog = false;
+                    block = false;
                 }
             }
 
@@ -593,9 +594,7 @@ public class AppController : MonoBehaviour
 
             Debug.Log("Nondefault license status: " + MasterData.LicenseStatus.ToString());
         }
-        // The coroutine spins once per frame until the dialog callback clears block. When the
-        // status is positive and the body is empty, no dialog is shown and block stays true, so
-        // start-up stops here.
+        // The coroutine spins once per frame until the dialog callback clears block.
         while (block)
         {
             yield return new WaitForEndOfFrame();
@@ -635,18 +634,15 @@ public class AppController : MonoBehaviour
             }
             else
             {
-                // In the optional update, "Download" opens the URL but leaves block set, so the
-                // dialog flow has to be closed by choosing "Later" before start-up continues.
+                // In the optional update, "Download" opens the URL; either button closes the dialog
+                // and start-up continues.
                 dialogBox.ShowAlertDialogWithMultipleButtons(messageTitle, messageBody, new string[] { buttonDownload, buttonLater }, (action) =>
                 {
                     if (action == buttonDownload)
                     {
                         Application.OpenURL(applicationDownloadURL);
                     }
-                    else
-                    {
-                        block = false;
-                    }
+                    block = false;
                 });
             }
         }
