@@ -105,15 +105,16 @@ public class ScreenTests : EngineTest
         Assert.Equal(TextAnchor.LowerRight, overlay.verticalLayoutGroup.childAlignment);
     }
 
+    /// <summary>A portrait book with LetterBox started on a landscape screen: the page keeps its
+    /// shape between bars from the first frame the camera is there.</summary>
     [Fact]
-    public void RefreshOrientationLetterboxesAPortraitBookOnALandscapeScreen()
+    public void APortraitBookWithLetterBoxStartsLetterboxedOnALandscapeScreen()
     {
-        LoadMinimalMaster("<ScreenOrientation>Portrait</ScreenOrientation><LetterBox>true</LetterBox>"
-            + "<PageSizeW>768</PageSizeW><PageSizeH>1024</PageSizeH>");
-        Camera camera = MainCamera();
+        string content = CopySampleContent(master => master.Replace("</Settings>", "<LetterBox>True</LetterBox></Settings>"));
+        Start.Build(content, Path.Combine(folder, "Persistent"));
         Screen.SetSize(1024, 768);
-
-        StartedAppController().RefreshOrientation();
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        Camera camera = Camera.main;
 
         Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown);
         Assert.False(Screen.autorotateToLandscapeLeft || Screen.autorotateToLandscapeRight);

@@ -1021,7 +1021,7 @@ public class AppController : MonoBehaviour
         // so that later lookups prefer it.
         if (Camera.main && m_sCameraInUse == null)
         {
-            RefreshViewport();
+            RefreshViewport(true);
         }
 
         if ((Camera.main != null) && (sceneMainCamera == null))
