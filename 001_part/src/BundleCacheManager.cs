@@ -359,15 +359,13 @@ public class BundleCacheManager : MonoBehaviour {
 			pageLoaded = CloudDBController.instance.GetAssetBundle();
 
 			stopWatch.Stop();
-			// The loaded asset must be a Texture. Otherwise the cast throws and the page gets no
-			// screenshot and no event.
-			Texture screenShot = (Texture)pageLoaded;
-			
 			stopWatch.Reset();
 			stopWatch.Start();
 			
+			// The loaded asset must be a Texture. Otherwise the cast throws and the page gets no
+			// screenshot and no event.
 			if(LoadedEventInvoker != null) {
-				LoadedEventInvoker(this, new BundleCacheEventArgs(page, pageLoaded));
+				LoadedEventInvoker(this, new BundleCacheEventArgs(page, (Texture)pageLoaded));
 			}
 			
 			stopWatch.Stop();
