@@ -82,10 +82,10 @@ public static partial class Start
         Add<SolnonexButtonBase>(barObject);
         Add<MaskWindow>(barObject);
         HUDLowerBar bar = Add<HUDLowerBar>(barObject);
-        // Left disabled: its Start fills the chapter covers from AppController.CurrentSubject, which
-        // nothing sets (the subject level is unfinished, see README), and throws at every start.
-        // Awake still wires the bar's strip, and the controller shows and hides the bar.
-        bar.enabled = false;
+        // Left inactive: the bar belongs to the unfinished subject level (README). Its Start fills
+        // the chapter covers from AppController.CurrentSubject, which nothing sets, and its
+        // location handler reads a chapter from that level's location form; both throw.
+        barObject.SetActive(false);
         bar.barBackground = HudQuad("BarBackground", barObject, Vector3.zero, new Vector3(1024f, HudBarHeight, 1f), false).GetComponent<MeshRenderer>();
         GameObject chapters = new GameObject("Chapters");
         chapters.transform.SetParent(barObject.transform, false);

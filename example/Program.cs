@@ -14,7 +14,8 @@ using UnityEngine.UI;
 /// Scenes (build indices in this order): "Loader" (AppController and what it finds on its object,
 /// BundleCacheManager), "Login" (LoginController; AppController loads it additively as
 /// loadedLevel + 1 after the splash) and "RuntimeScene" (NavController with its roots, CameraRoot,
-/// SOLNONEX_Manager; AppController.OpenLocation loads it by name). Build only prepares; Run,
+/// SOLNONEX_Manager, the HUD; AppController.OpenLocation loads it by name), then the scenes the
+/// menus and the screen saver load by name (Menus.cs). Build only prepares; Run,
 /// RunUntil and RunUntilOpen step the frames.
 /// </summary>
 public static partial class Start
@@ -69,11 +70,11 @@ public static partial class Start
         Resources.Register("DialogWindows/AlertDialog", EngineHost.BuildPrefab(BuildAlertDialog));
         RegisterServicePrefabs();
         RegisterPageArt();
-        RegisterMenuScenes();
 
         EngineHost.RegisterScene(LoaderScene, BuildLoaderScene);
         EngineHost.RegisterScene(LoginScene, BuildLoginScene);
         EngineHost.RegisterScene(RuntimeScene, BuildRuntimeScene);
+        RegisterMenuScenes();
         SceneManager.LoadScene(LoaderScene);
     }
 
