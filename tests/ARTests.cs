@@ -7,23 +7,29 @@ using UnityEngine.UI;
 using Vuforia;
 using Xunit;
 
-/// <summary>C17: AR image targets (VuforiaComponent, DataSetLoader, VuforiaInterface) on the Vuforia stand-in.</summary>
+/// <summary>
+/// C17: AR image targets (VuforiaComponent, DataSetLoader, VuforiaInterface) on the Vuforia
+/// stand-in, and C18: AR locations and GPS, on the page the start opened.
+/// </summary>
 public class ARTests : EngineTest
 {
     const string DataSetXml = "<?xml version=\"1.0\"?><QCARConfig><Tracking>"
         + "<ImageTarget name=\"Stone\" size=\"0.2 0.1\" /><ImageTarget name=\"Leaf\" size=\"0.3 0.3\" />"
         + "</Tracking></QCARConfig>";
 
+    private readonly List<string> exceptions;
+
     public ARTests()
     {
         VuforiaComponent.vuforiaStarted = false;
         GPSServiceController.lastLocation = new CustomLocationInfo();
+        exceptions = RecordLog(LogType.Exception);
+        OpenPage();
     }
 
     public override void Dispose()
     {
         base.Dispose();
-        SetCurrentPage(null);
         VuforiaComponent.vuforiaStarted = false;
         SystemInfo.SetSensorSupport(false, false, false);
         GPSServiceController.lastLocation = new CustomLocationInfo();
@@ -57,6 +63,7 @@ public class ARTests : EngineTest
         Assert.True(stone.ReportStatus(TrackableBehaviour.Status.NOT_FOUND));
         Assert.Equal(new[] { "detected Stone", "Stone Detected", "lost", "Stone Lost" }, events);
         Assert.Equal(string.Empty, ar.activeTargetName);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -75,6 +82,7 @@ public class ARTests : EngineTest
         Assert.Same(leaf, Trackable(ar, "Leaf"));
         Assert.True(leaf.ReportStatus(TrackableBehaviour.Status.TRACKED));
         Assert.Equal("Leaf", ar.activeTargetName);
+        Assert.Empty(exceptions);
     }
 
     // ---- C18: AR locations and GPS ----------------------------------------------------------
@@ -111,6 +119,7 @@ public class ARTests : EngineTest
         Assert.False(east.gameObject.activeSelf);
         Assert.True(north.gameObject.activeSelf);
         Assert.Equal(new[] { "in east", "in north", "out east" }, events);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -119,31 +128,28 @@ public class ARTests : EngineTest
         Input.SetLocationEnabledByUser(true);
         // An authored map: 1 unit per 0.001 degree, x east and y north. The first reference point
         // is far away and placed inexactly; the five near ones are exact.
-        GameObject map = UnityEngine.Object.Instantiate(EngineHost.BuildPrefab(() =>
-        {
-            GameObject m = new GameObject("Map");
-            GameObject marker = Child(m.transform, "Marker");
-            marker.AddComponent<GroupComponent>();
-            GPSLocationBehaviour gps = marker.AddComponent<GPSLocationBehaviour>();
-            gps.showPrecision = false;
-            gps.SetReferencePoint(new Vector2(80f, 20f), new DoubleVector3(0.05, 0.05, 0));
-            foreach (double[] p in new[] { new[] { 0.001, 0.0 }, new[] { 0.002, 0.003 }, new[] { -0.001, 0.002 }, new[] { 0.003, -0.002 }, new[] { -0.002, -0.001 } })
-                gps.SetReferencePoint(new Vector2((float)(p[1] * 1000), (float)(p[0] * 1000)), new DoubleVector3(p[0], p[1], 0));
-            return m;
-        }));
-        GPSLocationBehaviour located = map.GetComponentInChildren<GPSLocationBehaviour>();
+        GameObject map = OnPage("Map");
+        GameObject marker = Child(map.transform, "Marker");
+        marker.AddComponent<GroupComponent>();
+        GPSLocationBehaviour located = marker.AddComponent<GPSLocationBehaviour>();
+        located.showPrecision = false;
+        located.SetReferencePoint(new Vector2(80f, 20f), new DoubleVector3(0.05, 0.05, 0));
+        foreach (double[] p in new[] { new[] { 0.001, 0.0 }, new[] { 0.002, 0.003 }, new[] { -0.001, 0.002 }, new[] { 0.003, -0.002 }, new[] { -0.002, -0.001 } })
+            located.SetReferencePoint(new Vector2((float)(p[1] * 1000), (float)(p[0] * 1000)), new DoubleVector3(p[0], p[1], 0));
+        map.SetActive(true);
 
         Input.SetLocation(0.0005f, 0.001f, 0f, 5f, 5f);
         Frames(3);
 
         Assert.Equal(0.0005, located.location.x, 6);
         AssertNear(new Vector3(1f, 0.5f, 0f), located.transform.localPosition, 0.01f);
+        Assert.Empty(exceptions);
     }
 
-    /// <summary>The AR locations page as the bundle holds it (camera view, virtual object manager,
-    /// UI panel, camera parent, the flag prefab for the "Flag" path), the scene's CardboardManager
-    /// with its rig and JSON interface, and the checkpoint files in Resources; frames run until
-    /// the component has set up.</summary>
+    /// <summary>The runtime scene's CardboardManager with its rig and the JSON interface, the
+    /// checkpoint files in Resources, then the AR locations component on the open page (camera
+    /// view, virtual object manager, UI panel, GPS and sensor messages, camera parent, the flag
+    /// prefab for the "Flag" path); frames run until the component has set up.</summary>
     ARLocationsComponent StartARLocationsPage()
     {
         SystemInfo.SetSensorSupport(true, true, true);
@@ -165,35 +171,52 @@ public class ARTests : EngineTest
         new GameObject("CardboardManager").AddComponent<CardboardManager>().cardboardMainPrefab = rig;
 
         GameObject flag = EngineHost.BuildPrefab(() => new GameObject("Flag"));
-        GameObject page = EngineHost.BuildPrefab(() =>
-        {
-            GameObject p = new GameObject("Page1");
-            GameObject root = UiChild(p.transform, "ARLocations");
-            root.AddComponent<Canvas>();
-            DeviceCameraService camera = CameraWindow(root.transform);
-            GameObject panel = UiChild(root.transform, "UIPanel");
-            VirtualObjectManager manager = Child(root.transform, "VirtualObjects").AddComponent<VirtualObjectManager>();
-            manager.targetPanel = (RectTransform)panel.transform;
-            GameObject virtualImage = UiChild(root.transform, "VirtualCameraImage");
-            virtualImage.AddComponent<AspectRatioFitter>();
-            ARLocationsComponent ar = root.AddComponent<ARLocationsComponent>();
-            ar.guid = "ar-page1";
-            ar.checkpointGroupID = 3;
-            ar.deviceCameraService = camera;
-            ar.virtualObjectManager = manager;
-            ar.cameraWindow = (RectTransform)camera.transform;
-            ar.virtualObjecsUIElementsPanel = panel.AddComponent<CanvasGroup>();
-            ar.loadingImage = Child(root.transform, "Loading");
-            ar.virtualCameraImage = virtualImage.AddComponent<RawImage>();
-            ar.cameraParentTransform = Child(root.transform, "CameraParent").transform;
-            ar.prefabPaths = new List<string> { "Flag" };
-            ar.prefabDependences = new List<GameObject> { flag };
-            return p;
-        });
-        ARLocationsComponent located = UnityEngine.Object.Instantiate(page).GetComponentInChildren<ARLocationsComponent>();
+        GameObject content = OnPage("Content");
+        GameObject root = UiChild(content.transform, "ARLocations");
+        root.AddComponent<Canvas>();
+        DeviceCameraService cameraWindow = CameraWindow(root.transform);
+        GameObject panel = UiChild(root.transform, "UIPanel");
+        VirtualObjectManager manager = Child(root.transform, "VirtualObjects").AddComponent<VirtualObjectManager>();
+        manager.targetPanel = (RectTransform)panel.transform;
+        GameObject virtualImage = UiChild(root.transform, "VirtualCameraImage");
+        virtualImage.AddComponent<AspectRatioFitter>();
+        ARLocationsComponent ar = root.AddComponent<ARLocationsComponent>();
+        ar.guid = "ar-page1";
+        ar.checkpointGroupID = 3;
+        ar.deviceCameraService = cameraWindow;
+        ar.virtualObjectManager = manager;
+        ar.cameraWindow = (RectTransform)cameraWindow.transform;
+        ar.virtualObjecsUIElementsPanel = panel.AddComponent<CanvasGroup>();
+        ar.loadingImage = Child(root.transform, "Loading");
+        ar.virtualCameraImage = virtualImage.AddComponent<RawImage>();
+        ar.cameraParentTransform = Child(root.transform, "CameraParent").transform;
+        ar.prefabPaths = new List<string> { "Flag" };
+        ar.prefabDependences = new List<GameObject> { flag };
+        ar.arMessageToggleAnimation = MessageToggle(root.transform);
+        content.SetActive(true);
         Frames(1);
-        Assert.Equal(VirtualObjectManagerStatus.RUNNING, located.virtualObjectManager.status);
-        return located;
+        Assert.Equal(VirtualObjectManagerStatus.RUNNING, ar.virtualObjectManager.status);
+        return ar;
+    }
+
+    /// <summary>The sliding GPS and sensor messages of the AR prefab, each a 200 x 50 panel.</summary>
+    static ARMessageToggleAnimation MessageToggle(Transform parent)
+    {
+        GameObject go = UiChild(parent, "Messages");
+        ARMessageToggleAnimation toggle = go.AddComponent<ARMessageToggleAnimation>();
+        toggle.targetGPSMessagePanel = Panel(go.transform, "GPSMessage");
+        toggle.targetGPSMessageResizablePanel = Panel(toggle.targetGPSMessagePanel, "Resizable");
+        toggle.targetSensorMessagePanel = Panel(go.transform, "SensorMessage");
+        toggle.targetSensorMessageResizablePanel = Panel(toggle.targetSensorMessagePanel, "Resizable");
+        return toggle;
+    }
+
+    static RectTransform Panel(Transform parent, string name)
+    {
+        RectTransform panel = UiChild<RectTransform>(parent, name);
+        panel.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 200f);
+        panel.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 50f);
+        return panel;
     }
 
     /// <summary>The checkpoint files are read once and kept; make the next read load them again.</summary>
@@ -203,8 +226,8 @@ public class ARTests : EngineTest
         GPSCheckpointList.GPSCheckpointLists = null;
     }
 
-    /// <summary>The page's VuforiaComponent as the bundle holds it, the scene's VuforiaInterface
-    /// with the Vuforia prefab (AR camera, scene camera, DataSetLoader), page 1 of L1 current;
+    /// <summary>The scene's VuforiaInterface with the Vuforia prefab (AR camera, scene camera,
+    /// DataSetLoader), then the VuforiaComponent on the open page (page 1 of L1, the one open);
     /// frames run until the data set is loaded.</summary>
     VuforiaComponent StartVuforiaPage()
     {
@@ -229,30 +252,25 @@ public class ARTests : EngineTest
             loader.sceneCameraImageHandler = handler;
             return root;
         });
-        GameObject page = EngineHost.BuildPrefab(() =>
-        {
-            GameObject p = new GameObject("Page1");
-            GameObject area = UiChild(p.transform, "Area");
-            GameObject image = UiChild(area.transform, "CameraImage");
-            VuforiaComponent component = area.AddComponent<VuforiaComponent>();
-            component.targetRawImage = image.AddComponent<RawImage>();
-            component.pageNum = 1;
-            component.lesson = "L1";
-            component.guid = "vf1";
-            component.dataSetName = "Cards";
-            component.dataSetXml = new TextAsset(DataSetXml);
-            component.dataSetDat = new TextAsset(new byte[] { 1, 2, 3 });
-            component.targetDataList = new List<VuforiaComponent.TargetData>
-            {
-                new VuforiaComponent.TargetData("Stone", 0.5f) { objectToInstantiate = statue, scale = 0.5f },
-                new VuforiaComponent.TargetData("Leaf", 0.3f) { objectToInstantiate = statue },
-            };
-            return p;
-        });
-
         new GameObject("VuforiaInterface").AddComponent<VuforiaInterface>().vuforiaGameObjectPrefab = vuforia;
-        SetCurrentPage(new Page(1, new Lesson("Lesson", null, "", "", "L1", 1, 0)));
-        VuforiaComponent ar = UnityEngine.Object.Instantiate(page).GetComponentInChildren<VuforiaComponent>();
+
+        GameObject content = OnPage("Content");
+        GameObject area = UiChild(content.transform, "Area");
+        GameObject image = UiChild(area.transform, "CameraImage");
+        VuforiaComponent ar = area.AddComponent<VuforiaComponent>();
+        ar.targetRawImage = image.AddComponent<RawImage>();
+        ar.pageNum = 1;
+        ar.lesson = "L1";
+        ar.guid = "vf1";
+        ar.dataSetName = "Cards";
+        ar.dataSetXml = new TextAsset(DataSetXml);
+        ar.dataSetDat = new TextAsset(new byte[] { 1, 2, 3 });
+        ar.targetDataList = new List<VuforiaComponent.TargetData>
+        {
+            new VuforiaComponent.TargetData("Stone", 0.5f) { objectToInstantiate = statue, scale = 0.5f },
+            new VuforiaComponent.TargetData("Leaf", 0.3f) { objectToInstantiate = statue },
+        };
+        content.SetActive(true);
         Frames(3);
         Assert.True(ar.vuforiaStatus);
         return ar;

@@ -1,18 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>C16: QR codes made by QRCodeDeployer/QRGenerator and read by QRCodeReaderComponent/CodeScanner.</summary>
+/// <summary>
+/// C16: QR codes made by QRCodeDeployer/QRGenerator and read by QRCodeReaderComponent/CodeScanner
+/// on the page the start opened.
+/// </summary>
 public class QRCodeTests : EngineTest
 {
     const string Link = "https://example.org/lesson?id=8";
+
+    private readonly List<string> exceptions;
 
     public QRCodeTests()
     {
         WebCamTexture.devices = new[] { new WebCamDevice("Test camera") };
         Application.LastOpenedURL.Clear();
+        exceptions = RecordLog(LogType.Exception);
+        OpenPage();
     }
 
     public override void Dispose()
@@ -38,7 +46,7 @@ public class QRCodeTests : EngineTest
         Texture2D printed = new Texture2D(2, 2);
         Assert.True(printed.LoadImage(File.ReadAllBytes(Path.Combine(output, QRCodeDeployer.QRCodeFolderName, "lesson7.png"))));
 
-        // A reader placed on a page, opening links (URL target), run on start.
+        // A reader on the page, opening links (URL target), run on start.
         QRCodeReaderComponent reader = PlaceReader(QRCodeStringTarget.URL);
         int reads = 0;
         reader.onReadQRCodeEvent += (s, e) => reads++;
@@ -51,6 +59,7 @@ public class QRCodeTests : EngineTest
         Assert.Equal(Link, reader.codeScanner.lastResult);
         Assert.Equal(new[] { Link }, Application.LastOpenedURL);
         Assert.Equal(CameraServiceStatus.STOPPED, DeviceCameraService.status);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -79,8 +88,6 @@ public class QRCodeTests : EngineTest
     [Fact]
     public void ABookCodeReadInPageModeOpensTheLocationItCarries()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
-        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH1/L1/1", 600));
         MasterData.QRCodeURL = "qr.example.org/demo";
         QRGenerator generator = new QRGenerator();
         generator.GenerateQRCode("https://qr.example.org/demo?URL=DEMO/PKG1/CH1/L1/2", QRCodeImageSizes.SIZE_256, "page2", Path.Combine(folder, "Out"));
@@ -89,7 +96,8 @@ public class QRCodeTests : EngineTest
         Assert.True(StepFramesUntil(() => DeviceCameraService.status == CameraServiceStatus.RUNNING, 300));
         int since = Start.PageChanges.Count;
         DeviceCameraService.camTexture.SetFrame(OnWhiteSheet(generator.QRImage, 400), 400, 400);
-        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH1/L1/2", 600, since));
+        Assert.True(Start.RunUntilOpen(SecondPage, 600, since));
+        Assert.Empty(exceptions);
     }
 
     [Theory]
@@ -99,7 +107,8 @@ public class QRCodeTests : EngineTest
     {
         QRGenerator generator = new QRGenerator();
         generator.GenerateQRCode(text, QRCodeImageSizes.SIZE_256, "code", Path.Combine(folder, "Out"));
-        GameObject go = new GameObject("Scanner");
+        GameObject go = OnPage("Scanner");
+        go.SetActive(true);
         CodeScanner scanner = go.AddComponent<CodeScanner>();
         scanner.animator = go.AddComponent<Animator>();
         scanner.imageSource = ImageSource.TEXTURE2D;
@@ -113,21 +122,15 @@ public class QRCodeTests : EngineTest
         StepFramesUntil(() => reads > 0, 300);
         Assert.Equal(text, scanner.lastResult);
         Assert.Equal(raised ? 1 : 0, reads);
+        Assert.Empty(exceptions);
     }
 
-    /// <summary>A reader page as the bundle holds it, placed: the reader's Canvas (run on start)
-    /// with the camera view (DeviceCameraService on a RawImage) and the CodeScanner with its
-    /// animator.</summary>
+    /// <summary>A reader on the open page: the reader's Canvas (run on start) with the camera
+    /// view (DeviceCameraService on a RawImage) and the CodeScanner with its animator.</summary>
     static QRCodeReaderComponent PlaceReader(QRCodeStringTarget target)
     {
-        GameObject prefab = EngineHost.BuildPrefab(() => BuildReaderPage(target));
-        return UnityEngine.Object.Instantiate(prefab).GetComponentInChildren<QRCodeReaderComponent>();
-    }
-
-    static GameObject BuildReaderPage(QRCodeStringTarget target)
-    {
-        GameObject page = new GameObject("Page1");
-        GameObject root = UiChild(page.transform, "QRCodeReader");
+        GameObject content = OnPage("Content");
+        GameObject root = UiChild(content.transform, "QRCodeReader");
         root.AddComponent<Canvas>();
         DeviceCameraService camera = CameraWindow(root.transform);
         GameObject scannerObject = UiChild(root.transform, "Scanner");
@@ -140,7 +143,8 @@ public class QRCodeTests : EngineTest
         reader.codeScanner = scanner;
         reader.cameraWindow = (RectTransform)camera.transform;
         reader.frameMarkerPanel = UiChild<RectTransform>(root.transform, "FrameMarker");
-        return page;
+        content.SetActive(true);
+        return reader;
     }
 
     /// <summary>The image centred on a white size x size frame (bottom-up rows).</summary>

@@ -3,15 +3,24 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>C14: 3D view, 360/VR view, VR objects, sprite animation, animation and particles on a page.</summary>
+/// <summary>
+/// C14: 3D view, 360/VR view, VR objects, sprite animation, animation and particles on the page
+/// the start opened, seen and touched through its camera.
+/// </summary>
 public class ThreeDTests : EngineTest
 {
-    private readonly Camera camera;
+    private readonly List<string> exceptions;
 
     public ThreeDTests()
     {
-        camera = OnePixelPerUnitCamera(-5000);
-        AddTouchManager();
+        exceptions = RecordLog(LogType.Exception);
+        OpenPage();
+    }
+
+    public override void Dispose()
+    {
+        SystemInfo.SetSensorSupport(false, false, false);
+        base.Dispose();
     }
 
     [Fact]
@@ -21,29 +30,35 @@ public class ThreeDTests : EngineTest
         ThreeDViewComponent view = New3DView(false, access);
         Frames(3);
         Assert.Contains(3, access);
+        // Layer 0 lies between the start's camera and the page, inside its clip planes.
+        Vector3 seen = Camera.main.WorldToViewportPoint(view.imageView.transform.position);
+        Assert.InRange(seen.z, Camera.main.nearClipPlane, Camera.main.farClipPlane);
+        Assert.InRange(seen.x, 0f, 1f);
+        Assert.InRange(seen.y, 0f, 1f);
         float before = view.container3D.transform.localEulerAngles.y;
         Frames(2);
         Assert.Equal(Mathf.Repeat(before + 1f, 360f), view.container3D.transform.localEulerAngles.y, 2);   // 0.5 degrees a frame
 
-        Vector2 p = ScreenCentre;
-        Input.BeginTouch(0, p);
+        Vector3 p = Vector3.zero;
+        Input.BeginTouch(0, PageToScreen(p));
         Frames(1);
-        p.x += 30;
-        Input.MoveTouch(0, p);                           // past the pan threshold: the drag begins
+        p.x += 40;
+        Input.MoveTouch(0, PageToScreen(p));             // past the pan threshold: the drag begins
         Frames(1);
         float atDrag = view.container3D.transform.localEulerAngles.y;
         for (int i = 0; i < 5; i++)
         {
             p.x += 10;
-            Input.MoveTouch(0, p);
+            Input.MoveTouch(0, PageToScreen(p));
             Frames(1);
         }
-        Assert.Equal(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);  // 50 px at 0.1 degree each
+        Assert.Equal(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);  // 50 page units at 0.1 degree each
         Input.EndTouch(0);
         Frames(60);
         Assert.Equal(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);  // waits 2 s
         Frames(70);
         Assert.NotEqual(Mathf.Repeat(atDrag - 5f, 360f), view.container3D.transform.localEulerAngles.y, 2);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -65,6 +80,7 @@ public class ThreeDTests : EngineTest
         Input.SetCompass(90f, 90f, 5f, Vector3.right);
         Frames(1);
         Assert.InRange(Quaternion.Angle(view.container3D.transform.localRotation, Quaternion.Inverse(Quaternion.Euler(-20f, 90f, 0f))), 0f, 0.5f);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -79,23 +95,23 @@ public class ThreeDTests : EngineTest
         Frames(1);
         Assert.Contains(3, access);
 
-        Vector2 p = ScreenCentre;
-        Input.BeginTouch(0, p);
+        Vector3 p = Vector3.zero;
+        Input.BeginTouch(0, PageToScreen(p));
         Frames(1);
-        p.x += 30;
-        Input.MoveTouch(0, p);
+        p.x += 40;
+        Input.MoveTouch(0, PageToScreen(p));
         Frames(1);
         for (int i = 0; i < 5; i++)
         {
             p.x += 10;
-            Input.MoveTouch(0, p);
+            Input.MoveTouch(0, PageToScreen(p));
             Frames(1);
         }
-        Assert.Equal(355f, view.cameraNeck.localEulerAngles.y, 2);    // 50 px at 0.1 degree each
+        Assert.Equal(355f, view.cameraNeck.localEulerAngles.y, 2);    // 50 page units at 0.1 degree each
         for (int i = 0; i < 40; i++)                                 // 3 degrees a step, far past the limit
         {
             p.y += 30;
-            Input.MoveTouch(0, p);
+            Input.MoveTouch(0, PageToScreen(p));
             Frames(1);
         }
         Assert.Equal(85f, view.camera3D.transform.localEulerAngles.x, 1);
@@ -104,8 +120,9 @@ public class ThreeDTests : EngineTest
 
         view.camera3D.transform.localEulerAngles = Vector3.zero;     // look straight at the hotspot
         view.StopRotation();
-        Tap(ScreenCentre);
+        TapOnPage(Vector3.zero);
         Assert.Equal(1, activated);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
@@ -113,26 +130,7 @@ public class ThreeDTests : EngineTest
     {
         GameObject hotspot;
         ThreeSixtyViewComponent view = New360View(out hotspot);
-        view.vrCanvasPrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject canvas = new GameObject("VRCanvas", typeof(RectTransform), typeof(Canvas));
-            GameObject button = UiChild(canvas.transform, "Exit");
-            button.AddComponent<UnityEngine.UI.Image>();
-            button.AddComponent<UnityEngine.UI.Button>().image = button.GetComponent<UnityEngine.UI.Image>();
-            new GameObject("Text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
-            return canvas;
-        }).GetComponent<RectTransform>();
-        view.vrModePointerPrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject pointer = new GameObject("Pointer");
-            VRModePointer p = pointer.AddComponent<VRModePointer>();
-            p.animator = pointer.AddComponent<Animator>();
-            p.aimBackgroundImage = new GameObject("Background", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-            p.aimBackgroundImage.transform.SetParent(pointer.transform, false);
-            p.aimProgressImage = new GameObject("Progress", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
-            p.aimProgressImage.transform.SetParent(pointer.transform, false);
-            return pointer;
-        }).GetComponent<VRModePointer>();
+        AddVrModePrefabs(view);
         GameObject target = Child(hotspot.transform.parent, "Target");     // a video button in the panorama
         target.SetActive(false);
         target.transform.localPosition = new Vector3(0, 0, 300);
@@ -148,8 +146,7 @@ public class ThreeDTests : EngineTest
         view.StopRotation();
         view.camera3D.transform.localEulerAngles = Vector3.zero;
 
-        // The app keeps its scene camera (AppController caches it on its first frames).
-        typeof(AppController).GetField("sceneMainCamera", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, camera);
+        Camera camera = Camera.main;
         view.SetVRMode(true);
         Frames(30);
         VRModePointer pointer = view.camera3D.GetComponentInChildren<VRModePointer>();
@@ -167,32 +164,15 @@ public class ThreeDTests : EngineTest
         Assert.True(camera.enabled);
         Assert.False(view.uiButtonCanvas.gameObject.activeSelf);
         Assert.NotNull(view.camera3D.targetTexture);                    // back to drawing into the page picture
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void With360GyroscopeTheCardboardRigSitsOnTheViewsNeckAndLooksWhereTheDeviceLooks()
     {
         SystemInfo.SetSensorSupport(true, false, true);
-        ThreeSixtyViewComponent view = null;
-        EngineHost.RegisterScene("RuntimeScene", () =>
-        {
-            GameObject manager = new GameObject("CardboardManager");
-            manager.AddComponent<CardboardManager>().cardboardMainPrefab = EngineHost.BuildPrefab(() =>
-            {
-                GameObject main = new GameObject("CardboardMain");
-                main.AddComponent<Cardboard>();
-                GameObject head = Child(main.transform, "Head");
-                head.AddComponent<CardboardHead>();
-                GameObject eyes = Child(head.transform, "CbCamera");
-                eyes.AddComponent<Camera>();
-                Child<Camera>(eyes.transform, "Main Camera Left").gameObject.AddComponent<CardboardEye>();
-                Child<Camera>(eyes.transform, "Main Camera Right").gameObject.AddComponent<CardboardEye>();
-                return main;
-            });
-            GameObject hotspot;
-            view = New360View(out hotspot, true);
-        });
-        UnityEngine.SceneManagement.SceneManager.LoadScene("RuntimeScene");
+        AddCardboardManager();
+        ThreeSixtyViewComponent view = New360ViewOnCardboard();
         Frames(1);
         Assert.Same(view.cameraNeck, CardboardManager.CardboardMainInstance.transform.parent);
         Assert.Same(CardboardManager.cardboardCamera, view.camera3D);
@@ -201,12 +181,13 @@ public class ThreeDTests : EngineTest
         Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 30f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
         Frames(1);
         Assert.InRange(Quaternion.Angle(view.camera3D.transform.rotation, Quaternion.Euler(-20f, 30f, 0f)), 0f, 0.5f);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void SpriteAnimationStepsThroughItsSheetOverFramesAndFinishesOnce()
     {
-        GameObject go = Inactive("SpriteAnimation");
+        GameObject go = OnPage("SpriteAnimation");
         SpriteAnimationComponent anim = go.AddComponent<SpriteAnimationComponent>();
         anim.mainImage = Quad(go.transform, "Image");
         anim.sheetArray = new Texture[] { new Texture2D(512, 512) };    // 2 x 2 sprites of 256
@@ -233,12 +214,14 @@ public class ThreeDTests : EngineTest
         Assert.Equal(1, finished);
         Assert.False(anim.isPlaying);
         Assert.Equal(new[] { 1, 2, 3 }, access.GetRange(0, 3));   // visited, playing, completed
+
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void SwipingAVrObjectTurnsItFrameByFrameAndItsArrowsJumpBetweenKeyFrames()
     {
-        GameObject go = Inactive("VRObject");
+        GameObject go = OnPage("VRObject");
         go.AddComponent<BoxCollider>();
         VRObjectComponent vr = go.AddComponent<VRObjectComponent>();
         vr.spriteAnimation = Child<SpriteAnimationComponent>(go.transform, "Sprite");
@@ -258,7 +241,7 @@ public class ThreeDTests : EngineTest
         vr.changedFrameEvent += (s, e) => events.Add("frame " + vr.spriteAnimation.activeFrame);
         Frames(1);
 
-        Vector2 p = ScreenCentre + new Vector2(0, 60);
+        Vector2 p = PageToScreen(new Vector3(0, 80, 0));
         Input.BeginTouch(0, p);
         Frames(1);
         for (int i = 0; i < 32; i++)                   // at speed 1 every 16th move turns one view
@@ -278,12 +261,13 @@ public class ThreeDTests : EngineTest
         TapOnPage(vr.arrowRight);         // looping: back round to the first key frame
         TapOnPage(vr.arrowLeft);
         Assert.Equal(new[] { "frame 6", "key 2", "frame 2", "key 1", "frame 6", "key 2" }, events);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void TouchingAnAnimatedModelRaisesItsEventAndClipActionsDriveTheAnimator()
     {
-        GameObject go = Inactive("Animation");
+        GameObject go = OnPage("Animation");
         AnimationComponent anim = go.AddComponent<AnimationComponent>();
         anim.container3D = Child(go.transform, "Container");
         GameObject model = Child(anim.container3D.transform, "Model");
@@ -298,17 +282,18 @@ public class ThreeDTests : EngineTest
         Frames(1);
         Assert.Equal(2f, animator.speed);
 
-        Tap(ScreenCentre);
+        TapOnPage(Vector3.zero);
         Assert.Equal(1, touched);
 
         anim.FireAction("Play Clip #3");
         Assert.Equal(3, ((Dictionary<string, object>)Field(animator, "parameters"))["clip"]);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void ParticleActionsPlayAndStopTheObjectsSystemsWithTheirChildren()
     {
-        GameObject go = Inactive("Particle");
+        GameObject go = OnPage("Particle");
         ParticleComponent particle = go.AddComponent<ParticleComponent>();
         particle.container3D = Child(go.transform, "Container");
         GameObject fire = Child(particle.container3D.transform, "Fire");
@@ -333,16 +318,10 @@ public class ThreeDTests : EngineTest
         Assert.False((bool)Field(flames, "playing"));
         Assert.False((bool)Field(sparkSystem, "playing"));
         Assert.Equal(1, stopped);
+        Assert.Empty(exceptions);
     }
 
-    // ---- page setup ----
-
-    public override void Dispose()
-    {
-        SystemInfo.SetSensorSupport(false, false, false);
-        typeof(AppController).GetField("sceneMainCamera", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        base.Dispose();
-    }
+    // ---- page set-up -------------------------------------------------------------------------
 
     /// <summary>The gyroscope attitude (right-handed device frame) of a phone whose back camera
     /// looks along the given Unity rotation.</summary>
@@ -352,11 +331,13 @@ public class ThreeDTests : EngineTest
         return new Quaternion(q.x, q.y, -q.z, -q.w);
     }
 
-    /// <summary>The 3D view prefab: the picture it renders to, and far off the page its camera,
-    /// light, model container with the model and the model's touch map.</summary>
+    /// <summary>The 3D view prefab on the open page, in layer 0 as the editor places it
+    /// (LayerManager: z -1500): the picture it renders to, and far off the page its camera, light,
+    /// model container with the model and the model's touch map.</summary>
     private static ThreeDViewComponent New3DView(bool gyroscope, List<int> access)
     {
-        GameObject go = Inactive("3DView");
+        GameObject go = OnPage("3DView");
+        go.transform.localPosition = new Vector3(0, 0, -1500);
         ThreeDViewComponent view = go.AddComponent<ThreeDViewComponent>();
         view.imageView = Quad(go.transform, "ImageView");
         view.imageView.gameObject.AddComponent<BoxCollider>();
@@ -381,11 +362,12 @@ public class ThreeDTests : EngineTest
         return view;
     }
 
-    /// <summary>The 360 view prefab: its picture on the page and, far off it, the camera on its
-    /// neck, the cube, touch maps, geometry and groups; plus a hotspot button in the panorama.</summary>
+    /// <summary>The 360 view prefab on the open page: its picture and, far off the page, the
+    /// camera on its neck, the cube, touch maps, geometry and groups; plus a hotspot button in the
+    /// panorama.</summary>
     private static ThreeSixtyViewComponent New360View(out GameObject hotspot, bool gyroscope = false)
     {
-        GameObject go = Inactive("View360");
+        GameObject go = OnPage("View360");
         ThreeSixtyViewComponent view = go.AddComponent<ThreeSixtyViewComponent>();
         view.imageView = Quad(go.transform, "ImageView");
         view.imageView.gameObject.AddComponent<BoxCollider>();
@@ -409,6 +391,60 @@ public class ThreeDTests : EngineTest
         view.useGyro = gyroscope;
         go.SetActive(true);
         return view;
+    }
+
+    /// <summary>The runtime scene's CardboardManager with the Cardboard stereo rig prefab: its
+    /// head and eyes.</summary>
+    private static void AddCardboardManager()
+    {
+        GameObject manager = new GameObject("CardboardManager");
+        manager.AddComponent<CardboardManager>().cardboardMainPrefab = EngineHost.BuildPrefab(() =>
+        {
+            GameObject main = new GameObject("CardboardMain");
+            main.AddComponent<Cardboard>();
+            GameObject head = Child(main.transform, "Head");
+            head.AddComponent<CardboardHead>();
+            GameObject eyes = Child(head.transform, "CbCamera");
+            eyes.AddComponent<Camera>();
+            Child<Camera>(eyes.transform, "Main Camera Left").gameObject.AddComponent<CardboardEye>();
+            Child<Camera>(eyes.transform, "Main Camera Right").gameObject.AddComponent<CardboardEye>();
+            return main;
+        });
+    }
+
+    /// <summary>A 360 view using the gyroscope on the open page, with its VR mode prefabs; its
+    /// Start sets the Cardboard rig on its neck.</summary>
+    private static ThreeSixtyViewComponent New360ViewOnCardboard()
+    {
+        GameObject hotspot;
+        ThreeSixtyViewComponent view = New360View(out hotspot, true);
+        AddVrModePrefabs(view);
+        return view;
+    }
+
+    /// <summary>The view's VR mode prefabs: the canvas with its exit button, and the aim pointer.</summary>
+    private static void AddVrModePrefabs(ThreeSixtyViewComponent view)
+    {
+        view.vrCanvasPrefab = EngineHost.BuildPrefab(() =>
+        {
+            GameObject canvas = new GameObject("VRCanvas", typeof(RectTransform), typeof(Canvas));
+            GameObject button = UiChild(canvas.transform, "Exit");
+            button.AddComponent<UnityEngine.UI.Image>();
+            button.AddComponent<UnityEngine.UI.Button>().image = button.GetComponent<UnityEngine.UI.Image>();
+            new GameObject("Text", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>().transform.SetParent(button.transform, false);
+            return canvas;
+        }).GetComponent<RectTransform>();
+        view.vrModePointerPrefab = EngineHost.BuildPrefab(() =>
+        {
+            GameObject pointer = new GameObject("Pointer");
+            VRModePointer p = pointer.AddComponent<VRModePointer>();
+            p.animator = pointer.AddComponent<Animator>();
+            p.aimBackgroundImage = new GameObject("Background", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            p.aimBackgroundImage.transform.SetParent(pointer.transform, false);
+            p.aimProgressImage = new GameObject("Progress", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+            p.aimProgressImage.transform.SetParent(pointer.transform, false);
+            return pointer;
+        }).GetComponent<VRModePointer>();
     }
 
     /// <summary>What the engine stand-in keeps (it exposes only what the project reads).</summary>
