@@ -168,7 +168,7 @@ public class ThreeDTests : EngineTest
     }
 
     [Fact]
-    public void With360GyroscopeTheCardboardRigSitsOnTheViewsNeckAndLooksWhereTheDeviceLooks()
+    public void With360GyroscopeTheCardboardRigLooksWhereTheDeviceLooksUntilGyroIsDisabledAndEntersVrMode()
     {
         SystemInfo.SetSensorSupport(true, false, true);
         AddCardboardManager();
@@ -181,6 +181,34 @@ public class ThreeDTests : EngineTest
         Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 30f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
         Frames(1);
         Assert.InRange(Quaternion.Angle(view.camera3D.transform.rotation, Quaternion.Euler(-20f, 30f, 0f)), 0f, 0.5f);
+
+        // Through the desktop cardboard (PlatformManagerFactory.GetCardboard on this platform).
+        view.FireAction("Disable Gyro");
+        Input.SetGyro(PhoneAttitude(Quaternion.Euler(0f, 90f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
+        Frames(1);
+        Assert.InRange(Quaternion.Angle(view.camera3D.transform.rotation, Quaternion.Euler(-20f, 30f, 0f)), 0f, 0.5f);
+        view.FireAction("Enable Gyro");
+        Frames(1);
+        Assert.InRange(Quaternion.Angle(view.camera3D.transform.rotation, Quaternion.Euler(0f, 90f, 0f)), 0f, 0.5f);
+
+        Cardboard cardboard = CardboardManager.CardboardMainInstance.GetComponent<Cardboard>();
+        Assert.False(cardboard.VRModeEnabled);
+        view.SetVRMode(true);
+        Frames(2);
+        Assert.True(cardboard.VRModeEnabled);
+        view.SetVRMode(false);
+        Frames(2);
+        Assert.False(cardboard.VRModeEnabled);
+
+        // The view unloaded with its page (Page.Unload destroys it) takes its rig along; a new view
+        // gets a new rig, and the rig that is gone is asked nothing.
+        UnityEngine.Object.Destroy(view.gameObject);
+        Frames(1);
+        view = New360ViewOnCardboard();
+        Frames(1);
+        view.SetVRMode(true);
+        Frames(2);
+        Assert.True(CardboardManager.CardboardMainInstance.GetComponent<Cardboard>().VRModeEnabled);
         Assert.Empty(exceptions);
     }
 
@@ -394,7 +422,7 @@ public class ThreeDTests : EngineTest
     }
 
     /// <summary>The runtime scene's CardboardManager with the Cardboard stereo rig prefab: its
-    /// head and eyes.</summary>
+    /// CardboardEventHandler, head and eyes.</summary>
     private static void AddCardboardManager()
     {
         GameObject manager = new GameObject("CardboardManager");
@@ -402,6 +430,7 @@ public class ThreeDTests : EngineTest
         {
             GameObject main = new GameObject("CardboardMain");
             main.AddComponent<Cardboard>();
+            main.AddComponent<CardboardEventHandler>();
             GameObject head = Child(main.transform, "Head");
             head.AddComponent<CardboardHead>();
             GameObject eyes = Child(head.transform, "CbCamera");

@@ -66,7 +66,7 @@ public class CardboardEventHandler : CardboardEventHandlerBase
             eyeList = cardboard.GetComponentsInChildren<CardboardEye>();
 
             // Al momento del trigger degli eventi , queste funzioni di callback vengono eseguite 
-            if (Application.isEditor)
+            if (PlatformManagerFactory.GetCardboard() is PICardboard_Desktop)
             {
 
                 PICardboard_Desktop.ApplyParametersRequest += GetCardboardHeadAngles;
@@ -79,7 +79,6 @@ public class CardboardEventHandler : CardboardEventHandlerBase
             else
             {
                 
-                // Outside the editor, the mobile request events are used.
                 PICardboard_Mobile.ApplyParametersRequest += GetCardboardHeadAngles;
                 PICardboard_Mobile.DisableTrackingRequest += DisableTracking;
                 PICardboard_Mobile.EnableTrackingRequest += EnableTracking;
@@ -92,18 +91,25 @@ public class CardboardEventHandler : CardboardEventHandlerBase
     }
     
     /// <summary>
-    /// Only the angle request is unsubscribed here; the other four handlers stay attached after
-    /// disable.
+    /// Every request handler is unsubscribed, so a destroyed rig is not called again.
     /// </summary>
     private void OnDisable()
     {
-        if (Application.isEditor)
+        if (PlatformManagerFactory.GetCardboard() is PICardboard_Desktop)
         {
             PICardboard_Desktop.ApplyParametersRequest -= GetCardboardHeadAngles;
+            PICardboard_Desktop.DisableTrackingRequest -= DisableTracking;
+            PICardboard_Desktop.EnableTrackingRequest -= EnableTracking;
+            PICardboard_Desktop.EnableVRModeRequest -= OnEnableVRMode;
+            PICardboard_Desktop.DisableVRModeRequest -= OnDisableVRMode;
         }
         else
         {
             PICardboard_Mobile.ApplyParametersRequest -= GetCardboardHeadAngles;
+            PICardboard_Mobile.DisableTrackingRequest -= DisableTracking;
+            PICardboard_Mobile.EnableTrackingRequest -= EnableTracking;
+            PICardboard_Mobile.EnableVRModeRequest -= OnEnableVRMode;
+            PICardboard_Mobile.DisableVRModeRequest -= OnDisableVRMode;
         }
     }
 
