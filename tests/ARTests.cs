@@ -123,6 +123,27 @@ public class ARTests : EngineTest
     }
 
     [Fact]
+    public void AfterTheUserTurnsLocationOffAndOnTheObjectsFollowTheNewFix()
+    {
+        ARLocationsComponent ar = StartARLocationsPage();
+        List<string> events = RecordEvents(ar, "GPS Signal Lost", "GPS Signal Returned");
+        Input.SetLocation(0f, 0f, 0f, 5f, 5f);
+        Frames(10);
+        Transform north = ar.virtualObjectManager.virtualObjects[1].gameObject.transform;
+        AssertNear(new Vector3(0f, 0f, 111194.9f), north.localPosition, 5f);
+
+        Input.SetLocationEnabledByUser(false);
+        Frames(2);
+        Input.SetLocationEnabledByUser(true);
+        Input.SetLocation(1f, 0.5f, 0f, 5f, 5f);
+        Frames(10);
+        Assert.Equal(new[] { "GPS Signal Lost", "GPS Signal Returned" }, events);
+        Assert.Equal(LocationServiceStatus.Running, GPSServiceController.status);
+        AssertNear(new Vector3(-55589f, 0f, 0f), north.localPosition, 60f);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void MapMarkerIsPlacedFromTheReferencePointsNearestTheFix()
     {
         Input.SetLocationEnabledByUser(true);

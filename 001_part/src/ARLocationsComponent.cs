@@ -302,6 +302,8 @@ public class ARLocationsComponent : BaseComponent
                 arMessageToggleAnimation.UpdateGPSMessageSize();
                 arMessageToggleAnimation.OnGPSEnable();
                 gpsDisabledMessageDisplayed = false;
+                // The service that failed while location was off is started again.
+                GPSServiceController.SubscribeToLocation(guid + ":compass");
             }
 
             // Time since the last easing reset. It drives both the easing and the missing-sensor

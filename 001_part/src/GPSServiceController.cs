@@ -35,7 +35,7 @@ public class GPSServiceController : MonoBehaviour
 			instance = new GameObject("GPSServiceController").AddComponent<GPSServiceController>();
 			DontDestroyOnLoad(instance.gameObject);
 		}
-		if (Input.location.status == LocationServiceStatus.Stopped)
+		if (Input.location.status == LocationServiceStatus.Stopped || Input.location.status == LocationServiceStatus.Failed)
 		{
 			Input.location.Start();
 		}
