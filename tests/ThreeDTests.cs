@@ -84,6 +84,25 @@ public class ThreeDTests : EngineTest
     }
 
     [Fact]
+    public void WithGyroscopeButNoCompassCorrectionTheModelTurnsWithTheDevice()
+    {
+        SystemInfo.SetSensorSupport(true, false, true);
+        ThreeDViewComponent view = New3DView(true, null);
+        view.manualRotation = ThreeDViewComponent.Direction.BOTH;
+        Frames(1);
+
+        Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 30f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
+        Frames(2);
+        Assert.InRange(Quaternion.Angle(view.container3D.transform.localRotation, Quaternion.Inverse(Quaternion.Euler(-20f, 30f, 0f))), 0f, 0.5f);
+
+        // Turned 60 degrees to the right, the tilt kept.
+        Input.SetGyro(PhoneAttitude(Quaternion.Euler(-20f, 90f, 0f)), Vector3.zero, Vector3.down, Vector3.zero);
+        Frames(1);
+        Assert.InRange(Quaternion.Angle(view.container3D.transform.localRotation, Quaternion.Inverse(Quaternion.Euler(-20f, 90f, 0f))), 0f, 0.5f);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void Dragging360ViewTurnsTheViewStopsTiltingAt85DegreesAndTapsReachHotspots()
     {
         GameObject hotspot;

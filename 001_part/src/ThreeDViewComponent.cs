@@ -862,7 +862,7 @@ public class ThreeDViewComponent : BaseComponent
             gyroscopeService.useOwnTransform = true;
             gyroscopeService.tryToUseGyroscope = true;
             gyroscopeService.useCompassCorrection = tryToUseCompassCorrection;
-            gyroscopeService.allowGyroscopeWithoutCompass = tryToUseCompassCorrection;
+            gyroscopeService.allowGyroscopeWithoutCompass = true;
             gyroscopeService.tryToUseAccelerometer = true;
 
             // The gyroscope axis is locked only when manual rotation allows exactly one direction.
