@@ -62,6 +62,22 @@ public class ThreeDTests : EngineTest
     }
 
     [Fact]
+    public void MeshActionsHideAndShowTheirPartAndRaiseTheMatchingEvent()
+    {
+        ThreeDViewComponent view = New3DView(false, null, parts: 2);
+        Frames(1);
+        List<string> events = RecordEvents(view, "Hidden Mesh #2", "Shown Mesh #2");
+        Renderer second = view.threeDObjectRenderers[1];
+
+        view.FireAction("Hide Mesh #2");
+        Assert.False(second.enabled);
+        view.FireAction("Show Mesh #2");
+        Assert.True(second.enabled);
+        Assert.Equal(new[] { "Hidden Mesh #2", "Shown Mesh #2" }, events);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void WithGyroscopeAndCompassTheModelTurnsAgainstTheDevice()
     {
         SystemInfo.SetSensorSupport(true, false, true);
@@ -256,12 +272,19 @@ public class ThreeDTests : EngineTest
         Assert.Equal(new Vector2(0.5f, 0.5f), anim.mainImage.tiling);
         Assert.Equal(new Vector2(0.5f, 0.5f), anim.mainImage.offset);   // top right
         Frames(70);
-        Assert.Equal(new[] { 2, 3, 4 }, frames.GetRange(0, 3));
+        Assert.Equal(new[] { 2, 3, 4 }, frames);                        // the last of 4, none past it
+        Assert.Equal(4, anim.activeFrame);
         Assert.Equal(new Vector2(0.5f, 0f), anim.mainImage.offset);     // bottom right
         Assert.Equal(1, finished);
         Assert.False(anim.isPlaying);
         Assert.Equal(new[] { 1, 2, 3 }, access.GetRange(0, 3));   // visited, playing, completed
 
+        frames.Clear();
+        anim.FireAction("Play Reverse");
+        Frames(90);
+        Assert.Equal(new[] { 3, 2, 1 }, frames);                        // back to the first, none before it
+        Assert.Equal(1, anim.activeFrame);
+        Assert.Equal(2, finished);
         Assert.Empty(exceptions);
     }
 
@@ -380,8 +403,8 @@ public class ThreeDTests : EngineTest
 
     /// <summary>The 3D view prefab on the open page, in layer 0 as the editor places it
     /// (LayerManager: z -1500): the picture it renders to, and far off the page its camera, light,
-    /// model container with the model and the model's touch map.</summary>
-    private static ThreeDViewComponent New3DView(bool gyroscope, List<int> access)
+    /// model container with the model (of the given parts) and the model's touch map.</summary>
+    private static ThreeDViewComponent New3DView(bool gyroscope, List<int> access, int parts = 1)
     {
         GameObject go = OnPage("3DView");
         go.transform.localPosition = new Vector3(0, 0, -1500);
@@ -392,7 +415,9 @@ public class ThreeDTests : EngineTest
         view.container3D.transform.localPosition = new Vector3(10000, 0, 0);
         GameObject model = Child(view.container3D.transform, "Model");
         model.AddComponent<MeshRenderer>();
+        for (int i = 2; i <= parts; i++) Child<MeshRenderer>(model.transform, "Part" + i);
         view.threeDObject = model;
+        view.threeDObjectRenderers = model.GetComponentsInChildren<Renderer>(true);
         TouchMapComponent map = Child<TouchMapComponent>(view.container3D.transform, "TouchMap");
         map.mainImage = Quad(map.transform, "Image_mainImage");
         map.mainImage.gameObject.AddComponent<BoxCollider>();

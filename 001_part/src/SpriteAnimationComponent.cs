@@ -433,6 +433,7 @@ public class SpriteAnimationComponent : BaseComponent
 			else if (animationIndex == spriteNumber)
 			{
 				// we are now at the end of the animation
+				keepCount = false;
                 TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
@@ -456,6 +457,7 @@ public class SpriteAnimationComponent : BaseComponent
 			else if (animationIndex == -1)
 			{
 				// we are now at the beginning of the animation
+				keepCount = false;
                 TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				if (isPlaying == true)
 				{
@@ -469,12 +471,12 @@ public class SpriteAnimationComponent : BaseComponent
 				keepCount = false;
 			}
 		}
-		// activeFrame is 1-based, while animationIndex is 0-based.
-		activeFrame = animationIndex + 1;
 		
 		
 		if(keepCount)
 		{
+			// activeFrame is 1-based, while animationIndex is 0-based.
+			activeFrame = animationIndex + 1;
 			UpdateSprite(); // set the new image in the main image
 			RaiseEvent(evChangedFrame); // send the changedFrameEvent to whoever is listening
 			RaiseEvent(changedFrameInvoker);

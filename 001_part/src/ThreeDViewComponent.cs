@@ -157,12 +157,8 @@ public class ThreeDViewComponent : BaseComponent
                                   acHideMesh = "Hide Mesh",
                                   acGoToSnapshot = "Go To Snapshot";
 
-    /// <summary>
-    /// evMeshShown holds "Hidden Mesh" and evMeshHidden holds "Shown Mesh". The names raised by
-    /// ShowMesh and HideMesh follow these strings as written.
-    /// </summary>
-    public static readonly string evMeshShown = "Hidden Mesh",
-                                  evMeshHidden = "Shown Mesh",
+    public static readonly string evMeshShown = "Shown Mesh",
+                                  evMeshHidden = "Hidden Mesh",
                                   evGoneToSnapshot = "Gone To Snapshot";
 
     public override string identifier
