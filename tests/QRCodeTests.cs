@@ -100,6 +100,22 @@ public class QRCodeTests : EngineTest
         Assert.Empty(exceptions);
     }
 
+    [Fact]
+    public void AReaderPageLeftBeforeItsCameraStartsIsForgotten()
+    {
+        // A book that keeps only the open page loaded: leaving a page unloads it.
+        OpenPage(content: CopySampleContent(master => master.Replace("<PageCacheSize>3<", "<PageCacheSize>1<")));
+        QRCodeReaderComponent reader = PlaceReader(QRCodeStringTarget.URL);
+        Frames(10);
+        Assert.Equal(CameraServiceStatus.INITIALIZING, DeviceCameraService.status);
+
+        // Left before the camera's 1.5 s start delay is over.
+        Assert.True(Start.Open(SecondPage, 600));
+        Assert.True(reader == null);
+        Frames(120);
+        Assert.Empty(exceptions);
+    }
+
     [Theory]
     [InlineData("unify://book?URL=DEMO/PKG1/CH1/L1/2", true)]
     [InlineData("https://elsewhere.org/", false)]

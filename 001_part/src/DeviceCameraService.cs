@@ -255,6 +255,7 @@ public class DeviceCameraService : MonoBehaviour {
     /// </summary>
     void OnDisable() {
 		Unsubscribe();
+		OnRunEvent -= OnRunCamera;
 		targetRawImageObject.texture = null;
 		targetRawImageObject.color = new Color(0.74f, 0.74f, 0.74f);
 		firstTimeSetup = false;
@@ -330,7 +331,9 @@ public class DeviceCameraService : MonoBehaviour {
 			UnifyDebugger.Log("Camera service is not available.");
 		}
 		else if(status != CameraServiceStatus.RUNNING) {
-			// Setup waits for the camera to run. The handler removes itself after the first call.
+			// Setup waits for the camera to run. The handler is attached once, removes itself after
+			// the first call and is removed on disable.
+			OnRunEvent -= OnRunCamera;
 			OnRunEvent += OnRunCamera;
 		}
 		else {
