@@ -112,11 +112,11 @@ public class DownloadItem : EqualityComparer<DownloadItem>
 		
 		if (obj.type == ItemType.Video)
 		{
-			hash = Convert.ToInt32(HashUtil.CalculateCRC32(obj.videoHash));
+			hash = HashUtil.CalculateCRC32(obj.videoHash);
 		}
 		else
 		{
-			hash = Convert.ToInt32(HashUtil.CalculateCRC32(obj.contentId));
+			hash = HashUtil.CalculateCRC32(obj.contentId);
 		}
 		
 		return hash;

@@ -163,15 +163,15 @@ public class SuperTriggerActionTree {
 			return null;
 		}
 
-        // String results that form a valid expression are evaluated; an evaluation error string
-        // replaces the result.
+        // String results that form a valid expression are replaced by their evaluated value; a
+        // failed or empty evaluation leaves them as they are.
         if (result is string) {
             string resultStr = result.ToString();
             if (ExpressionEvaluator.instance != null && ExpressionEvaluator.instance.IsValidExpression(resultStr)) {
-                string error = string.Empty;
-                ExpressionEvaluator.instance.Evaluate(resultStr, out error);
-                if (!string.IsNullOrEmpty(error)) {
-                    result = error;
+                string evaluated = string.Empty;
+                ExpressionEvaluator.instance.Evaluate(resultStr, out evaluated);
+                if (!string.IsNullOrEmpty(evaluated)) {
+                    result = evaluated;
                 }
             }
         }

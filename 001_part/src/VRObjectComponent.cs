@@ -639,7 +639,7 @@ public class VRObjectComponent : BaseComponent
 		base.Reset();
 		this.spriteAnimation.Reset();
 		UpdateCollider();
-		// Grouped components use the unlit effect and are masked by the first group's MaskWindow.
+		// Grouped components use the mask effect and are clipped by the first group's MaskWindow.
 		this.arrowLeft.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
 		this.arrowRight.SetEffects(isGrouped ? Image3D.EfxType.MASK : Image3D.EfxType.ALPHA);
 		if (isGrouped)

@@ -361,7 +361,6 @@ public class DataSetLoader : MonoBehaviour
 			currentCameraDeviceMode = CameraDevice.CameraDeviceMode.MODE_DEFAULT;
 			break;
 		case VuforiaComponent.CameraDeviceMode.QUALITY:
-			// The 50 FPS option maps to the quality-optimised video mode.
 			currentCameraDeviceMode = CameraDevice.CameraDeviceMode.MODE_OPTIMIZE_QUALITY;
 			break;
 		case VuforiaComponent.CameraDeviceMode.SPEED:
