@@ -157,12 +157,8 @@ public class ThreeDViewComponent : BaseComponent
                                   acHideMesh = "Hide Mesh",
                                   acGoToSnapshot = "Go To Snapshot";
 
-    /// <summary>
-    /// evMeshShown holds "Hidden Mesh" and evMeshHidden holds "Shown Mesh". The names raised by
-    /// ShowMesh and HideMesh follow these strings as written.
-    /// </summary>
-    public static readonly string evMeshShown = "Hidden Mesh",
-                                  evMeshHidden = "Shown Mesh",
+    public static readonly string evMeshShown = "Shown Mesh",
+                                  evMeshHidden = "Hidden Mesh",
                                   evGoneToSnapshot = "Gone To Snapshot";
 
     public override string identifier
@@ -862,7 +858,7 @@ public class ThreeDViewComponent : BaseComponent
             gyroscopeService.useOwnTransform = true;
             gyroscopeService.tryToUseGyroscope = true;
             gyroscopeService.useCompassCorrection = tryToUseCompassCorrection;
-            gyroscopeService.allowGyroscopeWithoutCompass = tryToUseCompassCorrection;
+            gyroscopeService.allowGyroscopeWithoutCompass = true;
             gyroscopeService.tryToUseAccelerometer = true;
 
             // The gyroscope axis is locked only when manual rotation allows exactly one direction.
