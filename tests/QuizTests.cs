@@ -1,10 +1,17 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+/// <summary>
+/// C1: quizzes placed in the first page's bundle of the sample book, with their groups in the
+/// book's Resources (QuizGroups), answered by clicking their toggles on the page the start opened,
+/// and kept in answers.xml across reopening the page and restarting on the same persistent folder.
+/// </summary>
 public class QuizTests : EngineTest
 {
     const string QuizGuid = "quiz-1";
@@ -13,12 +20,18 @@ public class QuizTests : EngineTest
     const string Csv = "tags,level,question,right,a1,a2,a3\n"
         + "geo,1,\"Capital of France, \"\"the city of light\"\"?\",2,Lyon,Paris,Nice\n";
 
+    const string Groups = "<groups>"
+        + "<group id=\"G1\" guid=\"g1\" passScore=\"0.5\"><guid weight=\"1\">" + QuizGuid + "</guid></group>"
+        + "<group id=\"G2\" guid=\"g2\" passScore=\"0.5\"><guid weight=\"1\">quiz-a</guid><guid weight=\"1\">quiz-b</guid></group>"
+        + "</groups>";
+
     readonly List<string> raised = new List<string>();
+    readonly List<string> exceptions;
 
     public QuizTests()
     {
-        OpenPackageWithQuizGroups(
-            "<groups><group id=\"G1\" guid=\"g1\" passScore=\"0.5\"><guid weight=\"1\">" + QuizGuid + "</guid></group></groups>");
+        Application.LastOpenedURL.Clear();
+        exceptions = RecordLog(LogType.Exception);
     }
 
     public override void Dispose()
@@ -27,16 +40,21 @@ public class QuizTests : EngineTest
         base.Dispose();
     }
 
+    string Persistent
+    {
+        get { return Path.Combine(folder, "Persistent"); }
+    }
+
     string AnswersXml
     {
-        get { return Application.persistentDataPath + "/UserData/PKG1/QuizesAndQuestions/answers.xml"; }
+        get { return Persistent + "/UserData/PKG1/QuizesAndQuestions/answers.xml"; }
     }
 
     [Fact]
     public void CsvQuizAnsweredByTouchIsScoredSavedAndLocked()
     {
-        GameObject root = new GameObject("MasterRoot(Clone)");
-        QuizComponent quiz = OpenPage(root, autoCompleteGroup: true);
+        StartBook(page => CsvQuiz(page.transform, QuizGuid, "G1", Csv, autoCompleteGroup: true));
+        QuizComponent quiz = Live(QuizGuid);
         Assert.Equal("Capital of France, \"the city of light\"?", quiz.QuestionText);
         Assert.Equal(new[] { "Lyon", "Paris", "Nice" }, quiz.AnswerOptions.Select(a => a.answerText));
 
@@ -48,85 +66,214 @@ public class QuizTests : EngineTest
         Assert.Equal("1 / 1", quiz.QuizGroupScoreFormatted);
         Assert.All(quiz.AnswerOptions, a => Assert.False(a.myToggle.interactable));
 
-        XmlDocument doc = new XmlDocument();
-        doc.Load(AnswersXml);
-        XmlNode group = doc.SelectSingleNode("/Questions[@pkg='PKG1']/Group[@name='G1']");
+        XmlNode group = SavedGroup("G1");
         Assert.Equal("True", group.Attributes["locked"].Value);
         XmlNode saved = group.SelectSingleNode("Quiz[@guid='" + QuizGuid + "']");
         Assert.Equal("CORRECT", saved.Attributes["state"].Value);
         Assert.Equal("010", saved.SelectSingleNode("Answers").InnerText);
         Assert.Equal("111", saved.SelectSingleNode("Results").InnerText);
+        Assert.Empty(exceptions);
     }
 
     [Theory]
     [InlineData(QuizGuid)]
     [InlineData("ungrouped-quiz")]
-    public void SavedAnswerIsRestoredAndLockedOnReload(string guid)
+    public void SavedAnswerIsRestoredAndLockedOnReopenAndRestart(string guid)
     {
-        GameObject root = new GameObject("MasterRoot(Clone)");
-        QuizComponent first = OpenPage(root, autoCompleteGroup: false, guid: guid);
+        Action<GameObject> fill = page => CsvQuiz(page.transform, guid, guid == QuizGuid ? "G1" : "None", Csv, autoCompleteGroup: false);
+        StartBook(fill);
+        QuizComponent first = Live(guid);
         Click(first.AnswerOptions[0].myToggle);
         Assert.Equal(QuizComponent.QuizState.INCORRECT, first.state);
         Assert.True(first.AnswerOptions[2].myToggle.interactable);
 
-        Object.Destroy(first.transform.parent.gameObject);
-        Frames(1);
-        QuizComponent again = OpenPage(root, autoCompleteGroup: false, guid: guid);
+        Reopen();
+        Assert.Equal(QuizComponent.QuizState.INCORRECT, Live(guid).state);
+        StartBook(fill);
+        AssertRestoredWrong(Live(guid));
+        Assert.Empty(exceptions);
+    }
 
+    static void AssertRestoredWrong(QuizComponent again)
+    {
         Assert.Equal(QuizComponent.QuizState.INCORRECT, again.state);
         Assert.True(again.AnswerOptions[0].myToggle.isOn);
         Assert.All(again.AnswerOptions, a => Assert.False(a.myToggle.interactable));
     }
 
     [Fact]
+    public void APartlyAnsweredGroupIsFinishedAfterReopeningAndRestartingAndThenLocks()
+    {
+        Action<GameObject> fill = page =>
+        {
+            OutcomeTriggers(CsvQuiz(page.transform, "quiz-a", "G2", Csv, autoCompleteGroup: true));
+            CsvQuiz(page.transform, "quiz-b", "G2", Csv, autoCompleteGroup: true);
+        };
+        StartBook(fill);
+        Click(Live("quiz-b").AnswerOptions[1].myToggle);
+
+        // Reopened and restarted, the answered quiz comes back locked; the group is neither
+        // locked nor scored, and its other quiz can still be answered.
+        Reopen();
+        StartBook(fill);
+        Frames(2);
+        QuizComponent a = Live("quiz-a"), b = Live("quiz-b");
+        Assert.Equal(QuizComponent.QuizState.CORRECT, b.state);
+        Assert.True(b.AnswerOptions[1].myToggle.isOn);
+        Assert.All(b.AnswerOptions, o => Assert.False(o.myToggle.interactable));
+        Assert.Equal(QuizComponent.QuizState.UNANSWERED, a.state);
+        Assert.All(a.AnswerOptions, o => Assert.True(o.myToggle.interactable));
+        Assert.Empty(Application.LastOpenedURL);
+        XmlNode group = SavedGroup("G2");
+        Assert.Equal("False", group.Attributes["locked"].Value);
+        Assert.Null(group.SelectSingleNode("Quiz[@guid='quiz-a']"));
+
+        RecordEvents(raised, b, QuizComponent.evGroupComplete);
+        Click(a.AnswerOptions[1].myToggle);
+        Frames(2);
+
+        Assert.Contains(QuizComponent.evGroupComplete, raised);
+        Assert.Equal(new[] { "http://example.test/aced" }, Application.LastOpenedURL);
+        Assert.All(a.AnswerOptions, o => Assert.False(o.myToggle.interactable));
+        group = SavedGroup("G2");
+        Assert.Equal("True", group.Attributes["locked"].Value);
+        Assert.Equal(new[] { "CORRECT", "CORRECT" }, group.SelectNodes("Quiz").Cast<XmlNode>().Select(q => q.Attributes["state"].Value));
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void AQuestionBankBringsBackTheAnsweredRowWithItsAnswer()
+    {
+        // Three rows that differ in where the right answer is and in their level.
+        const string bank = "tags,level,question,right,a1,a2,a3\n"
+            + "m,1,How much is 2+2?,1,4,5,6\n"
+            + "m,2,How much is 2+3?,2,4,5,6\n"
+            + "m,3,How much is 2+4?,3,4,5,6\n";
+        Action<GameObject> fill = page => CsvQuiz(page.transform, "bank", "None", bank, autoCompleteGroup: false);
+        StartBook(fill);
+        QuizComponent quiz = Live("bank");
+        string drawn = quiz.QuestionText;
+        int right = quiz.AnswerOptions.FindIndex(o => o.isCorrect);
+        Click(quiz.AnswerOptions[right].myToggle);
+        Assert.Equal(QuizComponent.QuizState.CORRECT, quiz.state);
+
+        // Each run draws a row again; the answered one comes back with its answer.
+        for (int i = 0; i < 5; i++)
+        {
+            StartBook(fill);
+            quiz = Live("bank");
+            Assert.Equal(drawn, quiz.QuestionText);
+            Assert.Equal(QuizComponent.QuizState.CORRECT, quiz.state);
+            Assert.True(quiz.AnswerOptions[right].myToggle.isOn);
+            Assert.True(quiz.IsAnswerCorrect());
+        }
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void CsvRowsKeepQuotedSeparatorsAndDropHeaderShortAndBlankRows()
     {
-        Assert.Equal(',', CsvParser.DetectSeparator("\"a;b;c\",x,y\nq;w;e;r;t"));
-
-        QuizContent line = QuizContent.ParseLine("Math-Easy;2;\"Is 1;2 a pair?\";1;\"Yes, \"\"sure\"\"\";No", ';', '"');
-        Assert.Equal(new[] { "math", "easy" }, line.tags);
-        Assert.Equal(QuizComponent.DifficultyLevel.MEDIUM, line.difficultyLevel);
-        Assert.Equal("Is 1;2 a pair?", line.question);
-        Assert.Equal(new[] { 1 }, line.rightAnswerIndices);
-        Assert.Equal(new[] { "Yes, \"sure\"", "No" }, line.answers);
-        Assert.Null(QuizContent.ParseLine("a;1;q;1", ';', '"'));
-
-        TextAsset csv = new TextAsset("tags;level;question;right;a1\r\n"
+        // The bank as the editor leaves it, with the separator it detected.
+        const string bank = "tags;level;question;right;a1\r\n"
+            + "Math-Easy;2;\"Is 1;2 a pair?\";1;\"Yes, \"\"sure\"\"\";No\r\n"
             + "t;1;\"Two\r\nlines\";1;x;;y\r\n"
             + "t;1;short;1\r\n"
             + "t;1;  ;1;x\r\n"
-            + "u;3;Last;2;a;b\r\n");
-        List<QuizContent> rows = QuizContent.ReadQuizesContents(csv, ';', '"', new[] { 0 });
-        Assert.Equal(new[] { "Two\r\nlines", "Last" }, rows.Select(r => r.question));
-        Assert.Equal(new[] { "x", "y" }, rows[0].answers);
-        Assert.Equal(QuizComponent.DifficultyLevel.HARD, rows[1].difficultyLevel);
+            + "u;3;Last;2;a;b\r\n";
+        StartBook(page => CsvQuiz(page.transform, "csv", "None", bank, autoCompleteGroup: false).separator = ';');
+        QuizComponent quiz = Live("csv");
+
+        List<QuizContent> rows = quiz.quizesCsv;
+        Assert.Equal(new[] { "Is 1;2 a pair?", "Two\r\nlines", "Last" }, rows.Select(r => r.question));
+        Assert.Equal(new[] { "math", "easy" }, rows[0].tags);
+        Assert.Equal(QuizComponent.DifficultyLevel.MEDIUM, rows[0].difficultyLevel);
+        Assert.Equal(new[] { 1 }, rows[0].rightAnswerIndices);
+        Assert.Equal(new[] { "Yes, \"sure\"", "No" }, rows[0].answers);
+        Assert.Equal(new[] { "x", "y" }, rows[1].answers);
+        Assert.Equal(QuizComponent.DifficultyLevel.HARD, rows[2].difficultyLevel);
+        Assert.Contains(quiz.QuestionText, rows.Select(r => r.question));
+
+        // A new CSV given to the quiz has its separator detected from its first line, outside quotes.
+        quiz.csvAsset = new TextAsset("\"a;b;c\",x,y\nq;w;e;r;t");
+        Assert.Equal(',', quiz.separator);
+        Assert.Empty(exceptions);
     }
 
-    // The page as its bundle holds it: a CSV quiz under the page (in group G1 when its guid is listed
-    // there, else in none), instantiated under the master root, then started.
-    QuizComponent OpenPage(GameObject root, bool autoCompleteGroup, string guid = QuizGuid)
+    /// <summary>Starts the sample book on the test's persistent folder (a new run: the quiz groups
+    /// are read again from its Resources) with the first page's bundle holding what fill places,
+    /// runs until that page is open and records the events of its quizzes.</summary>
+    void StartBook(Action<GameObject> fill)
+    {
+        ClosePackageAndQuizGroups();
+        Start.Build(Start.DefaultContentFolder, Persistent);
+        Resources.Register("QuizGroups", new TextAsset(Groups));
+        RegisterFirstPageBundle(fill);
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        RecordOpenQuizzes();
+    }
+
+    /// <summary>Opens the second page and the first again.</summary>
+    static void Reopen()
+    {
+        Assert.True(Start.Open(SecondPage, 300));
+        Assert.True(Start.Open(FirstPage, 300));
+    }
+
+    void RecordOpenQuizzes()
+    {
+        foreach (QuizComponent quiz in AppController.CurrentPage.PageTransform.GetComponentsInChildren<QuizComponent>(true))
+            RecordEvents(raised, quiz, QuizComponent.evAnswerCorrect, QuizComponent.evAnswerWrong, QuizComponent.evGroupAced);
+    }
+
+    /// <summary>The quiz of this guid on the open page (the page's clone of the bundle).</summary>
+    static QuizComponent Live(string guid)
+    {
+        return AppController.CurrentPage.PageTransform.GetComponentsInChildren<QuizComponent>(true).Single(q => q.guid == guid);
+    }
+
+    XmlNode SavedGroup(string name)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.Load(AnswersXml);
+        return doc.SelectSingleNode("/Questions[@pkg='PKG1']/Group[@name='" + name + "']");
+    }
+
+    /// <summary>Triggers on the quiz's group outcome events, each opening a URL that names it, as
+    /// a book's triggers would react to them from the moment the page is loaded.</summary>
+    static void OutcomeTriggers(QuizComponent quiz)
+    {
+        string[][] outcomes =
+        {
+            new[] { QuizComponent.evGroupAced, "aced" },
+            new[] { QuizComponent.evGroupPassed, "passed" },
+            new[] { QuizComponent.evGroupFailed, "failed" },
+        };
+        foreach (string[] outcome in outcomes)
+        {
+            TriggerBehaviour trigger = quiz.gameObject.AddComponent<TriggerBehaviour>();
+            trigger.SetURL("http://example.test/" + outcome[1]);
+            trigger.eventSource = quiz;
+            trigger.eventKey = outcome[0];
+        }
+    }
+
+    /// <summary>A CSV quiz as the editor leaves it on a page: its canvas, question text and answer
+    /// toggle prefab, and the group it was put in ("None" for none; at Start the quiz takes the
+    /// group that lists its guid in QuizGroups).</summary>
+    internal static QuizComponent CsvQuiz(Transform page, string guid, string groupId, string csv, bool autoCompleteGroup)
     {
         GameObject toggle = EngineHost.BuildPrefab(BuildAnswerToggle);
-        GameObject pagePrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject page = new GameObject("PageV");
-            GameObject go = UiChild(page.transform, "Quiz");
-            QuizComponent q = go.AddComponent<QuizComponent>();
-            q.myCanvas = go.AddComponent<Canvas>();
-            q.questionText = UiChild(go.transform, "Question").AddComponent<Text>();
-            q.answerPrefab = toggle.GetComponent<Toggle>();
-            q.populateType = QuizComponent.QuizPopulateType.CSV;
-            SetField(q, "_csvAsset", new TextAsset(Csv));
-            q.guid = guid;
-            q.groupId = guid == QuizGuid ? "G1" : "None";
-            q.autoCompleteGroup = autoCompleteGroup;
-            return page;
-        });
-        GameObject live = Object.Instantiate(pagePrefab, root.transform);
-        QuizComponent quiz = live.GetComponentInChildren<QuizComponent>();
-        RecordEvents(raised, quiz, QuizComponent.evAnswerCorrect, QuizComponent.evAnswerWrong, QuizComponent.evGroupAced);
-        Frames(1);
-        return quiz;
+        GameObject go = UiChild(page, "Quiz " + guid);
+        QuizComponent q = go.AddComponent<QuizComponent>();
+        q.myCanvas = go.AddComponent<Canvas>();
+        q.questionText = UiChild(go.transform, "Question").AddComponent<Text>();
+        q.answerPrefab = toggle.GetComponent<Toggle>();
+        q.populateType = QuizComponent.QuizPopulateType.CSV;
+        SetField(q, "_csvAsset", new TextAsset(csv));
+        q.guid = guid;
+        q.groupId = groupId;
+        q.autoCompleteGroup = autoCompleteGroup;
+        return q;
     }
 
     static GameObject BuildAnswerToggle()

@@ -999,15 +999,12 @@ public class QuizComponent : BaseComponent
         // and looks up the group by groupId.
         myGroup = QuizGroupsManager.instance.GetQuizGroup(guid);
         UnifyDebugger.Log("QuizComponent.Start(): (myGroup == null) ? " + (myGroup == null));
+        // Quizzes without a group are stored under the group name "default".
         groupId = (myGroup == null) ? "default" : myGroup.id;
         LoadXML();
 
-        // Quizzes without a group are stored under the group name "default".
-        if (myGroup == null) groupId = "default";
-        else
+        if (myGroup != null)
         {
-            groupId = myGroup.id;
-
             // A group restored as locked locks this quiz straight away, before any answer state is
             // shown as editable.
             if ( myGroup.locked ) 
@@ -1842,6 +1839,11 @@ public class QuizComponent : BaseComponent
             XmlNode quizNode = groupNode.SelectSingleNode("./Quiz[@guid=\"" + guid.ToString() + "\"]");
             if (quizNode != null)
             {
+                // A CSV bank draws a row on each opening: the row that the saved Template and
+                // Difficulty fit is loaded again, so the saved answer goes back on its own options.
+                if (populateType == QuizPopulateType.CSV)
+                    LoadQuiz(quizesCsv.Find(q => q.difficultyLevel.ToString() == quizNode.SelectSingleNode("./Difficulty").InnerText
+                        && string.Concat(q.answers.Select((a, i) => q.rightAnswerIndices.Contains(i + 1) ? "1" : "0")) == quizNode.SelectSingleNode("./Template").InnerText));
                 XmlNode answerNode = quizNode.SelectSingleNode("./Answers");
                 if (answerNode != null)
                 {
@@ -1866,12 +1868,17 @@ public class QuizComponent : BaseComponent
                     if (string.Equals(stateNode.Value, QuizState.CORRECT.ToString()))
                     {
                         state = QuizState.CORRECT;
-                        LockAnswers();
                     }
                     if (string.Equals(stateNode.Value, QuizState.INCORRECT.ToString()))
                     {
                         state = QuizState.INCORRECT;
-                        LockAnswers();
+                    }
+                    // An answered quiz comes back locked. In a group only its toggles lock: the group
+                    // is locked and scored when it is complete or by its Lock action.
+                    if (state != QuizState.UNANSWERED)
+                    {
+                        if (myGroup == null) LockAnswers();
+                        else foreach (QuizAnswer answer in AnswerOptions) answer.myToggle.interactable = false;
                     }
                 }
             }
