@@ -1,30 +1,44 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// J10 exercises and activities: ExerciseBehaviour on page components, scored and kept by
-// ActivityController/ActivityXML in <persistentDataPath>/UserData/<prefix>/Activities/Activities.xml,
-// seeded from the Resources Activities.xml that the authoring editor writes.
+// J10 exercises and activities: ExerciseBehaviour on components in the first page's bundle of the
+// sample book, scored and kept by ActivityController/ActivityXML in
+// <persistentDataPath>/UserData/<prefix>/Activities/Activities.xml, seeded from the Resources
+// Activities.xml that the authoring editor writes.
 public class ExerciseTests : EngineTest
 {
+    readonly List<string> exceptions;
+
     public ExerciseTests()
     {
         ExerciseBehaviour.initializedFromResourcesFolder = false;
+        exceptions = RecordLog(LogType.Exception);
+    }
+
+    string Persistent
+    {
+        get { return Path.Combine(folder, "Persistent"); }
     }
 
     [Fact]
     public void AnAnsweredAndCommittedExerciseIsScoredSavedToActivitiesXmlAndRestoresLocked()
     {
-        string persistent = Path.Combine(folder, "Persistent");
-        StartBook(persistent);
-        ExerciseBehaviour exercise = UnityEngine.Object.FindObjectOfType<ExerciseBehaviour>();
+        string activities = ActivitiesXml(new[] { Activity("Default") }, Exercise("q1"));
+        StartBook(activities, "q1");
+        ExerciseBehaviour exercise = Live("q1");
+        List<string> raised = RecordEvents(exercise, "Exercise Confirmed");
 
         exercise.AnswerRight();
         exercise.Commit();
 
+        Assert.Equal(new[] { "Exercise Confirmed" }, raised);
         XmlDocument saved = new XmlDocument();
-        saved.Load(Path.Combine(persistent, "UserData", "PKG1", "Activities", "Activities.xml"));
+        saved.Load(Path.Combine(Persistent, "UserData", "PKG1", "Activities", "Activities.xml"));
         XmlNode activity = saved.SelectSingleNode("/ActivityController/Activities/Activity[activityName='Default']");
         Assert.Equal("2", activity["Score"].InnerText);
         Assert.Equal("True", activity["Passed"].InnerText);
@@ -35,51 +49,52 @@ public class ExerciseTests : EngineTest
         Assert.Equal("True", status["IsLocked"].InnerText);
 
         // The next run of the app opens the page again: the exercise comes back committed and locked.
-        StartBook(persistent);
-        exercise = UnityEngine.Object.FindObjectOfType<ExerciseBehaviour>();
+        StartBook(activities, "q1");
+        exercise = Live("q1");
         Assert.True(exercise.IsCommitted);
         Assert.True(exercise.IsLocked);
         exercise.AnswerWrong();
         Assert.Equal(ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT, exercise.currentState);
         Assert.Equal("2", exercise.ActvityScore);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void ScoresAddTheWeightOfEachAnswerAndPassingIsAFractionOfTheRightTotal()
     {
-        ActivityController controller = new ActivityController();
-        controller.Activities.Add(new Activity { activityName = "A", passingScore = 0.5f });
-        AddExercise(controller, "right", 2f, -1f, ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT);
-        AddExercise(controller, "wrong", 3f, -1f, ExerciseBehaviour.ExerciseState.ANSWEREDWRONG);
-        AddExercise(controller, "none", 1f, 0.5f, ExerciseBehaviour.ExerciseState.ANSWEREDNONE);
+        StartBook(ActivitiesXml(new[] { Activity("A") },
+            Exercise("right", "A", 2f, -1f, 0.5f), Exercise("wrong", "A", 3f, -1f, 0.5f), Exercise("none", "A", 1f, 0.5f, 0.5f)),
+            "right", "wrong", "none");
 
-        controller.updateActivity("A");
-        Activity activity = controller.FindActivityIn("A");
+        Live("right").AnswerRight();
+        Live("wrong").AnswerWrong();
+        Live("none").AnswerNone();
+        Activity activity = ActivityController.Load(true).FindActivityIn("A");
         Assert.Equal(1.5f, activity.Score);
         Assert.Equal(6f, activity.rightTotalScore);
         Assert.False(activity.Passed);
         Assert.True(activity.AllExercisesAnswered);
 
-        controller.FindExerciseIn("wrong").Status.currentState = ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT;
-        controller.FindExerciseIn("none").Status.currentState = ExerciseBehaviour.ExerciseState.UNANSWERED;
-        controller.updateActivity("A");
+        Live("wrong").AnswerRight();
+        Live("none").UnAnswer();
+        activity = ActivityController.Load(true).FindActivityIn("A");
         Assert.Equal(5f, activity.Score);
         Assert.True(activity.Passed);
         Assert.False(activity.Aced);
         Assert.False(activity.AllExercisesAnswered);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
     public void CommittingTheLastExerciseCompletesAnAutoCompleteActivityAndItsLockRefusesAnswers()
     {
-        Resources.Register("Activities", new TextAsset(ActivitiesXml(
-            "<autoComplete>True</autoComplete><lockAfterAllExercisesCommitted>True</lockAfterAllExercisesCommitted>",
-            Exercise("q1"), Exercise("q2"))));
-        ExerciseBehaviour first = Question("q1").GetComponent<ExerciseBehaviour>();
-        ExerciseBehaviour second = Question("q2").GetComponent<ExerciseBehaviour>();
+        StartBook(ActivitiesXml(new[] { Activity("Default",
+            "<autoComplete>True</autoComplete><lockAfterAllExercisesCommitted>True</lockAfterAllExercisesCommitted>") },
+            Exercise("q1"), Exercise("q2")), "q1", "q2");
+        ExerciseBehaviour first = Live("q1");
+        ExerciseBehaviour second = Live("q2");
         int passed = 0;
         second.ActivityPassedEvent += (s, e) => passed++;
-        Frames(1);
 
         first.AnswerRight();
         first.Commit();
@@ -95,54 +110,84 @@ public class ExerciseTests : EngineTest
         second.UnLockExercise();
         second.AnswerRight();
         Assert.Equal(ExerciseBehaviour.ExerciseState.ANSWEREDWRONG, second.currentState);
+        Assert.Empty(exceptions);
     }
 
-    /// <summary>Starts the sample book with the exercise page as the first page's bundle and the
-    /// Resources Activities.xml, and runs until the page is open.</summary>
-    void StartBook(string persistent)
+    [Fact]
+    public void ResettingAnActivityResetsItsOwnExercisesOnly()
     {
-        Start.Build(Start.DefaultContentFolder, persistent);
-        Resources.Register("Activities", new TextAsset(ActivitiesXml("", Exercise("q1"))));
-        RegisterFirstPageBundle(page => Question("q1").transform.SetParent(page.transform, false));
+        StartBook(ActivitiesXml(new[] { Activity("Default"), Activity("Other") }, Exercise("q1"), Exercise("q2", "Other")), "q1", "q2");
+        ExerciseBehaviour first = Live("q1");
+        ExerciseBehaviour other = Live("q2");
+        List<string> reset = RecordEvents(first, "Exercise Reseted");
+        RecordEvents(reset, other, "Exercise Reseted");
+        first.AnswerRight();
+        first.Commit();
+        other.AnswerRight();
+        other.Commit();
+
+        first.ResetActivity();
+
+        Assert.Equal(ExerciseBehaviour.ExerciseState.UNANSWERED, first.currentState);
+        Assert.False(first.IsCommitted);
+        Assert.Equal(ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT, other.currentState);
+        Assert.True(other.IsCommitted);
+        Assert.Single(reset);
+        ActivityController saved = ActivityController.Load(true);
+        Assert.Equal(ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT, saved.FindExerciseIn("q2").Status.currentState);
+        Assert.Equal(2f, saved.FindActivityIn("Other").Score);
+        Assert.Equal(0f, saved.FindActivityIn("Default").Score);
+        Assert.Empty(exceptions);
+    }
+
+    /// <summary>Starts the sample book on the test's persistent folder with the Resources
+    /// Activities.xml and the first page's bundle holding a question for each id, and runs until
+    /// the page is open.</summary>
+    void StartBook(string activitiesXml, params string[] ids)
+    {
+        Start.Build(Start.DefaultContentFolder, Persistent);
+        Resources.Register("Activities", new TextAsset(activitiesXml));
+        RegisterFirstPageBundle(page =>
+        {
+            for (int i = 0; i < ids.Length; i++)
+                Question(page.transform, ids[i], new Vector3(0f, 200f - 150f * i, 0f));
+        });
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
     }
 
-    /// <summary>A button component carrying an exercise, as the editor leaves it: the component's
-    /// guid is the exercise id.</summary>
-    static GameObject Question(string id)
+    /// <summary>The exercise of this id on the open page (the page's clone of the bundle).</summary>
+    static ExerciseBehaviour Live(string id)
     {
-        GameObject go = Inactive(id);
+        return AppController.CurrentPage.PageTransform.GetComponentsInChildren<ExerciseBehaviour>(true).Single(e => e.attributes.id == id);
+    }
+
+    /// <summary>A button component carrying an exercise, as the editor leaves it on a page: the
+    /// component's guid is the exercise id.</summary>
+    static void Question(Transform page, string id, Vector3 position)
+    {
+        GameObject go = Child(page, id);
+        go.transform.localPosition = position;
         AddEditorButton(go, id);
         ExerciseBehaviour exercise = go.AddComponent<ExerciseBehaviour>();
         exercise.attributes = new ExerciseBehaviour.ExerciseAttributes(id, id);
-        go.SetActive(true);
-        return go;
     }
 
-    static string Exercise(string id)
+    static string Exercise(string id, string activity = "Default", float right = 2f, float wrong = 0f, float unanswer = 0f)
     {
-        return "<Exercise><Attribute><id>" + id + "</id><identifier>" + id + "</identifier><weightRight>2</weightRight>" +
-            "<weightWrong>0</weightWrong><weightUnanswer>0</weightUnanswer><lockOnCommit>True</lockOnCommit>" +
-            "<lockOnAnswer>False</lockOnAnswer><autoComplete>False</autoComplete><activity>Default</activity></Attribute>" +
+        return "<Exercise><Attribute><id>" + id + "</id><identifier>" + id + "</identifier><weightRight>" + right + "</weightRight>" +
+            "<weightWrong>" + wrong + "</weightWrong><weightUnanswer>" + unanswer + "</weightUnanswer><lockOnCommit>True</lockOnCommit>" +
+            "<lockOnAnswer>False</lockOnAnswer><autoComplete>False</autoComplete><activity>" + activity + "</activity></Attribute>" +
             "<Status><currentState>UNANSWERED</currentState><IsLocked>False</IsLocked><IsCommitted>False</IsCommitted></Status></Exercise>";
     }
 
-    static string ActivitiesXml(string activitySettings, params string[] exercises)
+    static string Activity(string name, string settings = "")
     {
-        return "<ActivityController><Exercises>" + string.Concat(exercises) + "</Exercises><Activities><Activity>" +
-            "<activityName>Default</activityName><passingScore>0.5</passingScore>" + activitySettings +
-            "</Activity></Activities></ActivityController>";
+        return "<Activity><activityName>" + name + "</activityName><passingScore>0.5</passingScore>" + settings + "</Activity>";
     }
 
-    static void AddExercise(ActivityController controller, string id, float right, float wrong, ExerciseBehaviour.ExerciseState state)
+    static string ActivitiesXml(string[] activities, params string[] exercises)
     {
-        ExerciseBehaviour.ExerciseAttributes attribute = new ExerciseBehaviour.ExerciseAttributes(id, id);
-        attribute.activity = "A";
-        attribute.weightRight = right;
-        attribute.weightWrong = wrong;
-        attribute.weightUnanswer = 0.5f;
-        ExerciseBehaviour.ExerciseStatus status = new ExerciseBehaviour.ExerciseStatus(null, id);
-        status.currentState = state;
-        controller.Exercises.Add(new ActivityController.Exercise { Attribute = attribute, Status = status });
+        return "<ActivityController><Exercises>" + string.Concat(exercises) + "</Exercises><Activities>" +
+            string.Concat(activities) + "</Activities></ActivityController>";
     }
 }

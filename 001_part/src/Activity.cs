@@ -31,8 +31,8 @@ public class Activity {
     public static string formatTimeStamp = "yyyy-MM-dd HH:mm:ss.fff";
 
     /// <summary>
-    /// Clears the activity's own state first, then resets each exercise's status using the
-    /// component found by its id.
+    /// Clears the activity's own state first, then resets the status of each of its exercises
+    /// using the component found by its id.
     /// </summary>
     public void Reset(ActivityController activityController) {
         UnifyDebugger.Log("Reseting activity=" + activityName);
@@ -49,6 +49,7 @@ public class Activity {
         this.rightTotalScore = 0;
         UnifyDebugger.Log("Reseting exercises from activity=" + activityName);
         foreach (var exercise in activityController.Exercises) {
+            if (exercise.Attribute.activity != activityName) continue;
             var component = ActivityController.FindExercise(exercise.Attribute.id);
             exercise.Status.Reset(component);
         }

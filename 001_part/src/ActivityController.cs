@@ -59,8 +59,8 @@ public class ActivityController
 					maxRightScore += ex.Attribute.weightRight;
 
 					if (!ex.Status.IsCommitted) { activity.AllExercisesCommitted = false; }
-					// NONE means no answer at all; ANSWEREDNONE still adds weightUnanswer to the
-					// score.
+					// UNANSWERED means no answer at all; ANSWEREDNONE still adds weightUnanswer to
+					// the score.
 					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.UNANSWERED) { activity.AllExercisesAnswered = false; }
 
 					if (ex.Status.currentState == ExerciseBehaviour.ExerciseState.ANSWEREDRIGHT) { currentScore += ex.Attribute.weightRight; }

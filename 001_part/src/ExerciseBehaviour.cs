@@ -1201,6 +1201,7 @@ public class ExerciseBehaviour : BaseBehaviour
         // lockOnCommit overwrites the lock value, so a false setting leaves the exercise unlocked.
         this.status.IsLocked = attributes.lockOnCommit;
         status.commitedTimeStamp = DateTime.UtcNow;
+        RaiseExerciseCommitEvent();
         // The reload comes after the status save, so AllExercisesCommitted counts this exercise's
         // new committed flag.
         actController = ActivityController.Load(true);//refresh
