@@ -874,15 +874,15 @@ public class QuizComponent : BaseComponent
         {
             XmlDocument xmlDoc = ReadFile(answersXML);
 
-            XmlNodeList cc = xmlDoc.SelectNodes("/Questions/Group[@name=\"" + groupId + "\"]/Quiz");
+            XmlNodeList cc = xmlDoc.SelectNodes("/Questions/Group[@name=\"" + groupId + "\"]/*");
             if (cc == null)
             {
                 return false;
             }
             UnifyDebugger.Log(cc.Count + " - " + myGroup.GetQuizCount());
-            // The group counts as complete once the file holds a Quiz entry for as many quizzes as
-            // the group has; entries are created on first save, so answering each quiz once is
-            // enough.
+            // The group counts as complete once the file holds a Quiz or Question entry for as many
+            // members as the group has; entries are created on first save, so answering each once
+            // is enough.
             if (cc.Count == myGroup.GetQuizCount())
             {
                 myGroup.groupTimestamp = DateTime.Now;

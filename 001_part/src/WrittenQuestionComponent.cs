@@ -326,11 +326,12 @@ public class WrittenQuestionComponent : BaseComponent
 		// entries in the file.
 		this.SaveAnswers();
 		this.isGroupComplete();
+		if (lockAfterAnswer) { this.LockQuiz(); }
 	}
 
 	/// <summary>
-	/// A group counts as complete only when the saved file holds one Question entry for every
-	/// question in the group, so unanswered questions hold back completion even if all answered
+	/// A group counts as complete only when the saved file holds one Quiz or Question entry for
+	/// every member of the group, so unanswered members hold back completion even if all answered
 	/// ones are right. Without a group it returns ValidateUserAnswers() and reads no file.
 	/// </summary>
 	public bool isGroupComplete()//Returns yes or no whether or not the question group this question belongs to is complete. If so: it also raises proper event...this will also raise individual events for each question in the group if the group is complete
@@ -342,9 +343,9 @@ public class WrittenQuestionComponent : BaseComponent
 		XmlDocument doc = new XmlDocument { XmlResolver = null };
 		doc.Load(this.answersXML);
 		
-		// Counts saved entries, not correct ones, so a wrong answer still counts toward
-		// completion.
-		XmlNodeList groupList = doc.SelectNodes("/Questions/Group[@name=\"" + groupId + "\"]/Question");
+		// Counts saved entries of quizzes and questions, not correct ones, so a wrong answer still
+		// counts toward completion.
+		XmlNodeList groupList = doc.SelectNodes("/Questions/Group[@name=\"" + groupId + "\"]/*");
 		if (groupList == null) { return false; }
 		
 		UnifyDebugger.Log(groupList.Count + " - " + myGroup.GetQuizCount());
@@ -358,13 +359,13 @@ public class WrittenQuestionComponent : BaseComponent
             {
                 quiz.RaiseGroupEventCompleted();
             }
-			// With autoCompleteGroup on, the group is scored and locked at once. LockAnswers saves
-			// again, and the SaveAnswers call below then writes the file one more time.
+			// With autoCompleteGroup on, the group is locked and scored at once, as LockAnswers does
+			// after the Completed events above; the SaveAnswers call below writes the lock.
 			if (autoCompleteGroup)
 			{
 				UnifyDebugger.Log("________AutoComplete is ON!");
-				this.CalculateGroupScore();	
-				this.LockAnswers();
+				myGroup.LockQuizes();
+				this.CalculateGroupScore();
 			}
 			this.SaveAnswers();
 			return true;
@@ -735,6 +736,8 @@ public class WrittenQuestionComponent : BaseComponent
 			if (quiz != null) 
 			{
 				XmlNode answerNode = quiz.SelectSingleNode	("./Answers");			if (answerNode != null) { this.ParseAnswerString (answerNode.InnerText); }
+				XmlNode stateNode  = quiz.Attributes.GetNamedItem("state");		if (stateNode != null) { state = (QuizComponent.QuizState)Enum.Parse(typeof(QuizComponent.QuizState), stateNode.Value); }
+				if (lockAfterAnswer && state != QuizComponent.QuizState.UNANSWERED) { LockQuiz(); }
 			}
 			XmlNode locked = group.Attributes.GetNamedItem ("locked");
 			
