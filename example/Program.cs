@@ -14,7 +14,7 @@ using UnityEngine.UI;
 /// Scenes (build indices in this order): "Loader" (AppController and what it finds on its object,
 /// BundleCacheManager), "Login" (LoginController; AppController loads it additively as
 /// loadedLevel + 1 after the splash) and "RuntimeScene" (NavController with its roots, CameraRoot,
-/// SOLNONEX_Manager, the HUD; AppController.OpenLocation loads it by name), then the scenes the
+/// SOLNONEX_Manager, CardboardManager, the HUD; AppController.OpenLocation loads it by name), then the scenes the
 /// menus and the screen saver load by name (Menus.cs). Build only prepares; Run,
 /// RunUntil and RunUntilOpen step the frames.
 /// </summary>
@@ -41,7 +41,7 @@ public static partial class Start
         get { return Path.Combine(AppContext.BaseDirectory, "content"); }
     }
 
-    static GameObject s_ChapterRoot, s_MasterRoot, s_ScreenShot;
+    static GameObject s_ChapterRoot, s_MasterRoot, s_ScreenShot, s_CardboardMain;
 
     /// <summary>
     /// Forgets any earlier run, points the Application paths and Resources at contentFolder
@@ -67,6 +67,7 @@ public static partial class Start
         s_ChapterRoot = EngineHost.BuildPrefab(BuildChapterRoot);
         s_MasterRoot = EngineHost.BuildPrefab(() => Add<PageMovementController>(new GameObject("MasterRoot")).gameObject);
         s_ScreenShot = EngineHost.BuildPrefab(() => Add<PageMovementBehaviour>(Quad("ScreenShot", null, true)).gameObject);
+        s_CardboardMain = EngineHost.BuildPrefab(BuildCardboardMain);
         Resources.Register("DialogWindows/AlertDialog", EngineHost.BuildPrefab(BuildAlertDialog));
         RegisterServicePrefabs();
         RegisterPageArt();
@@ -180,6 +181,9 @@ public static partial class Start
         Quad("Background", cameraRoot, false);
 
         new GameObject("SOLNONEX_Manager");
+        // The VR and 360 views set their rig up through the scene's CardboardManager (outside the
+        // editor none is made for them).
+        Add<CardboardManager>(new GameObject("CardboardManager")).cardboardMainPrefab = s_CardboardMain;
 
         GameObject navObject = new GameObject("NavController");
         navObject.SetActive(false);
@@ -271,6 +275,28 @@ public static partial class Start
         cover.transform.SetParent(root.transform, false);
         Add<PageMovementBehaviour>(Quad("Background", cover, true));
         return root;
+    }
+
+    /// <summary>The Cardboard stereo rig: its event handler, head and eyes.</summary>
+    static GameObject BuildCardboardMain()
+    {
+        GameObject main = new GameObject("CardboardMain");
+        Add<Cardboard>(main);
+        Add<CardboardEventHandler>(main);
+        GameObject head = new GameObject("Head");
+        head.transform.SetParent(main.transform, false);
+        Add<CardboardHead>(head);
+        GameObject eyes = new GameObject("CbCamera");
+        eyes.transform.SetParent(head.transform, false);
+        Add<Camera>(eyes);
+        foreach (string eye in new[] { "Main Camera Left", "Main Camera Right" })
+        {
+            GameObject go = new GameObject(eye);
+            go.transform.SetParent(eyes.transform, false);
+            Add<Camera>(go);
+            Add<CardboardEye>(go);
+        }
+        return main;
     }
 
     // ---- Small helpers ------------------------------------------------------------------------

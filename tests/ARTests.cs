@@ -167,8 +167,8 @@ public class ARTests : EngineTest
         Assert.Empty(exceptions);
     }
 
-    /// <summary>The runtime scene's CardboardManager with its rig and the JSON interface, the
-    /// checkpoint files in Resources, then the AR locations component on the open page (camera
+    /// <summary>The checkpoint files in Resources, then the AR locations component on the open
+    /// page, set up through the start's CardboardManager and JSON interface (camera
     /// view, virtual object manager, UI panel, GPS and sensor messages, camera parent, the flag
     /// prefab for the "Flag" path); frames run until the component has set up.</summary>
     ARLocationsComponent StartARLocationsPage()
@@ -178,18 +178,6 @@ public class ARTests : EngineTest
         Resources.Register("gps_checkpoint_classes", new TextAsset(CheckpointClasses));
         Resources.Register("gps_checkpoints", new TextAsset(Checkpoints));
         ForgetCheckpointFiles();
-        new GameObject("JsonDotNet").AddComponent<JsonDotNetInterface>();
-        GameObject rig = EngineHost.BuildPrefab(() =>
-        {
-            GameObject main = new GameObject("CardboardMain");
-            GameObject head = Child(main.transform, "Head");
-            GameObject camera = Child(head.transform, "CbCamera");
-            camera.AddComponent<Camera>();
-            Child(camera.transform, "Main Camera Left").AddComponent<Camera>();
-            Child(camera.transform, "Main Camera Right").AddComponent<Camera>();
-            return main;
-        });
-        new GameObject("CardboardManager").AddComponent<CardboardManager>().cardboardMainPrefab = rig;
 
         GameObject flag = EngineHost.BuildPrefab(() => new GameObject("Flag"));
         GameObject content = OnPage("Content");

@@ -206,7 +206,6 @@ public class ThreeDTests : EngineTest
     public void With360GyroscopeTheCardboardRigLooksWhereTheDeviceLooksUntilGyroIsDisabledAndEntersVrMode()
     {
         SystemInfo.SetSensorSupport(true, false, true);
-        AddCardboardManager();
         ThreeSixtyViewComponent view = New360ViewOnCardboard();
         Frames(1);
         Assert.Same(view.cameraNeck, CardboardManager.CardboardMainInstance.transform.parent);
@@ -463,26 +462,6 @@ public class ThreeDTests : EngineTest
         view.useGyro = gyroscope;
         go.SetActive(true);
         return view;
-    }
-
-    /// <summary>The runtime scene's CardboardManager with the Cardboard stereo rig prefab: its
-    /// CardboardEventHandler, head and eyes.</summary>
-    private static void AddCardboardManager()
-    {
-        GameObject manager = new GameObject("CardboardManager");
-        manager.AddComponent<CardboardManager>().cardboardMainPrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject main = new GameObject("CardboardMain");
-            main.AddComponent<Cardboard>();
-            main.AddComponent<CardboardEventHandler>();
-            GameObject head = Child(main.transform, "Head");
-            head.AddComponent<CardboardHead>();
-            GameObject eyes = Child(head.transform, "CbCamera");
-            eyes.AddComponent<Camera>();
-            Child<Camera>(eyes.transform, "Main Camera Left").gameObject.AddComponent<CardboardEye>();
-            Child<Camera>(eyes.transform, "Main Camera Right").gameObject.AddComponent<CardboardEye>();
-            return main;
-        });
     }
 
     /// <summary>A 360 view using the gyroscope on the open page, with its VR mode prefabs; its
