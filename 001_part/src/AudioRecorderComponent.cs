@@ -669,8 +669,8 @@ public class AudioRecorderComponent : BaseComponent
   		
 		Directory.CreateDirectory(Path.GetDirectoryName(filepath));
 
-		// The coroutine keeps writing after this using block ends and disposes the stream. Whether
-		// that works depends on AudioRecorderFileUtil.
+		// StartCoroutine runs ConvertAndWrite up to its first yield, by which it has written the
+		// whole file, so the using block may dispose the stream right after.
 		using (var fileStream = AudioRecorderFileUtil.CreateEmpty(filepath))
 		{
 			this.StartCoroutine(AudioRecorderFileUtil.ConvertAndWrite(fileStream, clip));

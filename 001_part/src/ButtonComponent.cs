@@ -212,8 +212,8 @@ public class ButtonComponent : BaseComponent
 				RaiseEvent(evStateIn + (value + 1).ToString());
 				if(triggerCurrentStateOnStateChange)	RaiseEvent(evCurrentState + (value + 1).ToString());
 			}
-			// Reaching the last state raises the custom trigger access every time it is set, even
-			// if it was already current.
+			// Reaching the last state raises the COMPLETED access every time it is set, even if it
+			// was already current.
 			if(value == _numberOfStates - 1) TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 			_currentState = value;
 			UpdateTexture(); 

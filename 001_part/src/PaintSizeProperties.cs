@@ -18,8 +18,8 @@ public class PaintSizeProperties {
 		int _nGlTools = System.Enum.GetNames (typeof(GL_TOOLS)).Length - 1;
 		int _currentTool = 1; // Excluding  GL_TOOL.NONE
 		for (int glToolIndex = 0 ; glToolIndex < _nGlTools ; glToolIndex++) {
-			// If CUSTOM_ELLIPSE is reached, the shift is skipped, so the loop stops adding entries
-			// for the remaining iterations.
+			// _currentTool starts at 1 and only doubles, so it never equals NONE and every tool,
+			// BRUSH to BUCKET, gets an entry.
 			if(_currentTool != (int)GL_TOOLS.NONE) {
 				// Every tool starts at the same default size of 13.
 				toolSize.Add ((GL_TOOLS)_currentTool, 13);

@@ -573,8 +573,8 @@ public class UIAudioComponent : BaseComponent
             Pause();
         }
 
-        // Audio in any group other than GENERIC or BGS is paused on disable even without Auto
-        // Pause. Generic and background sounds keep playing unless Auto Pause is set. An audio
+        // Audio in any group other than BGM or BGS is paused on disable even without Auto
+        // Pause. Music and background sounds keep playing unless Auto Pause is set. An audio
         // with no group is only paused through Auto Pause.
         if (audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && 
             audioGroup.groupType != AudioManager.SoundType.BGS)
@@ -599,7 +599,7 @@ public class UIAudioComponent : BaseComponent
         //Caching the AudioSource component from AudioManager
         audioSource = AudioManager.instance.GetAudioSource(guid, audioGroup);
 
-        //Set generic and BGS sounds to loop
+        //Set BGM and BGS sounds to loop
         if (audioGroup != null)
         {
             // For grouped audio the loop flag is replaced by the group type, so any authored Loop
