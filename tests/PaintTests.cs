@@ -9,9 +9,9 @@ using Xunit;
 /// their uGUI EventTriggers drive them (pointer position in Input, then the begin-drag / drag /
 /// end-drag / click handlers) and by their tool, colour and size buttons and trigger actions.
 /// Rendering is plain in the engine stand-in (GL and Graphics.Blit draw nothing), so a stroke is
-/// checked in the strokes DrawingGL records and renders, and the bucket in FloodFill's pixels.
-/// Screen 200x200, ortho size 100: screen point (x, y) is world point (x - 100, y - 100); the
-/// 100x100 drawing panel at the origin maps screen x 50..150 to 0..1.
+/// checked in the strokes DrawingGL records and renders, and the bucket in FloodFill's pixels and
+/// the colour it hands the bucket material. On the page the start opened, under its camera: the
+/// 100x100 drawing panel at the page's centre maps page x -50..50 to 0..1.
 /// </summary>
 public class PaintTests : EngineTest
 {
@@ -20,8 +20,7 @@ public class PaintTests : EngineTest
     public PaintTests()
     {
         exceptions = RecordLog(LogType.Exception);
-        Screen.SetSize(200, 200);
-        OnePixelPerUnitCamera(-100);
+        OpenPage();
     }
 
     [Fact]
@@ -34,28 +33,34 @@ public class PaintTests : EngineTest
 
         // A red brush stroke across the canvas.
         controller.colorBoxInterface.colorPanels[0].parent.GetComponent<PaintColorButton>().button.onClick.Invoke();
-        Drag(controller, new Vector2(70, 100), new Vector2(90, 100), new Vector2(110, 100), new Vector2(130, 100));
+        Drag(controller, new Vector2(-30, 0), new Vector2(-10, 0), new Vector2(10, 0), new Vector2(30, 0));
         Assert.Single(gl.strokesRecord);
         DrawingGL.Stroke stroke = gl.strokesRecord[0];
         Assert.Equal(GL_TOOLS.BRUSH, stroke.strokeSettings.toolUsed);
         Assert.Equal(new Color(paint.colors[0].r, paint.colors[0].g, paint.colors[0].b, 0.8f), stroke.strokeSettings.colorToUse);
         Near(new Vector2(0.2f, 0.5f), stroke.initialPosition);
         Near(new Vector2(0.8f, 0.5f), stroke.finalPosition);
-        Assert.Equal(0.1f, stroke.defaultRadiusToUse, 4); // size 2 of the brush (10) over ortho size 100
+        Assert.Equal(10 / 512f, stroke.defaultRadiusToUse, 4); // size 2 of the brush (10) over the camera's ortho size 512
         Assert.Same(gl.mostRecentRenderTexture, controller.GetComponent<RawImage>().texture);
 
         // The eraser draws with the eraser colour and its own alpha.
         controller.toolboxInterface.PickTool((int)GL_TOOLS.ERASER);
-        Drag(controller, new Vector2(70, 80), new Vector2(130, 80));
+        Drag(controller, new Vector2(-30, -20), new Vector2(30, -20));
         DrawingGL.Stroke erase = gl.strokesRecord[1];
         Assert.Equal(GL_TOOLS.ERASER, erase.strokeSettings.toolUsed);
         Assert.Equal(Color.white, erase.strokeSettings.colorToUse);
         Assert.Equal(0.5f, erase.strokeSettings.alphaMultiplierToUse);
-        Assert.Equal(0.3f, erase.defaultRadiusToUse, 4); // size 2 of the eraser (30)
+        Assert.Equal(30 / 512f, erase.defaultRadiusToUse, 4); // size 2 of the eraser (30)
+
+        // The magic brush multiplies by its own alpha.
+        controller.toolboxInterface.PickTool((int)GL_TOOLS.MAGIC_BRUSH);
+        Drag(controller, new Vector2(-30, 20), new Vector2(30, 20));
+        Assert.Equal(GL_TOOLS.MAGIC_BRUSH, gl.strokesRecord[2].strokeSettings.toolUsed);
+        Assert.Equal(0.7f, gl.strokesRecord[2].strokeSettings.alphaMultiplierToUse);
 
         // The bucket, clicked inside the square of the line art, fills it and nothing outside.
         controller.toolboxInterface.PickTool((int)GL_TOOLS.BUCKET);
-        Input.SetMousePosition(new Vector3(100, 100, 0));
+        Input.SetMousePosition(PageToScreen(Vector3.zero));
         controller.OnTouch();
         Assert.False(controller.PaintToolPanel.GetComponent<CanvasGroup>().interactable);
         Frames(3);
@@ -68,7 +73,26 @@ public class PaintTests : EngineTest
         Assert.Equal(0, ((Color32)filled.GetPixel(8, 16)).a); // the line itself
         Assert.Equal(0, ((Color32)filled.GetPixel(2, 2)).a); // outside the square
         Assert.Equal(0, ((Color32)filled.GetPixel(30, 16)).a);
-        Assert.Equal(2, gl.strokesRecord.Count); // the bucket draws no stroke
+        Assert.Equal(3, gl.strokesRecord.Count); // the bucket draws no stroke
+        // The white fill goes through the bucket material in the chosen colour with the Bucket Alpha.
+        Color bucket = controller.bucketMaterial.GetColor("_Color");
+        Assert.Equal(new Color(paint.colors[0].r, paint.colors[0].g, paint.colors[0].b, 0.6f), bucket);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void ATapOnTheCanvasDrawsNothingBeforeOrAfterAStroke()
+    {
+        PaintInlineComponent paint = BuildPaint(LineArtSquare());
+        PaintController controller = paint.paintController;
+        DrawingGL gl = paint.drawingGL;
+
+        Tap(controller, new Vector2(0, 0));
+        Assert.Empty(gl.strokesRecord);
+        Drag(controller, new Vector2(-30, 0), new Vector2(30, 0));
+        Tap(controller, new Vector2(20, 20));
+        Assert.Single(gl.strokesRecord);
+        Near(new Vector2(0.8f, 0.5f), gl.strokesRecord[0].finalPosition);
         Assert.Empty(exceptions);
     }
 
@@ -80,7 +104,7 @@ public class PaintTests : EngineTest
         marker.OnOptionButtonClicked(); // opens the tool menu and makes the drawing editable
 
         marker.SetTool(2); // the second tool of the menu: a red brush
-        Draw(marker.markerTool, new Vector2(60, 100), new Vector2(80, 110), new Vector2(100, 120), new Vector2(140, 90));
+        Draw(marker.markerTool, new Vector2(-40, 0), new Vector2(-20, 10), new Vector2(0, 20), new Vector2(40, -10));
         Assert.Single(gl.strokesRecord);
         Assert.Equal(GL_TOOLS.BRUSH, gl.actualGlTool);
 
@@ -110,12 +134,15 @@ public class PaintTests : EngineTest
     /// <summary>The paint prefab: canvas, drawing camera, toolbox, 12 colours and 3 sizes.</summary>
     private static PaintInlineComponent BuildPaint(Texture2D overlay)
     {
-        GameObject root = Inactive("Page");
+        GameObject root = OnPage("Content");
         GameObject go = Child(root.transform, "Paint Inline");
         PaintInlineComponent paint = go.AddComponent<PaintInlineComponent>();
         paint.overlayImage = overlay;
         paint.brushAlpha = 0.8f;
         paint.eraserAlpha = 0.5f;
+        paint.magicBrushAlpha = 0.7f;
+        paint.sprayAlpha = 0.3f;
+        paint.bucketAlpha = 0.6f;
         paint.canvasRect = Child(go.transform, "Canvas").AddComponent<RectTransform>();
         paint.canvasRect.gameObject.AddComponent<CanvasGroup>();
 
@@ -255,7 +282,7 @@ public class PaintTests : EngineTest
     /// <summary>The marker prefab: button canvas, options panel with two tools, drawing panel.</summary>
     private static MarkerComponent BuildMarker()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GameObject go = Child(page.transform, "Marker");
         MarkerComponent marker = go.AddComponent<MarkerComponent>();
         marker.col = go.AddComponent<BoxCollider>();
@@ -304,33 +331,43 @@ public class PaintTests : EngineTest
 
     // ---- pointer -----------------------------------------------------------------------------
 
-    /// <summary>What the canvas EventTrigger calls for one drag: begin, a drag per frame, end.</summary>
+    /// <summary>What the canvas EventTrigger calls for one drag over page points: begin, a drag per
+    /// frame, then, as the EventSystem ends a drag, pointer up and end drag.</summary>
     private static void Drag(PaintController controller, params Vector2[] points)
     {
-        Input.SetMousePosition(points[0]);
+        Input.SetMousePosition(PageToScreen(points[0]));
         controller.OnStartDragUpdate();
         for (int i = 1; i < points.Length; i++)
         {
             Frames(2);
-            Input.SetMousePosition(points[i]);
+            Input.SetMousePosition(PageToScreen(points[i]));
             controller.OnDragUpdate();
         }
+        controller.OnPointerUp();
         controller.OnEndDragUpdate();
     }
 
-    /// <summary>What the marker drawing panel's EventTrigger calls: down, moves, up.</summary>
+    /// <summary>What the canvas EventTrigger calls for a tap on a page point: pointer up, then click.</summary>
+    private static void Tap(PaintController controller, Vector2 point)
+    {
+        Input.SetMousePosition(PageToScreen(point));
+        controller.OnPointerUp();
+        controller.OnTouch();
+    }
+
+    /// <summary>What the marker drawing panel's EventTrigger calls over page points: down, moves, up.</summary>
     private static void Draw(DrawingBase tool, params Vector2[] points)
     {
-        Input.SetMousePosition(points[0]);
+        Input.SetMousePosition(PageToScreen(points[0]));
         tool.OnStartTouch();
         for (int i = 1; i < points.Length - 1; i++)
         {
             Frames(1);
-            Input.SetMousePosition(points[i]);
+            Input.SetMousePosition(PageToScreen(points[i]));
             tool.OnMoveTouch();
         }
         Frames(1);
-        Input.SetMousePosition(points[points.Length - 1]);
+        Input.SetMousePosition(PageToScreen(points[points.Length - 1]));
         tool.OnEndTouch();
     }
 

@@ -351,7 +351,7 @@ public class DrawingGL : MonoBehaviour
                         mainTextureToUse = brushTexture;
                         maxAlphaToUse = maxAlpha;
                         colorMapToUse = magicTexture;
-                        alphaMultiplierToUse = toolAlpha[(int)Mathf.Log(4f, 2f)];
+                        alphaMultiplierToUse = toolAlpha[(int)Mathf.Log((int)GL_TOOLS.MAGIC_BRUSH, 2)];
                         // White so the colour comes from the magic colour map rather than the
                         // chosen colour.
                         colorToUse = Color.white;

@@ -159,7 +159,7 @@ public class PaintController : MonoBehaviour {
 	}
 
 	public void OnEndDragUpdate () {
-		if (paintToolIsActive) {
+		if (paintToolIsActive && draggingOnCanvas) {
 			if (drawingGL.actualGlTool == GL_TOOLS.BUCKET)
 				return;
 			
@@ -180,7 +180,7 @@ public class PaintController : MonoBehaviour {
 
     public void OnPointerUp()
     {
-        // Ending the drag here as well covers a release without a drag end event; draggingOnCanvas
+        // Ending a begun drag here as well covers a release without a drag end event; draggingOnCanvas
         // is cleared even when the paint tool is inactive so the aim cursor resumes following the
         // pointer.
         OnEndDragUpdate();
@@ -242,7 +242,7 @@ public class PaintController : MonoBehaviour {
         if (bucketStrokeSettings == null)
             bucketStrokeSettings = new DrawingGL.StrokeSettings();
         bucketStrokeSettings.materialToUse = bucketMaterial;
-        bucketStrokeSettings.colorToUse = drawingGL.color;
+        bucketStrokeSettings.colorToUse = new Color(drawingGL.color.r, drawingGL.color.g, drawingGL.color.b, bucketAlpha);
         bucketStrokeSettings.toolUsed = GL_TOOLS.BUCKET;
 		bucketStrokeSettings.maxAlphaToUse = drawingGL.maxAlpha;
         drawingGL.ApplyCustomTool(floodOutputTexture, bucketMaterial, bucketStrokeSettings);
