@@ -3,25 +3,21 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+/// <summary>
+/// C4: a connect-the-dots figure hosted by an external module on the page the start opened from its
+/// bundle, its dots touched and dragged through the start's camera.
+/// </summary>
 public class DotConnectTests : EngineTest
 {
     readonly List<string> raised = new List<string>();
     DotConnectController dots;
-
-    public DotConnectTests()
-    {
-        // 1 world unit per pixel; the page's origin is at the middle of the screen.
-        Screen.SetSize(1000, 1000);
-        OnePixelPerUnitCamera(-100);
-        AddTouchManager();
-    }
 
     [Theory]
     [InlineData(DotConnectController.DotConnectMode.DRAG)]
     [InlineData(DotConnectController.DotConnectMode.TAP)]
     public void DotsTouchedInOrderCompleteTheFigure(DotConnectController.DotConnectMode mode)
     {
-        OpenPage(mode);
+        PlaceFigure(mode, false);
         if (mode == DotConnectController.DotConnectMode.DRAG)
         {
             Drag(new Vector2(-200, 0), new Vector2(0, 0), new Vector2(200, 0));
@@ -35,13 +31,42 @@ public class DotConnectTests : EngineTest
 
         Assert.Equal(2, dots.GetLinksNumber);
         Assert.Equal(3, dots.lastConnected);
+        Assert.NotNull(dots.dotTexture);
+        Assert.Same(dots.dotTexture, dots.GetDotsBehaviours[0].dotRawImage.texture); // the start's placeholder art
         Assert.Equal(new[] { "Dot Connected", "First Dot Connected", "Dot Connected", "All Dots Connected" }, raised);
+    }
+
+    // A drag from the first dot through the others and back through the first, lifted beside it;
+    // the same drag begun beside the first dot (no dot holds the touch: only the controller's check
+    // each frame follows it), and with another finger resting on the page first (that check follows
+    // the resting finger: only the gesture of the dot the drag began on follows the drag).
+    [Theory]
+    [InlineData("from the first dot")]
+    [InlineData("from beside the first dot")]
+    [InlineData("with another finger resting on the page")]
+    public void DragBackThroughTheFirstDotClosesACircuit(string how)
+    {
+        PlaceFigure(DotConnectController.DotConnectMode.DRAG, true);
+        if (how == "with another finger resting on the page")
+        {
+            Input.BeginTouch(1, PageToScreen(new Vector2(0, -300)));
+            Frames(3);
+        }
+        Vector2 beside = new Vector2(-260, 0);
+        if (how == "from beside the first dot")
+            Drag(beside, new Vector2(-200, 0), new Vector2(0, 0), new Vector2(200, 0), new Vector2(-200, 0), beside);
+        else
+            Drag(new Vector2(-200, 0), new Vector2(0, 0), new Vector2(200, 0), new Vector2(-200, 0), beside);
+
+        Assert.Equal(3, dots.GetLinksNumber);
+        Assert.Equal(1, dots.lastConnected);
+        Assert.Equal(new[] { "Dot Connected", "First Dot Connected", "Dot Connected", "Dot Connected", "All Dots Connected" }, raised);
     }
 
     [Fact]
     public void DotOutOfOrderIsRefused()
     {
-        OpenPage(DotConnectController.DotConnectMode.DRAG);
+        PlaceFigure(DotConnectController.DotConnectMode.DRAG, false);
         Drag(new Vector2(-200, 0), new Vector2(200, 0));
         Drag(new Vector2(0, 0), new Vector2(200, 0));
 
@@ -49,7 +74,7 @@ public class DotConnectTests : EngineTest
         Assert.Empty(raised);
     }
 
-    // Touches down on the first point, moves over the others in turn and lifts on the last.
+    // Touches down on the first page point, moves over the others in turn and lifts on the last.
     void Drag(params Vector2[] points)
     {
         Input.BeginTouch(0, PageToScreen(points[0]));
@@ -63,24 +88,24 @@ public class DotConnectTests : EngineTest
         Frames(3);
     }
 
-    // The page as its bundle holds it: an external module hosting a sequential figure of three
-    // points that the editor placed (AddPoint) before the page was saved.
-    void OpenPage(DotConnectController.DotConnectMode mode)
+    // Opens the page with its bundle holding, as the editor saved it, an external module hosting a
+    // sequential figure of three points placed with AddPoint, a circuit or not.
+    void PlaceFigure(DotConnectController.DotConnectMode mode, bool circuit)
     {
-        GameObject dotPrefab = EngineHost.BuildPrefab(() =>
+        OpenPage(page =>
         {
-            GameObject go = new GameObject("Dot");
-            Child(go.transform, "DotImage").AddComponent<RawImage>();
-            Child(go.transform, "Label").AddComponent<Text>();
-            Child(go.transform, "LineRenderer").AddComponent<LineRenderer>();
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<DotBehaviour>();
-            return go;
-        });
-        GameObject pagePrefab = EngineHost.BuildPrefab(() =>
-        {
-            GameObject page = new GameObject("PageV");
+            GameObject dotPrefab = EngineHost.BuildPrefab(() =>
+            {
+                GameObject go = new GameObject("Dot");
+                Child(go.transform, "DotImage").AddComponent<RawImage>();
+                Child(go.transform, "Label").AddComponent<Text>();
+                Child(go.transform, "LineRenderer").AddComponent<LineRenderer>();
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<DotBehaviour>();
+                return go;
+            });
             ExternalModuleComponent host = Child(page.transform, "ExternalModule").AddComponent<ExternalModuleComponent>();
+            host.transform.localPosition = new Vector3(0, 0, -1);
             GameObject module = Child(host.transform, "DotConnect");
             module.AddComponent<Canvas>();
             module.AddComponent<BoxCollider>();
@@ -96,21 +121,18 @@ public class DotConnectTests : EngineTest
             controller.scalerDotSize = 1;
             controller.scalerColliderDotSize = 1;
             controller.Sequential = true;
+            controller.allowCircuit = circuit;
             controller.dotConnectMode = mode;
             controller.allowDirectMode = true;
             controller.InitializeMaterials();
             controller.AddPoint(new Vector2(-200, 0));
             controller.AddPoint(new Vector2(0, 0));
             controller.AddPoint(new Vector2(200, 0));
-            return page;
         });
-
-        GameObject live = Object.Instantiate(pagePrefab, new GameObject("MasterRoot(Clone)").transform);
-        dots = live.GetComponentInChildren<DotConnectController>();
-        ExternalModuleComponent hostLive = live.GetComponentInChildren<ExternalModuleComponent>();
+        dots = Object.FindObjectOfType<DotConnectController>();
         string[] names;
         dots.GetEvents(out names);
-        RecordEvents(raised, hostLive, names);
+        RecordEvents(raised, Object.FindObjectOfType<ExternalModuleComponent>(), names);
         Frames(3);
     }
 }

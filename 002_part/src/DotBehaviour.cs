@@ -141,8 +141,8 @@ public class DotBehaviour : MonoBehaviour
             {
                 
                 // I will enable the collider if the lenghtElements are equal to me or 
-                // we are on linking mode and i belong to the sequence .
-                if (module.GetLinksNumber == indice && module.Sequential || module.indiceStackInput.Count > 0 && module.indiceStackInput.Peek() + 1 == indice)
+                // we are on linking mode and i belong to the sequence (in a circuit the first dot follows the last).
+                if (module.GetLinksNumber == indice && module.Sequential || module.indiceStackInput.Count > 0 && (module.indiceStackInput.Peek() + 1 == indice || module.allowCircuit && indice == 0 && module.indiceStackInput.Peek() == module.PointsNumber - 1))
                 {
 
                     myCollider.enabled = true;
@@ -271,9 +271,9 @@ public class DotBehaviour : MonoBehaviour
                         return;
                     }
                         UnifyDebugger.Log("linking initial=" + module.indiceStackInput.Peek());
-                    // If the next dot is not the next on the list OR   // If we started a link right BEFORE the last number and the next one
-                    // is the FIRST one AND we have allowed Circuit configuration do nothing !
-                    if (module.indiceStackInput.Peek() + 1 != go.indice ||(module.indiceStackInput.Peek() == module.PointsNumber - 1 && go.indice != 0 && module.allowCircuit)  )
+                    // If the next dot is not the next on the list, nor the FIRST one after the last one with
+                    // Circuit configuration allowed, do nothing !
+                    if (module.indiceStackInput.Peek() + 1 != go.indice && !(module.indiceStackInput.Peek() == module.PointsNumber - 1 && go.indice == 0 && module.allowCircuit))
                     {
                         if (module.debug)
                             UnifyDebugger.Log("Direct Mode allowTurnOffDots => not link not valid sequence initial=" + module.GetEndLink(module.indiceStackInput.Peek()) + " end="+go.indice);   

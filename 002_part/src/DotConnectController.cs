@@ -1358,9 +1358,9 @@ public class DotConnectController : BaseExternalModule {
                     return;
                 }
 				UnifyDebugger.Log("linking initial="+indiceStackInput.Peek());
-                // Only the next dot in order continues the chain. In circuit mode the last dot may
-                // only continue to 0.
-                if (indiceStackInput.Peek() + 1 == aux.indice && !(indiceStackInput.Peek() == PointsNumber - 1 && aux.indice != 0 && allowCircuit))
+                // Only the next dot in order continues the chain, and in circuit mode the last dot
+                // continues to 0.
+                if (indiceStackInput.Peek() + 1 == aux.indice || indiceStackInput.Peek() == PointsNumber - 1 && aux.indice == 0 && allowCircuit)
                 {
                     // FinishLink clears the stack through EndLinking. BeginLinking then pushes the
                     // newly reached dot, so the drag carries on from it.
