@@ -3,22 +3,22 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>C11: containers placed on a page as a bundle places them, driven by touch and triggers.</summary>
+/// <summary>C11: containers placed on the page the start opened, as a bundle places them, driven by
+/// touch through the start's camera and by triggers.</summary>
 public class ContainerTests : EngineTest
 {
     private readonly List<string> log;
 
     public ContainerTests()
     {
-        OnePixelPerUnitCamera(-5000);
-        AddTouchManager();
         log = RecordLog();
+        OpenPage();
     }
 
     [Fact]
     public void HidingOrLockingAGroupHidesOrLocksWhatItHolds()
     {
-        GameObject go = Inactive("Group");
+        GameObject go = OnPage("Group");
         GroupComponent group = go.AddComponent<GroupComponent>();
         VideoComponent video = AddFullscreenVideo(Child(Wrapper(group), "Video"), new Vector2(200, 150));
         List<int> access = new List<int>();
@@ -48,7 +48,7 @@ public class ContainerTests : EngineTest
     [Fact]
     public void ContainerHandsTouchesAsWindowPointsToItsModuleAndListsItsActionsAndEvents()
     {
-        GameObject go = Inactive("Container");
+        GameObject go = OnPage("Container");
         ContainerComponent container = go.AddComponent<ContainerComponent>();
         container.imageView = Quad(go.transform, "ImageView");
         container.imageView.gameObject.AddComponent<BoxCollider>();
@@ -64,6 +64,7 @@ public class ContainerTests : EngineTest
         go.SetActive(true);
         Frames(1);
         Assert.Equal(1, started);
+        Assert.Equal(-1500f, container.transform.position.z); // layer 0 (Reset), between the page and the camera
 
         TapOnPage(new Vector2(-128, 128));                  // a quarter in from the left, a quarter down
         Assert.Contains("Touch began on point (x, y) = (0.2500, 0.7500)", log);
@@ -76,7 +77,7 @@ public class ContainerTests : EngineTest
     [Fact]
     public void ExternalModuleRunsInsideItsHostThroughTheHostsActionsAndEvents()
     {
-        GameObject go = Inactive("ExternalModule");
+        GameObject go = OnPage("ExternalModule");
         ExternalModuleComponent host = go.AddComponent<ExternalModuleComponent>();
         GameObject module = Child(go.transform, "Module");
         host.theObject = module;
@@ -96,7 +97,7 @@ public class ContainerTests : EngineTest
     [Fact]
     public void TappingALeafletSlidesItOpenAndClosed()
     {
-        GameObject go = Inactive("Leaflet");
+        GameObject go = OnPage("Leaflet");
         go.AddComponent<MaskWindow>();
         LeafletComponent leaflet = go.AddComponent<LeafletComponent>();
         leaflet.mainImage = Quad(go.transform, "Panel");
@@ -118,15 +119,16 @@ public class ContainerTests : EngineTest
         go.SetActive(true);
         Frames(1);
         float parked = leaflet.mainImage.transform.position.x;
-        Assert.Equal(Screen.width / 2f - 40 + 150, parked, 1);     // off the right edge, 40 showing
+        float edge = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x; // the screen's right edge
+        Assert.Equal(edge - 40 + 150, parked, 1);                  // off the right edge, 40 showing
 
-        TapOnPage(new Vector2(Screen.width / 2f - 20, 0));
+        TapOnPage(new Vector2(edge - 20, 0));
         Frames(30);
         Assert.Equal(new[] { "opened" }, events);
         Assert.True(leaflet.isOpened);
         Assert.Equal(parked - 259, leaflet.mainImage.transform.position.x, 1);   // slid in by its width less the strip
 
-        TapOnPage(new Vector2(Screen.width / 2f - 100, 0));
+        TapOnPage(new Vector2(edge - 100, 0));
         Frames(30);
         Assert.Equal(new[] { "opened", "closed" }, events);
         Assert.Equal(parked, leaflet.mainImage.transform.position.x, 1);
@@ -139,7 +141,7 @@ public class ContainerTests : EngineTest
     [Fact]
     public void ObjectStripArrowMovesToTheNextItemAndLoopsBackAfterTheLast()
     {
-        GameObject go = Inactive("ObjectStrip");
+        GameObject go = OnPage("ObjectStrip");
         go.AddComponent<MaskWindow>();
         ObjectStripComponent strip = go.AddComponent<ObjectStripComponent>();
         strip.containerObject = Child(go.transform, "Objects");
@@ -187,35 +189,56 @@ public class ContainerTests : EngineTest
         Assert.Equal(0f, strip.containerObject.transform.localPosition.x, 1);
     }
 
-    [Fact]
-    public void RollMoveNextStepsTheContentOneRollWidthUntilItsEnd()
+    [Theory]
+    [InlineData(RollComponent.Pan.X_AXIS)]
+    [InlineData(RollComponent.Pan.Y_AXIS)]
+    public void RollStepsItsContentToEitherEndByMovesAndDragsAndSaysWhenItGetsThere(RollComponent.Pan pan)
     {
-        GameObject go = Inactive("Roll");
+        bool across = pan == RollComponent.Pan.X_AXIS;
+        GameObject go = OnPage("Roll");
         RollComponent roll = go.AddComponent<RollComponent>();
-        roll.pan = RollComponent.Pan.X_AXIS;
+        roll.pan = pan;
         GameObject wrapper = Child(go.transform, "Wrapper");
         wrapper.AddComponent<BoxCollider>();
         wrapper.AddComponent<SolnonexScrollable>();
-        SpriteAnimationComponent content = NewSprite(wrapper.transform, new Vector2(900, 300));
+        SpriteAnimationComponent content = NewSprite(wrapper.transform, across ? new Vector2(900, 300) : new Vector2(300, 900));
         roll.baseObject = content;
         go.SetActive(true);
         Frames(1);
-        Assert.Equal(300f, wrapper.transform.localPosition.x);    // the content's left edge at the roll's left edge
+        List<string> events = RecordEvents(roll, "Reached End", "Reached Beginning");
+        // The wrapper's offset along the pan axis, towards the end: 300 when the content's left (top)
+        // edge is at the roll's left (top) edge, -300 when its right (bottom) edge is at the other.
+        System.Func<float> offset = () => across ? wrapper.transform.localPosition.x : -wrapper.transform.localPosition.y;
+        Assert.Equal(300f, offset());
 
         roll.FireAction("Move Next");
-        Assert.Equal(0f, wrapper.transform.localPosition.x);
+        Assert.Equal(0f, offset());
+        Assert.Empty(events);
         roll.FireAction("Move Next");
-        Assert.Equal(-300f, wrapper.transform.localPosition.x);   // its right edge at the roll's right edge
+        Assert.Equal(-300f, offset());
         roll.FireAction("Move Next");
-        Assert.Equal(-300f, wrapper.transform.localPosition.x);
+        Assert.Equal(-300f, offset());
+        Assert.Equal(new[] { "Reached End" }, events);            // once, on getting there
         roll.FireAction("Move Previous");
-        Assert.Equal(0f, wrapper.transform.localPosition.x);
+        Assert.Equal(0f, offset());
+        roll.FireAction("Move Previous");
+        Assert.Equal(new[] { "Reached End", "Reached Beginning" }, events);
+
+        // Dragged a roll size at a time (past half a step the content steps on): two to the end
+        // and two back.
+        Vector2 towardsEnd = across ? new Vector2(-1, 0) : new Vector2(0, 1);
+        for (int i = 0; i < 2; i++)
+            Swipe(PageToScreen(towardsEnd * -100), PageToScreen(towardsEnd * 250), 10);
+        Assert.Equal(new[] { "Reached End", "Reached Beginning", "Reached End" }, events);
+        for (int i = 0; i < 2; i++)
+            Swipe(PageToScreen(towardsEnd * 100), PageToScreen(towardsEnd * -250), 10);
+        Assert.Equal(new[] { "Reached End", "Reached Beginning", "Reached End", "Reached Beginning" }, events);
     }
 
     [Fact]
     public void PinchingInsideAScrollZoomsItsContentWithinItsLimits()
     {
-        GameObject go = Inactive("Scroll");
+        GameObject go = OnPage("Scroll");
         go.AddComponent<BoxCollider>();
         ScrollComponent scroll = go.AddComponent<ScrollComponent>();
         scroll.mainRect = UiChild<RectTransform>(go.transform, "MainRect");
@@ -232,11 +255,12 @@ public class ContainerTests : EngineTest
         go.SetActive(true);
         Frames(1);
 
-        Input.BeginTouch(0, new Vector2(462, 384));
-        Input.BeginTouch(1, new Vector2(562, 384));
+        Vector2 centre = PageToScreen(Vector2.zero);
+        Input.BeginTouch(0, centre + new Vector2(-50, 0));
+        Input.BeginTouch(1, centre + new Vector2(50, 0));
         Frames(1);
-        Input.MoveTouch(0, new Vector2(442, 384));          // fingers spread by 40 pixels
-        Input.MoveTouch(1, new Vector2(582, 384));
+        Input.MoveTouch(0, centre + new Vector2(-70, 0));   // fingers spread by 40 pixels
+        Input.MoveTouch(1, centre + new Vector2(70, 0));
         Frames(1);
         Assert.Equal(3f, content.localScale.x, 3);           // 40 * 0.05 added to a scale of 1
         Assert.Equal(2f / 7f, scroll.zoom, 3);               // on the 1..8 range

@@ -253,6 +253,7 @@ public class RollComponent : BaseComponent {
 		baseObject.transform.parent.Translate((currentPos.x + rollSize.x < moveUntil ? rollSize.x : (moveUntil - (baseObject.transform.parent.localPosition.x))), 
 		                                      0, 
 		                                      0);
+		RaiseReachedEvent(currentPos.x, baseObject.transform.parent.localPosition.x, moveUntil, false);
 	}
 	
 	[SuperTriggerAction(moveRightActionName, moveRightActionDesc)]
@@ -271,6 +272,7 @@ public class RollComponent : BaseComponent {
 		baseObject.transform.parent.Translate((currentPos.x - rollSize.x > moveUntil ? -rollSize.x : moveUntil - (baseObject.transform.parent.localPosition.x)), 
 		                                      0, 
 		                                      0);
+		RaiseReachedEvent(currentPos.x, baseObject.transform.parent.localPosition.x, moveUntil, true);
 	}
 	
 	[SuperTriggerAction(moveUpActionName, moveUpActionDesc)]
@@ -287,6 +289,7 @@ public class RollComponent : BaseComponent {
 		baseObject.transform.parent.Translate(0, 
 		                                      (currentPos.y - rollSize.y > moveUntil ? -rollSize.y : moveUntil - (baseObject.transform.parent.localPosition.y)), 
 		                                      0);
+		RaiseReachedEvent(currentPos.y, baseObject.transform.parent.localPosition.y, moveUntil, false);
 	}
 	
 	[SuperTriggerAction(moveDownActionName, moveDownActionDesc)]
@@ -303,6 +306,32 @@ public class RollComponent : BaseComponent {
 		baseObject.transform.parent.Translate(0, 
 		                                      (currentPos.y + rollSize.y < moveUntil ? rollSize.y : moveUntil - (baseObject.transform.parent.localPosition.y)), 
 		                                      0);
+		RaiseReachedEvent(currentPos.y, baseObject.transform.parent.localPosition.y, moveUntil, true);
+	}
+
+	/// <summary>
+	/// Raises Reached End (isEnd) or Reached Beginning when a move brought the wrapper's offset
+	/// along its axis from elsewhere to that end's limit.
+	/// </summary>
+	private void RaiseReachedEvent(float from, float to, float limit, bool isEnd) {
+		if (!Mathf.Approximately(from, limit) && Mathf.Approximately(to, limit)) {
+			RaiseReachedEvent(isEnd);
+		}
+	}
+
+	private void RaiseReachedEvent(bool isEnd) {
+		RaiseEvent(isEnd ? evReachedEnd : evReachedBeginning);
+		RaiseEvent(isEnd ? reachedEndInvoker : reachedBeginningInvoker);
+	}
+
+	/// <summary>
+	/// A drag steps the wrapper's scrollable: its last step shows the end, its first the beginning.
+	/// </summary>
+	private void OnScrollableEvent(object sender, UserEventArgs e) {
+		SolnonexScrollable scrollable = (SolnonexScrollable)sender;
+		if (e.type == UserEventType.Changed && (scrollable.CurrentStep == scrollable.StepQty || scrollable.CurrentStep == Point.One)) {
+			RaiseReachedEvent(scrollable.CurrentStep == scrollable.StepQty);
+		}
 	}
 	
 	private MaskWindow rollMask {
@@ -416,10 +445,12 @@ public class RollComponent : BaseComponent {
 		}
 		
 		// The wrapper must carry an SolnonexScrollable. The pan axis, the step of one roll size and
-		// the snap flag are copied to it on every change.
+		// the snap flag are copied to it on every change, and the roll hears the steps it takes once.
 		baseObject.transform.parent.GetComponent<SolnonexScrollable>().type = type;
 		baseObject.transform.parent.GetComponent<SolnonexScrollable>().manualStep = rollSize;
 		baseObject.transform.parent.GetComponent<SolnonexScrollable>().snapToSource = useSnap;
+		baseObject.transform.parent.GetComponent<SolnonexScrollable>().UserEvent -= OnScrollableEvent;
+		baseObject.transform.parent.GetComponent<SolnonexScrollable>().UserEvent += OnScrollableEvent;
 	}
 	
 	private void UpdateBaseObject() {
