@@ -6,8 +6,8 @@ using Xunit;
 /// <summary>
 /// C10: slideshows placed on a page as a bundle holds them (the 3D one with its image and thumbnail
 /// scroll containers, arrows, swipe receiver and markers; the UI one with its thumbnail buttons,
-/// markers and side buttons) and driven by touch, clicks and their timer.
-/// Screen 400x400, ortho size 200: screen point (x, y) is world point (x - 200, y - 200).
+/// markers and side buttons) on the page the start opened, driven by touch through its camera, by
+/// clicks and by their timer.
 /// </summary>
 public class SlideshowTests : EngineTest
 {
@@ -16,8 +16,7 @@ public class SlideshowTests : EngineTest
     public SlideshowTests()
     {
         exceptions = RecordLog(LogType.Exception);
-        Screen.SetSize(400, 400);
-        OnePixelPerUnitCamera(-500);
+        OpenPage();
     }
 
     [Fact]
@@ -37,7 +36,7 @@ public class SlideshowTests : EngineTest
         Assert.Same(show.markerOnTexture, show.listMarkers[1].texture);
         Assert.Same(show.markerOffTexture, show.listMarkers[0].texture);
 
-        Swipe(new Vector2(260, 200), new Vector2(140, 200), 3); // to the left: next
+        Swipe(PageToScreen(new Vector2(60, 0)), PageToScreen(new Vector2(-60, 0)), 3); // to the left: next
         Assert.Equal(3, show.selectedItem);
         Tap(RightArrow); // past the last one it loops to the first
         Assert.Equal(1, show.selectedItem);
@@ -45,6 +44,29 @@ public class SlideshowTests : EngineTest
         Assert.Equal(3, show.selectedItem);
         Assert.True(show.listImages[2].gameObject.activeSelf);
         Assert.Equal(new[] { "next", "next", "next", "previous" }, log);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void ArrowsStepOnFromATappedThumbnail()
+    {
+        SlideshowComponent show = BuildSlideshow(3);
+        List<string> log = new List<string>();
+        show.changedToNextEvent += (s, e) => log.Add("next");
+        show.changedToPreviousEvent += (s, e) => log.Add("previous");
+
+        TapOnPage(show.listThumbnails[2]);
+        Assert.Equal(3, show.selectedItem);
+        Assert.True(show.listImages[2].gameObject.activeSelf);
+        Frames(30); // the strip scrolls to the tapped thumbnail
+        Tap(LeftArrow);
+        Assert.Equal(2, show.selectedItem);
+        TapOnPage(show.listThumbnails[2]);
+        Frames(30);
+        Tap(RightArrow); // past the last one it loops to the first
+        Assert.Equal(1, show.selectedItem);
+        Assert.True(show.listImages[0].gameObject.activeSelf);
+        Assert.Equal(new[] { "previous", "next" }, log);
         Assert.Empty(exceptions);
     }
 
@@ -67,7 +89,7 @@ public class SlideshowTests : EngineTest
     public void UISlideshowStepsByItsButtonsStopsAtTheEndsAndWrapsWhenSliding()
     {
         Sprite[] art = { Art(), Art(), Art() };
-        GameObject root = Inactive("UI Slideshow");
+        GameObject root = OnPage("UI Slideshow");
         root.AddComponent<RectTransform>();
         root.AddComponent<BoxCollider>();
         UISlideShowComponent show = root.AddComponent<UISlideShowComponent>();
@@ -112,8 +134,8 @@ public class SlideshowTests : EngineTest
 
     // ---- page set-up -------------------------------------------------------------------------
 
-    private static readonly Vector2 LeftArrow = new Vector2(40, 200);
-    private static readonly Vector2 RightArrow = new Vector2(360, 200);
+    private static Vector2 LeftArrow { get { return PageToScreen(new Vector2(-160, 0)); } }
+    private static Vector2 RightArrow { get { return PageToScreen(new Vector2(160, 0)); } }
 
     /// <summary>
     /// The slideshow prefab with count items as the editor leaves them: image 200x100 at the
@@ -121,7 +143,7 @@ public class SlideshowTests : EngineTest
     /// </summary>
     private static SlideshowComponent BuildSlideshow(int count)
     {
-        GameObject root = Inactive("Slideshow");
+        GameObject root = OnPage("Slideshow");
         SlideshowComponent show = root.AddComponent<SlideshowComponent>();
         show.imageBackground = Quad(root.transform, "Image Background");
         show.thumbnailBackground = Quad(root.transform, "Thumbnail Background");

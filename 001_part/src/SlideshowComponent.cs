@@ -927,6 +927,7 @@ public class SlideshowComponent : BaseComponent
         if (index != nextIndex)
         {
             nextIndex = index;
+            thumbnailScrollContainer.MoveTo(nextIndex);
             UpdateImage();
             UpdateDescription();
             UpdateMarker();
