@@ -5,8 +5,8 @@ using Xunit;
 
 /// <summary>
 /// C9: images and texts placed on a page as a bundle holds them and driven by touch (TouchScript),
-/// by the trigger actions the program calls, or by the uGUI events their prefabs wire.
-/// Screen 200x200, ortho size 100: screen point (x, y) is world point (x - 100, y - 100).
+/// by the trigger actions the program calls, or by the uGUI events their prefabs wire, on the page
+/// the start opened, under its camera.
 /// </summary>
 public class ImageTextTests : EngineTest
 {
@@ -15,14 +15,13 @@ public class ImageTextTests : EngineTest
     public ImageTextTests()
     {
         exceptions = RecordLog(LogType.Exception);
-        Screen.SetSize(200, 200);
-        OnePixelPerUnitCamera(-100);
+        OpenPage();
     }
 
     [Fact]
     public void TouchedImageRaisesItsEventAndItsZoomGoesInAndBackOut()
     {
-        ImageComponent image = BuildImage();
+        ImageComponent image = BuildImage(ImageComponent.ZoomType.NORMAL);
         List<string> log = new List<string>();
         image.imageTouchedEvent += (s, e) => log.Add("touched");
         image.zoomEnteredEvent += (s, e) => log.Add("zoom in");
@@ -30,30 +29,63 @@ public class ImageTextTests : EngineTest
         // The page's trigger: Image Touched -> Zoom Switch.
         image.imageTouchedEvent += (s, e) => image.FireAction("Zoom Switch");
 
-        Tap(new Vector2(100, 100));
+        TapOnPage(Vector2.zero);
         Frames(40); // zoomTime 0.5 s
         Assert.Equal(new Vector3(80, 40, 1), image.mainImage.transform.localScale);
-        Assert.Equal(new Vector3(30, 20, 0), image.transform.localPosition);
+        Assert.Equal(new Vector3(30, 20, -1), image.transform.localPosition); // at its depth on the page
 
-        Tap(new Vector2(130, 120)); // the image, zoomed, now lies around (30, 20)
+        TapOnPage(new Vector2(30, 20)); // the image, zoomed, now lies around (30, 20)
         Frames(40);
         Assert.Equal(new Vector3(40, 20, 1), image.mainImage.transform.localScale);
-        Assert.Equal(Vector3.zero, image.transform.localPosition);
+        Assert.Equal(new Vector3(0, 0, -1), image.transform.localPosition);
         Assert.Equal(new[] { "touched", "zoom in", "touched", "zoom out" }, log);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void FullScreenZoomShowsTheImageInFrontOfTheCameraWhereATapZoomsItBackOut()
+    {
+        ImageComponent image = BuildImage(ImageComponent.ZoomType.FULLSCREEN);
+        List<string> log = new List<string>();
+        image.imageTouchedEvent += (s, e) => log.Add("touched");
+        image.zoomExitedEvent += (s, e) => log.Add("zoom out");
+        image.imageTouchedEvent += (s, e) => image.FireAction("Zoom Switch");
+        Vector3 resting = image.transform.position;
+
+        TapOnPage(Vector2.zero);
+        Frames(40);
+        // 50 units in front of the start's camera, the page's width (768) across.
+        Assert.Equal(Camera.main.transform.position + new Vector3(0, 0, 50), image.transform.position);
+        Assert.Equal(new Vector3(768, 384, 1), image.mainImage.transform.localScale);
+        Assert.True(image.fullscreenBG.gameObject.activeSelf);
+
+        TapOnPage(new Vector2(0, 150)); // above where it rested, on the zoomed image
+        Frames(40);
+        Assert.Equal(resting, image.transform.position);
+        Assert.Equal(new Vector3(40, 20, 1), image.mainImage.transform.localScale);
+        Assert.False(image.fullscreenBG.gameObject.activeSelf);
+        Assert.Equal(new[] { "touched", "touched", "zoom out" }, log);
         Assert.Empty(exceptions);
     }
 
     [Fact]
     public void LabelFieldsOfAGroupAreSteppedBySelectionAndComposedIntoOneSavedTime()
     {
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GroupComponent group = Group(page.transform);
         TextComponent hours = Label(Wrapper(group), "HH", "10", 3600, 0);
         TextComponent minutes = Label(Wrapper(group), "mm", "30", 60, 1);
         hours.identifier = "alarm";
         LabelFieldGroupingManager manager = ManageGroup<LabelFieldGroupingManager>(group, hours, minutes);
+        // A SuperTrigger on the group's "Selecionado Label" counts the selections on another label.
+        TextComponent selections = Label(page.transform, "mm", "00", 60, 0);
+        SuperTriggerBehaviour trigger = page.AddComponent<SuperTriggerBehaviour>();
+        trigger.triggerEvent = new SuperTriggerEvent { eventSource = new SuperTriggerDataSource { obj = manager, key = "selectedLabelEvent", reflectionType = SuperTriggerReflectionType.EVENT } };
+        trigger.triggerActions.Add(new SuperTriggerActionArray(new[] { new SuperTriggerActionNode(
+            new SuperTriggerDataSource { obj = selections, key = "Increment", reflectionType = SuperTriggerReflectionType.METHOD }, 0, -1) }));
         page.SetActive(true);
         Frames(2);
+        Assert.Equal("01", selections.labelMesh.text); // the first label, selected on start
         List<string> selected = new List<string>();
         manager.eventsList["Selecionado Label #2"] += (s, e) => selected.Add("#2");
 
@@ -65,12 +97,14 @@ public class ImageTextTests : EngineTest
         Assert.Equal("11", hours.labelMesh.text);
         Assert.Equal("32", minutes.labelMesh.text);
         Assert.Equal(new[] { "#2" }, selected);
+        manager.FireAction("Select Previous");
+        Assert.Equal("03", selections.labelMesh.text);
 
         manager.FireAction("Compose Time and Save");
         Assert.Equal("11:32#2#HH:mm", PlayerPrefs.GetString("alarm"));
 
         // Another label with the same identifier reads it back.
-        GameObject other = Inactive("Other page");
+        GameObject other = OnPage("Other");
         TextComponent reader = Label(other.transform, "HH", "00", 1, 0);
         reader.identifier = "alarm";
         other.SetActive(true);
@@ -85,7 +119,7 @@ public class ImageTextTests : EngineTest
     {
         Resources.Register("RegisterGroups", new TextAsset(
             "<Registers><Slot key=\"r1\" name=\"city\" scope=\"APP\" type=\"SIMPLE\"/></Registers>"));
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         InputTextComponent input = InputText(page.transform);
         input.saveOnRegister = true;
         input.registerName = "city";
@@ -104,7 +138,7 @@ public class ImageTextTests : EngineTest
         // The page opens again: a new field that loads from the register.
         UnityEngine.Object.Destroy(page);
         Frames(1);
-        GameObject again = Inactive("Page again");
+        GameObject again = OnPage("Content again");
         InputTextComponent reopened = InputText(again.transform);
         reopened.loadFromRegister = true;
         reopened.registerName = "city";
@@ -119,7 +153,7 @@ public class ImageTextTests : EngineTest
     public void PingPongImageBouncesAtItsEndsAndShowingOneOfAGroupHidesTheOthers()
     {
         Sprite[] art = { Art(), Art(), Art() };
-        GameObject page = Inactive("Page");
+        GameObject page = OnPage("Content");
         GroupComponent group = Group(page.transform);
         UIImageComponent a = UIImage(Wrapper(group), art);
         UIImageComponent b = UIImage(Wrapper(group), art);
@@ -146,14 +180,14 @@ public class ImageTextTests : EngineTest
 
     // ---- page set-up -------------------------------------------------------------------------
 
-    private static ImageComponent BuildImage()
+    private static ImageComponent BuildImage(ImageComponent.ZoomType zoom)
     {
-        GameObject root = Inactive("Image");
+        GameObject root = OnPage("Image");
         ImageComponent image = AddImageComponent(root);
         SolnonexButtonBase touch = image.mainImage.gameObject.AddComponent<SolnonexButtonBase>();
         touch.Activation = SolnonexButtonBase.ButtonActivation.OnTouchBeginAndThenEnd;
         image.SetTexture(new Texture2D(40, 20), new UserData(40, 20, false));
-        image.zoomType = ImageComponent.ZoomType.NORMAL;
+        image.zoomType = zoom;
         image.zoomSize = 2;
         image.zoomTime = 0.5f;
         image.zoomPosition = new Vector2(30, 20);

@@ -45,6 +45,7 @@ public class LabelFieldGroupingManager : BaseGroupingManager
 	private void Start(){
 		currentSelected = 0;
 		RaiseEvent(GetEventName(currentSelected));
+		RaiseEvent(selectedLabelInvoker);
 	}
 
     /// <summary>
@@ -103,6 +104,7 @@ public class LabelFieldGroupingManager : BaseGroupingManager
 		else
 			currentSelected = 0;
 		RaiseEvent(GetEventName(currentSelected));
+		RaiseEvent(selectedLabelInvoker);
 	}
 	
 	[SuperTriggerAction(selectPreviousActionName, selectPreviousActionDesc)]
@@ -113,6 +115,7 @@ public class LabelFieldGroupingManager : BaseGroupingManager
 		else
 			currentSelected = itemList.Count - 1;
 		RaiseEvent(GetEventName(currentSelected));
+		RaiseEvent(selectedLabelInvoker);
 	}
 
 	[SuperTriggerAction(composeTimeAndSaveActionName, composeTimeAndSaveActionDesc)]
