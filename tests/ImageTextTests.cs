@@ -54,7 +54,8 @@ public class ImageTextTests : EngineTest
 
         TapOnPage(Vector2.zero);
         Frames(40);
-        // 50 units in front of the start's camera, the page's width (768) across.
+        // 50 units in front of the start's camera (before the page and every layer depth), the
+        // page's width (768) across.
         Assert.Equal(Camera.main.transform.position + new Vector3(0, 0, 50), image.transform.position);
         Assert.Equal(new Vector3(768, 384, 1), image.mainImage.transform.localScale);
         Assert.True(image.fullscreenBG.gameObject.activeSelf);
