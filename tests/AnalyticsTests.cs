@@ -91,7 +91,7 @@ public class AnalyticsTests : EngineTest
             "<AnalyticsDevPropertyID>UA-1</AnalyticsDevPropertyID><AnalyticsDispathFrequency>" + frequency +
             "</AnalyticsDispathFrequency></Settings>"));
 
-        global::Start.Build(content, Path.Combine(folder, "Persistent"));
+        global::Start.Build(content, Persistent);
         Assert.True(global::Start.RunUntilOpen(FirstPage, 600));
         return Object.FindObjectOfType<GoogleAnalyticsV4>();
     }

@@ -195,7 +195,7 @@ public class DownloadTests : EngineTest
         WWW warmUp = new WWW(server.Url + "ping");
         SpinWait.SpinUntil(() => warmUp.isDone, 10000);
 
-        global::Start.Build(content, Path.Combine(folder, "Persistent"));
+        global::Start.Build(content, Persistent);
         Assert.True(StepUntil(() => global::Start.PageChanges.Contains("OPEN DEMO/PKG1/CH1/L1/1")
             && AppController.instance.downloadManager.PackageHasUpdates(Pkg), 10));
         return AppController.instance.downloadManager;

@@ -20,11 +20,6 @@ public class ExerciseTests : EngineTest
         exceptions = RecordLog(LogType.Exception);
     }
 
-    string Persistent
-    {
-        get { return Path.Combine(folder, "Persistent"); }
-    }
-
     [Fact]
     public void AnAnsweredAndCommittedExerciseIsScoredSavedToActivitiesXmlAndRestoresLocked()
     {

@@ -102,7 +102,7 @@ public class LoginTests : EngineTest
         string content = CopySampleContent(master => master
             .Replace("<Login>False</Login>", "<Login>True</Login>")
             .Replace("<Config>", "<Config><KeyServer><URL>" + server.Url + "</URL><Auth>Basic dGVzdA==</Auth></KeyServer>"));
-        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Start.Build(content, Persistent);
         Assert.True(StepUntil(() => UnityEngine.Object.FindObjectOfType<LoginController>() != null, 20));
         LoginController login = UnityEngine.Object.FindObjectOfType<LoginController>();
         Assert.True(MasterData.Login);

@@ -195,19 +195,8 @@ public class PageTurnTests : EngineTest
             Child(side.transform, "Background").AddComponent<BoxCollider>();
             return side;
         }));
-        foreach (string lesson in new[] { "L2", "L3" })
-        {
-            AssetBundle.Register(bundles + lesson + "_p1.unity3d", EngineHost.BuildPrefab(() =>
-            {
-                GameObject page = new GameObject("PageV");
-                GameObject background = Child(page.transform, "Background");
-                background.AddComponent<MeshFilter>();
-                background.AddComponent<MeshRenderer>();
-                background.AddComponent<BoxCollider>();
-                background.AddComponent<PageMovementBehaviour>();
-                return page;
-            }));
-        }
+        RegisterPageBundle("PKG1/L2_p1", page => { });
+        RegisterPageBundle("PKG1/L3_p1", page => { });
         AssetBundle.Register(bundles + "MP_p1.unity3d", EngineHost.BuildPrefab(() =>
         {
             GameObject master = new GameObject("PageH");

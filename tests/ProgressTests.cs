@@ -12,7 +12,7 @@ public class ProgressTests : EngineTest
     [Fact]
     public void TouchedComponentsAreRecordedAndTheGroupRegisterHoldsTheCompletedShare()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
+        Start.Build(Start.DefaultContentFolder, Persistent);
         Resources.Register("RegisterGroups", new TextAsset(
             "<Registers><Slot key=\"prog\" name=\"Progress\" scope=\"APP\" type=\"SIMPLE\"/></Registers>"));
         string notebook = Md5("DEMO/PKG1/CH1/L1");
@@ -59,7 +59,7 @@ public class ProgressTests : EngineTest
     {
         // An earlier run completed q1, on the second page; q2 is untouched.
         ComponentAccessorManager.instance.OnAccessComponent("Quiz", "QuizComponent", SecondPage, "q1", (int)BaseComponent.ComponentAcessDescription.COMPLETED);
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
+        Start.Build(Start.DefaultContentFolder, Persistent);
         Resources.Register("RegisterGroups", new TextAsset(
             "<Registers><Slot key=\"prog\" name=\"Progress\" scope=\"APP\" type=\"SIMPLE\"/></Registers>"));
         Resources.Register(Md5("DEMO/PKG1/CH1/L1"), new TextAsset("<ProgressGroups><ProgressGroup id=\"1\" name=\"Lesson\" register=\"Progress\">" +

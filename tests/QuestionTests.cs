@@ -40,16 +40,11 @@ public class QuestionTests : EngineTest
         base.Dispose();
     }
 
-    string Persistent
-    {
-        get { return Path.Combine(folder, "Persistent"); }
-    }
-
     [Fact]
     public void WrittenAnswerIsJudgedSavedAndRestoredLockedOnReopenAndRestart()
     {
         Action<GameObject> fill = page => WrittenQuestion(page.transform, QuestionGuid, autoCompleteGroup: true);
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         WrittenQuestionComponent question = Live(QuestionGuid);
         List<string> raised = RecordEvents(question, WrittenQuestionComponent.evAnswerCorrect, WrittenQuestionComponent.evGroupAced,
             WrittenQuestionComponent.evGroupPassed, WrittenQuestionComponent.evGroupComplete);
@@ -70,7 +65,7 @@ public class QuestionTests : EngineTest
         Assert.Equal("True", saved.SelectSingleNode("Results").InnerText);
 
         Reopen();
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         WrittenQuestionComponent again = Live(QuestionGuid);
         Assert.Equal("AGUA", again.userInput.text);
         Assert.Equal(QuizComponent.QuizState.CORRECT, again.state);
@@ -86,10 +81,10 @@ public class QuestionTests : EngineTest
             WrittenQuestion(page.transform, "written-a", autoCompleteGroup: false);
             WrittenQuestion(page.transform, "written-b", autoCompleteGroup: false);
         };
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         Answer(Live("written-a"), "agua");
 
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         WrittenQuestionComponent a = Live("written-a");
         Assert.Equal(QuizComponent.QuizState.CORRECT, a.state);
         Answer(Live("written-b"), "fogo");
@@ -106,14 +101,14 @@ public class QuestionTests : EngineTest
     public void ALockAfterAnswerQuestionLocksOnceAnsweredAndStaysLocked()
     {
         Action<GameObject> fill = page => WrittenQuestion(page.transform, "single", autoCompleteGroup: false).lockAfterAnswer = true;
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         WrittenQuestionComponent question = Live("single");
 
         Answer(question, "fogo");
 
         Assert.Equal(QuizComponent.QuizState.INCORRECT, question.state);
         Assert.False(question.userInput.interactable);
-        StartBook(fill);
+        StartWithQuizGroups(Groups, fill);
         Assert.False(Live("single").userInput.interactable);
         Assert.Empty(exceptions);
     }
@@ -121,7 +116,7 @@ public class QuestionTests : EngineTest
     [Fact]
     public void AGroupOfAQuizAndAWrittenQuestionCompletesWhicheverIsAnsweredLast()
     {
-        StartBook(page =>
+        StartWithQuizGroups(Groups, page =>
         {
             QuizTests.CsvQuiz(page.transform, "quiz-m1", "M1", Csv, autoCompleteGroup: true);
             WrittenQuestion(page.transform, "written-m1", autoCompleteGroup: true);
@@ -183,18 +178,6 @@ public class QuestionTests : EngineTest
         Frames(1);
         Assert.Equal("An\u00e1", questionnaire.answerLabel);
         Assert.Empty(exceptions);
-    }
-
-    /// <summary>Starts the sample book on the test's persistent folder (a new run: the quiz groups
-    /// are read again from its Resources) with the first page's bundle holding what fill places,
-    /// and runs until that page is open.</summary>
-    void StartBook(Action<GameObject> fill)
-    {
-        ClosePackageAndQuizGroups();
-        Start.Build(Start.DefaultContentFolder, Persistent);
-        Resources.Register("QuizGroups", new TextAsset(Groups));
-        RegisterFirstPageBundle(fill);
-        Assert.True(Start.RunUntilOpen(FirstPage, 600));
     }
 
     /// <summary>Opens the second page and the first again.</summary>

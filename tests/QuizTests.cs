@@ -40,11 +40,6 @@ public class QuizTests : EngineTest
         base.Dispose();
     }
 
-    string Persistent
-    {
-        get { return Path.Combine(folder, "Persistent"); }
-    }
-
     string AnswersXml
     {
         get { return Persistent + "/UserData/PKG1/QuizesAndQuestions/answers.xml"; }
@@ -199,16 +194,11 @@ public class QuizTests : EngineTest
         Assert.Empty(exceptions);
     }
 
-    /// <summary>Starts the sample book on the test's persistent folder (a new run: the quiz groups
-    /// are read again from its Resources) with the first page's bundle holding what fill places,
-    /// runs until that page is open and records the events of its quizzes.</summary>
+    /// <summary>Starts the book with the quiz groups and the first page holding what fill places
+    /// (StartWithQuizGroups) and records the events of its quizzes.</summary>
     void StartBook(Action<GameObject> fill)
     {
-        ClosePackageAndQuizGroups();
-        Start.Build(Start.DefaultContentFolder, Persistent);
-        Resources.Register("QuizGroups", new TextAsset(Groups));
-        RegisterFirstPageBundle(fill);
-        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        StartWithQuizGroups(Groups, fill);
         RecordOpenQuizzes();
     }
 

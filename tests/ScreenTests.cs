@@ -17,7 +17,7 @@ public class ScreenTests : EngineTest
     public void ScreenSaverStartsAfterIdleTimeAndOpensItsLocationOnClick()
     {
         string content = CopySampleContent(master => master.Replace("</Settings>", "<ScreenSaverEnabled>true</ScreenSaverEnabled></Settings>"));
-        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Start.Build(content, Persistent);
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
         ScreenSaver saver = AppController.instance.gameObject.AddComponent<ScreenSaver>();
         saver.timeoutInSeconds = 1f;
@@ -111,7 +111,7 @@ public class ScreenTests : EngineTest
     public void APortraitBookWithLetterBoxStartsLetterboxedOnALandscapeScreen()
     {
         string content = CopySampleContent(master => master.Replace("</Settings>", "<LetterBox>True</LetterBox></Settings>"));
-        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Start.Build(content, Persistent);
         Screen.SetSize(1024, 768);
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
         Camera camera = Camera.main;

@@ -10,7 +10,7 @@ public class StartTests : EngineTest
     [Fact]
     public void StartUpReadsTheBookAndOpensTheStartLocation()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
+        Start.Build(Start.DefaultContentFolder, Persistent);
 
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
         Assert.Equal("DEMO", AppController.CurrentApp.data.prefix);
@@ -50,7 +50,7 @@ public class StartTests : EngineTest
                 + "<ApplicationDownloadURL>http://127.0.0.1/app</ApplicationDownloadURL><ApplicationDownloadMessageTitle>Update</ApplicationDownloadMessageTitle>"
                 + "<ApplicationDownloadMessageButtonDownload>Download</ApplicationDownloadMessageButtonDownload>"
                 + "<ApplicationDownloadMessageButtonLater>Later</ApplicationDownloadMessageButtonLater>"));
-        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Start.Build(content, Persistent);
 
         Assert.True(Start.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIAlertDialog>() != null, 300));
         UIAlertDialog dialog = UnityEngine.Object.FindObjectOfType<UIAlertDialog>();
@@ -65,7 +65,7 @@ public class StartTests : EngineTest
     [Fact]
     public void OpenLocationTurnsToAnotherPageAndBackAndRefusesAMissingOne()
     {
-        Start.Build(Start.DefaultContentFolder, Path.Combine(folder, "Persistent"));
+        Start.Build(Start.DefaultContentFolder, Persistent);
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
 
         Assert.True(Start.Open(SecondPage, 300));
@@ -89,7 +89,7 @@ public class StartTests : EngineTest
     {
         string content = CopySampleContent(master => master);
         PageTurnTests.WriteTwoChapterBook(content);
-        Start.Build(content, Path.Combine(folder, "Persistent"));
+        Start.Build(content, Persistent);
         PageTurnTests.RegisterTwoChapterBundles();
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
 
