@@ -157,6 +157,8 @@ public static partial class Start
         Add<StandaloneInputModule>(eventSystem);
         controller.uiCalibrator = calibrator;
 
+        // Removes itself unless Master.xml enables it; its timer runs from the start.
+        Add<ScreenSaver>(app).runTimmerOnStart = true;
         BuildServices(app);
         app.SetActive(true);
         Add<BundleCacheManager>(new GameObject("BundleCacheManager"));

@@ -19,16 +19,13 @@ public class ScreenTests : EngineTest
         string content = CopySampleContent(master => master.Replace("</Settings>", "<ScreenSaverEnabled>true</ScreenSaverEnabled></Settings>"));
         Start.Build(content, Persistent);
         Assert.True(Start.RunUntilOpen(FirstPage, 600));
-        ScreenSaver saver = AppController.instance.gameObject.AddComponent<ScreenSaver>();
-        saver.timeoutInSeconds = 1f;
-        saver.runTimmerOnStart = true;
-        saver.openLocation = SecondPage + "?from=saver";
+        ScreenSaver.instance.openLocation = SecondPage + "?from=saver"; // the start's, after its default 120 s
 
         Input.SetMouseButton(0, true); // a held button keeps the app awake
-        Steps(15, 0.1f);
+        Steps(15, 10f);
         Assert.NotEqual("ScreenSaver", SceneManager.GetActiveScene().name);
         Input.SetMouseButton(0, false);
-        Steps(13, 0.1f);
+        Steps(13, 10f);
         Assert.Equal("ScreenSaver", SceneManager.GetActiveScene().name);
 
         int since = Start.PageChanges.Count;
