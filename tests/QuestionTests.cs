@@ -207,7 +207,7 @@ public class QuestionTests : EngineTest
     XmlNode SavedGroup(string name)
     {
         XmlDocument doc = new XmlDocument();
-        doc.Load(Persistent + "/UserData/PKG1/QuizesAndQuestions/answers.xml");
+        doc.Load(AnswersXml);
         return doc.SelectSingleNode("/Questions[@pkg='PKG1']/Group[@name='" + name + "']");
     }
 

@@ -40,11 +40,6 @@ public class QuizTests : EngineTest
         base.Dispose();
     }
 
-    string AnswersXml
-    {
-        get { return Persistent + "/UserData/PKG1/QuizesAndQuestions/answers.xml"; }
-    }
-
     [Fact]
     public void CsvQuizAnsweredByTouchIsScoredSavedAndLocked()
     {
