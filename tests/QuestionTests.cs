@@ -114,7 +114,7 @@ public class QuestionTests : EngineTest
     }
 
     [Fact]
-    public void AGroupOfAQuizAndAWrittenQuestionCompletesWhicheverIsAnsweredLast()
+    public void AGroupOfAQuizAndAWrittenQuestionCompletesAndIsAcedOnBothWhicheverIsAnsweredLast()
     {
         StartWithQuizGroups(Groups, page =>
         {
@@ -125,19 +125,18 @@ public class QuestionTests : EngineTest
         });
         QuizComponent quiz1 = LiveQuiz("quiz-m1"), quiz2 = LiveQuiz("quiz-m2");
         WrittenQuestionComponent written1 = Live("written-m1"), written2 = Live("written-m2");
-        List<string> completed = new List<string>();
-        quiz1.eventsList[QuizComponent.evGroupComplete] += (s, e) => completed.Add("M1");
-        written2.eventsList[WrittenQuestionComponent.evGroupComplete] += (s, e) => completed.Add("M2");
+        List<string>[] raised = new ActionReceiver[] { quiz1, written1, quiz2, written2 }.Select(member => RecordEvents(member,
+            QuizComponent.evGroupComplete, QuizComponent.evGroupAced, QuizComponent.evGroupPassed, QuizComponent.evGroupFailed)).ToArray();
 
         // M1: the written question first, then the quiz; M2 the other way round.
         Answer(written1, "agua");
         Click(quiz2.AnswerOptions[1].myToggle);
-        Assert.Empty(completed);
+        Assert.All(raised, Assert.Empty);
         Click(quiz1.AnswerOptions[1].myToggle);
         Answer(written2, "agua");
 
-        Assert.Contains("M1", completed);
-        Assert.Contains("M2", completed);
+        // Each member of both groups hears Completed once and Aced, the full score of both kinds.
+        Assert.All(raised, events => Assert.Equal(new[] { QuizComponent.evGroupComplete, QuizComponent.evGroupAced }, events));
         Assert.Equal("True", SavedGroup("M1").Attributes["locked"].Value);
         Assert.Equal("True", SavedGroup("M2").Attributes["locked"].Value);
         Assert.All(new[] { written1, written2 }, w => Assert.False(w.userInput.interactable));

@@ -763,15 +763,15 @@ public class QuizComponent : BaseComponent
                 return 0f;
         }
 
-        XmlNodeList questions = groupNode.SelectNodes("./Quiz");
+        XmlNodeList questions = groupNode.SelectNodes("./Quiz | ./Question");
         foreach (XmlNode question in questions)
         {
-            XmlNode results = question.SelectSingleNode("./Results");
             string guid = question.Attributes.GetNamedItem("guid").Value;
             // A quiz earns its weight only when its Results string has no "0", meaning every
-            // option's selection matched its correctness flag, and only when the group still lists
-            // its guid; stale entries in the file add nothing.
-            if (!results.InnerText.Contains("0") && myGroup.QuizesInfo.ContainsKey(guid))
+            // option's selection matched its correctness flag, a written question when its Results
+            // are "True", and only when the group still lists its guid; stale entries in the file
+            // add nothing.
+            if (IsEntryRight(question) && myGroup.QuizesInfo.ContainsKey(guid))
             {
                 score += myGroup.QuizesInfo[guid];
             }
@@ -790,23 +790,30 @@ public class QuizComponent : BaseComponent
         // meet the passing grade.
         if (Mathf.Approximately(groupScore, 1))
         {
-            // Every active quiz in the group raises the outcome event, not just this one, so
-            // listeners on any question of the group see the result.
+            // Every active quiz and written question in the group raises the outcome event, not
+            // just this one, so listeners on any question of the group see the result; as for the
+            // quizzes, no written question raises it once the group is locked.
             myGroup.state = QuizGroup.GroupState.ACED;
             foreach (QuizComponent myQuiz in myGroup.GetGroupActiveQuizes())
                 myQuiz.RaiseGroupEventAced();
+            foreach (WrittenQuestionComponent question in myGroup.GetGroupActiveQuestions())
+                if (!myGroup.locked) question.RaiseGroupEventAced();
         }
         else if (groupScore >= myGroup.PassingScore)
         {
             myGroup.state = QuizGroup.GroupState.PASSED;
             foreach (QuizComponent myQuiz in myGroup.GetGroupActiveQuizes())
                 myQuiz.RaiseGroupEventPassed();
+            foreach (WrittenQuestionComponent question in myGroup.GetGroupActiveQuestions())
+                if (!myGroup.locked) question.RaiseGroupEventPassed();
         }
         else
         {
             myGroup.state = QuizGroup.GroupState.FAILED;
             foreach (QuizComponent myQuiz in myGroup.GetGroupActiveQuizes())
                 myQuiz.RaiseGroupEventFailed();
+            foreach (WrittenQuestionComponent question in myGroup.GetGroupActiveQuestions())
+                if (!myGroup.locked) question.RaiseGroupEventFailed();
         }
 
         return groupScore;
@@ -838,12 +845,11 @@ public class QuizComponent : BaseComponent
                 return 0f;
         }
 
-        XmlNodeList questions = groupNode.SelectNodes("./Quiz");
+        XmlNodeList questions = groupNode.SelectNodes("./Quiz | ./Question");
         foreach (XmlNode question in questions)
         {
-            XmlNode results = question.SelectSingleNode("./Results");
             string guid = question.Attributes.GetNamedItem("guid").Value;
-            if (!results.InnerText.Contains("0") && myGroup.QuizesInfo.ContainsKey(guid))
+            if (IsEntryRight(question) && myGroup.QuizesInfo.ContainsKey(guid))
             {
                 score += myGroup.QuizesInfo[guid];
             }
@@ -851,6 +857,16 @@ public class QuizComponent : BaseComponent
 
         return score;
     }
+    /// <summary>
+    /// A saved Quiz entry is right when its Results hold no "0", a Question entry when its Results
+    /// are "True", as each kind writes them.
+    /// </summary>
+    public static bool IsEntryRight(XmlNode entry)
+    {
+        string results = entry.SelectSingleNode("./Results").InnerText;
+        return entry.Name == "Quiz" ? !results.Contains("0") : string.Equals(results, true.ToString());
+    }
+
     public float GetGroupTotalPoints()
     {
         return myGroup.GetTotalWeight();
@@ -890,14 +906,18 @@ public class QuizComponent : BaseComponent
                 {
                     myQuiz.RaiseGroupEventCompleted();
                 }
+                foreach (WrittenQuestionComponent question in myGroup.GetGroupActiveQuestions())
+                {
+                    question.RaiseGroupEventCompleted();
+                }
 
                 // With auto-complete, completing the group scores it and then locks it in one
-                // step; LockAnswers raises Completed again before the lock takes effect.
+                // step, without raising Completed again.
                 if (autoCompleteGroup)
                 {
                     UnifyDebugger.Log("________AutoComplete is ON!");
                     CalculateGroupScore();
-                    LockAnswers();
+                    myGroup.LockQuizes();
                 }
                 
                 // Returns true after raising Completed, so each call on a complete, unlocked group

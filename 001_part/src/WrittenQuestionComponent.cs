@@ -359,13 +359,18 @@ public class WrittenQuestionComponent : BaseComponent
             {
                 quiz.RaiseGroupEventCompleted();
             }
-			// With autoCompleteGroup on, the group is locked and scored at once, as LockAnswers does
-			// after the Completed events above; the SaveAnswers call below writes the lock.
+            foreach (var quiz in myGroup.GetGroupActiveQuizes())
+            {
+                quiz.RaiseGroupEventCompleted();
+            }
+			// With autoCompleteGroup on, the group is scored and locked at once, without raising
+			// Completed again; the quizzes raise their outcome events only before the lock, and the
+			// SaveAnswers call below writes it.
 			if (autoCompleteGroup)
 			{
 				UnifyDebugger.Log("________AutoComplete is ON!");
-				myGroup.LockQuizes();
 				this.CalculateGroupScore();
+				myGroup.LockQuizes();
 			}
 			this.SaveAnswers();
 			return true;
@@ -374,7 +379,8 @@ public class WrittenQuestionComponent : BaseComponent
 	}
 
 	/// <summary>
-	/// Each question whose saved Results text equals "True" adds its weight from QuizesInfo, and
+	/// Each question whose saved Results text equals "True", and each quiz whose Results hold no
+	/// "0", adds its weight from QuizesInfo, and
 	/// the sum is divided by the group's total weight. Example: weights 1, 2 and 1 (total 4) with
 	/// the first two correct gives 3/4 = 0.75, which passes a pass mark of 0.7. Questions whose
 	/// guid is not in QuizesInfo add nothing.
@@ -394,14 +400,13 @@ public class WrittenQuestionComponent : BaseComponent
 		float	results = 0;
 		XmlNode groupNode = doc.SelectSingleNode ("/Questions/Group[@name=\"" + groupId + "\"]");
 
-		XmlNodeList quizList = groupNode.SelectNodes ("./Question");
+		XmlNodeList quizList = groupNode.SelectNodes ("./Quiz | ./Question");
 		foreach (XmlNode quiz in quizList)
 		{
-			XmlNode	resNode = quiz.SelectSingleNode("./Results");
 			string	currentQuestionGuid = quiz.Attributes.GetNamedItem("guid").Value;
-			// The comparison matches the text written by CorrectAnswersString, where ""+true gives
-			// "True". Both sides must keep the same bool formatting.
-			if(string.Equals(resNode.InnerText, true.ToString()) && myGroup.QuizesInfo.ContainsKey(currentQuestionGuid))
+			// A Question entry is right when its Results match the text written by
+			// CorrectAnswersString, where ""+true gives "True", a Quiz entry by the quiz's own rule.
+			if(QuizComponent.IsEntryRight(quiz) && myGroup.QuizesInfo.ContainsKey(currentQuestionGuid))
 			{
 				results += myGroup.QuizesInfo[currentQuestionGuid];
 			}
@@ -420,6 +425,10 @@ public class WrittenQuestionComponent : BaseComponent
             {
                 quiz.RaiseGroupEventAced();
             }
+            foreach (var quiz in myGroup.GetGroupActiveQuizes())
+            {
+                quiz.RaiseGroupEventAced();
+            }
 		}
 		else if( groupScore >= myGroup.PassingScore)
 		{
@@ -429,12 +438,20 @@ public class WrittenQuestionComponent : BaseComponent
             {
                 quiz.RaiseGroupEventPassed();
             }
+            foreach (var quiz in myGroup.GetGroupActiveQuizes())
+            {
+                quiz.RaiseGroupEventPassed();
+            }
         }
 		else
 		{
             UnifyDebugger.Log("Failed");
 			myGroup.state = QuizGroup.GroupState.FAILED;
             foreach (var quiz in myGroup.GetGroupActiveQuestions())
+            {
+                quiz.RaiseGroupEventFailed();
+            }
+            foreach (var quiz in myGroup.GetGroupActiveQuizes())
             {
                 quiz.RaiseGroupEventFailed();
             }
