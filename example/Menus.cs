@@ -121,13 +121,18 @@ public static partial class Start
         return root;
     }
 
-    /// <summary>An icon's download button: its canvas group and its half and full backgrounds.</summary>
+    /// <summary>An icon's download button: its canvas group, hidden until a template shows it for a
+    /// package to download, and its half and full backgrounds.</summary>
     static CanvasGroup MenuDownloadButton(GameObject icon, out Image half, out Image full)
     {
         GameObject button = UI("DownloadButton", icon);
         half = Add<Image>(UI("HalfBackground", button));
         full = Add<Image>(UI("FullBackground", button));
-        return Add<CanvasGroup>(button);
+        CanvasGroup group = Add<CanvasGroup>(button);
+        group.alpha = 0;
+        group.interactable = false;
+        group.blocksRaycasts = false;
+        return group;
     }
 
     /// <summary>An icon's download meter: its progress panel with the percentage, and its failure panel.</summary>

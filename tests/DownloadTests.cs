@@ -124,6 +124,23 @@ public class DownloadTests : EngineTest
         Assert.Equal(new[] { "Download Queued", "Download Started", "Download Failed" }, events.FindAll(e => e != DownloadComponent.evProgressChanged));
     }
 
+    /// <summary>The package menu, drawn by the list template the app names for its package level,
+    /// offers a download only for the package that needs one, not for the one on the machine.</summary>
+    [Fact]
+    public void TheListMenuShowsTheDownloadButtonOnlyForThePackageToDownload()
+    {
+        StartApp();
+
+        Assert.True(AppController.instance.OpenLocation("DEMO"));
+        Assert.True(StepUntil(() => Object.FindObjectsOfType<SimpleListNodeIcon>().Length == 2, 10));
+
+        SimpleListNodeIcon[] icons = Object.FindObjectsOfType<SimpleListNodeIcon>();
+        CanvasGroup onMachine = System.Array.Find(icons, i => i.representedMenuNode != null).downloadButtonCanvasGroup;
+        CanvasGroup toDownload = System.Array.Find(icons, i => i.downloadComponent.packagePrefix == Pkg).downloadButtonCanvasGroup;
+        Assert.Equal((0f, false, false), (onMachine.alpha, onMachine.interactable, onMachine.blocksRaycasts));
+        Assert.Equal((1f, true, true), (toDownload.alpha, toDownload.interactable, toDownload.blocksRaycasts));
+    }
+
     /// <summary>On a phone the downloaded remote master is kept in persistent data; the next start
     /// takes the built-in one instead only when its whole version number is higher.</summary>
     [Theory]
@@ -176,7 +193,8 @@ public class DownloadTests : EngineTest
 
     /// <summary>
     /// Starts the sample book with PKG2 as a download package and the loopback server as the
-    /// remote URL (the server holds Master.xml, PKG2.xml and the package's two bundles), and
+    /// remote URL (the server holds Master.xml, PKG2.xml and the package's two bundles) and the
+    /// SimpleListMenuTemplate named in DEMO.xml for the package level, and
     /// steps until the start page is open and the DownloadManager has compared the package xmls.
     /// </summary>
     private DownloadManager StartApp()
@@ -185,6 +203,8 @@ public class DownloadTests : EngineTest
             .Replace("<Settings>", "<Server><URL>" + server.Url + "</URL><Auth></Auth></Server><Settings>")
             .Replace("</Settings>", "<DownloadTimeout>5</DownloadTimeout><MaxTimeBeforeDownloadAbort>15</MaxTimeBeforeDownloadAbort></Settings>"));
         File.AppendAllText(Path.Combine(content, "Resources", "BuildInfo.txt"), "\nDownloadPkg:" + Pkg + "\n");
+        string app = Path.Combine(content, "StreamingAssets", "Bundles", "DEMO.xml");
+        File.WriteAllText(app, File.ReadAllText(app).Replace("</AppHierarchy>", "<Package name=\"Package\" menuTemplate=\"SimpleListMenuTemplate\" /></AppHierarchy>"));
         server.Files["/Master.xml"] = File.ReadAllBytes(MasterXmlPath(content));
         server.Files["/PKG2.xml"] = Encoding.UTF8.GetBytes(RemotePackageXml);
         server.Files["/PKG2/MP_p1.unity3d"] = new byte[] { 0x4D };

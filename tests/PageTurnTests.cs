@@ -113,7 +113,8 @@ public class PageTurnTests : EngineTest
 
     /// <summary>On the two-chapter book: Space turns the first page to its side page and back; the
     /// chapter keys (left and right on a vertical book) turn to the next chapter's cover, and the
-    /// next page there is the first of a chapter with a master page, loaded from its own bundle.</summary>
+    /// next page there is the first of a chapter with a master page, loaded from its own bundle, whose
+    /// element stands once in front of the camera on the chapter's pages and goes with the chapter.</summary>
     [Fact]
     public void SpaceOpensTheSidePageAndTheArrowsTurnToTheChapterWithAMasterPage()
     {
@@ -135,6 +136,25 @@ public class PageTurnTests : EngineTest
         Key(KeyCode.DownArrow);
         Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH2/L3/1", 300, since));
         Assert.Equal("PageH", AppController.CurrentChapter.data.chapter.masterPage.PagePrefab.name);
+        AssertMasterElementInView();
+        since = Start.PageChanges.Count;
+        Key(KeyCode.DownArrow);
+        Assert.True(Start.RunUntilOpen("DEMO/PKG1/CH2/L3/2", 300, since));
+        AssertMasterElementInView();
+
+        since = Start.PageChanges.Count;
+        Assert.True(AppController.instance.OpenLocation(FirstPage));
+        Assert.True(Start.RunUntilOpen(FirstPage, 300, since));
+        Assert.Empty(Object.FindObjectsOfType<MasterPageBehaviour>());
+    }
+
+    /// <summary>The master page's element is shown once, where the main camera sees it.</summary>
+    static void AssertMasterElementInView()
+    {
+        Vector3 view = Camera.main.WorldToViewportPoint(Object.FindObjectsOfType<MasterPageBehaviour>().Single().transform.position);
+        Assert.InRange(view.x, 0f, 1f);
+        Assert.InRange(view.y, 0f, 1f);
+        Assert.InRange(view.z, Camera.main.nearClipPlane, Camera.main.farClipPlane);
     }
 
     /// <summary>Copies the sample content with these Master.xml settings added (and, for a book of
@@ -163,7 +183,7 @@ public class PageTurnTests : EngineTest
 
     /// <summary>The package of a book of two chapters: CH1 with lesson L1 (the sample's two pages,
     /// the first with a side page) and lesson L2 (one page), and CH2 with the master page MP and
-    /// lesson L3 (one page). Its package menu lists the chapters with the SimpleListMenuTemplate.</summary>
+    /// lesson L3 (two pages). Its package menu lists the chapters with the SimpleListMenuTemplate.</summary>
     const string TwoChapterPackageXml =
         "<?xml version=\"1.0\" encoding=\"utf-8\"?><Package prefix=\"PKG1\"><PackageHierarchy><Package name=\"Package\" depth=\"2\" data=\"name\" />"
         + "<Chapter name=\"Chapter\" depth=\"3\" data=\"name, id\" menuTemplate=\"SimpleListMenuTemplate\" />"
@@ -174,7 +194,7 @@ public class PageTurnTests : EngineTest
         + "<Content prefix=\"L1\" name=\"Lesson 1\"><Page id=\"1\"><SidePage /></Page><Page id=\"2\" /></Content>"
         + "<Content prefix=\"L2\" name=\"Lesson 2\"><Page id=\"1\" /></Content></Chapter>"
         + "<Chapter prefix=\"CH2\" name=\"Chapter 2\" id=\"2\" masterpage=\"MP\">"
-        + "<Content prefix=\"L3\" name=\"Lesson 3\"><Page id=\"1\" /></Content></Chapter>"
+        + "<Content prefix=\"L3\" name=\"Lesson 3\"><Page id=\"1\" /><Page id=\"2\" /></Content></Chapter>"
         + "</Package></Data></Package>";
 
     /// <summary>Replaces the package XML of a copy of the sample content with the two-chapter book's.</summary>
@@ -185,7 +205,7 @@ public class PageTurnTests : EngineTest
 
     /// <summary>The bundles the two-chapter book adds to the sample's (after Start.Build): the side
     /// page of L1 page 1 ("PageHTemp" with its Background), the pages of L2 and L3 ("PageV" with
-    /// its background) and the master page ("PageH" with MASTER_BG and its camera).</summary>
+    /// its background) and the master page ("PageH" with its camera and MASTER_BG, which holds its element).</summary>
     internal static void RegisterTwoChapterBundles()
     {
         string bundles = Application.streamingAssetsPath + "/Bundles/PKG1/";
@@ -197,10 +217,11 @@ public class PageTurnTests : EngineTest
         }));
         RegisterPageBundle("PKG1/L2_p1", page => { });
         RegisterPageBundle("PKG1/L3_p1", page => { });
+        RegisterPageBundle("PKG1/L3_p2", page => { });
         AssetBundle.Register(bundles + "MP_p1.unity3d", EngineHost.BuildPrefab(() =>
         {
             GameObject master = new GameObject("PageH");
-            Child(master.transform, "MASTER_BG");
+            Child<MasterPageBehaviour>(Child(master.transform, "MASTER_BG").transform, "Element").masterPagePath = "PKG1/MP_p1";
             Child<Camera>(master.transform, "Camera");
             return master;
         }));

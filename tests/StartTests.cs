@@ -71,6 +71,11 @@ public class StartTests : EngineTest
         Assert.True(Start.Open(SecondPage, 300));
         Assert.Equal(SecondPage, AppController.CurrentLocation);
         Assert.Contains("CLOSE " + FirstPage, Start.PageChanges);
+        // A chapter location opens its default lesson's first page, and the next open goes on from it.
+        int since = Start.PageChanges.Count;
+        Assert.True(AppController.instance.OpenLocation("DEMO/PKG1/CH1"));
+        Assert.True(Start.RunUntilOpen(FirstPage, 300, since));
+        Assert.True(Start.Open(SecondPage, 300));
         Assert.True(Start.Open(FirstPage, 300));
 
         Assert.False(AppController.instance.OpenLocation("DEMO/PKG1/CH9/L1/1"));

@@ -646,6 +646,11 @@ public class BundleCacheManager : MonoBehaviour {
 	}
 
 	public IEnumerator LoadMasterPageCoroutine(Page pageToLoad, GameObject masterRoot) {
+		// A master page already placed, such as one handed on to a chapter of the same name, stays.
+		if(pageToLoad.PageTransform != null) {
+			yield break;
+		}
+
 		while(pageCacheLock) {
 			yield return new WaitForEndOfFrame();
 		}
@@ -810,6 +815,14 @@ public class BundleCacheManager : MonoBehaviour {
 		}
 		
 		trParent.localPosition = originalPosition;
+
+		// The master page is placed under the master root and becomes the current one, in place of
+		// a different one that was current.
+		if(AppController.CurrentMasterPage != null && AppController.CurrentMasterPage != pageToLoad) {
+			AppController.CurrentMasterPage.Unload(false);
+		}
+		pageToLoad.PageTransform = Instantiate(pageToLoad.PagePrefab, masterRoot.transform) as Transform;
+		AppController.CurrentMasterPage = pageToLoad;
 		
 		pageCacheLock = false;
 		LockNavigation(false);

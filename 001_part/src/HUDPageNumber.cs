@@ -116,9 +116,9 @@ public class HUDPageNumber : MonoBehaviour
 		{
 			string[] oldLoc = args.OldLocation.Split('/');
 			string[] newLoc = args.NewLocation.Split('/');
-			// Markers are rebuilt when any of the first four path segments differ; paths need at
-			// least four segments.
-			if(newLoc[3] != oldLoc[3] || newLoc[2] != oldLoc[2] || newLoc[1] != oldLoc[1] || newLoc[0] != oldLoc[0])
+			// Markers are rebuilt when any of the first four path segments differ, or when either
+			// path has fewer than four, such as a chapter location.
+			if(newLoc.Length < 4 || oldLoc.Length < 4 || newLoc[3] != oldLoc[3] || newLoc[2] != oldLoc[2] || newLoc[1] != oldLoc[1] || newLoc[0] != oldLoc[0])
 			{
 				this.SetMarkers();
 			}
