@@ -104,6 +104,8 @@ public static partial class Start
         icon.nodeImage = Add<RawImage>(image);
         icon.nodeImageAspect = Add<AspectRatioFitter>(image);
         icon.downloadButtonCanvasGroup = MenuDownloadButton(root, out icon.downloadButtonHalfBackground, out icon.downloadButtonFullBackground);
+        // Hidden until a template shows it for a package to download.
+        icon.ShowDownloadButton(false);
         icon.downloadMeter = MenuDownloadMeter(root);
         return root;
     }
@@ -117,22 +119,19 @@ public static partial class Start
         icon.nodeButton = Add<Button>(root);
         icon.nodeTitleText = Label("Title", root);
         icon.downloadButtonCanvasGroup = MenuDownloadButton(root, out icon.downloadButtonHalfBackground, out icon.downloadButtonFullBackground);
+        // Hidden until a template shows it for a package to download.
+        icon.ShowDownloadButton(false);
         icon.downloadMeter = MenuDownloadMeter(root);
         return root;
     }
 
-    /// <summary>An icon's download button: its canvas group, hidden until a template shows it for a
-    /// package to download, and its half and full backgrounds.</summary>
+    /// <summary>An icon's download button: its canvas group and its half and full backgrounds.</summary>
     static CanvasGroup MenuDownloadButton(GameObject icon, out Image half, out Image full)
     {
         GameObject button = UI("DownloadButton", icon);
         half = Add<Image>(UI("HalfBackground", button));
         full = Add<Image>(UI("FullBackground", button));
-        CanvasGroup group = Add<CanvasGroup>(button);
-        group.alpha = 0;
-        group.interactable = false;
-        group.blocksRaycasts = false;
-        return group;
+        return Add<CanvasGroup>(button);
     }
 
     /// <summary>An icon's download meter: its progress panel with the percentage, and its failure panel.</summary>
