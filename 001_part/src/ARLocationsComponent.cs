@@ -335,11 +335,11 @@ public class ARLocationsComponent : BaseComponent
                 if (compassDirectionList.Count > 500)
                     compassDirectionList.Dequeue();
 
-                var avg = compassDirectionList.Average(x => x);
-                float sumOfSquaresOfDifferences = compassDirectionList.Sum(d => Mathf.Pow((d - avg), 2));
+                var avg = CircularMeanAngle(compassDirectionList);
+                float sumOfSquaresOfDifferences = compassDirectionList.Sum(d => Mathf.Pow(Mathf.DeltaAngle(avg, d), 2));
                 // Population standard deviation of the window, despite the variable name. Values
-                // near the ±180 seam are averaged arithmetically, so headings that point roughly
-                // backwards give a large spread.
+                // near the ±180 seam are averaged on the circle and differences are wrapped, so
+                // headings that point roughly backwards keep a small spread.
                 float meanDeviation = Mathf.Sqrt(sumOfSquaresOfDifferences / compassDirectionList.Count());
 
                 UnifyDebugger.Message("-----------avg : " + avg + " ------- meanDeviation : " + meanDeviation + " projectedCompassDirection : " + projectedCompassDirection);
@@ -373,7 +373,7 @@ public class ARLocationsComponent : BaseComponent
                 lastCompassRotation = cameraParentTransform.eulerAngles.y;
                 // Negated because the parent must turn against the measured heading to keep
                 // virtual north fixed.
-                targetCompassRotation = -compassDirectionList.Average(x => x);
+                targetCompassRotation = -CircularMeanAngle(compassDirectionList);
                 RaiseEvent(compassAngleChangedInvoker);
                 #region MAX AND MIN FOR AUTOMATIC INTERPOLATION
                 // Keeps the two angles within 180 degrees of each other so the easing takes the
@@ -464,6 +464,13 @@ public class ARLocationsComponent : BaseComponent
             virtualCameraImage.material = new Material(Shader.Find("Unlit/Transparent"));
             virtualCameraImage.texture = rendTex;
         }
+    }
+
+    private static float CircularMeanAngle(IEnumerable<float> angles)
+    {
+        float sumSin = angles.Sum(a => Mathf.Sin(a * Mathf.Deg2Rad));
+        float sumCos = angles.Sum(a => Mathf.Cos(a * Mathf.Deg2Rad));
+        return Mathf.Atan2(sumSin, sumCos) * Mathf.Rad2Deg;
     }
 
     private void UpdateWindow()
