@@ -1338,6 +1338,8 @@ public class AnalyticsBehaviour : BaseBehaviour {
 		default:
 			return;
 		}
+		RaiseEvent(evAnalyticsSent);
+		RaiseEvent(analyticsSentInvoker);
 	}
 
 
