@@ -307,10 +307,10 @@ public class AudioComponent : BaseComponent {
             if(state == State.PLAY)
                 PauseAudio();
         }
-        // Clips outside the BGM and BGS groups are always paused on disable, whatever autoPause
-        // says. If autoPause already paused the clip, the pause events fire a second time. A
+        // Playing clips outside the BGM and BGS groups are always paused on disable, whatever
+        // autoPause says. A clip that autoPause already paused is not paused again. A
         // component with no group is not paused by this branch.
-        if(audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && audioGroup.groupType != AudioManager.SoundType.BGS) {
+        if(state == State.PLAY && audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && audioGroup.groupType != AudioManager.SoundType.BGS) {
             PauseAudio();
         }
     }
