@@ -275,7 +275,7 @@ public class AudioManager
                     isPlayAudio = false;
                 }
                 // reset current active source
-                activeAudioSource.Stop();
+                this.audioSourceDictionary[activeKey].Stop();
             }
         }
 
@@ -325,8 +325,9 @@ public class AudioManager
     public void SetVolume(float volume)
     {
         AudioManager.volumeMain = volume;
-        // This throws NullReferenceException if no sound has played yet, because the containers
-        // are created only on the first Play or GetAudioSource.
+        // The containers are created here if no sound has played yet.
+        if(this.containerMain == null)
+            this.CreateContainers();
         this.containerMain.GetComponent<AudioVolumeUtil>().UpdateVolume(AudioManager.volumeMain);
     }
 
@@ -337,7 +338,7 @@ public class AudioManager
     /// <param name="soundChanel">SoundTypeのチャネル.</param>
     public void SetVolume(float volume, SoundType soundChanel)
     {
-        // Like SetVolume(float), this needs the containers to exist. BGS has no active key but
+        // This needs the containers to exist. BGS has no active key but
         // still has its own volume container.
         switch(soundChanel)
         {
