@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// AudioManagerFileUtilの説明.
@@ -93,11 +94,10 @@ public class AudioManagerFileUtil
                 foreach (XmlNode games in xmlDoc.SelectNodes("AudioGroups/Group"))
                 {
                     // A missing guid attribute or child element throws NullReferenceException.
-                    // float.Parse uses the current culture, and so does volume.ToString in
-                    // WriteXML, so a file may not parse under a locale with another decimal
-                    // separator. type is cast without range checking.
+                    // volume.ToString in WriteXML uses the editor's culture, so a comma or a dot
+                    // is read as the decimal mark. type is cast without range checking.
                     itemsList.Add(new AudioGroup(games.Attributes["guid"].Value, games.SelectSingleNode("name").InnerText
-                        , float.Parse(games.SelectSingleNode("volume").InnerText), (AudioManager.SoundType)int.Parse(games.SelectSingleNode("type").InnerText)));
+                        , float.Parse(games.SelectSingleNode("volume").InnerText.Replace(',', '.'), CultureInfo.InvariantCulture), (AudioManager.SoundType)int.Parse(games.SelectSingleNode("type").InnerText)));
                 }
             }
         }
