@@ -407,14 +407,15 @@ public class AudioRecorderComponent : BaseComponent
 	IEnumerator GetMicrophonePermission()
 	{
 		yield return Application.RequestUserAuthorization(UserAuthorization.Microphone);
-		this.StartRecording();
+		if (Application.HasUserAuthorization(UserAuthorization.Microphone))
+			this.StartRecording();
 	}
 
 	[SuperTriggerAction(startRecordingActionName, startRecordingActionDesc)]
 	public void StartRecording()
 	{
 		// Without permission the request is shown first and the coroutine calls StartRecording
-		// again. If the user refuses, the call returns here once more and starts another request.
+		// again only if permission was granted, so a refusal does not start another request.
 		if (!Application.HasUserAuthorization(UserAuthorization.Microphone))
 		{
 			StartCoroutine(GetMicrophonePermission());
@@ -481,10 +482,8 @@ public class AudioRecorderComponent : BaseComponent
 			this.currentActiveClip = AudioClip.Create(filename, (int)(stoppedRecordTime * samplesFrequency), 1, 8000, false, false);
 			this.currentActiveClip.SetData(savedSamples, 0);
 
-			// This cache is only ever added to. A key that is already present keeps its first
-			// clip, so a later recording under the same page name does not replace the cached one.
-			if (!this.masterPageLoadedClips.ContainsKey(this.currentActiveClip.name))
-				this.masterPageLoadedClips.Add(this.currentActiveClip.name, this.currentActiveClip);
+			// A later recording under the same page name replaces the cached clip.
+			this.masterPageLoadedClips[this.currentActiveClip.name] = this.currentActiveClip;
 
 			this.SaveWav(filename, this.currentActiveClip);
 			this.filesRecordedList.Add(filename);
@@ -853,8 +852,9 @@ public class AudioRecorderComponent : BaseComponent
 			if (_eventsList == null)
 			{
 				_eventsList = new Dictionary<string, EventHandler<EventArgs>>(base.eventsList);
-				// Finished Playback is raised by the recorder but is not registered in this list.
+				// Every event raised by the recorder is registered in this list.
 				_eventsList.Add(evStartedRecording, null);
+				_eventsList.Add(evFinishedPlayback, null);
 				_eventsList.Add(evStoppedRecording, null);
 				_eventsList.Add(evStartedPlayback, null);
 				_eventsList.Add(evStoppedPlayback, null);
