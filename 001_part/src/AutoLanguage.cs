@@ -31,7 +31,7 @@ public class AutoLanguage : MonoBehaviour {
 			TextManager.LoadLanguage(forceLanguage.ToString());
 			TextureLang.setLanguage(forceLanguage.ToString());
 			TextLang.setLanguage(forceLanguage.ToString());
-		} else if(systemLang != defaultLang) {
+		} else if(forceLanguage == SystemLanguage.Unknown && systemLang != defaultLang) {
 			TextManager.LoadLanguage(systemLang.ToString());
 			TextureLang.setLanguage(systemLang.ToString());
 			TextLang.setLanguage(systemLang.ToString());
