@@ -531,9 +531,9 @@ public abstract class BaseComponent : ActionReceiver
 
     public virtual GameObject GetPage()
     {
-        Transform t = this.transform.parent;
+        Transform t = (this.transform.parent != null) ? this.transform.parent : this.transform;
         // Walks up to the first ancestor whose name contains "Page". With none, it stops at the
-        // root; the parent must not be null, or t.name throws.
+        // root; a component at the root starts from, and returns, its own object.
         while (!t.name.Contains("Page") && t.parent != null)
         {t = t.parent;}
         return t.gameObject;
