@@ -376,7 +376,6 @@ public class BundleCacheManager : MonoBehaviour {
 			CloudDBController.instance.clearData();
 
 			screenShotCacheLock = false;
-			loadLock = false;
 		}
 	}
 
@@ -773,8 +772,10 @@ public class BundleCacheManager : MonoBehaviour {
 			if(img != null) {
 				img.enabled=true;
 				vp_TweenCanvasGroup tcg = img.GetComponent<vp_TweenCanvasGroup>();
-				tcg.enabled = true;
-				tcg.OnDisable ();
+				if(tcg != null) {
+					tcg.enabled = true;
+					tcg.OnDisable ();
+				}
 			}		
 			
 			AudioElementHandler aeh = p.gameObject.GetComponentInChildren<AudioElementHandler>(true);
