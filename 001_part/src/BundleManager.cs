@@ -83,10 +83,10 @@ public class BundleManager : MonoBehaviour
             }
         }
 
-        this.requestQueue.Enqueue(newItem);
         // notifyMap allows one pending callback per path, so a second uncached request for the
         // same path before the first completes throws on Add.
         this.notifyMap.Add(bundlePath, callback);
+        this.requestQueue.Enqueue(newItem);
     }
 
     public void LoadAssetBundleForCoverImage(int depth, AssetBundleRequestDelegate callback, bool useCache = true)
@@ -116,8 +116,8 @@ public class BundleManager : MonoBehaviour
             }
         }
 
-        this.requestQueue.Enqueue(newItem);
         this.notifyMap.Add(bundlePath, callback);
+        this.requestQueue.Enqueue(newItem);
     }
 
     /// <summary>
