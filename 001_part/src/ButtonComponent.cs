@@ -133,6 +133,7 @@ public class ButtonComponent : BaseComponent
 		{ 
 			_viewSize = value;
 			mainImage.currentSize = mainImage.originalSize * value;
+			UpdateCollider();
 		} 
 	}
 
@@ -473,12 +474,12 @@ public class ButtonComponent : BaseComponent
 	{
 		RaycastHit hitInfo = new RaycastHit();
 
-		// If the touch ends off this collider, the touch is cancelled and the button released, so
-		// lifting the finger outside the button does not activate it.
+		// If the touch ends off this collider, the touch is cancelled and a push button released, so
+		// lifting the finger outside the button does not activate it; a toggle keeps its state.
 		if(touchableInHierarchy && !GetComponent<Collider>().Raycast(args.TouchPoint.Layer.Camera.ScreenPointToRay(args.TouchPoint.Position), out hitInfo, float.MaxValue))
 		{
 			isTouching = false;
-			pressed = false;
+			if(states == States.ONE) TurnButtonOff();
 		}
 
 		if(isTouching && states != States.TWO)
@@ -572,7 +573,7 @@ public class ButtonComponent : BaseComponent
 	public void SetStateTexture(int state, Texture texture, UserData imageData)
 	{
 		stateTextures[state] = texture;
-		if(enabled)
+		if(enabled && state == currentState)
 		{
 			mainImage.Init(texture, imageData);
 		}
