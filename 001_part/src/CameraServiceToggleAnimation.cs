@@ -62,9 +62,9 @@ public class CameraServiceToggleAnimation : MonoBehaviour
             }
             else
             {
-                // Only reactivates once the object is inactive; Update itself does not run on an
-                // inactive object.
-                if (!gameObject.activeSelf)
+                // Only shows the overlay again once a fade-out has started; the object stays
+                // active while hidden so Update keeps running.
+                if (disableInProgress)
                 {
                     disableInProgress = false;
 
@@ -120,6 +120,15 @@ public class CameraServiceToggleAnimation : MonoBehaviour
 
     private void ToggleGameObject(bool setTo)
     {
-        gameObject.SetActive(setTo);
+        // Kept active while hidden so Update can show the overlay again when the camera stops.
+        if (setTo)
+        {
+            gameObject.SetActive(true);
+        }
+
+        if (targetCanvasGroup != null)
+        {
+            targetCanvasGroup.blocksRaycasts = setTo;
+        }
     }
 }
