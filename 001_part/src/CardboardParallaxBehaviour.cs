@@ -44,8 +44,8 @@ public class CardboardParallaxBehaviour : MonoBehaviour {
 				{				
 						parallaxes = new List<CardboardParallaxBehaviour>();
 				}
-				// Instances are never removed from this list, so ResetParallaxes also reaches
-				// destroyed objects.
+				// Instances remove themselves from this list in OnDestroy, so ResetParallaxes
+				// only reaches live objects.
 				parallaxes.Add(this);
 			
 			
@@ -54,6 +54,14 @@ public class CardboardParallaxBehaviour : MonoBehaviour {
 			
 			originalRot = transform.localEulerAngles;
 				
+		}
+
+		private void OnDestroy()
+		{
+				if (parallaxes != null)
+				{
+						parallaxes.Remove(this);
+				}
 		}
 
 		// Update is called once per frame
@@ -126,14 +134,14 @@ public class CardboardParallaxBehaviour : MonoBehaviour {
 				val3 = -1f;
 			}
 			// Signed degree change divided by frame time; e.g. 10 to 12 degrees over 0.02 s gives
-			// 100 degrees per second.
+			// 100 degrees per second. A frame of zero time (time scale 0) applies nothing.
 			float speedX = (valCos*cosBeta - val*beta)/Time.deltaTime;
 			float speedY = (valCos2*cosBeta2- val2*beta2)/Time.deltaTime;
 			float speedZ = (valCos3*cosBeta3- val3*beta3)/Time.deltaTime;
 
 			// Only applied when the X sign matches last frame, which skips the frame where the
 			// angle wraps across 180 and would give a huge spurious speed.
-			if(valCos == val){
+			if(valCos == val && Time.deltaTime > 0f){
 
 			GetComponent<Renderer>().material.mainTextureOffset += new Vector2(speedX *cardboardHeadMovimentAmount.x,speedY * cardboardHeadMovimentAmount.y);
 			}
