@@ -243,6 +243,17 @@ public class CodeScanner : MonoBehaviour
                 c = targetTexture2D.GetPixels32();
                 H = targetTexture2D.height;
                 W = targetTexture2D.width;
+                // Zbar only works on iOS
+                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                {
+                    if (sampleImage == null)
+                    {
+                        sampleImage = new Texture2D(W, H, TextureFormat.RGB24, false, false);
+                    }
+                    sampleImage.SetPixels32(c);
+                    sampleImage.Apply(false);
+                    cameraPixelArray = sampleImage.EncodeToPNG();
+                }
                 break;
         }
     }
