@@ -393,7 +393,8 @@ public class ContainerComponent : BaseComponent
 		camera3D.fieldOfView = 2 * Mathf.Atan2(windowSize.y / 2.0f, cameraDistance) * Mathf.Rad2Deg;
 		// The orthographic size is half the visible height, so the window height maps one to one
 		// onto world units.
-		camera3D.orthographicSize = windowSize.y / 2.0f;
+		_ortographicSize = windowSize.y / 2.0f;
+		camera3D.orthographicSize = _ortographicSize;
 
         imageView.currentSize = windowSize;
         Vector2 scale = Vector2.one;
