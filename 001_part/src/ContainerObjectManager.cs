@@ -58,11 +58,11 @@ public abstract class ContainerObjectManager : ActionReceiver {
 				}
 			}
 			
-			if (Input.GetMouseButtonDown(0)) {
+			if (Input.GetMouseButtonDown(0) && Event.current.type == EventType.Repaint) {
 				currentMousePos = new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height);
 				OnTouchBegan(currentMousePos);
 			}
-			if (Input.GetMouseButton(0)) {
+			if (Input.GetMouseButton(0) && Event.current.type == EventType.Repaint) {
 				Vector2 mousePos = new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height);
 				// Sends a move only when the position really changed since the last frame.
 				if (mousePos != currentMousePos) {
@@ -70,7 +70,7 @@ public abstract class ContainerObjectManager : ActionReceiver {
 					currentMousePos = mousePos;
 				}
 			}
-			if (Input.GetMouseButtonUp(0)) {
+			if (Input.GetMouseButtonUp(0) && Event.current.type == EventType.Repaint) {
 				currentMousePos = new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height);
 				OnTouchEnded(currentMousePos);
 			}

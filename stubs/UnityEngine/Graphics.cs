@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's GL, Graphics, GUI, GUILayout, GUILayoutOption, GUIStyle, GUIStyleState, GUISkin, GUIText and Gizmos (engine stand-in; see README).
+// Stand-in for UnityEngine's GL, Graphics, GUI, GUILayout, GUILayoutOption, GUIStyle, GUIStyleState, GUISkin, Event, EventType, GUIText and Gizmos (engine stand-in; see README).
 using System;
 
 namespace UnityEngine
@@ -118,6 +118,15 @@ namespace UnityEngine
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState onActive { get; set; } = new GUIStyleState();
     }
+
+    /// <summary>The GUI event being handled: plain, as OnGUI is never called.</summary>
+    public class Event
+    {
+        public static Event current { get; set; } = new Event();
+        public EventType type { get; set; }
+    }
+
+    public enum EventType { Repaint = 7 }
 
     public class GUISkin : ScriptableObject
     {
