@@ -51,6 +51,8 @@ using UnityEngine;
  				// aceita conexão do cliente
                  using (Socket InComingSocket =  listener.AcceptSocket ())
                  {
+                     try
+                     {
  					// Cria uma network stream para ler os caracteres
                      using (Stream networkStream = new NetworkStream(InComingSocket))
                      {
@@ -80,12 +82,18 @@ using UnityEngine;
                              }
                          }
                      }
+                     }
+                     catch (System.Exception e)
+                     {
+                         UnifyDebugger.LogError("Client error: " + e.Message);
+                     }
                  }
              }
          }
          catch (System.Exception e)
          {
              UnifyDebugger.LogError("Connection error: " + e.Message);
+             threadActive = false;
          }
         UnifyDebugger.Log("Thread ending");
      }
