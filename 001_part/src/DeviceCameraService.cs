@@ -357,6 +357,10 @@ public class DeviceCameraService : MonoBehaviour {
 			firstTimeSetup = true;
 			AdjustTargetRawImage();
 			if(captureSceneCameraImage) {
+				if(sceneCameraImage != null) {
+					Destroy(sceneCameraImage.GetComponent<RawImage>().texture);
+					Destroy(sceneCameraImage.gameObject);
+				}
 				sceneCameraImage = Instantiate(rawImagePrefab);
 				sceneCameraImage.position = targetMirrorPanel.position;	// Enables nesting inside the same layout to increase rendering performance, as well as avoiding UI issues when using Vuforia
 				sceneCameraImage.SetParent(targetMirrorPanel.transform, false);
@@ -371,9 +375,14 @@ public class DeviceCameraService : MonoBehaviour {
 	
 	void OnDestroy() {
 		Unsubscribe();
-		// Returns the shared status to DISABLED for every view, so the next Initialize looks up
+		// When the last view leaves, returns the shared status to DISABLED, so the next Initialize looks up
 		// devices again and creates a new texture.
-		status = CameraServiceStatus.DISABLED;
+		if(subscriptions.Count <= 0) {
+			if(camTexture != null) {
+				camTexture.Stop();
+			}
+			status = CameraServiceStatus.DISABLED;
+		}
 	}
 
 	// Rotates and scales camera image to match device camera orientation and display properly. 
