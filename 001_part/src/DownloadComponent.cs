@@ -536,6 +536,7 @@ public class DownloadComponent : BaseComponent
 		if (packageIsBuiltIn)
 		{
 			OpenLocation();
+			return;
 		}
 		
 		DownloadManager.PackageDownloadState currentState = downloadManager.GetPackageDownloadState(packagePrefix);
@@ -623,6 +624,7 @@ public class DownloadComponent : BaseComponent
 			break;
 		case DownloadManager.PackageDownloadState.InProgress:
 			mainImage.texture = inProgressTexture;
+			progressAccum = 0;
 			if (showSpinner)
 			{
 				spinnerVisible = true;
@@ -755,8 +757,8 @@ public class DownloadComponent : BaseComponent
 			int progressPercent = Mathf.FloorToInt(progressNear / 0.01f);
 			if (progressPercent > progressAccum)
 			{
-				// progressAccum is never reset here, so a later download handled by this component
-				// reports nothing until it passes the percent reached before.
+				// progressAccum is reset whenever the InProgress state is entered, so each download
+				// handled by this component reports from its own start.
 				progressAccum = progressPercent;
 				progress = progressNear;
 				RaiseEvent(evProgressChanged);
