@@ -851,6 +851,7 @@ public class DownloadManager : MonoBehaviour {
       File.WriteAllBytes(path, data);
     } catch (Exception e) {
       UnifyDebugger.LogError("DownloadManager: Failed to save file to path '" + path + "': " + e.Message);
+      return;
     }
 
     if (!File.Exists(path)) {
@@ -941,6 +942,18 @@ public class DownloadManager : MonoBehaviour {
 
     // Dequeue Package
     string pkgPrefix = queuedDownloads.Dequeue();
+    if (packageData[pkgPrefix].updates == null) {
+      UnifyDebugger.LogError("DownloadManager: No updates could be computed for Package '" + pkgPrefix + "', cannot download");
+      SetPackageDownloadState(pkgPrefix, PackageDownloadState.NotReady);
+      packageData[pkgPrefix].failed = true;
+      if (OnConnectionFail != null) {
+        OnConnectionFail(this, null);
+      }
+      if (queuedDownloads.Count > 0) {
+        StartCoroutine(ProcessDownloadQueue());
+      }
+      yield break;
+    }
     currentPackageDownloading = pkgPrefix;
     StreamWriter updateLog = CreateUpdateLogFileWriter(pkgPrefix);
 
@@ -976,6 +989,7 @@ public class DownloadManager : MonoBehaviour {
 
     // Start processing updates
     bool failedToPerformUpdate = false;
+    currentTimeBeforeAborting = 0f;
     // Null items are dropped first because GetContentItem returns null when a content prefix is
     // missing. The sort by numeric ItemType puts chapters ahead of content and content ahead of
     // videos, so the chapter and content nodes exist in the local xml before a video needs them.
@@ -1057,6 +1071,9 @@ public class DownloadManager : MonoBehaviour {
           if (currentTimeBeforeAborting >= maxTimeBeforeAborting) {
             failedToPerformUpdate = true;
             UnifyDebugger.Log("Aborting download process because reached maxTimeBeforeAborting (" + maxTimeBeforeAborting + ")");
+            downloadQueue.Enqueue(content);
+            itemFailed = content.contentId;
+            break;
           }
         } else {
           currentTimeBeforeAborting = 0f;
