@@ -177,14 +177,16 @@ public class DrawingBase : MonoBehaviour
 
     /// <summary>
     /// Serialises every stroke as "|tool#r#g#b#a#size#maxAlpha$" followed by "TYPE#x#y$" for each
-    /// point. A header is written only when the tool or colour differs from the previous stroke.
+    /// point. A header is written only when the tool, colour, size or max alpha differs from the
+    /// previous stroke.
     /// </summary>
     public void SavePoints(string URL) {
         drawPoints = string.Empty;
 
         GL_TOOLS currentTool = GL_TOOLS.NONE;
         Color currentColor = new Color(0, 0, 0, 0);
-
+        float currentSize = float.NaN;
+        float currentMaxAlpha = float.NaN;
 
         for(int s = 0; s < drawingGL.strokesRecord.Count; s++) {
 
@@ -193,10 +195,13 @@ public class DrawingBase : MonoBehaviour
             stroke.SimplifyData(simplificationThreshold);
 
             //We print the tool and color used for this stroke.
-            if(currentTool != stroke.strokeSettings.toolUsed || currentColor != stroke.strokeSettings.colorToUse) {
+            if(currentTool != stroke.strokeSettings.toolUsed || currentColor != stroke.strokeSettings.colorToUse ||
+               currentSize != stroke.segments[0].radiusToUse || currentMaxAlpha != stroke.segments[0].strokeSettings.maxAlphaToUse) {
                 didTheToolChange = true;
                 currentTool = stroke.strokeSettings.toolUsed;
                 currentColor = stroke.strokeSettings.colorToUse;
+                currentSize = stroke.segments[0].radiusToUse;
+                currentMaxAlpha = stroke.segments[0].strokeSettings.maxAlphaToUse;
             }
 
             TOUCH_TYPE type = TOUCH_TYPE.NONE;
@@ -272,8 +277,8 @@ public class DrawingBase : MonoBehaviour
             sizeArray[i] = float.Parse(settingsArray[5]);
             maxAlphaArray[i] = float.Parse(settingsArray[6]);
             
-            vectorArray[i] = new Vector3[stringArray.Length - 1];
-            touchTypeArray[i] = new TOUCH_TYPE[stringArray.Length - 1];
+            vectorArray[i] = new Vector3[stringArray.Length - 2];
+            touchTypeArray[i] = new TOUCH_TYPE[stringArray.Length - 2];
 
             for(int j = 1; j < stringArray.Length - 1; j++) {
                 string[] actionVectorArray = stringArray[j].Split('#');
@@ -290,7 +295,7 @@ public class DrawingBase : MonoBehaviour
     public string Vector3AndTOUCH_TYPEToAddOnString(GL_TOOLS tool, Color color, float size, float maxAlpha, Vector3 vector, TOUCH_TYPE touchType)
     {
         
-        // The header is written only once per tool or colour change, and the flag is reset here.
+        // The header is written only once per tool, colour, size or max alpha change, and the flag is reset here.
         if (didTheToolChange) {
             drawPoints += "|" + tool.ToString() + "#" + color.r.ToString() + "#" + color.g.ToString() +
                          "#" + color.b.ToString() + "#" + color.a.ToString() + "#" + size.ToString() + "#" +
