@@ -306,8 +306,8 @@ public class DrawingGL : MonoBehaviour
 
     public void SetTouch(Vector2 position, TOUCH_TYPE type)
     {
-        // MOVE and END extend the newest stroke in the list, so a MOVE or END with no prior BEGAN
-        // throws.
+        // MOVE and END extend the newest unfinished stroke in the list and are ignored when there
+        // is none.
         Stroke lastStroke = strokes.LastOrDefault();
 
         switch (type)
@@ -368,15 +368,26 @@ public class DrawingGL : MonoBehaviour
                         break;
                 }
 
-                // With NONE no case matches, so the stroke starts with a null material and
-                // DrawStroke later refuses to draw it.
+                // With NONE no case matches, so no material is set and no stroke is started.
+                if (materialToUse == null)
+                {
+                    return;
+                }
                 newStroke.StartStroke(materialToUse, colorToUse, radius, mainTextureToUse, actualGlTool, position, maxAlphaToUse, alphaMultiplierToUse, colorMapToUse);
                 strokes.Add(newStroke);
                 break;
             case TOUCH_TYPE.MOVE:
+                if (lastStroke == null || lastStroke.ended)
+                {
+                    break;
+                }
                 lastStroke.AddStrokeProgress(position);
                 break;
             case TOUCH_TYPE.END:
+                if (lastStroke == null || lastStroke.ended)
+                {
+                    break;
+                }
                 lastStroke.AddStrokeEnd(position);
                 break;
             case TOUCH_TYPE.NONE:
@@ -834,12 +845,11 @@ public class DrawingGL : MonoBehaviour
             camera.targetTexture = renderTexture1;
         }
 
-        // Strokes are first grouped by material and then by colour; the inner grouping runs over
-        // all strokes again, not just the current group.
+        // Strokes are first grouped by material and then, within each material group, by colour.
         foreach (var group in strokes.GroupBy(x => x.strokeSettings.materialToUse))
         {
             // ToArray takes a copy because ended strokes are removed from strokes inside the loop.
-            foreach (var groupColor in strokes.ToArray().GroupBy(x => x.strokeSettings.colorToUse))
+            foreach (var groupColor in group.ToArray().GroupBy(x => x.strokeSettings.colorToUse))
             {
                 //at this point, the group.Key will be the strokeSettings.materialToUse
 
