@@ -771,6 +771,10 @@ public class ExerciseBehaviour : BaseBehaviour
     void OnDisable()
     {
         UnifyDebugger.Log("MONO OnDisable ex=" + this.identifier + " id=" + this.attributes.id);
+        if (NavController.instance != null)
+            NavController.instance.PageChange -= OnExerciseCheck;
+        if (LessonAppController.instance != null)
+            LessonAppController.instance.PageChange -= OnExerciseCheck;
         //**it has no attributes at this moment, the order Awake OnEnable 
         ActivityController.SaveStatus(this);
     }
@@ -1214,8 +1218,13 @@ public class ExerciseBehaviour : BaseBehaviour
             // The activity lock is set after CommitActivity, because CommitActivity refuses to run
             // on a locked activity.
             if (ac.autoComplete)
+            {
+                ActivityController.Save(actController, true, true);
                 this.CommitActivity();
-            ac.isLocked = ac.lockAfterAllExercisesCommitted;
+                actController = ActivityController.Load(true);
+                ac = actController.FindActivityIn(attributes.activity);
+            }
+            ac.isLocked = ac.isLocked || ac.lockAfterAllExercisesCommitted;
         }
         ActivityController.Save(actController, true, true);
     }
