@@ -32,7 +32,7 @@ public class ExpressionEvaluator
         string _functionName = @"(?<funcName> [A-Z]+ [0-9A-Z]*)";
         // The argument list stops at the first '{' or ']', so an argument cannot itself hold a
         // nested bracketed call.
-        string _argumentList = @"(?<argList> ([^\{\]]+ \s? ,? \s?)*)";
+        string _argumentList = @"(?<argList> [^\{\]]*)";
 
         // The rest of the expression doesn't need the elements to be separated
         string _expression =
