@@ -318,6 +318,14 @@ public class FadeBehaviour : BaseBehaviour
 		{
 			this.consumed = false;
 			this.playRevert = true;
+			if (gameObject.activeInHierarchy)
+			{
+				iTween.Stop(gameObject, "value");
+			}
+			if (fadeCoroutine != null)
+			{
+				StopCoroutine(fadeCoroutine);
+			}
 			fadeCoroutine = StartCoroutine(FadeCoroutine());
 		}
 	}
@@ -397,6 +405,10 @@ public class FadeBehaviour : BaseBehaviour
 		// ResetFade in Start applies the start alpha at once, so a fade-in element is drawn at its
 		// low alpha from the first frame.
 		ResetFade();
+		if (autoPlay)
+		{
+			PlayFade();
+		}
 	}
 	
 	private IEnumerator FadeCoroutine()
