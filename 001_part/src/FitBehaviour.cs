@@ -706,10 +706,11 @@ public class FitBehaviour : BaseBehaviour
 		base.OnAdd();
 		
 		// Without a main collider the piece cannot be dragged, so the behaviour is removed at
-		// once; the code after this line still runs.
+		// once and nothing more is set up.
 		if (dragCollider == null)
 		{
 			DestroyImmediate(this);
+			return;
 		}
 		
 		OnCluster();
