@@ -434,15 +434,15 @@ public static class GenericPropertyConverter
         public override string ToString() { return ((UnityEngine.Object)obj).ToString(); }
         public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
         /// <summary>
-        /// These casts from a scene object to a struct throw InvalidCastException whenever reached.
+        /// A scene object has no struct equivalent, so these return the all-zero default.
         /// </summary>
-        public override Vector2 ToVector2() { return (Vector2)obj; }
-        public override Vector3 ToVector3() { return (Vector3)obj; }
-        public override Vector4 ToVector4() { return (Vector4)obj; }
-        public override Rect ToRect() { return (Rect)obj; }
-        public override Bounds ToBounds() { return (Bounds)obj; }
-        public override Color ToColor() { return (Color)obj; }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override Vector2 ToVector2() { return new Vector2(); }
+        public override Vector3 ToVector3() { return new Vector3(); }
+        public override Vector4 ToVector4() { return new Vector4(); }
+        public override Rect ToRect() { return new Rect(); }
+        public override Bounds ToBounds() { return new Bounds(); }
+        public override Color ToColor() { return new Color(); }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromVector2Converter : GenericConverter
@@ -465,10 +465,9 @@ public static class GenericPropertyConverter
         /// </summary>
         public override string ToString() { return ((Vector2)obj).ToString("G"); }
         /// <summary>
-        /// Boxed struct sources cannot be cast to UnityEngine.Object; this line throws
-        /// InvalidCastException if reached.
+        /// Boxed struct sources have no UnityEngine.Object equivalent, so this returns null.
         /// </summary>
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         public override Vector2 ToVector2() { return (Vector2)obj; }
         /// <summary>
         /// Missing components are filled with zero, so (1, 2) becomes (1, 2, 0).
@@ -488,7 +487,7 @@ public static class GenericPropertyConverter
         /// 0.25, 0, 1).
         /// </summary>
         public override Color ToColor() { return new Color( ((Vector2)obj).x, ((Vector2)obj).y, 0.0f, 1.0f); }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromVector3Converter : GenericConverter
@@ -500,7 +499,7 @@ public static class GenericPropertyConverter
         public override float ToSingle() { return ((Vector3)obj).magnitude; }
         public override double ToDouble() { return ((Vector3)obj).magnitude; }
         public override string ToString() { return ((Vector3)obj).ToString("G"); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         public override Vector2 ToVector2() { return new Vector2(((Vector3)obj).x, ((Vector3)obj).y); }
         public override Vector3 ToVector3() { return (Vector3)obj; }
         /// <summary>
@@ -517,7 +516,7 @@ public static class GenericPropertyConverter
         /// z becomes blue and alpha is fixed at 1.
         /// </summary>
         public override Color ToColor() { return new Color( ((Vector3)obj).x, ((Vector3)obj).y, ((Vector3)obj).z, 1); }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromVector4Converter : GenericConverter
@@ -529,7 +528,7 @@ public static class GenericPropertyConverter
         public override float ToSingle() { return ((Vector4)obj).magnitude; }
         public override double ToDouble() { return ((Vector4)obj).magnitude; }
         public override string ToString() { return ((Vector4)obj).ToString("G"); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         public override Vector2 ToVector2() { return new Vector2( ((Vector4)obj).x, ((Vector4)obj).y); }
         public override Vector3 ToVector3() { return new Vector3( ((Vector4)obj).x, ((Vector4)obj).y, ((Vector4)obj).z); }
         public override Vector4 ToVector4() { return (Vector4)obj; }
@@ -543,7 +542,7 @@ public static class GenericPropertyConverter
         /// </summary>
         public override Bounds ToBounds() { return new Bounds(new Vector3(((Vector4)obj).x, ((Vector4)obj).y, 0), new Vector3(((Vector4)obj).z, ((Vector4)obj).w, 0)); }
         public override Color ToColor() { return new Color( ((Vector4)obj).x, ((Vector4)obj).y, ((Vector4)obj).z, ((Vector4)obj).w); }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromRectConverter : GenericConverter
@@ -555,7 +554,7 @@ public static class GenericPropertyConverter
         public override double ToDouble() { return 0.0; }
         public override bool ToBoolean() { return false; }
         public override string ToString() { return ((Rect)obj).ToString(); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         public override Vector2 ToVector2() { return new Vector2( ((Rect)obj).x, ((Rect)obj).y); }
         /// <summary>
         /// Width becomes z and height is dropped.
@@ -569,7 +568,7 @@ public static class GenericPropertyConverter
         /// </summary>
         public override Bounds ToBounds() { return new Bounds( new Vector3( ((Rect)obj).x, ((Rect)obj).y, 0), new Vector3( ((Rect)obj).width, ((Rect)obj).height, 0)); }
         public override Color ToColor() { return new Color( ((Rect)obj).x, ((Rect)obj).y, ((Rect)obj).width, ((Rect)obj).height); }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromBoundsConverter : GenericConverter
@@ -581,7 +580,7 @@ public static class GenericPropertyConverter
         public override double ToDouble() { return 0.0; }
         public override bool ToBoolean() { return false; }
         public override string ToString() { return ((Bounds)obj).ToString(); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         /// <summary>
         /// Only the centre is kept; size is dropped.
         /// </summary>
@@ -595,7 +594,7 @@ public static class GenericPropertyConverter
         public override Rect ToRect() { return new Rect( ((Bounds)obj).center.x, ((Bounds)obj).center.y, ((Bounds)obj).size.x, ((Bounds)obj).size.y); }
         public override Bounds ToBounds() { return (Bounds)obj; }
         public override Color ToColor() { return new Color( ((Bounds)obj).center.x, ((Bounds)obj).center.y, ((Bounds)obj).size.x, ((Bounds)obj).size.y); }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromColorConverter : GenericConverter
@@ -607,7 +606,7 @@ public static class GenericPropertyConverter
         public override double ToDouble() { return 0.0; }
         public override bool ToBoolean() { return false; }
         public override string ToString() { return ((Color)obj).ToString(); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         public override Vector2 ToVector2() { return new Vector2( ((Color)obj).r, ((Color)obj).g); }
         public override Vector3 ToVector3() { return new Vector3( ((Color)obj).r, ((Color)obj).g, ((Color)obj).b); }
         public override Vector4 ToVector4() { return new Vector4( ((Color)obj).r, ((Color)obj).g, ((Color)obj).b, ((Color)obj).a); }
@@ -620,7 +619,7 @@ public static class GenericPropertyConverter
         /// </summary>
         public override Bounds ToBounds() { return new Bounds(new Vector3( ((Color)obj).r, ((Color)obj).g, 0), new Vector3( ((Color)obj).b, ((Color)obj).a, 0)); }
         public override Color ToColor() { return (Color)obj; }
-        public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
+        public override AnimationCurve ToAnimationCurve() { return null; }
     }
 
     private class FromAnimationCurveConverter : GenericConverter
@@ -636,16 +635,16 @@ public static class GenericPropertyConverter
         /// null input because it calls GetType.
         /// </summary>
         public override string ToString() { return ((AnimationCurve)obj).ToString(); }
-        public override UnityEngine.Object ToUnityObject() { return (UnityEngine.Object)obj; }
+        public override UnityEngine.Object ToUnityObject() { return null; }
         /// <summary>
-        /// A curve is a class, so casting it to a struct always throws InvalidCastException.
+        /// A curve has no struct equivalent, so these return the all-zero default.
         /// </summary>
-        public override Vector2 ToVector2() { return (Vector2)obj; }
-        public override Vector3 ToVector3() { return (Vector3)obj; }
-        public override Vector4 ToVector4() { return (Vector4)obj; }
-        public override Rect ToRect() { return (Rect)obj; }
-        public override Bounds ToBounds() { return (Bounds)obj; }
-        public override Color ToColor() { return (Color)obj; }
+        public override Vector2 ToVector2() { return new Vector2(); }
+        public override Vector3 ToVector3() { return new Vector3(); }
+        public override Vector4 ToVector4() { return new Vector4(); }
+        public override Rect ToRect() { return new Rect(); }
+        public override Bounds ToBounds() { return new Bounds(); }
+        public override Color ToColor() { return new Color(); }
         public override AnimationCurve ToAnimationCurve() { return (AnimationCurve)obj; }
     }
 }
