@@ -351,8 +351,8 @@ public class HTMLParser
         {
             foreach (var dependency in dependencies)
             {
-                var destination = folderPath + "\\" + dependency;
-                var source = HTMLDirectoryPath + "\\" + dependency;
+                var destination = Path.Combine(folderPath, dependency);
+                var source = Path.Combine(HTMLDirectoryPath, dependency);
                 try
                 {
                     
