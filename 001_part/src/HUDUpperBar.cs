@@ -244,6 +244,10 @@ public class HUDUpperBar : MonoBehaviour
 				AppController.instance.LocationOpen -= OnLocationOpen;
 			}
 
+			if (NavController.instance != null) {
+				NavController.instance.PageChange -= OnHorizontalChange;
+			}
+
 			// Reset all button textures
 			btMenu.GetComponent<Renderer>().sharedMaterial.mainTexture = texBtMenu;
 			btBack.GetComponent<Renderer>().sharedMaterial.mainTexture = texBtBack;
@@ -309,6 +313,8 @@ public class HUDUpperBar : MonoBehaviour
 
 		public void OnHorizontalChange(object sender, PageChangeEventArgs args)
 		{
+			if (controllerHUD == null)
+				return;
 			switch (args.state)
 			{
 				case PageChangeEventArgs.PageChangeState.OPEN:
@@ -437,7 +443,8 @@ public class HUDUpperBar : MonoBehaviour
 		void OnLongPress_Favorite()
 		{
 			favoritePressed = false;
-			controllerHUD.ShowFavoriteWindow();
+			if (controllerHUD != null)
+				controllerHUD.ShowFavoriteWindow();
 		}
 		
 		
