@@ -44,9 +44,9 @@ public class AppHierarchyDescriptionParser : HierarchyDescriptionParser
 			}
 
 			HierarchyNodeDescription desc = new HierarchyNodeDescription();
-			// The boolean result is ignored, so a node with bad data is still added with whatever
-			// fields were set before the check failed.
-			SetHierarchyXMLNodeInfo(node, ref desc);
+			// A node with bad data stops the whole parse.
+			if(!SetHierarchyXMLNodeInfo(node, ref desc))
+				return false;
 			if(node.Name == "App")
 			{
 				appNodeDesc = desc;
@@ -188,7 +188,7 @@ public abstract class HierarchyDescriptionParser
 	/// Data must be a comma or space separated list of word tokens; it is lowercased first, so
 	/// matching ignores case.
 	/// </summary>
-	protected static readonly string nodeDataCorrectFormatPattern = @"^(\w+,?\s*)+$";
+	protected static readonly string nodeDataCorrectFormatPattern = @"^\w+(?:(?:,\s*|\s+)\w+)*,?\s*$";
 	/// <summary>
 	/// TYPE is replaced with each enum name, so a token is recognised when it appears anywhere in
 	/// the list, comma or space separated.
