@@ -502,6 +502,12 @@ public class HierarchyManager
 	{
 		while(node != null)
 		{
+			if(node.NodeType == XmlNodeType.Comment)
+			{
+				node = node.NextSibling;
+				continue;
+			}
+			
 			TreeNode<HierarchyNode> newNode = new TreeNode<HierarchyNode>();
 			
 			HierarchyNode child = new HierarchyNode();
@@ -518,10 +524,11 @@ public class HierarchyManager
 				HierarchyNodeData.SetDataInHierarchyNodeData(attribute.Name, attribute.Value, ref child.data);
 			} 
 
-			foreach(XmlNode childNode in node.ChildNodes
-				.Cast<XmlNode>().Where(c => c.NodeType != XmlNodeType.Comment))
+			XmlNode firstChildNode = node.ChildNodes
+				.Cast<XmlNode>().FirstOrDefault(c => c.NodeType != XmlNodeType.Comment);
+			if(firstChildNode != null)
 			{
-				FillAppStructureFromXml(childNode, startingDepth + 1, newNode);
+				FillAppStructureFromXml(firstChildNode, startingDepth + 1, newNode);
 			}
 			
 			treeNode.AddChild(newNode);
