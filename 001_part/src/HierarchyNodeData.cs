@@ -457,9 +457,10 @@ public class HierarchyNodeData
 
 		string nodeMetafilePath = MasterData.BookRootPath + FixMetafilePath(nodePath);
 		
-		XmlWriter writer = XmlWriter.Create(nodeMetafilePath, MasterData.m_sXMLSettings);
-		doc.Save(writer);
-		writer.Close();		
+		using(XmlWriter writer = XmlWriter.Create(nodeMetafilePath, MasterData.m_sXMLSettings))
+		{
+			doc.Save(writer);
+		}
 	}
 	
 	public static void EditLevelMetafileForNode(HierarchyNode node, HierarchyNodeData newData)
