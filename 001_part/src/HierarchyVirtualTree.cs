@@ -128,6 +128,7 @@ public class HierarchyVirtualTree
                 foreach (HierarchyNode node in currentGroup)
                 {
                     appRoot.AddChild(node.treeNode);
+                    roots[node.data.prefix] = node.treeNode;
                     node.parent = appRoot.info;
                 }
             }
@@ -143,7 +144,7 @@ public class HierarchyVirtualTree
     /// </summary>
     public bool IsEmpty()
     {
-        // Nothing in this class adds to roots, so this holds true as shown.
+        // roots holds the top-level virtual nodes linked by BuildVirtualTree.
         return roots.Count <= 0;
     }
 }
