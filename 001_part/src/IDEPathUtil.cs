@@ -34,7 +34,7 @@ public class IDEPathUtil
 		// Removes the file name and keeps the directory with its trailing separator.
 		// CreateDirectory also creates any missing parents.
 		string text = filePath.Remove(filePath.IndexOf(fileName), fileName.Length);
-		if (!Directory.Exists(text))
+		if (text.Length > 0 && !Directory.Exists(text))
 		{
 			Directory.CreateDirectory(text);
 		}
