@@ -626,8 +626,10 @@ public class ImageComponent : BaseComponent
     [SuperTriggerAction(ZoomResetActionName, ZoomResetActionDesc)]
     public void ZoomReset()
     {
-        iTween.ScaleUpdate(gameObject, Vector3.one, 0f);
+        mainImage.currentSize = mainImage.originalSize * viewSize;
         iTween.MoveUpdate(gameObject, iTween.Hash("position", originalPosition, "islocal", true, "time", 0f));
+        fullscreenBG.gameObject.SetActive(false);
+        zooned = false;
     }
 
     [SuperTriggerAction(setTextureActionName, setTextureActionDesc, setTextureActionParam0)]
