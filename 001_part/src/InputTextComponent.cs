@@ -608,7 +608,8 @@ public class InputTextComponent : BaseComponent
     void OnRegChanged(object sender, System.EventArgs e)
     {
         LoadFromRegister();
-        RefreshExpression();
+        if(evaluate)
+            RefreshExpression();
     }
 
     protected override void Awake ()
