@@ -86,13 +86,17 @@ public class NextContentLangFunction : LangFunction
                 return i.ToString();
 
             case "chapter":
-                // GetNextChapter is dereferenced directly; on the last chapter this throws, unlike
-                // the translator, which returns "<ERROR>".
-                int t = AppController.CurrentChapter.data.chapter.GetNextChapter().Id;
+                // On the last chapter there is no next chapter, so this returns "<ERROR>" like
+                // the translator.
+                var nextChapter = AppController.CurrentChapter.data.chapter.GetNextChapter();
+                if (nextChapter == null)
+                    return "<ERROR>";
+                int t = nextChapter.Id;
                 return t.ToString();
 
             case "lesson":
-                return AppController.CurrentLesson.GetNextLesson().Unit;
+                var nextLesson = AppController.CurrentLesson.GetNextLesson();
+                return nextLesson != null ? nextLesson.Unit : "<ERROR>";
         }
 
         UnifyDebugger.LogError("NEXT LangFunction received unsupported argument: " + arg);
@@ -165,11 +169,15 @@ public class PrevContentLangFunction : LangFunction
                 return i.ToString();
 
             case "chapter":
-                int t = AppController.CurrentChapter.data.chapter.GetPrevChapter().Id;
+                var prevChapter = AppController.CurrentChapter.data.chapter.GetPrevChapter();
+                if (prevChapter == null)
+                    return "<ERROR>";
+                int t = prevChapter.Id;
                 return t.ToString();
 
             case "lesson":
-                return AppController.CurrentLesson.GetPreviousLesson().Unit;
+                var prevLesson = AppController.CurrentLesson.GetPreviousLesson();
+                return prevLesson != null ? prevLesson.Unit : "<ERROR>";
         }
 
         UnifyDebugger.LogError("PREV LangFunction received unsupported argument: " + arg);
