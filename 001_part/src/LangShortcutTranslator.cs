@@ -46,8 +46,8 @@ public class LangShortcutTranslator
         shortcutRegex = new Regex(protocol, options);
 
         string relative =
-            @"/? \" + KeepSymbol + " | \\" + NextSymbol + " | \\" + PreviousSymbol + " | \\" + CurrentSymbol +
-            " /?";
+            @"(^|/) (\" + KeepSymbol + " | \\" + NextSymbol + " | \\" + PreviousSymbol + " | \\" + CurrentSymbol +
+            ") (/|$)";
         relativeLocationRegex = new Regex(relative, options);
     }
 
