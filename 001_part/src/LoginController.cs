@@ -466,7 +466,7 @@ public class LoginController : MonoBehaviour
 
         if (!Application.isWebPlayer)
         {
-            while (timer >= 0 && LoginUpdateController.instance.state != LoginUpdateController.DownloadState.UPDATED
+            while (timer >= 0 && LoginUpdateController.instance != null && LoginUpdateController.instance.state != LoginUpdateController.DownloadState.UPDATED
                 && LoginUpdateController.instance.state != LoginUpdateController.DownloadState.FAILED)
             {
                 timer -= Time.deltaTime;
