@@ -24,12 +24,12 @@ public class MarginGizmo : MonoBehaviour
 		float num3 = 0f;
 		float num4 = 0f;
 		// Draws bands outside the marginAspect area. On a 10 x 20 view with marginAspect 0.75, top
-		// and bottom bands are each 6.25 high and centred at ±6.875. On a 20 x 10 view with
+		// and bottom bands are each about 3.33 high and centred at about ±8.33. On a 20 x 10 view with
 		// marginAspect 1.5, side bands are 2.5 wide. Equal aspects draw zero-size cubes.
 		if (marginAspect > num)
 		{
 			x = cameraVerticalSize.x;
-			num2 = (cameraVerticalSize.y - cameraVerticalSize.x * marginAspect) / 2f;
+			num2 = (cameraVerticalSize.y - cameraVerticalSize.x / marginAspect) / 2f;
 		}
 		else if (marginAspect < num)
 		{
