@@ -949,7 +949,7 @@ public static class MasterData
 	{
 		get
 		{
-			var regex = @"(\d+\.\d+)\s*,\s*(\d+\.\d+)";
+			var regex = @"(\-?\d+\.\d+)\s*,\s*(\-?\d+\.\d+)";
 			Match m = Regex.Match(GetSetting("CoverBackOffset"), regex);
 				
 			float x, y;
