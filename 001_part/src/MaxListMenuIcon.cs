@@ -185,10 +185,7 @@ public class MaxListMenuIcon : MenuIconBase
     {
         isShowed = show;
 
-        foreach (Transform t in transform)
-        {
-            transform.gameObject.SetActive(show);
-        }
+        gameObject.SetActive(show);
     }
 
     MaxListMenuIcon GetOpenedParent()
