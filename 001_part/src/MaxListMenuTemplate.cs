@@ -57,9 +57,8 @@ public class MaxListMenuTemplate : MenuTemplateBase
         {
             foreach (MaxListMenuIcon menu in menuIcons)
             { 
-                // This destroys only the MaxListMenuIcon component, leaving its GameObject in
-                // place.
-                Destroy(menu);
+                // This destroys the whole GameObject of each MaxListMenuIcon.
+                Destroy(menu.gameObject);
             }
             menuIcons.Clear();
         }
