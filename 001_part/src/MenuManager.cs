@@ -361,8 +361,10 @@ public class MenuManager : MonoBehaviour
         
         ushort AppHierarchyMaxDepth = (ushort)(HierarchyManager.instance.appDescriptionMap.GetMaxDepth()+1);// will insert package node as App node in a new level
         // A key only counts if it lies at or below nodeDepth and on the same side of the
-        // app/package boundary, so app templates never spread into package depths.
-        if(nodeDepthToTemplate.Any(x=>x.Key<=nodeDepth && (Mathf.Sign(AppHierarchyMaxDepth - x.Key) == Mathf.Sign(AppHierarchyMaxDepth - nodeDepth))))
+        // app/package boundary (Sign(0) is 1, so the package row counts as app side), so app
+        // templates never spread into package depths; the package template key at that row also
+        // counts for every deeper package depth.
+        if(nodeDepthToTemplate.Any(x=>x.Key<=nodeDepth && (x.Key == AppHierarchyMaxDepth || Mathf.Sign(AppHierarchyMaxDepth - x.Key) == Mathf.Sign(AppHierarchyMaxDepth - nodeDepth))))
         {//another template has this hierarchy lock while searching while the other way around
             // The nearest key at or below the depth owns it; with keys 1 and 4, depth 3 is served
             // by the template at 1.
@@ -436,6 +438,7 @@ public class MenuManager : MonoBehaviour
         if(this.currentTemplate != null)
         {
             Dictionary<HierarchyNode, Texture> nodeToTexture = new Dictionary<HierarchyNode, Texture>();
+            MenuTemplateBase requestingTemplate = this.currentTemplate;
             foreach(KeyValuePair<HierarchyNode,string> kvp in nodeList)
             {//yes, you are right, calling one at the time of totally unecesary with unity, but in the hopes
                 //bundles has all definded, this is usefull to spot missing resource assets
@@ -445,7 +448,8 @@ public class MenuManager : MonoBehaviour
                 yield return request;
                 nodeToTexture.Add(kvp.Key, request.asset as Texture);
             }
-            currentTemplate.UpdateIconTextures(nodeToTexture);
+            if(this.currentTemplate != null && this.currentTemplate == requestingTemplate)
+                requestingTemplate.UpdateIconTextures(nodeToTexture);
         }
     }
     /// <summary>
