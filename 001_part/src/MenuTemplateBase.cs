@@ -121,9 +121,10 @@ public class MenuTemplateBase : MenuNodeDisplayBase
             else
                 Object.Destroy(this.gameObject);
 
-            // This runs even when menuManager is null, which throws after the template was
-            // destroyed.
-            menuManager.LimitNodeReached(menuNodeBase.representedMenuNode);
+            // This runs only when a manager is set; a template running on its own has no one to
+            // hand over to.
+            if(menuManager!=null)
+                menuManager.LimitNodeReached(menuNodeBase.representedMenuNode);
         }
     }
 
