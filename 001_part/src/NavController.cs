@@ -828,9 +828,9 @@ public class NavController : MonoBehaviour
             page.SidePageScreenShot = screenShot;
 
             page.SidePageScreenShot.gameObject.SetActive(false);
-            // Side page screenshots are offset along the opposite axis test from the main
-            // screenshot (isVertical versus isHorizontal).
-            if(isVertical)
+            // Side page screenshots are offset along the same axis as the main screenshot and
+            // the side page itself.
+            if(isHorizontal)
                 screenShot.Translate(pageDimensions.x*page.Index,0,0);
             else
                 screenShot.Translate(0,pageDimensions.y*page.Index*-1,0);
