@@ -176,8 +176,10 @@ public class Page : IEquatable<Page>
 		if(nIndex + 1>= m_Lesson.PageCount)
 		{
 			Lesson nextLesson = m_Lesson.GetNextLesson();
-			// Unlike GetPrevPage, only the immediate next lesson is checked; if it is empty,
-			// navigation stops here instead of skipping ahead.
+			// Like GetPrevPage, empty lessons are skipped, so the next page is the first page of
+			// the nearest later lesson that has pages.
+			while(nextLesson != null && nextLesson.PageList.Count == 0)
+				nextLesson = nextLesson.GetNextLesson ();
 			if(nextLesson == null || nextLesson.PageList.Count == 0)
 			{
 				// No next Page
