@@ -41,12 +41,13 @@ public static class Parser
 	}
 
 	/// <summary>
-	/// Parsing follows the current culture; on failure the result is 0.
+	/// A comma or a dot is read as the decimal mark, as book data writes a dot and the app's own
+	/// saves write the current culture's mark; on failure the result is 0.
 	/// </summary>
 	public static float ParseFloat(string value)
 	{
 		float result = 0;
-		try { result = float.Parse(value); }
+		try { result = float.Parse(value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture); }
 		catch (Exception error)
 		{
 			UnifyDebugger.Log("Parser:failed to parse float= " + value + "\n\n" + error.Message);
@@ -56,12 +57,18 @@ public static class Parser
 	}
 
 	/// <summary>
-	/// Parses with the invariant culture whatever formatDate is; on failure it returns
+	/// Parses with formatDate first, else with the invariant culture; on failure it returns
 	/// DateTime.MinValue.
 	/// </summary>
 	public static DateTime ParseDate(string value, string formatDate)
 	{
-		try { return DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture); }
+		try
+		{
+			DateTime exact;
+			if (DateTime.TryParseExact(value, formatDate, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out exact))
+				return exact;
+			return DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+		}
 
 		catch (Exception error)
 		{
