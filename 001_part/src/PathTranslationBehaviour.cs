@@ -198,8 +198,14 @@ public class PathTranslationBehaviour : BaseBehaviour{
 		
 		Hashtable parameters;
 		
+		Vector3[] path = waypointArray;
+		if(revert){
+			path = (Vector3[])waypointArray.Clone();
+			Array.Reverse(path);
+		}
+		
 		parameters = new Hashtable(){
-			{"path", waypointArray},
+			{"path", path},
 			{"delay", delay},
 			{"time", time},
 			{"looptype", loopType},
@@ -319,6 +325,7 @@ public class PathTranslationBehaviour : BaseBehaviour{
                     { pauseTransitionActionName, PauseTransition },
                     { resumeTransitionActionName, ResumeTransition },
                     { resetTransitionActionName, ResetTransition },
+                    { revertTransitionActionName, RevertTransition },
                 };
             }
 
