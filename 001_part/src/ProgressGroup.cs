@@ -16,6 +16,7 @@ public class ProgressGroup
 	public int id;
 	public string name;
 	public string register;
+	[SerializeField]
 	List<TrackProperties> trackedComponentList = new List<TrackProperties>();
 
 	public ProgressGroup(int groupId, string groupName, string groupRegister = "")
@@ -63,6 +64,7 @@ public class ProgressGroupArray
 /// <summary>
 /// Track properties of a <see cref="BaseComponent"/> which is part of a <see cref="ProgressGroup"/>.
 /// </summary>
+[Serializable()]
 public class TrackProperties
 {
 	public string guid;
