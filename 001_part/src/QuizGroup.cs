@@ -4,6 +4,7 @@ using System.Xml;
 using TouchScript;
 using System.Linq;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Groups quiz GUIDs with weights, for scoring against PassingScore.
@@ -69,13 +70,13 @@ public class QuizGroup {
 			previousLocked = locked;
 		}
 		var passAtt = myNode.Attributes.GetNamedItem("passScore");
-		PassingScore = float.Parse(passAtt.Value);
+		PassingScore = float.Parse(passAtt.Value.Replace(',', '.'), CultureInfo.InvariantCulture);
 
 		QuizesInfo = new Dictionary<string, float>();
 		foreach(XmlNode quiz in myNode.ChildNodes) {
 			var weightAtt = quiz.Attributes.GetNamedItem("weight");
 
-			QuizesInfo.Add(quiz.InnerText, float.Parse(weightAtt.Value));
+			QuizesInfo.Add(quiz.InnerText, float.Parse(weightAtt.Value.Replace(',', '.'), CultureInfo.InvariantCulture));
 		}
 		// Binds quizzes in the current scene to this group, so quizzes loaded later are not bound
 		// here.
