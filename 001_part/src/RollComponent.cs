@@ -125,7 +125,12 @@ public class RollComponent : BaseComponent {
 			// while the field is null. A destroyed object compares equal to null in Unity, which
 			// makes the getter search again.
 			if (_baseObject == null && this.transform.GetChildCount() > 0) {
-				_baseObject = GetComponentInChildren<BaseComponent>();
+				foreach (BaseComponent c in GetComponentsInChildren<BaseComponent>()) {
+					if (c.gameObject != this.gameObject) {
+						_baseObject = c;
+						break;
+					}
+				}
 			}
 			
 			return _baseObject;
