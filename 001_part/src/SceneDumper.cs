@@ -48,20 +48,20 @@ public class SceneDumper : MonoBehaviour
                     if (propertyInfo.PropertyType.IsSubclassOf(typeof(System.Array)))
                     {
                         System.Object propertyValue = propertyInfo.GetGetMethod().Invoke(component, null);
-                        object[] propertyArray = (object[])propertyValue;
+                        System.Array propertyArray = (System.Array)propertyValue;
                         writer.WriteStartElement(propertyInfo.Name);
 
                         for(int i = 0; i < propertyArray.Length; i++)
                         {
-                            if (propertyArray[i] == null)
+                            if (propertyArray.GetValue(i) == null)
                             {
-                                // The element name "Element i" contains a space, which is not
-                                // allowed in an XML name.
-                                writer.WriteElementString("Element " + i, "null");
+                                // The element name "Elementi" has no space, so it is a valid
+                                // XML name.
+                                writer.WriteElementString("Element" + i, "null");
                             }
                             else
                             {
-                                writer.WriteElementString("Element " + i, propertyArray[i].ToString());
+                                writer.WriteElementString("Element" + i, propertyArray.GetValue(i).ToString());
                             }
                         }
 
@@ -87,6 +87,9 @@ public class SceneDumper : MonoBehaviour
             string str2 = encodingUTF8.GetString(str.ToArray());
 
             File.WriteAllText(xmlEditorPath, str2, encodingUTF8);
+#if UNITY_EDITOR
+            UnityEditor.AssetDatabase.ImportAsset(xmlEditorPath);
+#endif
         }
 
         // This line is reached only if nothing above throws; after an exception the shared flag
@@ -97,8 +100,8 @@ public class SceneDumper : MonoBehaviour
     public void ReadXml()
     {
         // The file is loaded through Resources by its file name without extension, so it is found
-        // only because it was written under a Resources folder. A new file may not be visible
-        // until the assets are reimported.
+        // only because it was written under a Resources folder; WriteXml imports it in the
+        // editor, so a Read right after a Write sees the new file.
         TextAsset textAsset = Resources.Load<TextAsset>(Path.GetFileNameWithoutExtension(xmlEditorPath));
 
         if (textAsset == null)
