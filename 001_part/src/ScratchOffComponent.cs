@@ -560,8 +560,8 @@ public class ScratchOffComponent : BaseComponent
 			{
 				int index = y*brushSize+x;
 				// Sample positions are scaled by myScale so the brush stays circular on screen
-				// when the texture is stretched unevenly; the centre is not scaled.
-				float distance = Vector2.Distance(new Vector2(x * myScale.x, y * myScale.y), center);
+				// when the texture is stretched unevenly; the centre is scaled likewise.
+				float distance = Vector2.Distance(new Vector2(x * myScale.x, y * myScale.y), Vector2.Scale(center, myScale));
 				// The brush value is an alpha multiplier: 0 inside the radius, rising linearly to
 				// 1 across the softness band, and 1 beyond it. Example: radius 30, softness 10,
 				// distance 35 gives 0.5. A softness of zero divides by zero.
