@@ -142,6 +142,10 @@ public class SimpleListMenuTemplate : MenuTemplateBase
     {
       foreach (string prefix in availableDownload)
       {
+        // An icon kept from a previous redraw already represents this prefix.
+        if (downloadIcon.Any(d => d.downloadComponent.packagePrefix == prefix))
+          continue;
+
          // Download-only icons have no representedMenuNode. PrepareDownload then titles them by
          // prefix.
          newMenuIcon = Instantiate(menuIconPrefab[0]);
