@@ -60,8 +60,7 @@ public class SliderComponent : BaseComponent
 	[SuperTriggerProperty(widthPropertyName, widthPropertyDesc)]
 	public float width{
 		get{
-			// Reads the live canvas size, which can differ from _size after direction changes the
-			// layout.
+			// Reads the live canvas size rather than _size.
 			return canvasRect.sizeDelta.x;
 		}
 		set{
@@ -141,8 +140,9 @@ public class SliderComponent : BaseComponent
 			// canvas and collider are resized from the slider's own rect afterwards.
 			canvasRect.sizeDelta = new Vector2(slider.GetComponent<RectTransform>().sizeDelta.x, slider.GetComponent<RectTransform>().sizeDelta.y);
 			sliderRect.sizeDelta = canvasRect.sizeDelta;
-			// Sized straight from the rect, not through UpdateCollider, so colliderScale and _size
-			// are not applied here.
+			_size = canvasRect.sizeDelta;
+			// Sized straight from the rect, not through UpdateCollider, so colliderScale is not
+			// applied here.
 			col.size = new Vector3(sliderRect.sizeDelta.x, sliderRect.sizeDelta.y, col.size.z);
 			// Toggling the component off and on makes the slider refresh its visuals for the new
 			// direction.
