@@ -800,10 +800,13 @@ public class SlideshowComponent : BaseComponent
     [SuperTriggerAction(goToImageActionName, goToImageActionDesc, goToImageActionArg0)]
     public void GoToImage(int index)
     {
-        // The index arrives 1-based from the trigger system, so 1 maps to container index 0. Only
-        // the thumbnail strip is moved here. The shown image, the markers and the events are not
-        // updated.
-        thumbnailScrollContainer.MoveTo(index - 1); 
+        // The index arrives 1-based from the trigger system, so 1 maps to container index 0. The
+        // thumbnail strip is moved, and the shown image, description and markers follow it.
+        nextIndex = index - 1;
+        thumbnailScrollContainer.MoveTo(nextIndex); 
+        UpdateImage();
+        UpdateDescription();
+        UpdateMarker();
     }
 
     private const string hideThumbnailsActionName = "Hide Thumbnails";
