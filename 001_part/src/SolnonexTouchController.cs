@@ -304,10 +304,14 @@ public class SolnonexTouchController : MonoBehaviour
             my_unituio_touch.Phase = UnityEngine.TouchPhase.Began;
 
           Vector2 finger_current_position = current_touch.position;
+          Vector2 finger_last_position = finger_current_position;
+          for (int k = 0; k < this.last_touches.Count; k++)
+            if (this.last_touches[k].FingerId == current_touch.fingerId)
+              finger_last_position = this.last_touches[k].Position;
           my_unituio_touch.Position = finger_current_position;
 
           if (my_unituio_touch.Phase != TouchPhase.Began)
-            my_unituio_touch.DeltaPosition = finger_current_position - my_unituio_touch.Position;
+            my_unituio_touch.DeltaPosition = finger_current_position - finger_last_position;
           else
             my_unituio_touch.DeltaPosition = new Vector2(0.0f,0.0f);
 
