@@ -19,7 +19,7 @@ public class SolnonexTouchableObject : SolnonexGesture
             {
                 // SolnonexGesture always passes a single-item list, so the break only matters for
                 // callers that pass several touches.
-                if (OnTouchBegin(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Hit, Camera.current))
+                if (OnTouchBegin(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Hit, touch.Layer.Camera))
                     break;
             }
         }
@@ -31,7 +31,7 @@ public class SolnonexTouchableObject : SolnonexGesture
         {
             if (touch.Target == transform)
             {
-                if (OnTouchMoved(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Hit, Camera.current))
+                if (OnTouchMoved(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Hit, touch.Layer.Camera))
                     break;
             }
         }
@@ -43,7 +43,7 @@ public class SolnonexTouchableObject : SolnonexGesture
         {
             if (touch.Target == transform)
             {
-                if (OnTouchEnd(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, Camera.current))
+                if (OnTouchEnd(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Layer.Camera))
                     break;
             }
         }
@@ -57,7 +57,7 @@ public class SolnonexTouchableObject : SolnonexGesture
         foreach (TouchPoint touch in touches)
         {
             if (touch.Target == transform)
-                OnTouchCancelled(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, Camera.current);
+                OnTouchCancelled(touch.Id, touch.Position, touch.Position - touch.PreviousPosition, touch.Layer.Camera);
         }
     }
 
