@@ -36,7 +36,9 @@ public class SpriteAnimator : MonoBehaviour {
 
     // Destroy if sprite sheet is still null
     if (spritesheet == null) {
+      enabled = false;
       Destroy(this);
+      return;
     }
 
     // Writes to sharedMaterial, so every renderer sharing it animates together. Each frame lasts
