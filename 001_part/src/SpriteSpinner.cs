@@ -19,7 +19,9 @@ public class SpriteSpinner : MonoBehaviour {
     myImage = GetComponent<Image>();
 
     if (myImage == null || sprites.Length == 0) {
+      enabled = false;
       Destroy(this);
+      return;
     }
 
     // Calculate based image list
@@ -34,6 +36,9 @@ public class SpriteSpinner : MonoBehaviour {
   private void OnEnable() {
     currentTime = 0;
     currentStep = 0;
+    if (myImage == null || sprites.Length == 0) {
+      return;
+    }
     UpdateStep(currentStep);
   }
 
