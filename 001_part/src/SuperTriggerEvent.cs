@@ -24,9 +24,10 @@ public class SuperTriggerEvent {
 			object result1 = item.comparisonSource.actionTree.Invoke();
 			object result2 = item.comparisonTarget.actionTree.Invoke();
 
-            // The comparison type is taken from the first result, so the source side fixes the
-            // comparison kind.
-            if (!GenericPropertyComparer.CompareProperties(result1.GetType(), result1, result2, item.comparisonType)) {
+            // The comparison type is taken from the first non-null result, so the source side
+            // fixes the comparison kind when it has a value.
+            Type resultType = result1 != null ? result1.GetType() : (result2 != null ? result2.GetType() : typeof(object));
+            if (!GenericPropertyComparer.CompareProperties(resultType, result1, result2, item.comparisonType)) {
                 return false;
             }
         }
