@@ -24,7 +24,7 @@ public class TextLang : MonoBehaviour {
 		if(gtm != null) {
 			gtm.text = TextManager.GetText(gtm.text);
 			gtm.font = TextManager.GetDefaultFont(gtm.font);
-			gtm.GetComponent<Renderer>().material = TextManager.GetDefaultFontMat(gtm.GetComponent<Renderer>().material);
+			gtm.material = TextManager.GetDefaultFontMat(gtm.material);
 		}
 	}
 	

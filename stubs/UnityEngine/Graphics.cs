@@ -134,11 +134,12 @@ namespace UnityEngine
         public GUIStyle textArea { get; set; } = new GUIStyle();
     }
 
-    /// <summary>Legacy screen text: keeps its text and font.</summary>
+    /// <summary>Legacy screen text: keeps its text, font and material.</summary>
     public class GUIText : Behaviour
     {
         public string text { get; set; } = "";
         public Font font { get; set; }
+        public Material material { get; set; }
     }
 
     /// <summary>Editor gizmos: plain; color and matrix are kept.</summary>
