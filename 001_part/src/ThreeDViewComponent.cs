@@ -951,6 +951,13 @@ public class ThreeDViewComponent : BaseComponent
                     curWaitTime = 0;
                 }
                 break;
+            case State.STOP:
+                if (enableGyroscope && lastState != state)
+                {
+                    lastState = state;
+                    gyroscopeService.updateTransform = false;
+                }
+                break;
         }
     }
 
