@@ -387,7 +387,7 @@ public class ThreeSixtyViewComponent : BaseComponent
 
                     PrepareParallax(i);
                     // These two walk every layer, so inside the loop they run once per layer.
-                    // Layers not yet inserted are skipped by their null checks.
+                    // Layers not yet inserted are skipped by their bounds checks.
                     PrepareSprites();
                     PrepareVideos();
 				}
@@ -610,7 +610,7 @@ public class ThreeSixtyViewComponent : BaseComponent
     {
         for (int i = 0; i < layers.Count; i++)
         {
-            if (layers[i].LayerType == ImageType.Sprite && SceneGeometry[i] != null && layers[i].SpriteAnim != null)
+            if (layers[i].LayerType == ImageType.Sprite && i < SceneGeometry.Count && SceneGeometry[i] != null && layers[i].SpriteAnim != null)
             {
                 if (layers[i].customTilingOffset)
                 {
@@ -631,7 +631,7 @@ public class ThreeSixtyViewComponent : BaseComponent
     {
         for (int i = 0; i < layers.Count; i++)
         {
-            if (layers[i].LayerType == ImageType.Movie && SceneGeometry[i] != null)
+            if (layers[i].LayerType == ImageType.Movie && i < SceneGeometry.Count && SceneGeometry[i] != null)
             {
                 PrepareVideoLayer(i);
             }
@@ -1239,6 +1239,8 @@ public class ThreeSixtyViewComponent : BaseComponent
 		{
 			tourStoped = true;
 			iTween.Stop(camera3D.gameObject);
+			// A snap's tween stopped here never calls EndGotoSnap.
+			snaping = false;
 			iTween.Stop(camera3D.transform.parent.gameObject);
             
             EndTour();
@@ -1310,17 +1312,19 @@ public class ThreeSixtyViewComponent : BaseComponent
 
 	public void GoToSnap(int i)
 	{
-		if (usingCb)
+		bool startSnap = i < snapshotsList.Count && !snaping;
+		if (usingCb && startSnap)
 		{
 			CardboardManager.DisableTracking();
 			
 		}
 
-        if (!useParallax)
+        if (!useParallax && startSnap)
             StopParallax();
-        // The snaping flag is checked here but never set to true in this method.
-        if (i < snapshotsList.Count && !snaping)
+        // The snaping flag blocks a new snap until EndGotoSnap, or a stop of its tween, clears it.
+        if (startSnap)
 		{
+			snaping = true;
 			Hashtable parametersCameraParent = new Hashtable();
 			parametersCameraParent.Add("name", "360Snapshot" + i);
 			parametersCameraParent.Add("rotation", snapshotsList[i].camera3DRotation);
@@ -1366,6 +1370,13 @@ public class ThreeSixtyViewComponent : BaseComponent
     public void EndGotoSnap()
     {
         snaping = false;
+        if (usingCb && tracking)
+        {
+            CardboardManager.EnableTracking();
+        }
+        // The parallax GoToSnap stopped restarts too, except on a cardboard that is not tracking.
+        if (!useParallax && (tracking || !usingCb))
+            StartParallax();
     }
     #endregion
     #region Skybox
@@ -2310,14 +2321,15 @@ public class ThreeSixtyViewComponent : BaseComponent
     {
         for(int i =0; i < layers.Count; ++i)
         {
-            PlayMovie(i);
+            PlayMovie(i + 1);
         }
     }
 
     [SuperTriggerAction("Play Movie", "Plays the movie of the selected layer (1..N).", new string[] { "Layer Index" })]
     public void PlayMovie(int index)
     {  
-        // This index is zero-based, as PlayAllMovies passes 0..Count-1.
+        // Callers pass a layer number from 1 to N. It is converted to a list index.
+        --index;
         if(index < 0 || index >= layers.Count)
         {
             return;
@@ -2521,6 +2533,7 @@ public class ThreeSixtyViewComponent : BaseComponent
 			if (!rotateZWhileTracking)
 			{
 				iTween.Stop(camera3D.gameObject);
+				snaping = false;
 				Hashtable parameters = iTween.Hash("rotation", new Vector3(0, 0, 0), "islocal", true, "time", 0.5f);
 				iTween.RotateTo(camera3D.gameObject, parameters);
 			}
