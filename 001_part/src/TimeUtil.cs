@@ -17,7 +17,7 @@ public class TimeUtil {
 	/// The result keeps no time zone, so callers must know whether they passed UTC.
 	/// </summary>
 	public static string GetTimestamp(System.DateTime dateTime) {
-		return dateTime.ToString(Format);
+		return dateTime.ToString(Format, CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
