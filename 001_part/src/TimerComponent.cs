@@ -84,7 +84,7 @@ public class TimerComponent : BaseComponent
     }
 
     [SerializeField]
-    private string _formatTimer = "HH:mm:ss:tt";
+    private string _formatTimer = "HH:mm:ss";
     public string formatTimer
     {
         get { return _formatTimer; }
