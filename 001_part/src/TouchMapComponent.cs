@@ -338,10 +338,15 @@ public class TouchMapComponent : BaseComponent
     {
         get
         {
-            // Looks for an existing animation on the image first; a new one is added and wired
-            // only if none exists.
+            // Looks for an existing animation on the image first and adds one only if none exists;
+            // either way the sheet-updated handler is wired once.
             if (_spriteAnimation == null)
+            {
                 _spriteAnimation = mainImage.gameObject.GetComponent<SpriteAnimationComponent>();
+
+                if (_spriteAnimation != null)
+                    _spriteAnimation.SpriteSheetUpdatedEvent += OnSpriteSheetUpdated;
+            }
 
             if (_spriteAnimation == null)
             {
@@ -352,20 +357,25 @@ public class TouchMapComponent : BaseComponent
                 _spriteAnimation.OnInstantiate();
                 // Each time the sprite sheet changes, the shader is reset and the colour histogram
                 // is rebuilt from every frame of the sheet.
-                _spriteAnimation.SpriteSheetUpdatedEvent += (object sender, EventArgs e) => 
-                {
-                    Material mat = null;
-                    Texture tex = null;
-                    
-                    mainImage.GetDependencies(out mat, out tex);
-                    mat.shader = Shader.Find("zalveDor/Unlit/TransparentTint");
-
-                    ProcessImage(_spriteAnimation.sheetArray); 
-                };
+                _spriteAnimation.SpriteSheetUpdatedEvent += OnSpriteSheetUpdated;
             }
 
             return _spriteAnimation;
         }
+    }
+
+    /// <summary>
+    /// Resets the shader and rebuilds the colour histogram when the sprite sheet changes.
+    /// </summary>
+    void OnSpriteSheetUpdated(object sender, EventArgs e)
+    {
+        Material mat = null;
+        Texture tex = null;
+
+        mainImage.GetDependencies(out mat, out tex);
+        mat.shader = Shader.Find("zalveDor/Unlit/TransparentTint");
+
+        ProcessImage(_spriteAnimation.sheetArray);
     }
 
     #endregion
