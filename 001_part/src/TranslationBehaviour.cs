@@ -166,9 +166,10 @@ public class TranslationBehaviour : BaseBehaviour
     [SuperTriggerAction(playTransitionActionName, playTransitionActionDesc)]
     public void PlayTransition()
     {
-        // Each call starts a new coroutine and overwrites the stored handle, so after two quick
-        // plays only the latest can be stopped by ResetTransition while the earlier one still
-        // raises its end event.
+        // Any earlier coroutine is stopped before the new one starts, so only the latest raises
+        // its end event and ResetTransition can stop it through the stored handle.
+        if (moveCoroutine != null)
+            StopCoroutine(moveCoroutine);
         moveCoroutine = StartCoroutine(Move());
     }
 
@@ -189,6 +190,8 @@ public class TranslationBehaviour : BaseBehaviour
     [SuperTriggerAction(revertTransitionActionName, revertTransitionActionDesc)]
     public void RevertTransition()
     {
+        if (moveCoroutine != null)
+            StopCoroutine(moveCoroutine);
         moveCoroutine = StartCoroutine(Move(true));
     }
 
