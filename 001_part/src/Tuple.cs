@@ -22,13 +22,13 @@ public class Tuple<T1, T2>
         return string.Format("<{0}, {1}>", first, second);
     }
     /// <summary>
-    /// Throws if first or second is null; with 17 and 23 the hash depends on field order.
+    /// Null fields hash as zero; with 17 and 23 the hash depends on field order.
     /// </summary>
     public override int GetHashCode()
     {
         int hash = 17;  // we might as well start at a prime number. It's as good a start as any.
-        hash = hash * 23 + first.GetHashCode();    // again, prime numbers FTW!
-        hash = hash * 23 + second.GetHashCode();
+        hash = hash * 23 + Item1Comparer.GetHashCode(first);    // again, prime numbers FTW!
+        hash = hash * 23 + Item2Comparer.GetHashCode(second);
         return hash;
     }
     /// <summary>
@@ -48,7 +48,7 @@ public class Tuple<T1, T2>
         return object.ReferenceEquals(obj, null);
     }
     /// <summary>
-    /// Unlike Equals, this calls first.Equals directly and throws when a's fields are null.
+    /// Like Equals, this uses the default equality comparers, so null fields compare equal.
     /// </summary>
     public static bool operator ==(Tuple<T1, T2> a, Tuple<T1, T2> b)
     {
@@ -58,7 +58,7 @@ public class Tuple<T1, T2>
             return false;
         if (IsNull(a) && IsNull(b))
             return true;
-        return a.first.Equals(b.first) && a.second.Equals(b.second);
+        return Item1Comparer.Equals(a.first, b.first) && Item2Comparer.Equals(a.second, b.second);
     }
     public static bool operator !=(Tuple<T1, T2> a, Tuple<T1, T2> b)
     {
