@@ -424,7 +424,7 @@ public class UIButtonComponent : BaseComponent
         }
     }
 
-    [SuperTriggerProperty(transitionModePropertyName, transitionModePropertyDesc)]
+    [SuperTriggerProperty(buttonModePropertyName, buttonModePropertyDesc)]
     public ButtonMode buttonMode
     {
         get { return _buttonMode; }
