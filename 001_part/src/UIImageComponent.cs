@@ -498,9 +498,22 @@ public class UIImageComponent : BaseComponent
                 }
 
                 // A bounce cycle visits the end sprites once, so its length is 2n-2. For example,
-                // 4 sprites give a cycle of 6. With one sprite this is 0 and mod divides by zero.
-                // auxVector is only built in Start when the loop type is already PingPong.
+                // 4 sprites give a cycle of 6. With one sprite this is 0 and the index stays at 0.
+                // auxVector is rebuilt here when missing or sized for another sprite count.
                 int realCount = 2*sprites.Count - 2;
+                if (realCount <= 0)
+                {
+                    newIndex = 0;
+                    break;
+                }
+                if (auxVector == null || auxVector.Length != realCount)
+                {
+                    auxVector = new int[realCount];
+                    for (int i = 0; i < realCount; i++)
+                    {
+                        auxVector[i] = i < sprites.Count ? i : realCount - i;
+                    }
+                }
                 int aux = mod(newIndex, realCount);
                 newIndex = auxVector[aux];
                 break;
