@@ -23,10 +23,14 @@ public class UIScratchOffComponent : BaseComponent
     public Shader transparentShader;
     [SerializeField] [HideInInspector] private Texture2D _initialTexture;
     /// <summary>
-    /// Count of pixels in defaultSprite with alpha above alphaThreshold, taken in Start. It is the
+    /// Count of pixels in initialTexture with alpha above alphaThreshold, taken in Start. It is the
     /// basis for the completion ratio.
     /// </summary>
     private int totalPixels;
+    /// <summary>
+    /// Count of all pixels in initialTexture, taken in Start.
+    /// </summary>
+    private int totalArea;
 
     #region Vars
 	#region UI
@@ -143,7 +147,7 @@ public class UIScratchOffComponent : BaseComponent
     #region Count Methods
     public void CountPixels()
     {
-        int erasedPixels = 0;
+        int remainingPixels = 0;
 
         // image.texture must be a RenderTexture at this point, or the cast throws. ReadPixels
         // copies from the active render target into a CPU texture so the alpha can be counted.
@@ -152,18 +156,21 @@ public class UIScratchOffComponent : BaseComponent
         newTexture.ReadPixels(new Rect(0, 0, image.texture.width, image.texture.height), 0, 0);
 
         Color[] textureColors = newTexture.GetPixels();
+        Destroy(newTexture);
 
         foreach (Color pixel in textureColors)
         {
-            if (pixel.a < 0.01)
+            if (pixel.a > alphaThreshold)
             {
-                erasedPixels++;
+                remainingPixels++;
             }
         }
 
-        // Erased pixels are counted over the whole render texture, but the total counts only the
-        // opaque pixels of defaultSprite. The two textures can differ in size.
-        if (erasedPixels >= totalPixels * completionPercentage)
+        // Opaque shares are compared as fractions of each texture's area, since the two textures
+        // can differ in size.
+        float remainingRatio = textureColors.Length > 0 ? (float)remainingPixels / textureColors.Length : 0f;
+        float totalRatio = totalArea > 0 ? (float)totalPixels / totalArea : 0f;
+        if (remainingRatio <= totalRatio * (1f - completionPercentage))
         {
             Complete();
         }
@@ -190,8 +197,9 @@ public class UIScratchOffComponent : BaseComponent
         scratchOffTool.drawingGL.Initialize();
         scratchOffTool.SetTool(GL_TOOLS.ERASER, Color.white, _brushSize,1);
 
-        // GetPixels requires defaultSprite's texture to be readable.
-        Texture2D myTexture2D = (Texture2D)defaultSprite.texture; Color[] pixels = myTexture2D.GetPixels();
+        // GetPixels requires initialTexture to be readable.
+        Texture2D myTexture2D = initialTexture; Color[] pixels = myTexture2D.GetPixels();
+        totalArea = pixels.Length;
         for (int i = 0; i < pixels.Length; i++)
         {
             if (pixels[i].a > alphaThreshold)
