@@ -771,6 +771,9 @@ public class VRObjectComponent : BaseComponent
 				this._actionsList.Add(resetAnimationActionName, ResetAnimation);
 				this._actionsList.Add(nextKeyFrameActionName, NextKeyFrame);
 				this._actionsList.Add(previousKeyFrameActionName, PreviousKeyFrame);
+				this._actionsList.Add(nextKeyFrameAnimatedActionName, AnimateToNextKeyFrame);
+				this._actionsList.Add(previousKeyFrameAnimatedActionName, AnimateToPreviousKeyFrame);
+				// The old misspelled keys stay for triggers saved with them.
 				this._actionsList.Add("Animte to Next Key Frame", AnimateToNextKeyFrame);
 				this._actionsList.Add("nimate to Previous Key Frame", AnimateToPreviousKeyFrame);
 
