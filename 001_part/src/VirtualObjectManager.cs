@@ -176,6 +176,11 @@ public class VirtualObjectData
     /// </summary>
     public void UpdateRelativeUIElementPosition(Camera cameraReference)
     {
+        if (gameObject == null)
+        {
+            return;
+        }
+
         Vector3 screenSpaceCoords = cameraReference.WorldToViewportPoint(gameObject.transform.position);
         // A point behind the camera (z <= 0) is moved to viewport (-1, -1), putting the anchor off
         // screen instead of mirroring it into view.
