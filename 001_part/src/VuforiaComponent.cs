@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -415,6 +416,7 @@ public class VuforiaComponent : BaseComponent {
 
     private TargetData activeTarget;
     private TargetData activeTargetBeforeFullscreen;
+    private TargetData fullscreenExitedTarget;
 
     public GameObject uiVideoPrefab;
     public GameObject audioPrefab;
@@ -497,7 +499,7 @@ public class VuforiaComponent : BaseComponent {
                     EnableFullscreenOnActiveVideo( true );
                 }
             }
-            else
+            else if ( activeTarget != fullscreenExitedTarget )
             {
                 EnableFullscreenOnActiveVideo( true );
             }
@@ -644,6 +646,7 @@ public class VuforiaComponent : BaseComponent {
             if ( targetDataList[i].name + FindTrackEventName == targetName )
             {
                 activeTarget = targetDataList[i];
+                fullscreenExitedTarget = null;
 
                 _activeTargetName = activeTarget.name;
 
@@ -1143,6 +1146,7 @@ public class VuforiaComponent : BaseComponent {
 
         // Must be cleared before the tracking restore and events, so listeners see no fullscreen
         // video.
+        fullscreenExitedTarget = activeTargetBeforeFullscreen;
         activeTargetBeforeFullscreen = null;
 
         if ( !trackingStatus && onVuforiaTrackingStatusChangedEvent != null )
@@ -1212,8 +1216,8 @@ public class VuforiaComponent : BaseComponent {
                         float width;
                         float height;
 
-                        if ( sizeMatch.Success && float.TryParse( sizeMatch.Groups[1].Value, out width ) && float.TryParse( sizeMatch.Groups[2]
-                                .Value, out height ) )
+                        if ( sizeMatch.Success && float.TryParse( sizeMatch.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out width ) && float.TryParse( sizeMatch.Groups[2]
+                                .Value, NumberStyles.Float, CultureInfo.InvariantCulture, out height ) )
                         {
                             if ( targetDataList.Any( x => x.name == imageTarget.Attributes.GetNamedItem( "name" ).Value ) )
                             {
@@ -1223,7 +1227,7 @@ public class VuforiaComponent : BaseComponent {
                                 // Keeps the stored width and rescales the height to the file's
                                 // aspect ratio. For example, a file size of "0.2 0.1" with a
                                 // stored width of 0.5 becomes "0.500000 0.250000".
-                                imageTarget.Attributes.GetNamedItem( "size" ).Value = string.Format( "{0} {1}", originalWidth.ToString( "F6" ), ( originalWidth * height / width ).ToString( "F6" ) );
+                                imageTarget.Attributes.GetNamedItem( "size" ).Value = string.Format( "{0} {1}", originalWidth.ToString( "F6", CultureInfo.InvariantCulture ), ( originalWidth * height / width ).ToString( "F6", CultureInfo.InvariantCulture ) );
                             }
 
                             // The width recorded is the one read from the file, not the stored
@@ -1280,13 +1284,13 @@ public class VuforiaComponent : BaseComponent {
                         float width;
                         float height;
 
-                        if ( sizeMatch.Success && float.TryParse( sizeMatch.Groups[1].Value, out width ) && float.TryParse( sizeMatch.Groups[2]
-                                .Value, out height ) )
+                        if ( sizeMatch.Success && float.TryParse( sizeMatch.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out width ) && float.TryParse( sizeMatch.Groups[2]
+                                .Value, NumberStyles.Float, CultureInfo.InvariantCulture, out height ) )
                         {
                             if ( targetDataList.Any( x => x.name == cylinderTarget.Attributes.GetNamedItem( "name" ).Value ) )
                             {
                                 var originalWidth = targetDataList.FirstOrDefault( x => x.name == cylinderTarget.Attributes.GetNamedItem( "name" ).Value ).width;
-                                cylinderTarget.Attributes.GetNamedItem( "size" ).Value = string.Format( "{0} {1}", originalWidth.ToString( "F6" ), ( originalWidth * height / width ).ToString( "F6" ) );
+                                cylinderTarget.Attributes.GetNamedItem( "size" ).Value = string.Format( "{0} {1}", originalWidth.ToString( "F6", CultureInfo.InvariantCulture ), ( originalWidth * height / width ).ToString( "F6", CultureInfo.InvariantCulture ) );
                             }
 
                             resultData.Add( new DataSetTargetData { targetName = cylinderTarget.Attributes.GetNamedItem( "name" ).Value, width = width } );
