@@ -117,7 +117,7 @@ public class CrosswordContainer : MonoBehaviour {
 			Word.DIRECTIONS direction = Word.DIRECTIONS.RIGHT;
 			string dir = wordNode.SelectSingleNode ("direction").InnerText;
 			if (string.Equals (dir, "UP")) {
-				direction = Word.DIRECTIONS.DOWN;
+				direction = Word.DIRECTIONS.UP;
 			}
 			if (string.Equals (dir, "DOWN")) {
 				direction = Word.DIRECTIONS.DOWN;
