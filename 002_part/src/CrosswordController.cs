@@ -458,6 +458,18 @@ public class CrosswordController : BaseExternalModule
     public AddWordReturns UpdateWord(Word prev, Word updated, int i)
     {
         IEnumerable<Word> temp;
+        if ((updated.x >= gridSize.x) || (updated.x < 0) || (updated.y >= gridSize.y) || (updated.y < 0))
+        {
+            return AddWordReturns.INVALIDPOSITION;
+        }
+        if (prev.dir == Word.DIRECTIONS.RIGHT && updated.x + updated.name.Length > gridSize.x)
+        {
+            return AddWordReturns.SIZEOVERFLOW;
+        }
+        if (prev.dir == Word.DIRECTIONS.DOWN && updated.y + updated.name.Length > gridSize.y)
+        {
+            return AddWordReturns.SIZEOVERFLOW;
+        }
         if (prev.dir == Word.DIRECTIONS.RIGHT || prev.dir == Word.DIRECTIONS.LEFT)
         {
             // The word being edited is left out, so keeping its own name or number does not count
