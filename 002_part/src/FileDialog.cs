@@ -420,11 +420,23 @@ public class FileDialog : MonoBehaviour
 	/// <param name="newDir">New dir.</param>
 	private void SwitchDirectory (String newDir)
 	{
+		String previousDirectory = this.currentDirectory;
 		this.currentDirectory = newDir;
 		pathInput.text = this.currentDirectory;
 		// Clear must run before Read, or the new entries are appended to the old ones.
 		ClearFolderContent ();
-		ReadFolderContent ();
+		try {
+			ReadFolderContent ();
+		} catch (Exception e) {
+			if (previousDirectory == null)
+				throw;
+			if (e is ArgumentException)
+				searchPattern = String.Empty;
+			this.currentDirectory = previousDirectory;
+			pathInput.text = this.currentDirectory;
+			ClearFolderContent ();
+			ReadFolderContent ();
+		}
 	}
 
 	/// <summary>
