@@ -345,6 +345,7 @@ public class UploadComponent : BaseComponent
 		{
 			_viewSize = value;
 			mainImage.currentSize = mainImage.originalSize * value;
+			UpdateCollider();
 		}
 	}
 	[SuperTriggerProperty(labelPropertyName, labelPropertyDesc)]
@@ -1097,13 +1098,13 @@ public class UploadComponent : BaseComponent
     }
 
 	/// <summary>
-	/// state indexes stateTextures directly, so it must be 0..5. The new texture is shown at once
-	/// even when state is not the current state.
+	/// state indexes stateTextures directly, so it must be 0..5. The new texture is shown only when
+	/// state is the current state; otherwise it is just stored.
 	/// </summary>
 	public void SetStateTexture(int state, Texture texture, UserData imageData)
 	{
 		stateTextures [state] = texture;
-		if (enabled) 
+		if (enabled && state == currentState) 
 		{
 			mainImage.Init (texture, imageData);
 		}
