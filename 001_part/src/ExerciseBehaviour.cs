@@ -770,6 +770,10 @@ public class ExerciseBehaviour : BaseBehaviour
     void OnDisable()
     {
         UnifyDebugger.Log("MONO OnDisable ex=" + this.identifier + " id=" + this.attributes.id);
+        if (NavController.instance != null)
+            NavController.instance.PageChange -= OnExerciseCheck;
+        if (LessonAppController.instance != null)
+            LessonAppController.instance.PageChange -= OnExerciseCheck;
         //**it has no attributes at this moment, the order Awake OnEnable 
         ActivityController.SaveStatus(this);
     }
@@ -1218,7 +1222,7 @@ public class ExerciseBehaviour : BaseBehaviour
             actController = ActivityController.Load(true);
             ac = actController.FindActivityIn(attributes.activity);
             ac.timeStampAllCommited = DateTime.UtcNow;
-            ac.isLocked = ac.lockAfterAllExercisesCommitted;
+            ac.isLocked = ac.isLocked || ac.lockAfterAllExercisesCommitted;
         }
         ActivityController.Save(actController, true, true);
     }
