@@ -103,7 +103,7 @@ public abstract class ContainerObjectManager : ActionReceiver {
 		if (myComponent != null) {
 			myComponent.RaiseEvent(eventHandler);
 		} else {
-			UnifyDebugger.Message(string.Format("Raising event \"{0}\"", eventHandler.ToString()));
+			UnifyDebugger.Message(string.Format("Raising event \"{0}\"", eventHandler));
 		}
 	}
 	

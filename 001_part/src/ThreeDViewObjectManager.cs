@@ -96,9 +96,7 @@ public abstract class ThreeDViewObjectManager : ActionReceiver {
             myComponent.RaiseEvent(eventHandler);
         }
         else {
-            // Calls ToString on the handler, so a null handler throws here when no
-            // ThreeDViewComponent is found.
-            UnifyDebugger.Message(string.Format("Raising event \"{0}\"", eventHandler.ToString()));
+            UnifyDebugger.Message(string.Format("Raising event \"{0}\"", eventHandler));
         }
     }
 
