@@ -576,7 +576,7 @@ public class UIAudioComponent : BaseComponent
         // Audio in any group other than BGM or BGS is paused on disable even without Auto
         // Pause. Music and background sounds keep playing unless Auto Pause is set. An audio
         // with no group is only paused through Auto Pause.
-        if (audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && 
+        if (_isPlaying && audioGroup != null && audioGroup.groupType != AudioManager.SoundType.BGM && 
             audioGroup.groupType != AudioManager.SoundType.BGS)
         {
             Pause();
