@@ -196,7 +196,7 @@ public class DownloadManager : MonoBehaviour {
 
     XmlAttribute version = masterDoc.SelectSingleNode("/Master").Attributes["version"];
     // A master without a parseable version attribute counts as version 1.
-    if (version == null || !float.TryParse(version.Value, out currentMasterVersion)) {
+    if (version == null || !float.TryParse(version.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out currentMasterVersion)) {
       currentMasterVersion = 1f;
     }
     return currentMasterVersion;

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Static class that contains all values defined in Master.xml. There should only 
@@ -185,8 +186,8 @@ public static class MasterData
 		get
 		{
 			Vector2 dims = new Vector2();
-			float.TryParse(GetSetting("PageSizeW"), out dims.x);
-			float.TryParse(GetSetting("PageSizeH"), out dims.y);
+			float.TryParse(GetSetting("PageSizeW").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.x);
+			float.TryParse(GetSetting("PageSizeH").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.y);
 			return dims;
 		}
 		set
@@ -201,8 +202,8 @@ public static class MasterData
 		get
 		{
 			Vector2 dims = new Vector2();
-			float.TryParse(GetSetting("SidePageSizeW"), out dims.x);
-			float.TryParse(GetSetting("SidePageSizeH"), out dims.y);
+			float.TryParse(GetSetting("SidePageSizeW").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.x);
+			float.TryParse(GetSetting("SidePageSizeH").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.y);
 			return dims;
 		}
 		set
@@ -330,7 +331,7 @@ public static class MasterData
 		get
 		{
 			float duration;
-			float.TryParse(GetSetting("ScreenshotDuration"), out duration);
+			float.TryParse(GetSetting("ScreenshotDuration").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
 			if (duration < 0.6f) duration = 0.6f;
 			return duration;
 		}
@@ -413,7 +414,7 @@ public static class MasterData
 		get
 		{
 			float pinchThreshold;
-			float.TryParse(GetSetting("ZoomPinchThreshold"), out pinchThreshold);
+			float.TryParse(GetSetting("ZoomPinchThreshold").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out pinchThreshold);
 			return pinchThreshold;
 		}
 		set { m_sSettings["ZoomPinchThreshold"] = value.ToString(); }
@@ -424,7 +425,7 @@ public static class MasterData
 		get
 		{
 			float maxZoom;
-			float.TryParse(GetSetting("MaxZoom"), out maxZoom);
+			float.TryParse(GetSetting("MaxZoom").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out maxZoom);
 			return maxZoom;
 		}
 		set { m_sSettings["MaxZoom"] = value.ToString(); }
@@ -444,7 +445,7 @@ public static class MasterData
 		get
 		{
 			float doubleTapZoomMult;
-			float.TryParse(GetSetting("DoubleTapZoomMultiplier"), out doubleTapZoomMult);
+			float.TryParse(GetSetting("DoubleTapZoomMultiplier").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleTapZoomMult);
 			return doubleTapZoomMult;
 		}
 		set { m_sSettings["DoubleTapZoomMultiplier"] = value.ToString(); }
@@ -455,7 +456,7 @@ public static class MasterData
 		get
 		{
 			float doubleTapZoomRadius;
-			float.TryParse(GetSetting("DoubleTapZoomRadius"), out doubleTapZoomRadius);
+			float.TryParse(GetSetting("DoubleTapZoomRadius").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleTapZoomRadius);
 			return doubleTapZoomRadius;
 		}
 		set { m_sSettings["DoubleTapZoomRadius"] = value.ToString(); }
@@ -532,7 +533,7 @@ public static class MasterData
 		get
 		{
 			float time;
-			float.TryParse(GetSetting("PageChangeFadeTime"), out time);
+			float.TryParse(GetSetting("PageChangeFadeTime").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out time);
 			return time;
 		}
 		set { m_sSettings["PageChangeFadeTime"] = value.ToString(); }
@@ -542,7 +543,7 @@ public static class MasterData
 		get
 		{
 			float time;
-			float.TryParse(GetSetting("PageChangeFadeSpinnerDelay"), out time);
+			float.TryParse(GetSetting("PageChangeFadeSpinnerDelay").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out time);
 			return time;
 		}
 		set { m_sSettings["PageChangeFadeSpinnerDelay"] = value.ToString(); }
@@ -552,7 +553,7 @@ public static class MasterData
 		get
 		{
 			float angle;
-			float.TryParse(GetSetting("PageChangeFadeSpinnerAngle"), out angle);
+			float.TryParse(GetSetting("PageChangeFadeSpinnerAngle").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out angle);
 			return angle;
 		}
 		set { m_sSettings["PageChangeFadeSpinnerAngle"] = value.ToString(); }
@@ -654,8 +655,8 @@ public static class MasterData
 				
 			float x, y;
 			if (m.Success &&
-			    float.TryParse(m.Groups[1].Value, out x) &&
-				float.TryParse(m.Groups[2].Value, out y))
+			    float.TryParse(m.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+				float.TryParse(m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
 			{
 				return new Vector2(x, y);
 			}
@@ -673,7 +674,7 @@ public static class MasterData
 		get
 		{
 			float screenPercentage;
-			float.TryParse(GetSetting("BorderTapScreenPercentage"), out screenPercentage);
+			float.TryParse(GetSetting("BorderTapScreenPercentage").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out screenPercentage);
 			return !(screenPercentage > 0.5f) ? screenPercentage : 0.5f; // 0.5 is half the screen width which is max
 		}
 		set { m_sSettings["BorderTapScreenPercentage"] = !(value > 0.5f) ? value.ToString() : "0.5"; }
@@ -684,7 +685,7 @@ public static class MasterData
 		get
 		{
 			float pageDistance;
-			float.TryParse(GetSetting("MinDistanceToNextPage"), out pageDistance);
+			float.TryParse(GetSetting("MinDistanceToNextPage").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out pageDistance);
 			return pageDistance;
 		}
 		set { m_sSettings["MinDistanceToNextPage"] = value.ToString(); }
@@ -695,7 +696,7 @@ public static class MasterData
 		get
 		{
 			float flickDistance;
-			float.TryParse(GetSetting("FlickMinDistance"), out flickDistance);
+			float.TryParse(GetSetting("FlickMinDistance").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out flickDistance);
 			return flickDistance;
 		}
 		set { m_sSettings["FlickMinDistance"] = value.ToString(); }
@@ -706,7 +707,7 @@ public static class MasterData
 		get
 		{
 			float flickTime;
-			float.TryParse(GetSetting("FlickMaxTime"), out flickTime);
+			float.TryParse(GetSetting("FlickMaxTime").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out flickTime);
 			return flickTime;
 		}
 		set { m_sSettings["FlickMaxTime"] = value.ToString(); }
@@ -954,8 +955,8 @@ public static class MasterData
 				
 			float x, y;
 			if (m.Success &&
-			    float.TryParse(m.Groups[1].Value, out x) &&
-				float.TryParse(m.Groups[2].Value, out y))
+			    float.TryParse(m.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out x) &&
+				float.TryParse(m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
 			{
 				return new Vector2(x, y);
 			}
@@ -1075,7 +1076,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("MasterDownloadTimeout"), out timeout);
+			float.TryParse(GetSetting("MasterDownloadTimeout").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
 			return timeout;
 		}
 		set { m_sSettings["MasterDownloadTimeout"] = value.ToString(); }
@@ -1086,7 +1087,7 @@ public static class MasterData
 		get
 		{
 			float retryInterval;
-			float.TryParse(GetSetting("MasterDownloadRetryInterval"), out retryInterval);
+			float.TryParse(GetSetting("MasterDownloadRetryInterval").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out retryInterval);
 			return retryInterval;
 		}
 		set { m_sSettings["MasterDownloadRetryInterval"] = value.ToString(); }
@@ -1099,7 +1100,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("DownloadTimeout"), out timeout);
+			float.TryParse(GetSetting("DownloadTimeout").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
 			return timeout;
 		}
 		set { m_sSettings["DownloadTimeout"] = value.ToString(); }
@@ -1110,7 +1111,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("MaxTimeBeforeDownloadAbort"), out timeout);
+			float.TryParse(GetSetting("MaxTimeBeforeDownloadAbort").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
 			return timeout;
 		}
 		set { m_sSettings["MaxTimeBeforeDownloadAbort"] = value.ToString(); }
@@ -1168,7 +1169,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("DownloadTimeoutByteThreshold"), out timeout);
+			float.TryParse(GetSetting("DownloadTimeoutByteThreshold").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
 			return timeout;
 		}
 		set { m_sSettings["DownloadTimeoutByteThreshold"] = value.ToString(); }
