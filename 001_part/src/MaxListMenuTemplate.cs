@@ -187,7 +187,7 @@ public class MaxListMenuTemplate : MenuTemplateBase
     {
         foreach (MaxListMenuIcon t in menuIcons.Where(x => x.representedMenuNode.data.depth >= depth))
         {
-            Destroy(t);
+            Destroy(t.gameObject);
         }
     }
 }
