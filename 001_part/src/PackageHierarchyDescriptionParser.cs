@@ -46,7 +46,8 @@ public class PackageHierarchyDescriptionParser : HierarchyDescriptionParser
         {
             HierarchyNodeDescription nodeDesc = new HierarchyNodeDescription();
 
-            SetHierarchyXMLNodeInfo(nodeXML, ref nodeDesc);
+            if (!SetHierarchyXMLNodeInfo(nodeXML, ref nodeDesc))
+                return false;
 
             switch (nodeXML.Name)
             {
