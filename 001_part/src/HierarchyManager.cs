@@ -491,7 +491,7 @@ public class HierarchyManager
 		FillAppStructureFromXml(packageDataNode.FirstChild, 1, PkgTreeBranch);
 		
 		//also set the URI of the root node
-		PkgTreeBranch.children.First().info.uri[0] = packageDataNode.FirstChild.Attributes["prefix"].Value;
+		PkgTreeBranch.children.First().info.uri[0] = PkgTreeBranch.children.First().info.data.prefix;
 		
 		FillPathAndURI(PkgTreeBranch.children.First(), 1, appDescriptionMap.GetMaxDepth());
 
