@@ -309,9 +309,10 @@ public class ActivityXML
 	{
 		if (!Application.isWebPlayer || Application.isEditor)
 		{
-			XmlWriter xmlWriter = XmlWriter.Create(xmlPath, MasterData.m_sXMLSettings);
-			documentXml.Save(xmlWriter);
-			xmlWriter.Close();
+			using(XmlWriter xmlWriter = XmlWriter.Create(xmlPath, MasterData.m_sXMLSettings))
+			{
+				documentXml.Save(xmlWriter);
+			}
 		}
 		else
 		{

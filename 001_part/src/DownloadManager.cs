@@ -632,9 +632,9 @@ public class DownloadManager : MonoBehaviour {
 
     // Save the created xml to persistent storage
     string localPackageXmlPath = DownloadRootPath + pkgPrefix + ".xml";
-    XmlWriter wr = XmlWriter.Create(localPackageXmlPath, MasterData.m_sXMLSettings);
-    localDoc.Save(wr);
-    wr.Close();
+    using (XmlWriter wr = XmlWriter.Create(localPackageXmlPath, MasterData.m_sXMLSettings)) {
+      localDoc.Save(wr);
+    }
   }
 
   #endregion
@@ -1555,10 +1555,9 @@ public class DownloadManager : MonoBehaviour {
     }
 
     string localPath = DownloadRootPath + pkgPrefix + ".xml";
-    XmlWriter wr = XmlWriter.Create(localPath, MasterData.m_sXMLSettings);
-
-    localXmlDoc.Save(wr);
-    wr.Close();
+    using (XmlWriter wr = XmlWriter.Create(localPath, MasterData.m_sXMLSettings)) {
+      localXmlDoc.Save(wr);
+    }
 
     SetBackupFlagForFile(localPath);
     return true;

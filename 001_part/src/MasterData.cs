@@ -1622,9 +1622,10 @@ public static class MasterData
 			m_sSettings.Add("SleepTimeout", DeviceSleepTimeout.ToString());
 		}
 		
-		XmlWriter writer = XmlWriter.Create(filePath, m_sXMLSettings);
-		xmlDoc.Save(writer);
-		writer.Close();
+		using(XmlWriter writer = XmlWriter.Create(filePath, m_sXMLSettings))
+		{
+			xmlDoc.Save(writer);
+		}
 		
 		if (AppController.instance != null)
 		{
