@@ -275,7 +275,7 @@ public class CrosswordContainer : MonoBehaviour {
 
 		GameObject tmp = Instantiate (WordButtonPrefab, Vector3.zero, Quaternion.identity) as GameObject; 
 		tmp.transform.SetParent (placeHolder.transform);
-		tmp.GetComponent<RectTransform> ().localPosition = new Vector3 (-tileSize * (maxX/2) + (tileSize+extraSize) * w.x, tileSize * (maxY/2) -  (tileSize+extraSize) * w.y - (w.name.Length-1) * (tileSize+extraSize)/2, -10);
+		tmp.GetComponent<RectTransform> ().localPosition = new Vector3 (-tileSize * (maxX/2) + (tileSize+extraSize) * w.x, tileSize * (maxY/2) -  (tileSize+extraSize) * w.y - (w.dir == Word.DIRECTIONS.UP ? -1 : 1) * (w.name.Length-1) * (tileSize+extraSize)/2, -10);
 		tmp.GetComponent<RectTransform> ().SetSizeWithCurrentAnchors (RectTransform.Axis.Horizontal, tileSize);
 		tmp.GetComponent<RectTransform> ().SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical, (tileSize+extraSize)*w.name.Length);
 
