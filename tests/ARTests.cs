@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -64,6 +65,25 @@ public class ARTests : EngineTest
         Assert.Equal(new[] { "detected Stone", "Stone Detected", "lost", "Stone Lost" }, events);
         Assert.Equal(string.Empty, ar.activeTargetName);
         Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void DataSetSizesAreReadAndWrittenWithADotOnADeviceWithACommaDecimalMark()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+        try
+        {
+            StartVuforiaPage(DataSetXml.Replace("size=\"0.2 0.1\"", "size=\"0.2 0.15\""));
+
+            string written = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Cards_vf1.xml"));
+            Assert.Contains("name=\"Stone\" size=\"0.500000 0.375000\"", written);
+            Assert.Empty(exceptions);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -237,8 +257,8 @@ public class ARTests : EngineTest
 
     /// <summary>The scene's VuforiaInterface with the Vuforia prefab (AR camera, scene camera,
     /// DataSetLoader), then the VuforiaComponent on the open page (page 1 of L1, the one open);
-    /// frames run until the data set is loaded.</summary>
-    VuforiaComponent StartVuforiaPage()
+    /// frames run until the data set (DataSetXml unless another is given) is loaded.</summary>
+    VuforiaComponent StartVuforiaPage(string dataSetXml = DataSetXml)
     {
         GameObject statue = EngineHost.BuildPrefab(() =>
         {
@@ -272,7 +292,7 @@ public class ARTests : EngineTest
         ar.lesson = "L1";
         ar.guid = "vf1";
         ar.dataSetName = "Cards";
-        ar.dataSetXml = new TextAsset(DataSetXml);
+        ar.dataSetXml = new TextAsset(dataSetXml);
         ar.dataSetDat = new TextAsset(new byte[] { 1, 2, 3 });
         ar.targetDataList = new List<VuforiaComponent.TargetData>
         {

@@ -72,6 +72,26 @@ public class AudioTests : EngineTest
     }
 
     [Fact]
+    public void TheSameBackgroundTrackAutoplayedByANewPlayerKeepsPlaying()
+    {
+        GameObject page = OnPage("Content");
+        AudioComponent a = NewAudio("A", -300, Group(AudioManager.SoundType.BGM), Clip("theme", 4f), page.transform);
+        page.SetActive(true);
+        Frames(1);
+        a.FireAction("Play Audio");
+        Frames(30);
+
+        GameObject later = OnPage("Later");
+        AudioComponent b = NewAudio("B", 300, Group(AudioManager.SoundType.BGM), Clip("theme", 4f), later.transform);
+        b.autoPlay = true;
+        later.SetActive(true);
+        Frames(5);
+        Assert.True(b.isPlaying);
+        Assert.True(SourceOf(b).isPlaying);
+        Assert.Equal("theme", SourceOf(b).clip.name);
+    }
+
+    [Fact]
     public void SoundEffectEndsOnItsOwnAndItsAutotriggeredSfxStopsWhenThePageCloses()
     {
         GameObject page = OnPage("Content");

@@ -56,6 +56,26 @@ public class BehaviourTests : EngineTest
     }
 
     [Fact]
+    public void FadeWithAutoPlayFadesInOnItsOwnWhenThePageOpens()
+    {
+        GameObject page = OnPage("Content");
+        GroupComponent host = Host(page);
+        Image image = host.gameObject.AddComponent<Image>();
+        FadeBehaviour fade = host.gameObject.AddComponent<FadeBehaviour>();
+        fade.fadeType = FadeBehaviour.FadeType.IN;
+        fade.transparency = 0f;
+        fade.time = 0.5f;
+        fade.autoPlay = true;
+        List<string> events = RecordEvents(fade, FadeBehaviour.evFadeStarted, FadeBehaviour.evFadeCompleted);
+        page.SetActive(true);
+
+        Frames(45);
+        Assert.Equal(1f, image.color.a, 3);
+        Assert.True(host.visibleSelf);
+        Assert.Equal(new[] { "Fade Started", "Fade Completed" }, events);
+    }
+
+    [Fact]
     public void ZoomSwitchScalesByItsFactorAndBack()
     {
         GameObject page = OnPage("Content");

@@ -124,6 +124,25 @@ public class DownloadTests : EngineTest
         Assert.Equal(new[] { "Download Queued", "Download Started", "Download Failed" }, events.FindAll(e => e != DownloadComponent.evProgressChanged));
     }
 
+    [Fact]
+    public void ADownloadTappedBeforeThePackageCouldBeComparedFailsAndALaterTapRetriesIt()
+    {
+        DownloadManager manager = StartApp(packageXmlOnServer: false);
+        DownloadComponent download = DownloadButton();
+        List<string> events = Listen(download);
+
+        download.DoTouch();
+        Assert.True(StepUntil(() => !manager.IsDownloadingSomething(), 10));
+        Assert.Contains(DownloadComponent.evDownloadFailed, events);
+        Assert.Equal(DownloadManager.PackageDownloadState.NotReady, manager.GetPackageDownloadState(Pkg));
+        Assert.True(manager.PackageDownloadFailed(Pkg));
+
+        server.Files["/PKG2.xml"] = Encoding.UTF8.GetBytes(RemotePackageXml);
+        download.DoTouch();
+        Assert.True(StepUntil(() => manager.GetPackageDownloadState(Pkg) == DownloadManager.PackageDownloadState.Ready, 10));
+        Assert.True(File.Exists(Saved("PKG2/L7_p1.unity3d")));
+    }
+
     /// <summary>The package menu, drawn by the list template the app names for its package level,
     /// offers a download only for the package that needs one, not for the one on the machine.</summary>
     [Fact]
@@ -195,9 +214,10 @@ public class DownloadTests : EngineTest
     /// Starts the sample book with PKG2 as a download package and the loopback server as the
     /// remote URL (the server holds Master.xml, PKG2.xml and the package's two bundles) and the
     /// SimpleListMenuTemplate named in DEMO.xml for the package level, and
-    /// steps until the start page is open and the DownloadManager has compared the package xmls.
+    /// steps until the start page is open and the DownloadManager has compared the package xmls
+    /// (or, without the package xml on the server, has prepared the package with no comparison).
     /// </summary>
-    private DownloadManager StartApp()
+    private DownloadManager StartApp(bool packageXmlOnServer = true)
     {
         string content = CopySampleContent(master => master
             .Replace("<Settings>", "<Server><URL>" + server.Url + "</URL><Auth></Auth></Server><Settings>")
@@ -206,7 +226,7 @@ public class DownloadTests : EngineTest
         string app = Path.Combine(content, "StreamingAssets", "Bundles", "DEMO.xml");
         File.WriteAllText(app, File.ReadAllText(app).Replace("</AppHierarchy>", "<Package name=\"Package\" menuTemplate=\"SimpleListMenuTemplate\" /></AppHierarchy>"));
         server.Files["/Master.xml"] = File.ReadAllBytes(MasterXmlPath(content));
-        server.Files["/PKG2.xml"] = Encoding.UTF8.GetBytes(RemotePackageXml);
+        if (packageXmlOnServer) server.Files["/PKG2.xml"] = Encoding.UTF8.GetBytes(RemotePackageXml);
         server.Files["/PKG2/MP_p1.unity3d"] = new byte[] { 0x4D };
         server.Files["/PKG2/L7_p1.unity3d"] = new byte[] { 0x4C };
 
@@ -217,7 +237,8 @@ public class DownloadTests : EngineTest
 
         global::Start.Build(content, Persistent);
         Assert.True(StepUntil(() => global::Start.PageChanges.Contains("OPEN DEMO/PKG1/CH1/L1/1")
-            && AppController.instance.downloadManager.PackageHasUpdates(Pkg), 10));
+            && (packageXmlOnServer ? AppController.instance.downloadManager.PackageHasUpdates(Pkg)
+                : !AppController.instance.downloadManager.PackageDownloadFailed(Pkg)), 10));
         return AppController.instance.downloadManager;
     }
 

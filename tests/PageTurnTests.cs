@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -56,6 +57,28 @@ public class PageTurnTests : EngineTest
         since = Start.PageChanges.Count;
         Swipe(new Vector2(384, 800), new Vector2(384, 200), 12);
         Assert.True(Start.RunUntilOpen(FirstPage, 300, since));
+    }
+
+    [Fact]
+    public void OnADeviceWithACommaDecimalMarkOnlyATapWithinTheBottomBorderTurnsThePage()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+        try
+        {
+            StartBook();
+
+            // The bottom border is the lowest 10% of the screen, 102 px.
+            int since = Start.PageChanges.Count;
+            Tap(new Vector2(384, 300));
+            Assert.False(Start.RunUntilOpen(SecondPage, 60, since));
+            Tap(new Vector2(384, 80));
+            Assert.True(Start.RunUntilOpen(SecondPage, 300, since));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -129,6 +129,34 @@ public class PaintTests : EngineTest
         Assert.Empty(exceptions);
     }
 
+    [Fact]
+    public void AStrokeDrawnAfterChangingOnlyTheSizeIsLoadedBackWithItsOwnSize()
+    {
+        MarkerComponent marker = BuildMarker();
+        DrawingGL gl = marker.markerTool.drawingGL;
+        ToolDescriptor thin = marker.panelRect.Find("Pencil").GetComponent<ToolDescriptor>();
+        thin.tool = GL_TOOLS.BRUSH; // a thin red brush beside the thick one
+        thin.color = Color.red;
+        marker.OnOptionButtonClicked();
+
+        marker.SetTool(1);
+        Draw(marker.markerTool, new Vector2(-40, 0), new Vector2(0, 0), new Vector2(40, 0));
+        marker.SetTool(2);
+        Draw(marker.markerTool, new Vector2(-40, 20), new Vector2(0, 20), new Vector2(40, 20));
+        float thinRadius = gl.strokesRecord[0].defaultRadiusToUse;
+        float thickRadius = gl.strokesRecord[1].defaultRadiusToUse;
+        Assert.Equal(3 * thinRadius, thickRadius, 4); // sizes 2 and 6
+
+        marker.Save();
+        marker.Clear(false);
+        marker.Load();
+        Assert.Equal(2, gl.strokesRecord.Count);
+        Assert.Equal(thinRadius, gl.strokesRecord[0].defaultRadiusToUse, 4);
+        Assert.Equal(thickRadius, gl.strokesRecord[1].defaultRadiusToUse, 4);
+        Near(new Vector2(0.1f, 0.7f), gl.strokesRecord[1].initialPosition);
+        Assert.Empty(exceptions);
+    }
+
     // ---- paint page --------------------------------------------------------------------------
 
     /// <summary>The paint prefab: canvas, drawing camera, toolbox, 12 colours and 3 sizes.</summary>

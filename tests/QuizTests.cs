@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -129,6 +130,32 @@ public class QuizTests : EngineTest
         Assert.Equal("True", group.Attributes["locked"].Value);
         Assert.Equal(new[] { "CORRECT", "CORRECT" }, group.SelectNodes("Quiz").Cast<XmlNode>().Select(q => q.Attributes["state"].Value));
         Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void HalfTheGroupRightPassesItOnADeviceWithACommaDecimalMark()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+        try
+        {
+            StartBook(page =>
+            {
+                OutcomeTriggers(CsvQuiz(page.transform, "quiz-a", "G2", Csv, autoCompleteGroup: true));
+                CsvQuiz(page.transform, "quiz-b", "G2", Csv, autoCompleteGroup: true);
+            });
+            Click(Live("quiz-a").AnswerOptions[1].myToggle);
+            Click(Live("quiz-b").AnswerOptions[0].myToggle);
+            Frames(2);
+
+            Assert.Equal(QuizGroup.GroupState.PASSED, Live("quiz-a").myGroup.state);
+            Assert.Equal(new[] { "http://example.test/passed" }, Application.LastOpenedURL);
+            Assert.Empty(exceptions);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

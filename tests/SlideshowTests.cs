@@ -86,6 +86,22 @@ public class SlideshowTests : EngineTest
     }
 
     [Fact]
+    public void GoToImageShowsTheChosenImageWithItsMarkerAndRaisesChangedToN()
+    {
+        SlideshowComponent show = BuildSlideshow(3);
+        List<string> raised = RecordEvents(show, SlideshowComponent.evChangedToN);
+
+        show.GoToImage(3); // 1-based, as the trigger system passes it
+        Assert.Equal(3, show.selectedItem);
+        Assert.True(show.listImages[2].gameObject.activeSelf);
+        Assert.False(show.listImages[0].gameObject.activeSelf);
+        Assert.Same(show.markerOnTexture, show.listMarkers[2].texture);
+        Assert.Same(show.markerOffTexture, show.listMarkers[0].texture);
+        Assert.Equal(new[] { SlideshowComponent.evChangedToN }, raised);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void UISlideshowStepsByItsButtonsStopsAtTheEndsAndWrapsWhenSliding()
     {
         Sprite[] art = { Art(), Art(), Art() };
