@@ -169,15 +169,15 @@ public class DefaultMenuTemplate : MenuTemplateBase
         MenuIconBase menuNodeBase = null;
         // Depths up to this value are described by the app description map; the next depth holds
         // packages and deeper ones are described by each package's own map.
-        var packageReairsheitsDepth = HierarchyManager.instance.appDescriptionMap.GetMaxDepth();
+        var appMaxDepth = HierarchyManager.instance.appDescriptionMap.GetMaxDepth();
         // Example: with an app max depth of 2, depth 3 is the downloadable package row.
-        var downloadableDepth = packageReairsheitsDepth + 1 == hierarchyDepth;
+        var downloadableDepth = appMaxDepth + 1 == hierarchyDepth;
 
         // Copied to a list because matched prefixes are removed from it while the children are
         // placed; what remains afterwards are packages with no node yet.
         var packageDownloadsRequired = AppController.instance.downloadManager.GetDownloadPackageList().ToList();
         
-        if (hierarchyDepth <= packageReairsheitsDepth)
+        if (hierarchyDepth <= appMaxDepth)
         {
             if (!titleSet)
             {
@@ -185,7 +185,7 @@ public class DefaultMenuTemplate : MenuTemplateBase
                 titleSet = true;
             }
         }
-        else if (packageReairsheitsDepth + 1 == hierarchyDepth)
+        else if (appMaxDepth + 1 == hierarchyDepth)
         {
             if(!titleSet)
             {
@@ -424,15 +424,15 @@ public class DefaultMenuTemplate : MenuTemplateBase
     {
         // Same split as DisplayNodes: app levels, then the package level at max depth plus one,
         // then package-internal levels.
-        var packageReairsheitsDepth = HierarchyManager.instance.appDescriptionMap.GetMaxDepth();
+        var appMaxDepth = HierarchyManager.instance.appDescriptionMap.GetMaxDepth();
         // This is a branch that includes both channel folders and channel's nodes
-        if (currentNodeDepth <= packageReairsheitsDepth + 1)
+        if (currentNodeDepth <= appMaxDepth + 1)
         {
             // Navigation back to app or package levels restores the range saved in Initialize.
             associatedNodeDepthRange = initialAssociatedNodeDepthRange != null ? (ushort[])initialAssociatedNodeDepthRange.Clone() : null;
         }
         // This is a package child branch
-        else if (packageReairsheitsDepth + 2 == currentNodeDepth)
+        else if (appMaxDepth + 2 == currentNodeDepth)
         {
             var fullStop = false;
 

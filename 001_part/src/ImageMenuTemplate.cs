@@ -223,7 +223,7 @@ public class ImageMenuTemplate : MenuTemplateBase
     /// </summary>
     public void ShowDownloadPackagesIcons()
     {
-        DownloadablePackageIcon dtat = null;
+        DownloadablePackageIcon downloadableIcon = null;
 
         foreach (string package in AppController.instance.downloadManager.GetDownloadPackageList())
         {
@@ -231,10 +231,10 @@ public class ImageMenuTemplate : MenuTemplateBase
             // stack duplicates.
             if (AppController.instance.downloadManager.PackageHasUpdates(package) && !downloadableIcons.Any(x => x.downloadComponent.packagePrefix == package))
             {
-                dtat = Instantiate(downloadablePrefab);
-                dtat.gameObject.transform.SetParent(downloadRectTransform.transform, false);
-                dtat.SetIcon(package, this);
-                downloadableIcons.Add(dtat);
+                downloadableIcon = Instantiate(downloadablePrefab);
+                downloadableIcon.gameObject.transform.SetParent(downloadRectTransform.transform, false);
+                downloadableIcon.SetIcon(package, this);
+                downloadableIcons.Add(downloadableIcon);
             }
         }
     }

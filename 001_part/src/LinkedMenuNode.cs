@@ -33,9 +33,9 @@ public class LinkedMenuNode : MenuNodeBase
     /// <param name="_texture64">Texture for list navigation icons (64x64)</param>
     /// <param name="_isSelectable">Whether the node is selectable or not</param>
     /// <param name="_isHidden">Whether this should be visible to the user or not</param>
-    /// <param name="_sysalorNode">Link for any other node object external to the runtime</param>
-    public LinkedMenuNode(string _name, string _description, ushort _depth, Texture _texture256, Texture _texture64, bool _isSelectable, bool _isHidden, Object _sysalorNode) : 
-        base( _name, _description, _depth, _texture256, _texture64, _isSelectable, _isHidden, _sysalorNode){}
+    /// <param name="_externalNode">Link for any other node object external to the runtime</param>
+    public LinkedMenuNode(string _name, string _description, ushort _depth, Texture _texture256, Texture _texture64, bool _isSelectable, bool _isHidden, Object _externalNode) : 
+        base( _name, _description, _depth, _texture256, _texture64, _isSelectable, _isHidden, _externalNode){}
    
     /// <summary>
     /// Gets an array of the nodes hierarchically lower to the current node

@@ -48,7 +48,7 @@ public class MenuNodeBase
     /// Link for any other node object external to the runtime
     /// </summary>
     /// <value>Any node like object reference</value>
-    public Object sysalorNode;
+    public Object externalNode;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="MenuNodeBase"/> class.
@@ -61,8 +61,8 @@ public class MenuNodeBase
     /// <param name="_texture64">Texture for list navigation icons (64x64)</param>
     /// <param name="_isSelectable">Whether the node is selectable or not</param>
     /// <param name="_isHidden">Whether this should be visible to the user or not</param>
-    /// <param name="_sysalorNode">Link for any other node object external to the runtime</param>
-    public MenuNodeBase(string _name, string _description, ushort _depth, Texture _texture256, Texture _texture64, bool _isSelectable, bool _isHidden, Object _sysalorNode)
+    /// <param name="_externalNode">Link for any other node object external to the runtime</param>
+    public MenuNodeBase(string _name, string _description, ushort _depth, Texture _texture256, Texture _texture64, bool _isSelectable, bool _isHidden, Object _externalNode)
     {
         // Textures and the external link are stored by reference; the node does not own them.
         this.name = _name;
@@ -72,7 +72,7 @@ public class MenuNodeBase
         this.texture64 = _texture64;
         this.isSelectable = _isSelectable;
         this.isHidden = _isHidden;
-        this.sysalorNode = _sysalorNode;
+        this.externalNode = _externalNode;
     }
 
     /// <summary>
