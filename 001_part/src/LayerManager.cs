@@ -27,33 +27,33 @@ public static class LayerManager
 		{
 			return false;
 		}
-		int num = 0;
+		int depth = 0;
 		if (component.isThreeSixty)
 		{
-			float num2 = (10f + fakeLayer) / 20f;
-			num = Mathf.FloorToInt(-950f + 1900f * num2);
+			float fraction = (10f + fakeLayer) / 20f;
+			depth = Mathf.FloorToInt(-950f + 1900f * fraction);
 		}
 		else
 		{
 			if (fakeLayer == 0)
 			{
-				num = -1500;
+				depth = -1500;
 			}
 			else
 			{
-				int num3 = 0;
+				int offset = 0;
 				if (fakeLayer > 0)
 				{
-					num3 = -100 * fakeLayer - 1950;
+					offset = -100 * fakeLayer - 1950;
 				}
 				else
 				{
-					num3 = -100 * fakeLayer - 1100;
+					offset = -100 * fakeLayer - 1100;
 				}
-				num = Mathf.FloorToInt(num3 + layerSize / 2f);
+				depth = Mathf.FloorToInt(offset + layerSize / 2f);
 			}
 		}
-		component.transform.localPosition = new Vector3(component.transform.localPosition.x, component.transform.localPosition.y, num);
+		component.transform.localPosition = new Vector3(component.transform.localPosition.x, component.transform.localPosition.y, depth);
 		// A 360 component keeps the real layer for fake 0 and stores its actual layer in layer360.
 		if (!component.isThreeSixty)
 		{
@@ -74,27 +74,27 @@ public static class LayerManager
 	/// </summary>
 	public static bool SnapComponentToLayer(BaseComponent component, bool isRight)
 	{
-		int num;
+		int realLayer;
 		if (component.isThreeSixty)
 		{
-			num = component.layer360;
+			realLayer = component.layer360;
 		}
 		else
 		{
-			num = component.layer;
+			realLayer = component.layer;
 		}
-		if (num < 11 || num > 31)
+		if (realLayer < 11 || realLayer > 31)
 		{
 			return false;
 		}
-		int num2 = FromRealToFake(num);
+		int fakeLayer = FromRealToFake(realLayer);
 		if (isRight)
 		{
-			if (num2 == -1)
+			if (fakeLayer == -1)
 			{
 				InsertComponentInLayer(component, 1);
 			}
-			else if (num2 > 0)
+			else if (fakeLayer > 0)
 			{
 				InsertComponentInLayer(component, 10);
 			}
@@ -103,11 +103,11 @@ public static class LayerManager
 				InsertComponentInLayer(component, -1);
 			}
 		}
-		else if (num2 == 1)
+		else if (fakeLayer == 1)
 		{
 			InsertComponentInLayer(component, -1);
 		}
-		else if (num2 > 0)
+		else if (fakeLayer > 0)
 		{
 			InsertComponentInLayer(component, 1);
 		}
@@ -166,28 +166,27 @@ public static class LayerManager
 	public static int GetNextLayer(GameObject page)
 	{
 		BaseComponent[] componentsInChildren = page.GetComponentsInChildren<BaseComponent>(includeInactive: true);
-		int num = 1;
+		int maxLayer = 1;
 		if (componentsInChildren.Length == 1)
 		{
-			return num;
+			return maxLayer;
 		}
-		BaseComponent[] array = componentsInChildren;
-		foreach (BaseComponent baseComponent in array)
+		foreach (BaseComponent baseComponent in componentsInChildren)
 		{
-			int num2 = FromRealToFake(baseComponent.layer);
-			if (num2 > num)
+			int childLayer = FromRealToFake(baseComponent.layer);
+			if (childLayer > maxLayer)
 			{
-				num = num2;
+				maxLayer = childLayer;
 			}
 		}
-		if (num < 10)
+		if (maxLayer < 10)
 		{
-			if (num == -1)
+			if (maxLayer == -1)
 			{
 				return 1;
 			}
-			return num + 1;
+			return maxLayer + 1;
 		}
-		return num;
+		return maxLayer;
 	}
 }
