@@ -50,30 +50,30 @@ public class CameraFadeController : MonoBehaviour
 
 	private static CameraFadeController Init()
 	{
-		GameObject gameObject = new GameObject("FadeCanvas", typeof(Canvas), typeof(CanvasScaler), typeof(CameraFadeController));
-		Canvas component = gameObject.GetComponent<Canvas>();
-		component.renderMode = RenderMode.ScreenSpaceOverlay;
+		GameObject fadeObject = new GameObject("FadeCanvas", typeof(Canvas), typeof(CanvasScaler), typeof(CameraFadeController));
+		Canvas canvas = fadeObject.GetComponent<Canvas>();
+		canvas.renderMode = RenderMode.ScreenSpaceOverlay;
 		// A very high sorting order so the fade draws above the app's other canvases.
-		component.sortingOrder = 32765;
-		CanvasScaler component2 = gameObject.GetComponent<CanvasScaler>();
-		component2.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+		canvas.sortingOrder = 32765;
+		CanvasScaler canvasScaler = fadeObject.GetComponent<CanvasScaler>();
+		canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 		// The reference resolution is the main camera's orthographic view in world units, so
 		// mainCameraInUse must exist before first access. Example: orthographic size 5 and aspect
 		// 1.6 give 16 x 10. Matching on height (1) scales the canvas by screen height.
-		component2.referenceResolution = new Vector2(AppController.mainCameraInUse.aspect * AppController.mainCameraInUse.orthographicSize * 2f, AppController.mainCameraInUse.orthographicSize * 2f);
-		component2.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
-		component2.matchWidthOrHeight = 1f;
-		GameObject gameObject2 = new GameObject("BackgroundImage", typeof(Image));
-		backgroundImage = gameObject2.GetComponent<Image>();
-		backgroundImage.rectTransform.SetParent(component.transform as RectTransform);
+		canvasScaler.referenceResolution = new Vector2(AppController.mainCameraInUse.aspect * AppController.mainCameraInUse.orthographicSize * 2f, AppController.mainCameraInUse.orthographicSize * 2f);
+		canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.MatchWidthOrHeight;
+		canvasScaler.matchWidthOrHeight = 1f;
+		GameObject backgroundObject = new GameObject("BackgroundImage", typeof(Image));
+		backgroundImage = backgroundObject.GetComponent<Image>();
+		backgroundImage.rectTransform.SetParent(canvas.transform as RectTransform);
 		backgroundImage.rectTransform.anchorMin = Vector2.zero;
 		backgroundImage.rectTransform.anchorMax = Vector2.one;
 		backgroundImage.rectTransform.anchoredPosition = Vector2.zero;
 		backgroundImage.rectTransform.sizeDelta = Vector2.zero;
 		backgroundImage.color = Color.clear;
-		GameObject gameObject3 = new GameObject("LoadingImage", typeof(Image));
-		loadImage = gameObject3.GetComponent<Image>();
-		loadImage.rectTransform.SetParent(component.transform as RectTransform);
+		GameObject loadingObject = new GameObject("LoadingImage", typeof(Image));
+		loadImage = loadingObject.GetComponent<Image>();
+		loadImage.rectTransform.SetParent(canvas.transform as RectTransform);
 		loadImage.rectTransform.anchorMin = Vector2.one * 0.5f;
 		loadImage.rectTransform.anchorMax = Vector2.one * 0.5f;
 		loadImage.rectTransform.anchoredPosition = Vector2.zero;
@@ -85,7 +85,7 @@ public class CameraFadeController : MonoBehaviour
 			loadImage.sprite = BundleCacheManager.instance.spinner;
 			loadImage.rectTransform.sizeDelta = new Vector2(loadImage.sprite.rect.width, loadImage.sprite.rect.height);
 		}
-		return gameObject.GetComponent<CameraFadeController>();
+		return fadeObject.GetComponent<CameraFadeController>();
 	}
 
 	private void OnEnable()
