@@ -223,9 +223,9 @@ public class HUDFavorite : MonoBehaviour
         settings.Encoding = encodingUTF8;
         settings.NewLineHandling = NewLineHandling.None;
         // The XML is built in memory and then written over the whole file in one call.
-        using (MemoryStream xsw = new MemoryStream())
+        using (MemoryStream stream = new MemoryStream())
         {
-            using (XmlWriter writer = XmlWriter.Create(xsw, settings))
+            using (XmlWriter writer = XmlWriter.Create(stream, settings))
             {
                 writer.WriteStartDocument();
                 writer.WriteComment(string.Empty);
@@ -243,7 +243,7 @@ public class HUDFavorite : MonoBehaviour
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
             }
-            var data = encodingUTF8.GetString(xsw.ToArray());
+            var data = encodingUTF8.GetString(stream.ToArray());
             File.WriteAllText(Application.persistentDataPath + xmlPath, data, encodingUTF8);
         }
     }

@@ -173,14 +173,13 @@ public class HierarchyDepthMenuObject : MonoBehaviour
     /// </summary>
     public bool PlaceDefaultNode(Transform nodeTransform)
     {
-        var newTransform = nodeTransform.GetComponent<DefaultNodeIcon>();
-        if (newTransform == null)
+        var defaultNodeIcon = nodeTransform.GetComponent<DefaultNodeIcon>();
+        if (defaultNodeIcon == null)
         {
             UnifyDebugger.LogError("Unexpected transform received.");
             return false;
         }
 
-        var defaultNodeIcon = newTransform as DefaultNodeIcon;
         defaultNodeIcon.parentHierarchyDepthMenuObject = this;
         nodeTransform.SetParent(this.nodesScrollableArea.transform, false);
 

@@ -29,9 +29,9 @@ public class SceneDumper : MonoBehaviour
         // uses it sees the change until it is restored.
         settings.OmitXmlDeclaration = true;
 
-        using (MemoryStream str = new MemoryStream())
+        using (MemoryStream stream = new MemoryStream())
         {
-            using (XmlWriter writer = XmlWriter.Create(str, settings))
+            using (XmlWriter writer = XmlWriter.Create(stream, settings))
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("scene");
@@ -84,9 +84,9 @@ public class SceneDumper : MonoBehaviour
 
             // The encoding has no BOM, so the decoded string does not start with a byte-order
             // mark.
-            string str2 = encodingUTF8.GetString(str.ToArray());
+            string xmlText = encodingUTF8.GetString(stream.ToArray());
 
-            File.WriteAllText(xmlEditorPath, str2, encodingUTF8);
+            File.WriteAllText(xmlEditorPath, xmlText, encodingUTF8);
 #if UNITY_EDITOR
             UnityEditor.AssetDatabase.ImportAsset(xmlEditorPath);
 #endif

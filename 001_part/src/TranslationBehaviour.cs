@@ -209,9 +209,9 @@ public class TranslationBehaviour : BaseBehaviour
 
         // The true argument includes inactive children, so images under hidden children get the
         // mask effect too.
-        Image3D[] component = base.gameObject.GetComponentsInChildren<Image3D>(true);
+        Image3D[] images = base.gameObject.GetComponentsInChildren<Image3D>(true);
 
-        foreach (Image3D f in component)
+        foreach (Image3D f in images)
             f.SetEffects(Image3D.EfxType.MASK);
     }
 
