@@ -6,7 +6,7 @@ public class AutoLanguage : MonoBehaviour {
 	public SystemLanguage [] AdicionalLanguages;
 	public bool useSystemLang;
 	public bool debugLang;
-	public SystemLanguage forceLanguage = (SystemLanguage)SystemLanguage.Unknown;
+	public SystemLanguage forceLanguage = SystemLanguage.Unknown;
 
 	void Awake () {
 		TextManager.setDebug(debugLang);

@@ -630,9 +630,9 @@ public class ButtonComponent : BaseComponent
 			// Changing the font clears the effect's custom material and gives the renderer its own
 			// copy of the font material.
 			labelMesh.font = font;
-			ImageEfxBehaviour labelEfx = ((Component)labelMesh).gameObject.GetComponent<ImageEfxBehaviour>();
+			ImageEfxBehaviour labelEfx = labelMesh.gameObject.GetComponent<ImageEfxBehaviour>();
 			labelEfx.customMaterial = null;
-			((Component)labelMesh).GetComponent<Renderer>().sharedMaterial = new Material(font.material);
+			labelMesh.GetComponent<Renderer>().sharedMaterial = new Material(font.material);
 		}
 		if(fontSize != labelMesh.fontSize)
 		{
@@ -661,7 +661,7 @@ public class ButtonComponent : BaseComponent
 		base.OnInstantiate();
 
 		mainImage.Reset();
-		ImageEfxBehaviour labelEfx = ((Component)labelMesh).gameObject.GetComponent<ImageEfxBehaviour>();
+		ImageEfxBehaviour labelEfx = labelMesh.gameObject.GetComponent<ImageEfxBehaviour>();
 		labelEfx.isThreeSixty = true;
 		labelEfx.UpdateShader();
 		OnCluster();
@@ -679,12 +679,12 @@ public class ButtonComponent : BaseComponent
 
 	public override void UpdateCollider()
 	{
-		(GetComponent<Collider>() as BoxCollider).size = showType == ShowType.TEXT ? Vector3.Scale(((Component)labelMesh).GetComponent<Renderer>().bounds.size, new Vector3(colliderScale.x / (this.scale.x), colliderScale.y / (this.scale.y), 1.0f)) : (Vector3)Vector2.Scale(mainImage.currentSize, colliderScale);
+		(GetComponent<Collider>() as BoxCollider).size = showType == ShowType.TEXT ? Vector3.Scale(labelMesh.GetComponent<Renderer>().bounds.size, new Vector3(colliderScale.x / (this.scale.x), colliderScale.y / (this.scale.y), 1.0f)) : (Vector3)Vector2.Scale(mainImage.currentSize, colliderScale);
 	}
 
 	public override Vector2 GetMainSize()
 	{
-		return Vector2.Scale(showType == ShowType.TEXT ? (Vector2)((Component)labelMesh).GetComponent<Renderer>().bounds.size : mainImage.currentSize, scale);
+		return Vector2.Scale(showType == ShowType.TEXT ? (Vector2)labelMesh.GetComponent<Renderer>().bounds.size : mainImage.currentSize, scale);
 	}
 
 	public override void OnRevert()

@@ -440,10 +440,10 @@ public class DefaultMenuTemplate : MenuTemplateBase
             // names a different template, or any template when ignoreFold is off.
             for (var i = (int)currentNodeDepth; i <= nodeClicked.description.packageDescriptionMap.GetMaxDepth(); i++)
             {
-                if (!string.IsNullOrEmpty(nodeClicked.description.packageDescriptionMap.Get((int)i).menuTemplateName))
+                if (!string.IsNullOrEmpty(nodeClicked.description.packageDescriptionMap.Get(i).menuTemplateName))
                 {
                     // With ignoreFold on, a level naming this template does not end the range.
-                    if (!ignoreFold || ignoreFold && nodeClicked.description.packageDescriptionMap.Get((int)i).menuTemplateName != DefaultMenuTemplate.templateName)
+                    if (!ignoreFold || ignoreFold && nodeClicked.description.packageDescriptionMap.Get(i).menuTemplateName != DefaultMenuTemplate.templateName)
                     {
                         fullStop = true;
                         // Writes into the shared array; this throws if associatedNodeDepthRange is

@@ -633,7 +633,7 @@ public class DragBehaviour : BaseBehaviour {
         if (myComponent.isGrouped) {
             groupManager = myComponent.GetFirstGroup().gameObject.GetComponent<DragGroupingManager>();
             if (groupManager == null)
-                groupManager = myComponent.GetFirstGroup().gameObject.AddComponent<DragGroupingManager>() as DragGroupingManager;
+                groupManager = myComponent.GetFirstGroup().gameObject.AddComponent<DragGroupingManager>();
         } else if (this.groupManager != null) {
             if (!this.detachable) {
                 this.groupManager.Destroy(this);

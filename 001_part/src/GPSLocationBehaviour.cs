@@ -179,7 +179,7 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 		get
 		{
 			if (GPSServiceController.status == LocationServiceStatus.Running)
-				return (float)GPSServiceController.lastLocation.accuracy.x;
+				return GPSServiceController.lastLocation.accuracy.x;
 			else return 0.0f;
 		}
 	}
@@ -635,7 +635,7 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 			// The raw coordinates are stored before the estimate, so the location property follows
 			// the device even when the estimate falls back to (0,0).
 			_location = tempVector;
-			var tempPositionReference = GetPositionReference(tempVector, (float)GPSServiceController.lastLocation.accuracy.x);
+			var tempPositionReference = GetPositionReference(tempVector, GPSServiceController.lastLocation.accuracy.x);
 			this.transform.localPosition = new Vector3(tempPositionReference.estimatedPosition.x, tempPositionReference.estimatedPosition.y, this.transform.localPosition.z);
 			if (lockParentScroll && parentScroll != null)
 			{

@@ -315,9 +315,9 @@ public class MessageReceiver : MonoBehaviour
 					shouldBlockAppOpenLocation = false;								
 					break;
 				case MessageActions.OPEN_LOCATION:
-					if(_actionContent is string && string.IsNullOrEmpty((string)_actionContent) == false)
+					if(_actionContent is string && string.IsNullOrEmpty(_actionContent) == false)
 					{
-						if(AppController.instance.OpenLocation((string)_actionContent) == false)
+						if(AppController.instance.OpenLocation(_actionContent) == false)
 							UnifyDebugger.LogError("Could not execute OPEN_LOCATION action from push. Location path: " + _actionContent);
 						else
 						{
@@ -329,9 +329,9 @@ public class MessageReceiver : MonoBehaviour
 						UnifyDebugger.LogWarning("Received a null location path from push.");
 					break;
 				case MessageActions.OPEN_URL:
-					if(_actionContent is string && string.IsNullOrEmpty((string)_actionContent) == false)
+					if(_actionContent is string && string.IsNullOrEmpty(_actionContent) == false)
 					{
-						ShowURL((string)_actionContent);
+						ShowURL(_actionContent);
 						_actionExecuted = true;
 						shouldBlockAppOpenLocation = false;
 					}
@@ -339,9 +339,9 @@ public class MessageReceiver : MonoBehaviour
 						UnifyDebugger.LogWarning("Received a null URL from push.");
 					break;
 				case MessageActions.OPEN_BROWSER:
-					if(_actionContent is string && string.IsNullOrEmpty((string)_actionContent) == false)
+					if(_actionContent is string && string.IsNullOrEmpty(_actionContent) == false)
 					{
-						string url = ((string)_actionContent).Trim();
+						string url = _actionContent.Trim();
 						if(ExpressionEvaluator.instance.IsValidExpression(url))
 						{
                             string resValue = string.Empty;

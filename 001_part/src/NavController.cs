@@ -671,7 +671,7 @@ public class NavController : MonoBehaviour
                             if(currentChapterLoaded != null && currentChapterLoaded.CoverPage != null && currentChapterLoaded.CoverPage.PageBackground != null && currentChapterLoaded.CoverPage.PageBackground.GetController() != null)
                                 masterRootContainer.ResetChapter(currentChapterLoaded.Index); // STATIC COVER HACK
                             if(MasterData.ShowSummaryPage) {
-                                SummaryIndex index = currentPageToCheck.PageTransform.GetComponent<SummaryIndex>() as SummaryIndex;
+                                SummaryIndex index = currentPageToCheck.PageTransform.GetComponent<SummaryIndex>();
                                 if(index) {
                                     index.StartLoading(true);
                                 }

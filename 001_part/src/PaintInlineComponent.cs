@@ -360,19 +360,19 @@ public class PaintInlineComponent : BaseComponent {
 	[SuperTriggerProperty(initialSelectedToolPropertyName, initialSelectedToolPropertyDesc)]
 	public int initialSelectedTool {
 		get { return _initialSelectedTool; }
-		set { _initialSelectedTool = (int)value; }
+		set { _initialSelectedTool = value; }
 	}
 
 	[SuperTriggerProperty(initialSelectedColorPropertyName, initialSelectedColorPropertyDesc)]
 	public int initialSelectedColor {
 		get { return _initialSelectedColor; }
-		set { _initialSelectedColor = (int)value; }
+		set { _initialSelectedColor = value; }
 	}
 
 	[SuperTriggerProperty(initialSelectedSizePropertyName, initialSelectedSizePropertyDesc)]
 	public int initialSelectedSize {
 		get { return _initialSelectedSize; }
-		set { _initialSelectedSize = (int)value; }
+		set { _initialSelectedSize = value; }
 	}
 
 	[SuperTriggerProperty(colorSettingsPropertyName, colorSettingsPropertyDesc)]

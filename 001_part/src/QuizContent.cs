@@ -222,7 +222,7 @@ public class QuizContent
             UnifyDebugger.Message("no quizes to select random");
             return new QuizContent();
         }
-        UnityEngine.Random.seed = (int)System.DateTime.Now.GetHashCode();
+        UnityEngine.Random.seed = System.DateTime.Now.GetHashCode();
         int randomIndex = UnityEngine.Random.Range(0, quizes.Count);
         return quizes[randomIndex];
     }

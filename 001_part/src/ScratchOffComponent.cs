@@ -572,8 +572,8 @@ public class ScratchOffComponent : BaseComponent
 
 	private void Erase(Vector2 pos)
 	{
-		int x = (int)pos.x - (int)(brushSize/2);
-		int y = (int)pos.y - (int)(brushSize/2);
+		int x = (int)pos.x - brushSize/2;
+		int y = (int)pos.y - brushSize/2;
 		int width = x + brushSize;
 		int height = y + brushSize;
 
