@@ -17,10 +17,6 @@ public struct Summary : System.IComparable<Summary>
 
 	public static int Compare(Summary x, Summary y)
 	{
-		int result = 1;
-		Summary xx = x;
-		Summary yy = y;
-		result = xx.CompareTo(yy);
-		return result;
+		return x.CompareTo(y);
 	}
 }
