@@ -332,7 +332,7 @@ public class PageMovementBehaviour : SolnonexDragNDrop
         // DoubleTapZoomRadius is taken in inches-to-cm terms: 0.393701 converts cm to inches, then
         // dpi gives pixels; 150 dpi is assumed when the platform reports 0. Example: 1 cm at 150
         // dpi is about 59 px, beyond which the pending double tap is forgotten.
-        if(beginMovedOffset.magnitude > MasterData.DoubleTapZoomRadius * 0.393701f * (Screen.dpi != 0 ? Screen.dpi : 150))
+        if(beginMovedOffset.magnitude > MasterData.DoubleTapZoomRadius * NavController.CmToInch * (Screen.dpi != 0 ? Screen.dpi : 150))
         {
             NavController.instance.ClearLastTouchId();
         }
@@ -527,7 +527,7 @@ public class PageMovementBehaviour : SolnonexDragNDrop
         int idx = 0; //segment index to move, -1 for previous, 1 for next
 
         // To be considered a flick movement, needs to have a "swipe" distance of more than
-        float distanceNeededForFlickInPixel = flickMinDistance * (Screen.dpi != 0 ? Screen.dpi : 150) / 2.54f;
+        float distanceNeededForFlickInPixel = flickMinDistance * (Screen.dpi != 0 ? Screen.dpi : 150) / NavController.InchToCm;
 
         //verifies if flick type is permitted
         if(flickCanHappen)

@@ -43,7 +43,7 @@ public class PageZoomBehaviour // Uma classe para tratar o Zoom em páginas. Cha
                 _instance.ZoomedIn = false;
                 // 0.393701 converts centimeters to inches, so with 160 dpi and a 2 cm threshold
                 // the pinch must spread about 126 pixels.
-                _instance.maxDistance = Screen.dpi * MasterData.ZoomPinchThreshold * 0.393701f; // threshold converted from centimeters to pixels
+                _instance.maxDistance = Screen.dpi * MasterData.ZoomPinchThreshold * NavController.CmToInch; // threshold converted from centimeters to pixels
                 _instance.maxZoom = MasterData.MaxZoom;
 
                 // Screen.dpi can be 0 on some devices, which would give a zero threshold; 200

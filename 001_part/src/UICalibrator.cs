@@ -34,7 +34,7 @@ public class UICalibrator : MonoBehaviour {
 		if (dpi > 0) {
 			// Centimetres to inches, then to pixels. Example: 320 dpi and 0.25 cm give
 			// (int)(320*0.0984), about 31 px.
-			sceneEventSystem.pixelDragThreshold = (int)(dpi * (_dragAreaCentimeter / 2.54f));
+			sceneEventSystem.pixelDragThreshold = (int)(dpi * (_dragAreaCentimeter / NavController.InchToCm));
 		} else {
 			UnifyDebugger.LogWarning("Could not calibrate the EventSystem drag threshold.");
 		}
