@@ -219,7 +219,7 @@ public class AnimationComponent : BaseComponent {
 		base.Start();
 
         // TriggerAccessEvent is called before the animator is looked up.
-        TriggerAccessEvent(3);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 
         if (theObject != null)
         {

@@ -314,7 +314,7 @@ public class ScratchOffComponent : BaseComponent
 	[SuperTriggerAction(scratchMaskActionName, scratchMaskActionDesc)]
 	public void ScratchMask()
 	{
-		TriggerAccessEvent(3);
+		TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 		// The fade starts from the current pixels, so pixels already erased stay erased.
 		preFadeColors = maskTexture.GetPixels();
 		if (scratchMode == ScratchMode.ERASE)
@@ -444,7 +444,7 @@ public class ScratchOffComponent : BaseComponent
         string type = this.GetType().ToString();
         string location = AppController.CurrentLocation;
 		// When the stored access state for this component at this location is 3, the same value
-		// TriggerAccessEvent(3) records on completion, the mask starts fully faded and completed.
+		// TriggerAccessEvent(COMPLETED) records on completion, the mask starts fully faded and completed.
 		// No completion handlers are invoked here, only the named event is raised.
 		if (data.ContainsKey(type) && data[type].ContainsKey(location) && data[type][location].ContainsKey(guid)
 		    && data[type][location][guid].componentAcessDescription == 3)
@@ -465,7 +465,7 @@ public class ScratchOffComponent : BaseComponent
 
 	private void OnTouchBegan(object sender, MetaGestureEventArgs args)
 	{
-		TriggerAccessEvent(2);
+		TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 		RaiseEvent(evTouchedMask);
 		RaiseEvent(touchedMaskInvoker);
 		// Texture coordinates from 0 to 1 are turned into pixel positions on the mask.
@@ -534,7 +534,7 @@ public class ScratchOffComponent : BaseComponent
 			}
 			else
 			{
-				TriggerAccessEvent(3);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				RaiseEvent(evCompletedMask);
 				RaiseEvent(completedMaskInvoker);
 			}

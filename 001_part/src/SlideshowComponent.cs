@@ -742,7 +742,7 @@ public class SlideshowComponent : BaseComponent
     [SuperTriggerAction(nextImageActionName, nextImageActionDesc)]
     public void NextImage()
     {
-        TriggerAccessEvent(3);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
         
         // Next(false) returns false at the end of the strip. The strip then wraps to the first
         // item only when looping is on, and otherwise nothing changes and no event fires.

@@ -408,7 +408,7 @@ public class TopicComponent : BaseComponent
         base.Start();
 
         // Access event level 3 is raised once the base start-up has run.
-        TriggerAccessEvent(3);
+        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
     }
 
     /// <summary>

@@ -544,7 +544,7 @@ public class TouchMapComponent : BaseComponent
                     
                     if (triggerTouch)
                     {
-                        TriggerAccessEvent(3);
+                        TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
                         // The per-colour event is raised first, then the general mask-touched
                         // event.
                         RaiseEvent(GetEventName(i));

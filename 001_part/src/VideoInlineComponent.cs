@@ -660,7 +660,7 @@ public class VideoInlineComponent : BaseComponent
 
 		// RaiseEvent with the string key and with the invoker are both used, so listeners
 		// registered by name and listeners on the C# event both fire.
-		TriggerAccessEvent(2);
+		TriggerAccessEvent((int)ComponentAcessDescription.INCOMPLETE);
 		RaiseEvent(evVideoStarted);
 		RaiseEvent(videoStartedInvoker);
 		HideMeshes();
@@ -862,7 +862,7 @@ public class VideoInlineComponent : BaseComponent
 			// the reset.
 			_playPercentage = 1f;
 			
-			TriggerAccessEvent(3);
+			TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 			RaiseEvent(evVideoEnded);
 			RaiseEvent(videoEndedInvoker);
 			ResetVideo();
@@ -981,7 +981,7 @@ public class VideoInlineComponent : BaseComponent
 			// missed when floating error leaves the summed play time slightly below the duration.
 			if (!completedYet && ((playTimeCount * 1000) >= mediaPlayer.GetDuration() * completeVideoPercentage || Mathf.Approximately(playTimeCount * 1000, mediaPlayer.GetDuration() * completeVideoPercentage)))
 			{
-				TriggerAccessEvent(3);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				completedYet = true;
 				RaiseEvent(evVideoRegisteredComplete);
 				RaiseEvent(videoRegisteredCompleteInvoker);
@@ -991,7 +991,7 @@ public class VideoInlineComponent : BaseComponent
 			// events can fire before the player has actually stopped.
 			if ((playTimeCount * 1000) >= mediaPlayer.GetDuration())
 			{
-				TriggerAccessEvent(3);
+				TriggerAccessEvent((int)ComponentAcessDescription.COMPLETED);
 				_playPercentage = 1f;
 				RaiseEvent(evVideoEnded);
 				RaiseEvent(videoEndedInvoker);
