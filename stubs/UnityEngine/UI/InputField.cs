@@ -57,19 +57,11 @@ namespace UnityEngine.UI
         {
         }
 
-        // TouchScreenKeyboardType values as Unity numbers them.
-        private const TouchScreenKeyboardType KeyboardDefault = (TouchScreenKeyboardType)0;
-        private const TouchScreenKeyboardType KeyboardASCIICapable = (TouchScreenKeyboardType)1;
-        private const TouchScreenKeyboardType KeyboardNumbersAndPunctuation = (TouchScreenKeyboardType)2;
-        private const TouchScreenKeyboardType KeyboardNumberPad = (TouchScreenKeyboardType)4;
-        private const TouchScreenKeyboardType KeyboardNamePhonePad = (TouchScreenKeyboardType)6;
-        private const TouchScreenKeyboardType KeyboardEmailAddress = (TouchScreenKeyboardType)7;
-
         [SerializeField] private Text m_TextComponent;
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private InputType m_InputType = InputType.Standard;
-        [SerializeField] private TouchScreenKeyboardType m_KeyboardType = KeyboardDefault;
+        [SerializeField] private TouchScreenKeyboardType m_KeyboardType = TouchScreenKeyboardType.Default;
         [SerializeField] private LineType m_LineType = LineType.SingleLine;
         [SerializeField] private CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] private int m_CharacterLimit;
@@ -205,31 +197,31 @@ namespace UnityEngine.UI
             switch (m_ContentType)
             {
                 case ContentType.Standard:
-                    Enforce(m_LineType, InputType.Standard, KeyboardDefault, CharacterValidation.None);
+                    Enforce(m_LineType, InputType.Standard, TouchScreenKeyboardType.Default, CharacterValidation.None);
                     break;
                 case ContentType.Autocorrected:
-                    Enforce(m_LineType, InputType.AutoCorrect, KeyboardDefault, CharacterValidation.None);
+                    Enforce(m_LineType, InputType.AutoCorrect, TouchScreenKeyboardType.Default, CharacterValidation.None);
                     break;
                 case ContentType.IntegerNumber:
-                    Enforce(LineType.SingleLine, InputType.Standard, KeyboardNumberPad, CharacterValidation.Integer);
+                    Enforce(LineType.SingleLine, InputType.Standard, TouchScreenKeyboardType.NumberPad, CharacterValidation.Integer);
                     break;
                 case ContentType.DecimalNumber:
-                    Enforce(LineType.SingleLine, InputType.Standard, KeyboardNumbersAndPunctuation, CharacterValidation.Decimal);
+                    Enforce(LineType.SingleLine, InputType.Standard, TouchScreenKeyboardType.NumbersAndPunctuation, CharacterValidation.Decimal);
                     break;
                 case ContentType.Alphanumeric:
-                    Enforce(LineType.SingleLine, InputType.Standard, KeyboardASCIICapable, CharacterValidation.Alphanumeric);
+                    Enforce(LineType.SingleLine, InputType.Standard, TouchScreenKeyboardType.ASCIICapable, CharacterValidation.Alphanumeric);
                     break;
                 case ContentType.Name:
-                    Enforce(LineType.SingleLine, InputType.Standard, KeyboardNamePhonePad, CharacterValidation.Name);
+                    Enforce(LineType.SingleLine, InputType.Standard, TouchScreenKeyboardType.NamePhonePad, CharacterValidation.Name);
                     break;
                 case ContentType.EmailAddress:
-                    Enforce(LineType.SingleLine, InputType.Standard, KeyboardEmailAddress, CharacterValidation.EmailAddress);
+                    Enforce(LineType.SingleLine, InputType.Standard, TouchScreenKeyboardType.EmailAddress, CharacterValidation.EmailAddress);
                     break;
                 case ContentType.Password:
-                    Enforce(LineType.SingleLine, InputType.Password, KeyboardDefault, CharacterValidation.None);
+                    Enforce(LineType.SingleLine, InputType.Password, TouchScreenKeyboardType.Default, CharacterValidation.None);
                     break;
                 case ContentType.Pin:
-                    Enforce(LineType.SingleLine, InputType.Password, KeyboardNumberPad, CharacterValidation.Integer);
+                    Enforce(LineType.SingleLine, InputType.Password, TouchScreenKeyboardType.NumberPad, CharacterValidation.Integer);
                     break;
             }
             UpdateLabel();
