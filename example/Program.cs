@@ -350,8 +350,8 @@ public static partial class Start
     }
 }
 
-/// <summary>Runs the sample book: start-up to the start location (J1), then the second page, back
-/// to the first, and a location that doesn't exist (J2). Arguments: [frame limit per step, default
+/// <summary>Runs the sample book: start-up to the start location, then the second page, back
+/// to the first, and a location that doesn't exist. Arguments: [frame limit per step, default
 /// 600] [content folder, default content/ beside the program]. Exit code 0 when all ran through.</summary>
 public static class Program
 {

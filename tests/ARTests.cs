@@ -9,8 +9,8 @@ using Vuforia;
 using Xunit;
 
 /// <summary>
-/// C17: AR image targets (VuforiaComponent, DataSetLoader, VuforiaInterface) on the Vuforia
-/// stand-in, and C18: AR locations and GPS, on the page the start opened.
+/// AR image targets (VuforiaComponent, DataSetLoader, VuforiaInterface) on the Vuforia
+/// stand-in, and AR locations and GPS, on the page the start opened.
 /// </summary>
 public class ARTests : EngineTest
 {
@@ -105,7 +105,7 @@ public class ARTests : EngineTest
         Assert.Empty(exceptions);
     }
 
-    // ---- C18: AR locations and GPS ----------------------------------------------------------
+    // ---- AR locations and GPS ----------------------------------------------------------
 
     const string CheckpointClasses = "[{\"classIdentifier\":\"flag\",\"threeDPrefabPath\":\"Flag\",\"visibleRange\":{\"x\":0,\"y\":120000}}]";
     const string Checkpoints = "[{\"listIdentifier\":\"Walk\",\"listID\":3,\"list\":["

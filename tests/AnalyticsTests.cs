@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J12: AnalyticsManager page views and view times and AnalyticsBehaviour hits reach
+/// AnalyticsManager page views and view times and AnalyticsBehaviour hits reach
 /// AnalyticsSender's tracker (the GoogleAnalyticsV4 stand-in), from the program's start on the
 /// sample book with the analytics objects the start's Loader scene holds.
 /// </summary>

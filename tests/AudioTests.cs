@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C12: audio players, AudioManager groups, SFX and the voice recorder, placed on the page the start
+/// Audio players, AudioManager groups, SFX and the voice recorder, placed on the page the start
 /// opened and touched through its camera.
 /// </summary>
 public class AudioTests : EngineTest

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C19: behaviours placed on a page's components as a bundle holds them, driven by the trigger
+/// Behaviours placed on a page's components as a bundle holds them, driven by the trigger
 /// actions (FireAction, as TriggerBehaviour calls them), autotriggers, touch and time, on the page
 /// the start opened, under its camera.
 /// </summary>

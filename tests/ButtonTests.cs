@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C8: buttons and switches placed on a page as a bundle holds them (grouped ones under a
+/// Buttons and switches placed on a page as a bundle holds them (grouped ones under a
 /// GroupComponent with their grouping manager) and driven by touch through TouchScript, or by the
 /// uGUI click and pointer calls the prefabs wire, on the page the start opened, under its camera.
 /// </summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>C11: containers placed on the page the start opened, as a bundle places them, driven by
+/// <summary>Containers placed on the page the start opened, as a bundle places them, driven by
 /// touch through the start's camera and by triggers.</summary>
 public class ContainerTests : EngineTest
 {

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C4: a connect-the-dots figure hosted by an external module on the page the start opened from its
+/// A connect-the-dots figure hosted by an external module on the page the start opened from its
 /// bundle, its dots touched and dragged through the start's camera.
 /// </summary>
 public class DotConnectTests : EngineTest

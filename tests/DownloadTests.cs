@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J5: DownloadManager with DownloadComponent against a content server on loopback, from the
+/// DownloadManager with DownloadComponent against a content server on loopback, from the
 /// program's start (the sample book with a DownloadPkg line and the server in Master.xml).
 /// </summary>
 public class DownloadTests : EngineTest

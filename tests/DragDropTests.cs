@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C5: drags, drop areas and fit pieces placed on a page as a bundle holds them (grouped ones
+/// Drags, drop areas and fit pieces placed on a page as a bundle holds them (grouped ones
 /// under a GroupComponent with their grouping manager) and dragged by touch, on the page the start
 /// opened, under its camera.
 /// </summary>

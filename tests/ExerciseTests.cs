@@ -6,7 +6,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// J10 exercises and activities: ExerciseBehaviour on components in the first page's bundle of the
+// Exercises and activities: ExerciseBehaviour on components in the first page's bundle of the
 // sample book, scored and kept by ActivityController/ActivityXML in
 // <persistentDataPath>/UserData/<prefix>/Activities/Activities.xml, seeded from the Resources
 // Activities.xml that the authoring editor writes.

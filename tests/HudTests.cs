@@ -4,7 +4,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// J6 HUD: the start's HUD (HUDController with its bars, windows and page number under the camera)
+// HUD: the start's HUD (HUDController with its bars, windows and page number under the camera)
 // opened from the page edge on the page the start opened: the page number's markers, the upper
 // bar's favourite button (favorites.xml) and the lesson search (SearchLesson over the notebook XML).
 public class HudTests : EngineTest

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C9: images and texts placed on a page as a bundle holds them and driven by touch (TouchScript),
+/// Images and texts placed on a page as a bundle holds them and driven by touch (TouchScript),
 /// by the trigger actions the program calls, or by the uGUI events their prefabs wire, on the page
 /// the start opened, under its camera.
 /// </summary>

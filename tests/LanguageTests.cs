@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// J7 localisation: TextManager .po files from Resources/Languages, AutoLanguage, TextLang,
+// Localisation: TextManager .po files from Resources/Languages, AutoLanguage, TextLang,
 // i18nChangeTextMesh, TextureLang.
 public class LanguageTests : EngineTest
 {

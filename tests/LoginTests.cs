@@ -7,7 +7,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J4: key login, trial and licence, from the start with Login True in Master.xml. The key
+/// <summary>Key login, trial and licence, from the start with Login True in Master.xml. The key
 /// server always refuses; no key or validation file that passes is made here.</summary>
 public class LoginTests : EngineTest
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J14: push actions (MessageReceiver) and unify:// links (URLSchemeEventHandler), with
+/// <summary>Push actions (MessageReceiver) and unify:// links (URLSchemeEventHandler), with
 /// the handlers the start's Loader scene holds, in the running program.</summary>
 public class MessageTests : EngineTest
 {

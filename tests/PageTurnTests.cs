@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J3: turning pages on the example start and its sample book (DEMO/PKG1/CH1/L1, pages 1 and 2),
+/// Turning pages on the example start and its sample book (DEMO/PKG1/CH1/L1, pages 1 and 2),
 /// with a copy of its content whose Master.xml turns on keyboard navigation, border taps and zoom.
 /// Screen 768x1024 showing the 768x1024 page.
 /// </summary>

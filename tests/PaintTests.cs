@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C6: the paint canvas and the marker placed on a page as their prefabs are built, driven the way
+/// The paint canvas and the marker placed on a page as their prefabs are built, driven the way
 /// their uGUI EventTriggers drive them (pointer position in Input, then the begin-drag / drag /
 /// end-drag / click handlers) and by their tool, colour and size buttons and trigger actions.
 /// Rendering is plain in the engine stand-in (GL and Graphics.Blit draw nothing), so a stroke is

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J15: the desktop platform services that PlatformManagerFactory hands out (the dialogs and
+/// <summary>The desktop platform services that PlatformManagerFactory hands out (the dialogs and
 /// the network check in the running program, with the start's prefabs and handler), and the notebook shelf.</summary>
 public class PlatformTests : EngineTest
 {

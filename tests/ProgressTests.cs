@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// J11 progress: ProgressBehaviour on page components, the groups of the package read from the
+// Progress: ProgressBehaviour on page components, the groups of the package read from the
 // Resources notebook XML (named by the MD5 of the content node's uri), ComponentAccessorManager
 // records and the group's progress register.
 public class ProgressTests : EngineTest

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C16: QR codes made by QRCodeDeployer/QRGenerator and read by QRCodeReaderComponent/CodeScanner
+/// QR codes made by QRCodeDeployer/QRGenerator and read by QRCodeReaderComponent/CodeScanner
 /// on the page the start opened.
 /// </summary>
 public class QRCodeTests : EngineTest

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C2: written questions and a questionnaire placed in the first page's bundle of the sample book
+/// Written questions and a questionnaire placed in the first page's bundle of the sample book
 /// (written questions in the groups of its Resources QuizGroups, beside quizzes in mixed groups),
 /// answered on the page the start opened and kept in answers.xml across reopening the page and
 /// restarting on the same persistent folder.

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C1: quizzes placed in the first page's bundle of the sample book, with their groups in the
+/// Quizzes placed in the first page's bundle of the sample book, with their groups in the
 /// book's Resources (QuizGroups), answered by clicking their toggles on the page the start opened,
 /// and kept in answers.xml across reopening the page and restarting on the same persistent folder.
 /// </summary>

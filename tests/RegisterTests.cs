@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8: registers (RegisterManager through PlayerPrefs and its file util) and expressions.</summary>
+/// <summary>Registers (RegisterManager through PlayerPrefs and its file util) and expressions.</summary>
 public class RegisterTests : EngineTest
 {
     private const string Groups = "<Registers>"

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// C7: scratch-off and trace placed on a page (Image3D quad with its collider) and driven by
+/// Scratch-off and trace placed on a page (Image3D quad with its collider) and driven by
 /// touches through TouchScript, on the page the start opened, under its camera. The 64x64 image
 /// spans page points -32..32, so mask pixel = page point + 32.
 /// </summary>

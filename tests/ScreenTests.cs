@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>J16: screen saver, splash, version overlay, orientation and viewport, cover back button,
+/// <summary>Screen saver, splash, version overlay, orientation and viewport, cover back button,
 /// page-change fade and the time source.</summary>
 public class ScreenTests : EngineTest
 {

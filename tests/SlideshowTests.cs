@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C10: slideshows placed on a page as a bundle holds them (the 3D one with its image and thumbnail
+/// Slideshows placed on a page as a bundle holds them (the 3D one with its image and thumbnail
 /// scroll containers, arrows, swipe receiver and markers; the UI one with its thumbnail buttons,
 /// markers and side buttons) on the page the start opened, driven by touch through its camera, by
 /// clicks and by their timer.

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J1 start-up and J2 open a location, on the example start and its sample book.
+// Start-up and opening a location, on the example start and its sample book.
 public class StartTests : EngineTest
 {
     [Fact]

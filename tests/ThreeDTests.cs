@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// C14: 3D view, 360/VR view, VR objects, sprite animation, animation and particles on the page
+/// 3D view, 360/VR view, VR objects, sprite animation, animation and particles on the page
 /// the start opened, seen and touched through its camera.
 /// </summary>
 public class ThreeDTests : EngineTest

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// C15: timer, delay, gauge, slider and touch map placed as a bundle places them on the page the
+/// Timer, delay, gauge, slider and touch map placed as a bundle places them on the page the
 /// start opened, and touched through its camera.
 /// </summary>
 public class TimerGaugeTests : EngineTest

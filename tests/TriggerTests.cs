@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9: TriggerBehaviour, SuperTriggerBehaviour, SystemActions/SystemEvents and EventHubComponent.</summary>
+/// <summary>TriggerBehaviour, SuperTriggerBehaviour, SystemActions/SystemEvents and EventHubComponent.</summary>
 public class TriggerTests : EngineTest
 {
     private readonly List<string> logs;

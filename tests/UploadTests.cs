@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J13: UploadComponent -> UploadManager -> FileUploader -> BestHTTP -> a loopback endpoint, on the
+/// UploadComponent -> UploadManager -> FileUploader -> BestHTTP -> a loopback endpoint, on the
 /// page the start opened, the file chosen in the start's Resources file dialog.
 /// </summary>
 public class UploadTests : EngineTest

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// C13: video players placed on the page the start opened, touched through its camera and played
+/// Video players placed on the page the start opened, touched through its camera and played
 /// through the desktop media player.
 /// </summary>
 public class VideoTests : EngineTest
