@@ -186,8 +186,8 @@ public static class MasterData
 		get
 		{
 			Vector2 dims = new Vector2();
-			float.TryParse(GetSetting("PageSizeW").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.x);
-			float.TryParse(GetSetting("PageSizeH").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.y);
+			TryParseSetting("PageSizeW", out dims.x);
+			TryParseSetting("PageSizeH", out dims.y);
 			return dims;
 		}
 		set
@@ -202,8 +202,8 @@ public static class MasterData
 		get
 		{
 			Vector2 dims = new Vector2();
-			float.TryParse(GetSetting("SidePageSizeW").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.x);
-			float.TryParse(GetSetting("SidePageSizeH").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dims.y);
+			TryParseSetting("SidePageSizeW", out dims.x);
+			TryParseSetting("SidePageSizeH", out dims.y);
 			return dims;
 		}
 		set
@@ -331,7 +331,7 @@ public static class MasterData
 		get
 		{
 			float duration;
-			float.TryParse(GetSetting("ScreenshotDuration").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
+			TryParseSetting("ScreenshotDuration", out duration);
 			if (duration < 0.6f) duration = 0.6f;
 			return duration;
 		}
@@ -414,7 +414,7 @@ public static class MasterData
 		get
 		{
 			float pinchThreshold;
-			float.TryParse(GetSetting("ZoomPinchThreshold").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out pinchThreshold);
+			TryParseSetting("ZoomPinchThreshold", out pinchThreshold);
 			return pinchThreshold;
 		}
 		set { m_sSettings["ZoomPinchThreshold"] = value.ToString(); }
@@ -425,7 +425,7 @@ public static class MasterData
 		get
 		{
 			float maxZoom;
-			float.TryParse(GetSetting("MaxZoom").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out maxZoom);
+			TryParseSetting("MaxZoom", out maxZoom);
 			return maxZoom;
 		}
 		set { m_sSettings["MaxZoom"] = value.ToString(); }
@@ -445,7 +445,7 @@ public static class MasterData
 		get
 		{
 			float doubleTapZoomMult;
-			float.TryParse(GetSetting("DoubleTapZoomMultiplier").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleTapZoomMult);
+			TryParseSetting("DoubleTapZoomMultiplier", out doubleTapZoomMult);
 			return doubleTapZoomMult;
 		}
 		set { m_sSettings["DoubleTapZoomMultiplier"] = value.ToString(); }
@@ -456,7 +456,7 @@ public static class MasterData
 		get
 		{
 			float doubleTapZoomRadius;
-			float.TryParse(GetSetting("DoubleTapZoomRadius").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleTapZoomRadius);
+			TryParseSetting("DoubleTapZoomRadius", out doubleTapZoomRadius);
 			return doubleTapZoomRadius;
 		}
 		set { m_sSettings["DoubleTapZoomRadius"] = value.ToString(); }
@@ -533,7 +533,7 @@ public static class MasterData
 		get
 		{
 			float time;
-			float.TryParse(GetSetting("PageChangeFadeTime").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out time);
+			TryParseSetting("PageChangeFadeTime", out time);
 			return time;
 		}
 		set { m_sSettings["PageChangeFadeTime"] = value.ToString(); }
@@ -543,7 +543,7 @@ public static class MasterData
 		get
 		{
 			float time;
-			float.TryParse(GetSetting("PageChangeFadeSpinnerDelay").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out time);
+			TryParseSetting("PageChangeFadeSpinnerDelay", out time);
 			return time;
 		}
 		set { m_sSettings["PageChangeFadeSpinnerDelay"] = value.ToString(); }
@@ -553,7 +553,7 @@ public static class MasterData
 		get
 		{
 			float angle;
-			float.TryParse(GetSetting("PageChangeFadeSpinnerAngle").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out angle);
+			TryParseSetting("PageChangeFadeSpinnerAngle", out angle);
 			return angle;
 		}
 		set { m_sSettings["PageChangeFadeSpinnerAngle"] = value.ToString(); }
@@ -674,7 +674,7 @@ public static class MasterData
 		get
 		{
 			float screenPercentage;
-			float.TryParse(GetSetting("BorderTapScreenPercentage").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out screenPercentage);
+			TryParseSetting("BorderTapScreenPercentage", out screenPercentage);
 			return !(screenPercentage > 0.5f) ? screenPercentage : 0.5f; // 0.5 is half the screen width which is max
 		}
 		set { m_sSettings["BorderTapScreenPercentage"] = !(value > 0.5f) ? value.ToString() : "0.5"; }
@@ -685,7 +685,7 @@ public static class MasterData
 		get
 		{
 			float pageDistance;
-			float.TryParse(GetSetting("MinDistanceToNextPage").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out pageDistance);
+			TryParseSetting("MinDistanceToNextPage", out pageDistance);
 			return pageDistance;
 		}
 		set { m_sSettings["MinDistanceToNextPage"] = value.ToString(); }
@@ -696,7 +696,7 @@ public static class MasterData
 		get
 		{
 			float flickDistance;
-			float.TryParse(GetSetting("FlickMinDistance").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out flickDistance);
+			TryParseSetting("FlickMinDistance", out flickDistance);
 			return flickDistance;
 		}
 		set { m_sSettings["FlickMinDistance"] = value.ToString(); }
@@ -707,7 +707,7 @@ public static class MasterData
 		get
 		{
 			float flickTime;
-			float.TryParse(GetSetting("FlickMaxTime").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out flickTime);
+			TryParseSetting("FlickMaxTime", out flickTime);
 			return flickTime;
 		}
 		set { m_sSettings["FlickMaxTime"] = value.ToString(); }
@@ -1076,7 +1076,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("MasterDownloadTimeout").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
+			TryParseSetting("MasterDownloadTimeout", out timeout);
 			return timeout;
 		}
 		set { m_sSettings["MasterDownloadTimeout"] = value.ToString(); }
@@ -1087,7 +1087,7 @@ public static class MasterData
 		get
 		{
 			float retryInterval;
-			float.TryParse(GetSetting("MasterDownloadRetryInterval").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out retryInterval);
+			TryParseSetting("MasterDownloadRetryInterval", out retryInterval);
 			return retryInterval;
 		}
 		set { m_sSettings["MasterDownloadRetryInterval"] = value.ToString(); }
@@ -1100,7 +1100,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("DownloadTimeout").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
+			TryParseSetting("DownloadTimeout", out timeout);
 			return timeout;
 		}
 		set { m_sSettings["DownloadTimeout"] = value.ToString(); }
@@ -1111,7 +1111,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("MaxTimeBeforeDownloadAbort").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
+			TryParseSetting("MaxTimeBeforeDownloadAbort", out timeout);
 			return timeout;
 		}
 		set { m_sSettings["MaxTimeBeforeDownloadAbort"] = value.ToString(); }
@@ -1169,7 +1169,7 @@ public static class MasterData
 		get
 		{
 			float timeout;
-			float.TryParse(GetSetting("DownloadTimeoutByteThreshold").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out timeout);
+			TryParseSetting("DownloadTimeoutByteThreshold", out timeout);
 			return timeout;
 		}
 		set { m_sSettings["DownloadTimeoutByteThreshold"] = value.ToString(); }
@@ -1673,6 +1673,15 @@ public static class MasterData
 		string value;
 		m_sPaths.TryGetValue(name, out value);
 		return value;
+	}
+
+	/// <summary>
+	/// Reads a number setting with a comma or a dot as the decimal mark, whatever the device
+	/// culture; a missing or unreadable setting gives 0.
+	/// </summary>
+	private static bool TryParseSetting(string name, out float value)
+	{
+		return float.TryParse(GetSetting(name).Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
 
 	public static string GetSetting(string name)
