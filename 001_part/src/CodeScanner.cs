@@ -168,14 +168,7 @@ public class CodeScanner : MonoBehaviour
                 if (Application.platform == RuntimePlatform.IPhonePlayer)
                 {
                     // Callback to Zbar Lib
-                    if (sampleImage == null)
-                    {
-                        sampleImage = new Texture2D(W, H, TextureFormat.RGB24, false, false);
-
-                    }
-                    sampleImage.SetPixels32(c);
-                    sampleImage.Apply(false);
-                    cameraPixelArray = sampleImage.EncodeToPNG();
+                    EncodeSampleImage();
                     DecodeImage(0, cameraPixelArray, cameraPixelArray.Length);
 
                 }
@@ -207,6 +200,19 @@ public class CodeScanner : MonoBehaviour
         }
     }
     /// <summary>
+    /// Encodes the sample pixels c (W x H) as PNG into cameraPixelArray, for Zbar.
+    /// </summary>
+    private void EncodeSampleImage()
+    {
+        if (sampleImage == null)
+        {
+            sampleImage = new Texture2D(W, H, TextureFormat.RGB24, false, false);
+        }
+        sampleImage.SetPixels32(c);
+        sampleImage.Apply(false);
+        cameraPixelArray = sampleImage.EncodeToPNG();
+    }
+    /// <summary>
     /// Update image sample
     /// </summary>
     private void UpdateImageSample()
@@ -224,13 +230,7 @@ public class CodeScanner : MonoBehaviour
                         // Zbar only works on iOS
                         if (Application.platform == RuntimePlatform.IPhonePlayer)
                         {
-                            if (sampleImage == null)
-                            {
-                                sampleImage = new Texture2D(W, H, TextureFormat.RGB24, false, false);
-                            }
-                            sampleImage.SetPixels32(c);
-                            sampleImage.Apply(false);
-                            cameraPixelArray = sampleImage.EncodeToPNG();
+                            EncodeSampleImage();
                         }
                     }
                 }
@@ -246,13 +246,7 @@ public class CodeScanner : MonoBehaviour
                 // Zbar only works on iOS
                 if (Application.platform == RuntimePlatform.IPhonePlayer)
                 {
-                    if (sampleImage == null)
-                    {
-                        sampleImage = new Texture2D(W, H, TextureFormat.RGB24, false, false);
-                    }
-                    sampleImage.SetPixels32(c);
-                    sampleImage.Apply(false);
-                    cameraPixelArray = sampleImage.EncodeToPNG();
+                    EncodeSampleImage();
                 }
                 break;
         }
