@@ -120,6 +120,23 @@ public class StartTests : EngineTest
         Assert.Single(log, "Opening location: DEMO/PKG1/CH1");
     }
 
+    /// <summary>A cover bundle that failed to load is asked for again once it is there.</summary>
+    [Fact]
+    public void ACoverBundleThatFailedToLoadIsLoadedWhenAskedForAgain()
+    {
+        Start.Build(Start.DefaultContentFolder, Persistent);
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        List<AssetBundle> loaded = new List<AssetBundle>();
+
+        BundleManager.instance.LoadAssetBundleForCoverImage(7, loaded.Add);
+        Start.Run(5);
+        Assert.Empty(loaded);
+        AssetBundle.Register(AppController.m_sBuiltInBundleBasePath + "ImagesBundle_7.unity3d", new Texture2D(4, 4));
+        BundleManager.instance.LoadAssetBundleForCoverImage(7, loaded.Add);
+        Start.Run(5);
+        Assert.Single(loaded);
+    }
+
     /// <summary>The nodes of the menu icons of type T on screen, in order.</summary>
     static string[] Shown<T>() where T : MenuIconBase
     {

@@ -121,8 +121,8 @@ public class BundleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// On a download error the item is dropped after logging, so its notifyMap entry stays and the
-    /// callback is never invoked.
+    /// On a download error the item is dropped after logging, and its notifyMap entry with it, so
+    /// the callback is never invoked and a later request for the path can try again.
     /// </summary>
     private IEnumerator DownloadBundle(BundleRequestItem item)
     {
@@ -131,6 +131,7 @@ public class BundleManager : MonoBehaviour
         if (!string.IsNullOrEmpty(www.error))
         {
             UnifyDebugger.LogError("Failed to download bundle: " + item.bundlePath);
+            this.notifyMap.Remove(item.bundlePath);
             yield break;
         }
 
