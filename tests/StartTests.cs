@@ -137,6 +137,30 @@ public class StartTests : EngineTest
         Assert.Single(loaded);
     }
 
+    /// <summary>In an indented list that keeps one entry open, opening a child closes its open
+    /// sibling and the other top entry and keeps its own parent open.</summary>
+    [Fact]
+    public void OpeningAListEntryClosesTheOthersButItsParent()
+    {
+        MaxListMenuIcon top = ListEntry(null, null), first = ListEntry(top, top), second = ListEntry(top, first), other = ListEntry(null, second);
+        Assert.True(first.ToggleOpenClose());
+        Assert.True(second.ToggleOpenClose());
+
+        Assert.Equal(new[] { true, false, true, false }, new[] { top.isOpened, first.isOpened, second.isOpened, other.isOpened });
+    }
+
+    /// <summary>An entry of a MaxListMenuTemplate list, chained after previous as the template
+    /// chains them.</summary>
+    static MaxListMenuIcon ListEntry(MaxListMenuIcon parent, MaxListMenuIcon previous)
+    {
+        MaxListMenuIcon entry = new GameObject("Entry").AddComponent<MaxListMenuIcon>();
+        entry.parent = parent;
+        entry.previous = previous;
+        if (previous != null) previous.next = entry;
+        entry.isOpened = parent == null;
+        return entry;
+    }
+
     /// <summary>The nodes of the menu icons of type T on screen, in order.</summary>
     static string[] Shown<T>() where T : MenuIconBase
     {

@@ -227,20 +227,21 @@ public class MaxListMenuIcon : MenuIconBase
     {
         //Hide my siblings or myself
         MaxListMenuIcon me = this;
+        // Only hideMyself closes this entry and its parents; otherwise the backward walk keeps
+        // each parent open as it reaches it, since the chain holds them before this entry.
+        MaxListMenuIcon keptParent = parent;
         if (hideMyself)
         {
-            // Only hideMyself closes this entry; the other path starts from the topmost parent for
-            // the backward walk.
             isOpened = false;
-        }
-        else
-        {
-            me = GetTopmostParent();
+            keptParent = null;
         }
 
         while (me.previous != null)
         {
-            me.previous.isOpened = false;
+            if (me.previous == keptParent)
+                keptParent = keptParent.parent;
+            else
+                me.previous.isOpened = false;
             me = me.previous;
         }
 

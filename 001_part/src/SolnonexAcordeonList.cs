@@ -194,21 +194,22 @@ public class SolnonexAcordeonList : MonoBehaviour {
     public void HideOthers(bool hideMyself)
     {
         var topOfMine = this;
+        var keptParent = parent;
 
-        // Without hideMyself the backward walk starts at the topmost parent; the forward walk
-        // always starts at this item.
+        // Both walks start at this item. Only hideMyself closes this item and its parents;
+        // otherwise the backward walk keeps each parent open as it reaches it.
         if (hideMyself)
         {
             isOpened = false;
-        }
-        else
-        {
-           topOfMine = GetTopmostParent();
+            keptParent = null;
         }
 
         while (topOfMine.previous != null)
         {
-            topOfMine.previous.isOpened = false;
+            if (topOfMine.previous == keptParent)
+                keptParent = keptParent.parent;
+            else
+                topOfMine.previous.isOpened = false;
             topOfMine = topOfMine.previous;
         }
 
