@@ -53,6 +53,28 @@ public class TimerGaugeTests : EngineTest
     }
 
     [Fact]
+    public void ADelayThatItsOwnFinishRestartsStartsAndFinishesAgain()
+    {
+        GameObject go = OnPage("Delay");
+        DelayBehaviour delay = go.AddComponent<DelayBehaviour>();
+        delay.delayTime = 0.25f;
+        Wire(delay, "countdownFinishedEvent", delay, "StartCountdown");
+        int started = 0, finished = 0;
+        delay.countdownStartedEvent += (s, e) => started++;
+        delay.countdownFinishedEvent += (s, e) => finished++;
+        go.SetActive(true);
+        Frames(1);
+
+        delay.FireAction("Start Countdown");
+        for (int i = 0; i < 3; i++) EngineHost.Step(0.1f);
+        Assert.Equal(1, finished);
+        Assert.Equal(2, started);
+        for (int i = 0; i < 3; i++) EngineHost.Step(0.1f);
+        Assert.Equal(2, finished);
+        Assert.Equal(3, started);
+    }
+
+    [Fact]
     public void LoopingTimerRestartsUntilItsLastLoop()
     {
         GameObject page = OnPage("Content");

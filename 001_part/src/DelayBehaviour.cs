@@ -127,14 +127,14 @@ public class DelayBehaviour : BaseBehaviour
         {
             // The timer accumulates scaled frame time, so it slows or freezes with Time.timeScale.
             timer += Time.deltaTime;
-            // A delay of zero or less finishes on the first counted frame. The timer is reset
-            // after the event is raised, so a handler that restarts the countdown begins from
-            // zero.
+            // A delay of zero or less finishes on the first counted frame. The countdown stops
+            // and the timer is reset before the event is raised, so a handler that restarts the
+            // countdown begins from zero and raises the started event.
             if (timer >= delayTime)
             {
-                RaiseEvent(countdownFinishedInvoker);
                 counting = false;
                 timer = 0;
+                RaiseEvent(countdownFinishedInvoker);
             }
         }
     }
