@@ -61,9 +61,8 @@ public class RegisterData
 		this.scope = other.scope;
 		this.type = other.type;
 		this.location = other.location;
-		// The values array is shared, not cloned, so writing into one instance's values changes
-		// the other too.
-		this.values = other.values;
+		// The values array is cloned, so writing into the copy's values leaves the other's alone.
+		this.values = other.values != null ? (string[])other.values.Clone() : null;
 		this.valuesLineCount = other.valuesLineCount;
 		this.valuesColumnCount = other.valuesColumnCount;
 	}
