@@ -288,6 +288,31 @@ public class ThreeDTests : EngineTest
     }
 
     [Fact]
+    public void ASpriteAnimationOfZeroDurationStepsAFrameEachUpdateAndASecondSheetStartsAtItsFirstColumn()
+    {
+        GameObject go = OnPage("SpriteAnimation");
+        SpriteAnimationComponent anim = go.AddComponent<SpriteAnimationComponent>();
+        anim.mainImage = Quad(go.transform, "Image");
+        anim.sheetArray = new Texture[] { new Texture2D(768, 256), new Texture2D(512, 512) };   // 3 x 1, then 2 x 2
+        anim.sheetSize = new Vector2[] { new Vector2(768, 256), new Vector2(512, 512) };
+        anim.spriteNumber = 7;
+        anim.duration = 0f;
+        go.SetActive(true);
+        List<int> frames = new List<int>();
+        anim.changedFrameEvent += (s, e) => frames.Add(anim.activeFrame);
+        Frames(1);
+
+        anim.FireAction("Play Animation");
+        Frames(3);
+        Assert.Equal(new[] { 2, 3, 4 }, frames);
+        Assert.Same(anim.sheetArray[1], anim.mainImage.texture);
+        Assert.Equal(new Vector2(0f, 0.5f), anim.mainImage.offset);     // the second sheet's top left
+        Frames(1);
+        Assert.Equal(new Vector2(0.5f, 0.5f), anim.mainImage.offset);   // its top right
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void SwipingAVrObjectTurnsItFrameByFrameAndItsArrowsJumpBetweenKeyFrames()
     {
         GameObject go = OnPage("VRObject");

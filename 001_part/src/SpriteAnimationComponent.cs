@@ -332,8 +332,7 @@ public class SpriteAnimationComponent : BaseComponent
 	#region MonoBehavior specific
 	/// <summary>
 	/// The duration is split evenly over the frames. Example: a duration of 5 over 10 frames gives
-	/// 0.5 s per frame. A duration of 0 makes this 0, which the loop in Update depends on never
-	/// reaching.
+	/// 0.5 s per frame. A duration of 0 makes this 0, and Update then steps one frame per update.
 	/// </summary>
 	private float frameTime
 	{
@@ -401,6 +400,8 @@ public class SpriteAnimationComponent : BaseComponent
 						currentTime = 0;
 						break;
 					}
+					// A zero frame time takes nothing from currentTime, so one step ends the loop.
+					if (frameTime <= 0) break;
 				}
 			}
 		}
@@ -611,9 +612,7 @@ public class SpriteAnimationComponent : BaseComponent
 		tiling.x = spriteSize.x / sheetSize[sheetIndex].x;
 		tiling.y = spriteSize.y / sheetSize[sheetIndex].y;
 
-		// Column uses the global index rather than index - j. The two agree only while every
-		// earlier sheet holds a whole multiple of this sheet's column count.
-		offset.x = tiling.x * (index % spritesPerSheet[sheetIndex].x);
+		offset.x = tiling.x * ((index-j) % spritesPerSheet[sheetIndex].x);
 		// Rows are counted from the top of the texture while UV y grows upward, hence 1 - tiling *
 		// (row + 1). Example: tiling.y 0.5, row 0 gives an offset of 0.5 and row 1 gives 0.
 		offset.y = 1.0f - (tiling.y * (Mathf.Floor((index-j) / spritesPerSheet[sheetIndex].x) + 1));
