@@ -98,6 +98,31 @@ public class QuestionTests : EngineTest
     }
 
     [Fact]
+    public void AWrongAnswerLockedWithTheRightOneShownIsScoredAndSavedAsTyped()
+    {
+        StartWithQuizGroups(Groups, page =>
+        {
+            foreach (string guid in new[] { "written-a", "written-b" })
+            {
+                WrittenQuestionComponent q = WrittenQuestion(page.transform, guid, autoCompleteGroup: false);
+                q.ShowFeedback = true;
+                q.ShowCorrect = true;
+            }
+        });
+        Answer(Live("written-a"), "agua");
+        WrittenQuestionComponent b = Live("written-b");
+        Answer(b, "fogo");
+        b.FireAction("Lock Group");
+
+        Assert.Equal("\u00c1gua", b.userInput.text);      // the right answer shown in the field
+        XmlNode saved = SavedGroup("G3").SelectSingleNode("Question[@guid='written-b']");
+        Assert.Equal("fogo", saved.SelectSingleNode("Answers").InnerText);
+        Assert.Equal("False", saved.SelectSingleNode("Results").InnerText);
+        Assert.Equal(0.5f, QuizGroupsManager.instance.GetQuizGroup("written-b").CurrentScore);
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void ALockAfterAnswerQuestionLocksOnceAnsweredAndStaysLocked()
     {
         Action<GameObject> fill = page => WrittenQuestion(page.transform, "single", autoCompleteGroup: false).lockAfterAnswer = true;

@@ -44,6 +44,8 @@ public class WrittenQuestionComponent : BaseComponent
 	[SerializeField][HideInInspector]   private WrittenQuestionComponent.AnswerType _quizType;
 	private string UserAnswer;
 	private string AutoCorrectAnswer;
+	// True while ShowAnswer has the template in the field in place of UserAnswer.
+	private bool showingCorrectAnswer;
 
 	#region Events
     private	System.EventHandler<System.EventArgs>	answerCorrectInvoker;
@@ -294,11 +296,12 @@ public class WrittenQuestionComponent : BaseComponent
     
 	/// <summary>
 	/// Any edit resets the text to the normal colour, which clears the wrong-answer colour set by
-	/// DoShowFeedback.
+	/// DoShowFeedback, and makes the field's text the user's answer again.
 	/// </summary>
 	public void DuringEdit(string UselessString)
 	{
 		userInput.textComponent.color = normalTextColor;
+		showingCorrectAnswer = false;
 	}
 	
 	public void AfterEdit(string uselessString = "")//Raises proper events when the user press Enter and writes the answer
@@ -557,10 +560,11 @@ public class WrittenQuestionComponent : BaseComponent
 
 	public void ShowAnswer()//shows the correct answer
 	{
-		// The user's text is kept before it is overwritten, so HideAnswer can put it back. Calling
-		// this twice in a row would store the template answer as the user's text.
-		UserAnswer = userInput.text;
+		// The user's text is kept before it is overwritten, so HideAnswer can put it back and the
+		// score and the save still read it. Calling this again while it shows keeps that text.
+		if (!showingCorrectAnswer) UserAnswer = userInput.text;
 		userInput.text = AutoCorrectAnswer;
+		showingCorrectAnswer = true;
 		userInput.textComponent.color = normalTextColor;
 
 		ACButton.GetComponent<Image>().sprite = _pressed;
@@ -776,7 +780,7 @@ public class WrittenQuestionComponent : BaseComponent
 // Getter for Answers
   	public string GivenAnswersString ()//Returns a string of current user's answers, so that we can save it as an xml, etc
 	{
-        return this.userInput.text;
+        return showingCorrectAnswer ? UserAnswer : this.userInput.text;
 	}
 	
 	public void ParseAnswerString (string answer)//Parses a string of user answers that we save as xml, etc. and changes the proper fields or variables. Somehow the opposite of GivenAnswersString
@@ -795,7 +799,7 @@ public class WrittenQuestionComponent : BaseComponent
 	{	
 		for (int i = 0; i < AnswerOptions.Count; i++)
         {
-			if (AnswerOptions[i].CheckAnswer(userInput.textComponent.text, this.QuizType)) { return ""+true; }
+			if (AnswerOptions[i].CheckAnswer(GivenAnswersString(), this.QuizType)) { return ""+true; }
 		}
 		return ""+false;
 	}
@@ -805,7 +809,7 @@ public class WrittenQuestionComponent : BaseComponent
 		// One matching option is enough. With no options the answer is always wrong.
 		for (int i = 0; i < AnswerOptions.Count; i++)
 		{
-			if (AnswerOptions[i].CheckAnswer(userInput.textComponent.text, this.QuizType)) { return true; }
+			if (AnswerOptions[i].CheckAnswer(GivenAnswersString(), this.QuizType)) { return true; }
 		}
 		return false;
 	}
