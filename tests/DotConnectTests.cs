@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -72,6 +73,44 @@ public class DotConnectTests : EngineTest
 
         Assert.Equal(0, dots.GetLinksNumber);
         Assert.Empty(raised);
+    }
+
+    // Hidden and shown by its visibility, the figure keeps the learner's link; disabled and enabled
+    // again, each touch still reaches it once, so the drag finishes the figure.
+    [Fact]
+    public void AFigureHiddenShownAndEnabledAgainKeepsItsLinksAndIsFinishedByADrag()
+    {
+        PlaceFigure(DotConnectController.DotConnectMode.DRAG, false);
+        ExternalModuleComponent host = Object.FindObjectOfType<ExternalModuleComponent>();
+        Drag(new Vector2(-200, 0), new Vector2(0, 0));
+        Assert.Equal(1, dots.GetLinksNumber);
+
+        host.visibleSelf = false;
+        Assert.False(dots.GetDotsBehaviours[1].lineRenderer.enabled);
+        host.visibleSelf = true;
+        Frames(3);
+        Assert.Equal(1, dots.GetLinksNumber);
+        Assert.True(dots.GetDotsBehaviours[1].lineRenderer.enabled);
+        Assert.Equal(new[] { "Dot Connected", "First Dot Connected" }, raised);
+
+        host.gameObject.SetActive(false);
+        Frames(1);
+        host.gameObject.SetActive(true);
+        Frames(3);
+        List<string> log = RecordLog();
+        Drag(new Vector2(0, 0), new Vector2(200, 0));
+        Assert.Single(log, "OnTouchBegan=1");
+        Assert.Equal(2, dots.GetLinksNumber);
+        Assert.Equal(new[] { "Dot Connected", "First Dot Connected", "Dot Connected", "All Dots Connected" }, raised);
+    }
+
+    [Fact]
+    public void AMovedPointKeepsItsPlaceAndADotForEachPoint()
+    {
+        PlaceFigure(DotConnectController.DotConnectMode.DRAG, false);
+        Assert.True(dots.MovePoint(new Vector2(0, 0), new Vector2(0, 100)));
+
+        Assert.Equal(new[] { "0=-200,0", "1=0,100", "2=200,0" }, dots.GetDotsBehaviours.Select(d => d.name));
     }
 
     // Touches down on the first page point, moves over the others in turn and lifts on the last.

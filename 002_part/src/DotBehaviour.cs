@@ -43,6 +43,8 @@ public class DotBehaviour : MonoBehaviour
     }
 
 
+    private MetaGesture meta = null;            // The touch gesture this dot added and listens to.
+
     private BoxCollider _myCollider = null;
     public BoxCollider myCollider
     {
@@ -111,9 +113,10 @@ public class DotBehaviour : MonoBehaviour
         // Refreshes 30 times a second; the coroutine never exits and stops only when the object is
         // disabled.
         StartCoroutine(DrawLines(30));
-        // A gesture is added on every enable, so enabling again adds more handlers and each touch
-        // is reported more than once.
-        MetaGesture meta = gameObject.AddComponent<MetaGesture>();
+        // The gesture is added on the first enable only, so enabling again adds no more handlers
+        // and each touch is reported once.
+        if (meta != null) return;
+        meta = gameObject.AddComponent<MetaGesture>();
         meta.TouchPointBegan += OnTouchBegan;
         meta.TouchPointMoved += OnTouchMoved;
         meta.TouchPointEnded += OnTouchEnded;

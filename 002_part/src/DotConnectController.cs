@@ -1472,13 +1472,14 @@ public class DotConnectController : BaseExternalModule {
     {
         showDot = isVisible;
         ShowLabel = isVisible;
-		ShowLines = isVisible;
+        // The lines are hidden or shown as they are: ShowLines links or unlinks every dot.
+        foreach (DotBehaviour dot in GetDotsBehaviours)
+            dot.lineRenderer.enabled = isVisible;
         showImage=isVisible;
 
         UpdateBackground();
         UpdateDotProperties();
         UpdateLabelProperties();
-        UpdateLineProperties();
     }
 
     public override void SetTouchable(bool isTouchable)
@@ -1712,6 +1713,7 @@ public class DotConnectController : BaseExternalModule {
 			var indice = _points.FindIndex(x => x == before);
 			RemovePoint(before);
 			_points.Insert(indice,after);
+			UpdateDots();
 			UnifyDebugger.Log("replaced point");
 
 			return true;
