@@ -1638,9 +1638,10 @@ public class AppController : MonoBehaviour
 
         if (goPreviousPage)
         {
-            // The current page is reopened. OpenLocation sees that the external scene has ended
-            // and reloads RuntimeScene only if it was still flagged as running.
-            instance.OpenLocation(CurrentPage.Location);
+            // The current page is reopened by reloading RuntimeScene, as OpenLocation does when it
+            // leaves an external scene; OpenLocation itself would skip the unchanged location.
+            BundleCacheManager.instance.FreeLessonsCache(true);
+            Application.LoadLevel(@"RuntimeScene");
         }
         return true;
     }
