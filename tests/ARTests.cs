@@ -164,9 +164,10 @@ public class ARTests : EngineTest
     }
 
     [Fact]
-    public void MapMarkerIsPlacedFromTheReferencePointsNearestTheFix()
+    public void MapMarkersArePlacedFromTheReferencePointsNearestTheFixAndFromPointsOnOneLatitude()
     {
         Input.SetLocationEnabledByUser(true);
+        GPSCheckpointList.GPSCheckpointLists = new List<GPSCheckpointList>();    // a book without checkpoints
         // An authored map: 1 unit per 0.001 degree, x east and y north. The first reference point
         // is far away and placed inexactly; the five near ones are exact.
         GameObject map = OnPage("Map");
@@ -177,6 +178,13 @@ public class ARTests : EngineTest
         located.SetReferencePoint(new Vector2(80f, 20f), new DoubleVector3(0.05, 0.05, 0));
         foreach (double[] p in new[] { new[] { 0.001, 0.0 }, new[] { 0.002, 0.003 }, new[] { -0.001, 0.002 }, new[] { 0.003, -0.002 }, new[] { -0.002, -0.001 } })
             located.SetReferencePoint(new Vector2((float)(p[1] * 1000), (float)(p[0] * 1000)), new DoubleVector3(p[0], p[1], 0));
+        // A second marker on three exact points, the two nearest on one latitude.
+        GameObject second = Child(map.transform, "Second");
+        second.AddComponent<GroupComponent>();
+        GPSLocationBehaviour onOneLatitude = second.AddComponent<GPSLocationBehaviour>();
+        onOneLatitude.showPrecision = false;
+        foreach (double[] p in new[] { new[] { 0.0, 0.0 }, new[] { 0.0, 0.002 }, new[] { 0.002, 0.0 } })
+            onOneLatitude.SetReferencePoint(new Vector2((float)(p[1] * 1000), (float)(p[0] * 1000)), new DoubleVector3(p[0], p[1], 0));
         map.SetActive(true);
 
         Input.SetLocation(0.0005f, 0.001f, 0f, 5f, 5f);
@@ -184,6 +192,7 @@ public class ARTests : EngineTest
 
         Assert.Equal(0.0005, located.location.x, 6);
         AssertNear(new Vector3(1f, 0.5f, 0f), located.transform.localPosition, 0.01f);
+        AssertNear(new Vector3(1f, 0.5f, 0f), onOneLatitude.transform.localPosition, 0.01f);
         Assert.Empty(exceptions);
     }
 

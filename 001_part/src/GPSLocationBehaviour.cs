@@ -440,20 +440,21 @@ public class GPSLocationBehaviour : BaseBehaviour // Use "GPSLocationBehaviour" 
 					cprod = Vector3.Cross(currentPlaceRelation, currentPlaceRelation2).magnitude;
 
 					// Triples that are almost collinear on the map are skipped, because they
-					// cannot span the plane and would produce huge coefficients. Only map
-					// collinearity is tested here, not collinearity in coordinates.
+					// cannot span the plane and would produce huge coefficients. Collinearity in
+					// coordinates is tested below.
 					if (cprod <= 0.005f) continue;
 
 					firstRelation.Set(orderedReferencePoints[j].latitude - orderedReferencePoints[i].latitude, orderedReferencePoints[j].longitude - orderedReferencePoints[i].longitude, 0);
 					secondRelation.Set(orderedReferencePoints[k].latitude - orderedReferencePoints[i].latitude, orderedReferencePoints[k].longitude - orderedReferencePoints[i].longitude, 0);
 
-					// Solves gps - P_i = a*(P_j - P_i) + b*(P_k - P_i) in latitude/longitude for
-					// b, then for a. For example, with P_i = (0,0), P_j = (1,0), P_k = (0,1) and
-					// gps = (0.3,0.6), the result is b = 0.6 and a = 0.3. Both values divide by
-					// firstRelation.x, the latitude difference between j and i.
-					b = (float)((gpsPosition.y - orderedReferencePoints[i].longitude - firstRelation.y * (gpsPosition.x - orderedReferencePoints[i].latitude) / firstRelation.x)
-						/ (secondRelation.y - firstRelation.y * secondRelation.x / firstRelation.x));
-					a = (float)((gpsPosition.x - orderedReferencePoints[i].latitude - secondRelation.x * b) / firstRelation.x);
+					// Solves gps - P_i = a*(P_j - P_i) + b*(P_k - P_i) in latitude/longitude by
+					// Cramer's rule. For example, with P_i = (0,0), P_j = (1,0), P_k = (0,1) and
+					// gps = (0.3,0.6), the result is a = 0.3 and b = 0.6. Triples on one line in
+					// coordinates have a zero determinant and are skipped like the map ones.
+					double det = firstRelation.x * secondRelation.y - firstRelation.y * secondRelation.x;
+					if (det == 0) continue;
+					a = (float)(((gpsPosition.x - orderedReferencePoints[i].latitude) * secondRelation.y - (gpsPosition.y - orderedReferencePoints[i].longitude) * secondRelation.x) / det);
+					b = (float)((firstRelation.x * (gpsPosition.y - orderedReferencePoints[i].longitude) - firstRelation.y * (gpsPosition.x - orderedReferencePoints[i].latitude)) / det);
 
 					// The same a and b are applied to the map vectors, which maps the GPS fix into
 					// map space through the affine frame of this triple. In the example above,
