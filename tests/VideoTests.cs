@@ -82,6 +82,28 @@ public class VideoTests : EngineTest
     }
 
     [Fact]
+    public void ADesktopPlayerUnloadedWhileLoadingOrPlayingLoadsItsMovieAgainAndStops()
+    {
+        List<string> exceptions = RecordLog(LogType.Exception);
+        PIMediaPlayer player = PlatformManagerFactory.AddMediaPlayer(new GameObject("Player"));
+        int ready = 0;
+        player.ReadyEvent += (s, e) => ready++;
+        player.Load("video/Intro.mp4");
+        Frames(10);
+        player.UnLoad();                             // while the movie loads
+        player.Load("video/Intro.mp4");
+        Frames(70);
+        Assert.Equal(1, ready);
+
+        player.Play();
+        Frames(10);
+        player.UnLoad();                             // while it plays
+        Frames(10);
+        Assert.Equal(0, player.GetSeekPosition());
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void UiVideoPlayedByItsButtonEndsWhenTheDesktopPlayerReportsTheEnd()
     {
         GameObject page = OnPage("Content");

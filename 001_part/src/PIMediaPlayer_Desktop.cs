@@ -161,10 +161,13 @@ public class PIMediaPlayer_Desktop : PIMediaPlayer
     public override void UnLoad()
     {
         // Stops any pending load first so a late coroutine cannot set the movie back after
-        // unloading.
+        // unloading, and stops playback so Update no longer reads the movie. A later Load of the
+        // same path then starts again.
         if (loadingCoroutine != null)
             StopCoroutine(loadingCoroutine);
         loadingCoroutine = null;
+        isLoading = false;
+        Stop();
         if(movie != null)
             movie.Destroy();
         movie = null;
