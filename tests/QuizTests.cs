@@ -188,7 +188,7 @@ public class QuizTests : EngineTest
     }
 
     [Fact]
-    public void CsvRowsKeepQuotedSeparatorsAndDropHeaderShortAndBlankRows()
+    public void CsvRowsKeepQuotedSeparatorsAndDropHeaderShortAndBlankRowsAndSpacesAfterCommas()
     {
         // The bank as the editor leaves it, with the separator it detected.
         const string bank = "tags;level;question;right;a1\r\n"
@@ -196,18 +196,21 @@ public class QuizTests : EngineTest
             + "t;1;\"Two\r\nlines\";1;x;;y\r\n"
             + "t;1;short;1\r\n"
             + "t;1;  ;1;x\r\n"
-            + "u;3;Last;2;a;b\r\n";
+            + "u;3;Last;2;a;b\r\n"
+            + "Geo, Hist;1;Cities?;1, 2;Lisboa;Porto;Tejo\r\n";
         StartBook(page => CsvQuiz(page.transform, "csv", "None", bank, autoCompleteGroup: false).separator = ';');
         QuizComponent quiz = Live("csv");
 
         List<QuizContent> rows = quiz.quizesCsv;
-        Assert.Equal(new[] { "Is 1;2 a pair?", "Two\r\nlines", "Last" }, rows.Select(r => r.question));
+        Assert.Equal(new[] { "Is 1;2 a pair?", "Two\r\nlines", "Last", "Cities?" }, rows.Select(r => r.question));
         Assert.Equal(new[] { "math", "easy" }, rows[0].tags);
         Assert.Equal(QuizComponent.DifficultyLevel.MEDIUM, rows[0].difficultyLevel);
         Assert.Equal(new[] { 1 }, rows[0].rightAnswerIndices);
         Assert.Equal(new[] { "Yes, \"sure\"", "No" }, rows[0].answers);
         Assert.Equal(new[] { "x", "y" }, rows[1].answers);
         Assert.Equal(QuizComponent.DifficultyLevel.HARD, rows[2].difficultyLevel);
+        Assert.Equal(new[] { "geo", "hist" }, rows[3].tags);             // a space after the comma is no part of a tag
+        Assert.Equal(new[] { 1, 2 }, rows[3].rightAnswerIndices);
         Assert.Contains(quiz.QuestionText, rows.Select(r => r.question));
 
         // A new CSV given to the quiz has its separator detected from its first line, outside quotes.

@@ -31,10 +31,10 @@ public class QuizContent
         for (int i = 0; i < values.Count; i++)
             values[i] = values[i].Trim();
 
-        // Tags may be split by comma or hyphen; "Math-Easy" gives ["math","easy"].
+        // Tags may be split by comma or hyphen; "Math-Easy" and "Math, Easy" give ["math","easy"].
         tags = values[0].Split(',', '-').ToList<string>();
         for (int i = 0; i < tags.Count; i++)
-            tags[i] = tags[i].ToLower();
+            tags[i] = tags[i].Trim().ToLower();
 
         int _difficult = 0;
         // An unparsable level leaves _difficult at 0 and the row is still accepted.
@@ -45,9 +45,9 @@ public class QuizContent
         difficultyLevel = (QuizComponent.DifficultyLevel)_difficult;
         question = values[2];
 
-        // Splits on several separators, so "1, 3" yields "1", "", "3"; the empty piece fails to
-        // parse and adds a 0.
-        string[] rightAnswerStrings = values[3].Split(',', '/', '-', '.', ' ');
+        // Splits on several separators, and the empty pieces between two of them are dropped, so
+        // "1, 3" yields "1" and "3".
+        string[] rightAnswerStrings = values[3].Split(new char[] { ',', '/', '-', '.', ' ' }, StringSplitOptions.RemoveEmptyEntries);
         foreach (string s in rightAnswerStrings)
         {
             int rightAnswerIndex = 0;
