@@ -112,6 +112,15 @@ public class ImageTextTests : EngineTest
         Frames(1);
         reader.FireAction("Read from PlayerPrefs");
         Assert.Equal("11:32", reader.labelMesh.text);
+        // An identifier that holds nothing leaves the label as it is.
+        reader.identifier = "nothing";
+        reader.FireAction("Read from PlayerPrefs");
+        Assert.Equal("11:32", reader.labelMesh.text);
+
+        // A reset label steps on from its start value.
+        minutes.FireAction("Reset Value");
+        minutes.FireAction("Increment");
+        Assert.Equal("31", minutes.labelMesh.text);
         Assert.Empty(exceptions);
     }
 

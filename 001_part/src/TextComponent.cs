@@ -690,6 +690,12 @@ public class TextComponent : BaseComponent
         // startValue is captured at the end of Start, so a reset returns to the value shown once
         // startup has finished. For a clock label that is the starting time.
         labelValue = startValue;
+
+        if (labelType == LabelType.DATE || labelType == LabelType.TIME)
+        {
+            // Keeps currentDate in step with the text, so later steps start from the reset date.
+            DateTime.TryParseExact(labelValue, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out currentDate);
+        }
     
         //trigger event (label value changed)
         RaiseEvent(evValueChanged);
@@ -815,8 +821,12 @@ public class TextComponent : BaseComponent
             return;
         }
 
-        // Saved data is "value#type#format". The "##" default splits into three empty parts, so a
-        // missing key reaches int.Parse with an empty string, which throws.
+        // Saved data is "value#type#format". With nothing saved under the identifier the label
+        // is left as it is.
+        if (!PlayerPrefs.HasKey(identifier))
+        {
+            return;
+        }
         string data = PlayerPrefs.GetString(identifier, "##");
         string[] dataParts = data.Split('#');
 
