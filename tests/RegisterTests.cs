@@ -126,6 +126,10 @@ public class RegisterTests : EngineTest
 
         string result;
         Assert.False(ExpressionEvaluator.instance.Evaluate("{{NOSUCH[1]}}", out result));
+
+        // A stored value that brings back its own call is evaluated a bounded number of times.
+        RegisterManager.SaveSystemRegister("loop", "a{{REGS[loop]}}");
+        Assert.Matches(@"^aa+\{\{REGS\[loop\]\}\}$", Evaluate("{{REGS[loop]}}"));
     }
 
     // ---- helpers ---------------------------------------------------------------------------------

@@ -9,6 +9,11 @@ public class ExpressionEvaluator
 
     private Dictionary<string, LangFunction> functionMap;
 
+    /// <summary>
+    /// How many times Evaluate goes over calls that evaluated output brought in.
+    /// </summary>
+    private const int MaxNestedPasses = 32;
+
     #region StaticStuff
 
     /// <summary>
@@ -87,8 +92,9 @@ public class ExpressionEvaluator
     /// </summary>
     /// <param name="expr">The expression string to be evaluated.</param>
     /// <param name="result">The output of the evaluated string. Will be null if something went wrong regarding the input</param>
+    /// <param name="nestedPass">How many passes over new calls in the output led to this one; 0 for a caller.</param>
     /// <returns>true if the expression was evaluated, otherwise false.</returns>
-    public bool Evaluate(string expr, out string result)
+    public bool Evaluate(string expr, out string result, int nestedPass = 0)
     {
         // Left null on every failure path, so callers can rely on result being null whenever false
         // is returned.
@@ -142,9 +148,16 @@ public class ExpressionEvaluator
 
         if (IsValidExpression(result))
         {
-            // If substitution produced new calls, evaluate again. This recurses with no depth
-            // limit, so output that keeps producing calls never stops.
-            Evaluate(result, out result);
+            // If substitution produced new calls, evaluate again, at most MaxNestedPasses times, so
+            // output that keeps producing calls stops with its last calls left in the text.
+            if (nestedPass < MaxNestedPasses)
+            {
+                Evaluate(result, out result, nestedPass + 1);
+            }
+            else
+            {
+                UnifyDebugger.LogError("Expression keeps producing calls: " + expr);
+            }
         }
 
         return true;
