@@ -22,6 +22,22 @@ public class StartTests : EngineTest
         Assert.Contains("Page one", title.GetComponentInChildren<TextMesh>(true).text);
     }
 
+    /// <summary>A version with a suffix after a hyphen keeps the suffix; an alias file with a blank
+    /// line and a repeated key still lets start-up open the start location.</summary>
+    [Fact]
+    public void AVersionSuffixIsKeptAndABlankOrRepeatedAliasLineIsPassedOver()
+    {
+        string content = CopySampleContent(master => master);
+        string resources = Path.Combine(content, "Resources");
+        File.WriteAllText(Path.Combine(resources, "BuildInfo.txt"), File.ReadAllText(Path.Combine(resources, "BuildInfo.txt")).Replace("Version:1.0", "Version:1.0-rc8"));
+        File.WriteAllText(Path.Combine(resources, "Alias.txt"), "home=DEMO/PKG1\n\nfirst=DEMO/PKG1/CH1\nfirst=" + FirstPage + "\n");
+        Start.Build(content, Persistent);
+
+        Assert.True(Start.RunUntilOpen(FirstPage, 600));
+        Assert.Equal("-rc8", AppController.instance.appVersionFix);
+        Assert.Equal(FirstPage, AppController.instance.aliasMap["first"]);
+    }
+
     [Fact]
     public void ANegativeLicenceStatusQuitsAfterItsDialog()
     {

@@ -104,11 +104,11 @@ public class AppController : MonoBehaviour
     public Dictionary<string, XmlDocument> pkgXmlDocs;
     public Dictionary<string, string> aliasMap = null;
     /// <summary>
-    /// Ignore-whitespace pattern: "digits" takes the leading dotted numbers and "fix" any word-led
-    /// tail. For example, "2.0-rc8" gives digits "2.0" and fix "-rc8", and "3.1.4 beta" gives
-    /// digits "3.1.4" and fix "beta".
+    /// Ignore-whitespace pattern: "digits" takes the leading dotted numbers and "fix" the rest.
+    /// For example, "2.0-rc8" gives digits "2.0" and fix "-rc8", and "3.1.4 beta" gives
+    /// digits "3.1.4" and fix "beta" once trimmed.
     /// </summary>
-    public static readonly string VersionPattern = @"^(?<digits> (\d+ \.?)+) (?<fix> (\w+ .*)?)";
+    public static readonly string VersionPattern = @"^(?<digits> (\d+ \.?)+) (?<fix> .*)";
     public Regex versionRegex;
 
     private string _appFullVersion = "";
@@ -689,9 +689,10 @@ public class AppController : MonoBehaviour
             while ((line = reader.ReadLine()) != null)
             {
                 string[] aliasPair = line.Split('=');
-                // Each line must hold '='. A line without it throws IndexOutOfRange, and a
-                // duplicate key throws on Add. Text after a second '=' is dropped.
-                aliasMap.Add(aliasPair[0], aliasPair[1]);
+                // A line without '=', such as a blank one, is skipped, and a repeated key keeps
+                // its last value. Text after a second '=' is dropped.
+                if (aliasPair.Length < 2) continue;
+                aliasMap[aliasPair[0]] = aliasPair[1];
             }
             reader.Close();
         }
