@@ -1435,7 +1435,8 @@ public class AppController : MonoBehaviour
                 //      Content Path Check
                 HierarchyNode currentLocationNode = HierarchyManager.instance.nodeTree.GetNodeByURI(CurrentLocation);
                 string levelUpLocation = string.Empty;
-                if (currentLocationNode.description.type == HierarchyNodeDescription.NodeType.Content)
+                // A chapter path that is not a node (chapter/lessonUnit/page) goes up as content does.
+                if (currentLocationNode == null || currentLocationNode.description.type == HierarchyNodeDescription.NodeType.Content)
                 {
                     // For "…/unit/3", back opens "…/unit/cover". From "…/unit/cover", two segments
                     // are stripped, and the remaining parent segment is removed below to open the
