@@ -46,14 +46,15 @@ public class QuestionTests : EngineTest
         Action<GameObject> fill = page => WrittenQuestion(page.transform, QuestionGuid, autoCompleteGroup: true);
         StartWithQuizGroups(Groups, fill);
         WrittenQuestionComponent question = Live(QuestionGuid);
-        List<string> raised = RecordEvents(question, WrittenQuestionComponent.evAnswerCorrect, WrittenQuestionComponent.evGroupAced,
+        List<string> raised = RecordEvents(question, WrittenQuestionComponent.evAnyAnswer, WrittenQuestionComponent.evAnswerCorrect, WrittenQuestionComponent.evGroupAced,
             WrittenQuestionComponent.evGroupPassed, WrittenQuestionComponent.evGroupComplete);
+        question.answerCorrectEvent += (s, e) => raised.Add("answerCorrectEvent");
 
         Answer(question, "AGUA");
 
         Assert.Equal(QuizComponent.QuizState.CORRECT, question.state);
-        Assert.Equal(new[] { WrittenQuestionComponent.evAnswerCorrect, WrittenQuestionComponent.evGroupComplete, WrittenQuestionComponent.evGroupAced },
-            raised.Distinct());
+        Assert.Equal(new[] { WrittenQuestionComponent.evAnyAnswer, WrittenQuestionComponent.evAnswerCorrect, "answerCorrectEvent",
+            WrittenQuestionComponent.evGroupComplete, WrittenQuestionComponent.evGroupAced }, raised.Distinct());
         Assert.Single(raised, WrittenQuestionComponent.evGroupAced);
         Assert.Single(raised, WrittenQuestionComponent.evGroupComplete);
         Assert.False(question.userInput.interactable);
@@ -119,6 +120,24 @@ public class QuestionTests : EngineTest
         Assert.Equal("fogo", saved.SelectSingleNode("Answers").InnerText);
         Assert.Equal("False", saved.SelectSingleNode("Results").InnerText);
         Assert.Equal(0.5f, QuizGroupsManager.instance.GetQuizGroup("written-b").CurrentScore);
+        b.ACButton.onClick.AddListener(b.ToggleAutoCorrect);  // the prefab's persistent listener
+        b.ACButton.onClick.Invoke();                          // the toggle brings back the typed answer
+        Assert.Equal("fogo", b.userInput.text);
+        Assert.Empty(exceptions);
+    }
+
+    /// <summary>With no current package, as in the editor, the first answer is saved under "Editor".</summary>
+    [Fact]
+    public void AFirstAnswerWithNoCurrentPackageIsSavedUnderEditor()
+    {
+        StartWithQuizGroups(Groups, page => WrittenQuestion(page.transform, "written-a", autoCompleteGroup: false));
+        typeof(AppController).GetProperty("CurrentPackage").SetValue(null, null);
+
+        Answer(Live("written-a"), "agua");
+
+        XmlDocument saved = new XmlDocument();
+        saved.Load(Persistent + "/UserData/Editor/QuizesAndQuestions/answers.xml");
+        Assert.Equal("agua", saved.SelectSingleNode("Questions[@pkg='Editor']/Group[@name='G3']/Question/Answers").InnerText);
         Assert.Empty(exceptions);
     }
 

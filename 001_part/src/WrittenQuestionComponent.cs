@@ -314,15 +314,19 @@ public class WrittenQuestionComponent : BaseComponent
             UnifyDebugger.Log("No answer");
             return;
         }
+		this.RaiseEvent(WrittenQuestionComponent.evAnyAnswer);
+		this.RaiseEvent(this.anyAnswerInvoker);
         if (this.IsAnswerCorrect())
         {
 			state = QuizComponent.QuizState.CORRECT;
             this.RaiseEvent(WrittenQuestionComponent.evAnswerCorrect);
+            this.RaiseEvent(this.answerCorrectInvoker);
         }
         else
         {
 			state = QuizComponent.QuizState.INCORRECT;
             this.RaiseEvent(WrittenQuestionComponent.evAnswerWrong);
+            this.RaiseEvent(this.answerWrongInvoker);
         }
 
 		// The answer is saved before the completion check, because isGroupComplete counts saved
@@ -553,6 +557,7 @@ public class WrittenQuestionComponent : BaseComponent
 			if (ShowCorrect) 
 			{
 				ShowAnswer();
+				autoCorrected = true;
 			}
 		}
 		ACImage.gameObject.SetActive (true);
@@ -687,7 +692,7 @@ public class WrittenQuestionComponent : BaseComponent
 			if (!Directory.Exists (this.componentPersistentFolder)) { Directory.CreateDirectory (this.componentPersistentFolder); }
 			
 			questions = saveDoc.CreateElement ("Questions");
-			pkgProp = saveDoc.CreateAttribute ("pkg"); pkgProp.Value = AppController.CurrentPackage.data.prefix; questions.Attributes.Append (pkgProp);
+			pkgProp = saveDoc.CreateAttribute ("pkg"); pkgProp.Value = notebookPrefix; questions.Attributes.Append (pkgProp);
 			saveDoc.AppendChild (questions);
 
 			UnifyDebugger.Log(groupId);
