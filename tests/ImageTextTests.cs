@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -121,6 +122,55 @@ public class ImageTextTests : EngineTest
         minutes.FireAction("Reset Value");
         minutes.FireAction("Increment");
         Assert.Equal("31", minutes.labelMesh.text);
+        Assert.Empty(exceptions);
+    }
+
+    /// <summary>A date label keeps its date when the device culture writes other separators; a text
+    /// label saved with '#' in its value reads it back whole; a random entry can be the last.</summary>
+    [Fact]
+    public void ALabelKeepsItsDateUnderAnotherCultureAndItsSavedTextAndDrawsItsLastEntry()
+    {
+        GameObject page = OnPage("Content");
+        TextComponent date = Label(page.transform, "dd/MM/yyyy", "31/12/2026", 86400, 0);
+        TextComponent note = Label(page.transform, "", "", 0, 0);
+        TextComponent pick = Label(page.transform, "", "", 1, 0);
+        page.SetActive(true);
+        Frames(1);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            date.FireAction("Increment");
+            date.gameObject.SetActive(false);   // enabled again, the label reads its date from its text
+            date.gameObject.SetActive(true);
+            date.FireAction("Increment");
+            Assert.Equal("02/01/2027", date.labelMesh.text);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        note.labelType = TextComponent.LabelType.TEXT;
+        note.labelValue = "Item #3";
+        note.identifier = "note";
+        note.FireAction("Save to PlayerPrefs");
+        note.labelValue = "other";
+        note.FireAction("Read from PlayerPrefs");
+        Assert.Equal("Item #3", note.labelMesh.text);
+
+        pick.labelType = TextComponent.LabelType.TEXTARRAY;
+        pick.textArray = new[] { "a", "b" };
+        pick.labelValue = "0";
+        pick.FireAction("Increment");
+        Random.InitState(1);
+        HashSet<string> drawn = new HashSet<string>();
+        for (int i = 0; i < 40; i++)
+        {
+            pick.FireAction("Random Value");
+            drawn.Add(pick.labelMesh.text);
+        }
+        Assert.Equal(new HashSet<string> { "a", "b" }, drawn);
         Assert.Empty(exceptions);
     }
 

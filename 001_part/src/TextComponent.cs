@@ -714,11 +714,12 @@ public class TextComponent : BaseComponent
                 labelValue = string.Empty;
                 break;
             case LabelType.DATE:
-                // DATE and TIME zero to DateTime.MinValue, shown with the current format.
-                labelValue = DateTime.MinValue.ToString(format);
+                // DATE and TIME zero to DateTime.MinValue, shown with the current format. Dates are
+                // written with the invariant culture, as they are parsed.
+                labelValue = DateTime.MinValue.ToString(format, CultureInfo.InvariantCulture);
                 break;
             case LabelType.TIME:
-                labelValue = DateTime.MinValue.ToString(format);
+                labelValue = DateTime.MinValue.ToString(format, CultureInfo.InvariantCulture);
                 break;
             case LabelType.INTNUMBER:
                 labelValue = 0.ToString(format);
@@ -766,22 +767,22 @@ public class TextComponent : BaseComponent
             case LabelType.TIME:
                 break;
             case LabelType.INTNUMBER:
-                // Range(float, float) is inclusive at both ends, so floored results reach maxValue
-                // only when the roll lands exactly on it. The result is not clamped against the
-                // array lengths.
-                labelValue = Mathf.FloorToInt(UnityEngine.Random.Range(minValue, maxValue)).ToString(format);
+                // Range(int, int) excludes its upper end, so maxValue + 1 gives every whole value
+                // from minValue to maxValue the same chance. The array types draw an index over
+                // their whole array, the range IncrementValue gives them.
+                labelValue = UnityEngine.Random.Range((int)minValue, (int)maxValue + 1).ToString(format);
                 break;
             case LabelType.FLOATNUMBER:
                 labelValue = UnityEngine.Random.Range(minValue, maxValue).ToString(format);
                 break;
             case LabelType.IMAGEARRAY:
-                labelValue = Mathf.FloorToInt(UnityEngine.Random.Range(minValue, maxValue)).ToString("F0");
+                labelValue = UnityEngine.Random.Range(0, textureArray.Length).ToString("F0");
                 break;
             case LabelType.CHECKBOX:
-                labelValue = Mathf.FloorToInt(UnityEngine.Random.Range(minValue, maxValue)).ToString("F0");
+                labelValue = UnityEngine.Random.Range(0, textureArray.Length).ToString("F0");
                 break;
             case LabelType.TEXTARRAY:
-                labelValue = Mathf.FloorToInt(UnityEngine.Random.Range(minValue, maxValue)).ToString("F0");
+                labelValue = UnityEngine.Random.Range(0, textArray.Length).ToString("F0");
                 break;
         }
 
@@ -802,8 +803,8 @@ public class TextComponent : BaseComponent
             return;
         }
 
-        // Neither the value nor the format may contain '#', because ReadFromPlayerPrefs splits on
-        // that character and expects exactly value, type and format in positions 0, 1 and 2.
+        // ReadFromPlayerPrefs splits on '#'. Either the value or the format may contain it, but
+        // not both.
         string data = labelValue + '#' + (int)labelType + '#' + format;
 
         PlayerPrefs.SetString(identifier, data);
@@ -829,12 +830,17 @@ public class TextComponent : BaseComponent
         }
         string data = PlayerPrefs.GetString(identifier, "##");
         string[] dataParts = data.Split('#');
+        // The type is the part before the last, so a value may hold '#'. When that part is no
+        // number, the format holds '#' (as "#0.0" does) and the type is the second part.
+        int typeIndex = dataParts.Length - 2;
+        int savedType;
+        if (!int.TryParse(dataParts[typeIndex], out savedType)) typeIndex = 1;
 
         // The type is set first because the labelType setter resets format and may overwrite the
         // value. Format and value are then restored from the saved data in this order.
-        labelType = (LabelType)int.Parse(dataParts[1]);
-        format = dataParts[2];
-        labelValue = dataParts[0];
+        labelType = (LabelType)int.Parse(dataParts[typeIndex]);
+        format = string.Join("#", dataParts, typeIndex + 1, dataParts.Length - typeIndex - 1);
+        labelValue = string.Join("#", dataParts, 0, typeIndex);
 
         if (labelType == LabelType.DATE || labelType == LabelType.TIME)
         {
@@ -906,7 +912,7 @@ public class TextComponent : BaseComponent
             if (useCurrentDate == true)
             {
                 currentDate = TimeManager.GetTime(true);
-                labelValue = currentDate.ToString(format);
+                labelValue = currentDate.ToString(format, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -932,7 +938,7 @@ public class TextComponent : BaseComponent
                 // Advances by the frame time, so the clock follows game time, including time
                 // scaling, rather than re-reading the system clock each frame.
                 currentDate = currentDate.AddSeconds(Time.deltaTime);
-                labelValue = currentDate.ToString(format);
+                labelValue = currentDate.ToString(format, CultureInfo.InvariantCulture);
             }
         }
     }
@@ -946,7 +952,7 @@ public class TextComponent : BaseComponent
             if (useCurrentDate == true)
             {
                 currentDate = TimeManager.GetTime(true);
-                labelValue = currentDate.ToString(format);
+                labelValue = currentDate.ToString(format, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1005,11 +1011,11 @@ public class TextComponent : BaseComponent
                 // DATE steps in whole days and TIME steps in seconds. currentDate is the source of
                 // truth; the text is always reformatted from it.
                 currentDate = currentDate.AddDays(inc);
-                labelValue = currentDate.ToString(format);
+                labelValue = currentDate.ToString(format, CultureInfo.InvariantCulture);
                 break;
             case LabelType.TIME:
                 currentDate = currentDate.AddSeconds(inc);
-                labelValue = currentDate.ToString(format);
+                labelValue = currentDate.ToString(format, CultureInfo.InvariantCulture);
                 break;
             case LabelType.INTNUMBER:
                 // int.Parse throws if the stored text is not a plain integer, for example "3.5",
