@@ -120,6 +120,20 @@ public class TimerGaugeTests : EngineTest
         Frames(1);
         Assert.Equal(TimerComponent.TimerState.RUNNING, timer.currentState);
         Assert.Equal("00:07", timer.label.text);
+
+        // Paused after more than a day, and shown with hours before it resumes.
+        TimerComponent longTimer = NewTimer(page.transform, 2 * 24 * 3600);
+        longTimer.guid = "long";
+        Frames(1);
+        longTimer.StartTimer();
+        longTimer.timeStamp = longTimer.timeStamp.AddSeconds(-(24 * 3600 + 3.2));
+        Frames(1);
+        longTimer.FireAction(TimerComponent.actionPause);
+        longTimer.formatTimer = "HH:mm:ss";
+        longTimer.FireAction(TimerComponent.actionStart);
+        Frames(1);
+        Assert.Equal("23:59:57", longTimer.label.text);
+        Assert.Equal(1, longTimer.timeSpan.Days);
     }
 
     [Fact]

@@ -333,8 +333,7 @@ public class TimerComponent : BaseComponent
         else
         {
 
-            // Elapsed time is stored in formatTimer. StringToTimeSpan must parse it with the same
-            // pattern, so changing formatTimer between a save and a load breaks the load.
+            // Elapsed time is stored in the invariant TimeSpan pattern, whatever formatTimer shows.
             value = TimeSpantoString(timeSpan);
             PlayerPrefs.SetString("TimerValue-" + guid, value);
 
@@ -370,13 +369,14 @@ public class TimerComponent : BaseComponent
                 {
                     TimeSpan pausedTimeSpan = StringToTimeSpan(Value);
 
+                    int pauseDays = pausedTimeSpan.Days;
                     int pauseHours = pausedTimeSpan.Hours;
                     int pauseMins = pausedTimeSpan.Minutes;
                     int pauseSecs = pausedTimeSpan.Seconds;
 
-                    // Only hours, minutes and seconds are kept. The start time is rebuilt so that
-                    // the elapsed time equals the saved value; for 00:01:30 it is now minus 90 s.
-                    timeStamp = DateTime.UtcNow.Add(-TimeSpan.FromSeconds(pauseSecs + pauseHours * 60 * 60 + pauseMins * 60));
+                    // Whole seconds are kept. The start time is rebuilt so that the elapsed time
+                    // equals the saved value; for 00:01:30 it is now minus 90 s.
+                    timeStamp = DateTime.UtcNow.Add(-TimeSpan.FromSeconds(pauseSecs + pauseHours * 60 * 60 + pauseMins * 60 + pauseDays * 24 * 60 * 60));
                     _timeToShow = DateTime.UtcNow - timeStamp;
                 }
                 break;
@@ -397,18 +397,16 @@ public class TimerComponent : BaseComponent
     string TimeSpantoString(TimeSpan ts)
     {
         string output;
-        // The span is formatted as a date counted from year 1, so a span of a day or more appears
-        // in the day fields, not the hour field.
-        DateTime date2 = new DateTime(ts.Ticks);
-        output = date2.ToString(formatTimer, CultureInfo.InvariantCulture);
+        // The "c" pattern keeps every field, days included, apart from the display format.
+        output = ts.ToString("c", CultureInfo.InvariantCulture);
         return output;
     }
 
     TimeSpan StringToTimeSpan(string ts)
     {
-        // This throws FormatException when the text does not match formatTimer, which includes an
-        // empty string.
-        TimeSpan output = TimeSpan.FromTicks(DateTime.ParseExact(ts, formatTimer, CultureInfo.InvariantCulture).Ticks);
+        // This throws FormatException when the text does not match the "c" pattern, which
+        // includes an empty string.
+        TimeSpan output = TimeSpan.ParseExact(ts, "c", CultureInfo.InvariantCulture);
         return output;
     }
 
