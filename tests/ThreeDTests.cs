@@ -284,6 +284,12 @@ public class ThreeDTests : EngineTest
         Assert.Equal(new[] { 3, 2, 1 }, frames);                        // back to the first, none before it
         Assert.Equal(1, anim.activeFrame);
         Assert.Equal(2, finished);
+
+        anim.JumpToFrame(2);                                            // a jump does not stop later play there
+        frames.Clear();
+        anim.FireAction("Play Reverse");
+        Frames(90);
+        Assert.Equal(new[] { 3, 2, 1 }, frames);
         Assert.Empty(exceptions);
     }
 

@@ -494,16 +494,21 @@ public class SpriteAnimationComponent : BaseComponent
 		keyFrameIndex = Mathf.Clamp(frame - 1, 0, spriteNumber-1);
 		
 		if (dir != 0) {
-			// When the target is already showing, nothing starts, since Update would otherwise
-			// never land on it again before wrapping or finishing.
+			// When the target is already showing, nothing starts and the target is dropped, since
+			// Update would otherwise never land on it again before wrapping or finishing.
 			if (keyFrameIndex != animationIndex) {
 				inc = (int) Mathf.Sign(dir);
 				isPlaying = true;
+			}
+			else {
+				keyFrameIndex = -1;
 			}
 		}
 		else {
 			GoToIndex(keyFrameIndex);
 			StopAnimation();
+			// Reached at once, the target no longer stops later playback.
+			keyFrameIndex = -1;
 		}
 	}
 
