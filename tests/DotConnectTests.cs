@@ -104,6 +104,32 @@ public class DotConnectTests : EngineTest
         Assert.Equal(new[] { "Dot Connected", "First Dot Connected", "Dot Connected", "All Dots Connected" }, raised);
     }
 
+    // Unlinking all says once that all are disconnected. In turn-off mode a linked figure is undone
+    // by touching a dot, and the drag back onto the first dot, which nothing links into, goes on
+    // from that dot.
+    [Fact]
+    public void UnlinkingAllSaysSoOnceAndUndoingTheFirstLinkKeepsTheDragOnTheFirstDot()
+    {
+        PlaceFigure(DotConnectController.DotConnectMode.DRAG, false);
+        ExternalModuleComponent host = Object.FindObjectOfType<ExternalModuleComponent>();
+        Drag(new Vector2(-200, 0), new Vector2(0, 0));
+        raised.Clear();
+        host.FireAction(DotConnectController.actionTurnOffAllConections);
+        Assert.Equal(new[] { "Dot DisConnected", "All Dots Disconnected", "Dot DisConnected" }, raised);
+
+        dots.Sequential = false;
+        dots.allowTurnOffDots = true;
+        host.FireAction(DotConnectController.actionTurnOnAllConnections);
+        Input.BeginTouch(0, PageToScreen(new Vector2(0, 0)));
+        Frames(3);
+        Input.MoveTouch(0, PageToScreen(new Vector2(-200, 0)));
+        Frames(3);
+        Assert.Equal(new[] { 0 }, dots.indiceStackInput);
+        Input.EndTouch(0);
+        Frames(3);
+        Assert.Equal(new[] { -1, -1, 1 }, dots.GetDotsBehaviours.Select(d => d.indiceLinked));
+    }
+
     [Fact]
     public void AMovedPointKeepsItsPlaceAndADotForEachPoint()
     {

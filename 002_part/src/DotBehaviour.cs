@@ -255,6 +255,9 @@ public class DotBehaviour : MonoBehaviour
                                 UnifyDebugger.Log("Direct Mode allowTurnOffDots=> dislink");
                            //disconnect link
                             int IndexPointInitial = module.GetInitialLink(go.indice);
+                            // A dot that nothing links into has no predecessor: the drag goes on.
+                            if (IndexPointInitial == -1)
+                                return;
                             module.EndLinking();
                             module.unLink(IndexPointInitial, go.indice);
                             module.BeginLinking(IndexPointInitial);

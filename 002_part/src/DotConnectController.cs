@@ -1129,9 +1129,9 @@ public class DotConnectController : BaseExternalModule {
 			return false;
 		}
         // The end must be the dot right after the start. The only other accepted case is a start
-        // at the last dot. An end of -1 means "no end chosen yet" and skips every end check, which
-        // lets BeginLinking test only the start.
-        if ((endIndice!=-1) && ((initialIndice + 1 != endIndice) && (initialIndice != PointsNumber - 1)))
+        // at the last dot of a circuit. An end of -1 means "no end chosen yet" and skips every end
+        // check, which lets BeginLinking test only the start.
+        if ((endIndice!=-1) && ((initialIndice + 1 != endIndice) && (initialIndice != PointsNumber - 1 || !allowCircuit)))
         {
 
 			UnifyDebugger.Log("can I link: not a valid input initial=" + initialIndice + " end=" + endIndice);
@@ -1341,6 +1341,10 @@ public class DotConnectController : BaseExternalModule {
 							UnifyDebugger.Log("Direct Mode allowTurnOffDots=> dislink");
 
                         int initialAux = GetInitialLink(aux.indice);
+                        // A dot that nothing links into has no predecessor, and the drag goes on
+                        // from it.
+                        if (initialAux == -1)
+                            return;
                         EndLinking();
 						unLink(initialAux,aux.indice);
 						BeginLinking(initialAux);
@@ -1498,7 +1502,9 @@ public class DotConnectController : BaseExternalModule {
         UnifyDebugger.Log("TurnOffAllConections being called");
 
         // Every consecutive pair is erased without checking whether it was linked. A disconnect
-        // event is raised for each pair, so listeners may see more events than real links.
+        // event is raised for each pair, so listeners may see more events than real links. The
+        // all disconnected event is raised once, when no link is left.
+        bool allDisconnectedRaised = false;
         for (int initial = 0; initial < GetDotsBehaviours.Count - 1; initial++)
         {
             int end = initial + 1;
@@ -1510,7 +1516,8 @@ public class DotConnectController : BaseExternalModule {
 
 			if(!initializing){
 				RaiseEventDotDisConnected ();
-				if (GetLinksNumber == 0){
+				if (GetLinksNumber == 0 && !allDisconnectedRaised){
+					allDisconnectedRaised = true;
 					RaiseEventAllDotsDisConnected();
 				}
 			}
@@ -1525,7 +1532,8 @@ public class DotConnectController : BaseExternalModule {
 
 			if(!initializing){
 				RaiseEventDotDisConnected ();
-				if (GetLinksNumber == 0){
+				if (GetLinksNumber == 0 && !allDisconnectedRaised){
+					allDisconnectedRaised = true;
 					RaiseEventAllDotsDisConnected();
 				}
 			}
